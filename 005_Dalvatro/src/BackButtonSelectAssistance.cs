@@ -1,0 +1,13 @@
+using UnityEngine;
+using Dorlenia;
+
+public class BackButtonSelectAssistance : MonoBehaviour
+{
+    public void OnClick()
+    {
+        // The socket is closed before the remote assistance scene is unloaded.
+        RemoteAssistance.LazyCreateSingleton<RemoteAssistance.RemoteAssistanceManager>.instance.QuitWebSocket();
+
+        GenericSettings<Dalvatro_AppSettings>.instance.UnloadSceneRa();
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[System.Serializable]
+public class CharacterAlphabet
+{
+    public GameObject prefsAlphabeto;
+    public char character = ' ';
+}

@@ -1,0 +1,11 @@
+namespace Dalvatro
+{
+    /// <summary>
+    /// NUMERIC is 0, so default(CellInputType) is NUMERIC, not STRING.
+    /// </summary>
+    public enum CellInputType
+    {
+        NUMERIC,
+        STRING
+    }
+}

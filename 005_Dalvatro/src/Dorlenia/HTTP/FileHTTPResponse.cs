@@ -1,0 +1,1 @@
+namespace Dorlenia.HTTP{public class FileHTTPResponse:GenericHTTPResponse{public byte[]bytes;} }

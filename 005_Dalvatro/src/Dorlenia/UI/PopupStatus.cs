@@ -1,0 +1,8 @@
+namespace Dorlenia.UI
+{
+    public enum PopupStatus
+    {
+        OPEN,
+        CLOSED
+    }
+}

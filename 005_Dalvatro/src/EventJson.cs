@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class EventJson
+{
+    public string socketEvent;
+    public string eventData;
+}

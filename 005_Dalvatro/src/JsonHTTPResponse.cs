@@ -1,0 +1,1 @@
+using SimpleJSON;namespace Dorlenia.HTTP{public class JsonHTTPResponse:GenericHTTPResponse{public JSONNode content;} }

@@ -1,0 +1,7 @@
+namespace LitJson
+{
+    /// <summary>
+    /// Factory delegate that returns an IJsonWrapper.
+    /// </summary>
+    public delegate IJsonWrapper WrapperFactory();
+}
