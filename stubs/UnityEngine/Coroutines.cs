@@ -89,16 +89,30 @@ namespace UnityEngine
 
         public event Action<AsyncOperation> completed
         {
-            add { if (doneValue) value(this); else completedHandlers += value; }
-            remove { completedHandlers -= value; }
+            add { bool now; lock (this) { now = doneValue && completedHandlers == null; if (!now) completedHandlers += value; } if (now) value(this); }
+            remove { lock (this) completedHandlers -= value; }
         }
 
         protected internal void Complete()
         {
             if (doneValue) return;
             doneValue = true;
-            Action<AsyncOperation> handlers = completedHandlers;
-            completedHandlers = null;
+            RaiseCompleted();
+        }
+
+        /// <summary>Marks the operation done at once (pollers see it from any thread); its completed event runs on the main thread.</summary>
+        internal void CompleteFromAnyThread()
+        {
+            if (doneValue) return;
+            doneValue = true;
+            if (EngineLoop.IsMainThread) RaiseCompleted();
+            else EngineLoop.Post(RaiseCompleted);
+        }
+
+        void RaiseCompleted()
+        {
+            Action<AsyncOperation> handlers;
+            lock (this) { handlers = completedHandlers; completedHandlers = null; }
             handlers?.Invoke(this);
         }
     }

@@ -105,6 +105,9 @@ namespace UnityEngine
             return list;
         }
 
+        /// <summary>Runs the action on the main thread during the next frame.</summary>
+        internal static void Post(Action action) => context.Post(_ => action(), null);
+
         internal static IEnumerable<GameObject> SceneObjects() => SceneManager.AllObjects();
 
         // ---- awakening ----
