@@ -1,5 +1,5 @@
-using Zallevel.Unity.Colors;
-using Zallevel.Unity.Html;
+using ColorHelper;
+using HtmlAgilityPack;
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;

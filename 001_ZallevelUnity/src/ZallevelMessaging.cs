@@ -1,7 +1,6 @@
 using Zallevel.Unity.Audio;
 using Zallevel.Unity.Chat;
 using Zallevel.Unity.Chat.Legacy;
-using Zallevel.Unity.Lang;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;

@@ -179,7 +179,7 @@ namespace Zallevel.Unity.Audio
             AudioClip clip = null;
 
             // Converting the path to a URI with the 'file' scheme
-            var builder = new UriBuilder(file) { Scheme = Uri.UriSchemeFile };
+            var builder = new UriBuilder(new Uri(file)) { Scheme = Uri.UriSchemeFile };
             var uri = builder.ToString();
 
             var handlerAudioClip = new DownloadHandlerAudioClip(uri, AudioType.MPEG);

@@ -100,9 +100,9 @@ namespace Zallevel.Unity.Chat
         
         internal static Message GetErrorMessage(string botId)
         {
-            DateTime datetime = Zallevel.Unity.Chat.Legacy.Utility.GetLocalTime();
+            DateTime datetime = Zallevel.Unity.Utility.GetLocalTime();
             Message message = new Message(botId);
-            message.GroupId = Zallevel.Unity.Chat.Legacy.Utility.GetTimeStamp(datetime);
+            message.GroupId = Zallevel.Unity.Utility.GetTimeStamp(datetime);
             message.GroupType = "";
             message.Text = "Si è verificato un errore, riprovare più tardi";
             message.Html = message.Text;
@@ -115,11 +115,11 @@ namespace Zallevel.Unity.Chat
         
         internal static Message GetTTSMessage(string botId, string text, string code)
         {
-            DateTime datetime = Zallevel.Unity.Chat.Legacy.Utility.GetLocalTime();
+            DateTime datetime = Zallevel.Unity.Utility.GetLocalTime();
             Message message = new Message(botId);
-            message.GroupId = Zallevel.Unity.Chat.Legacy.Utility.GetTimeStamp(datetime);
+            message.GroupId = Zallevel.Unity.Utility.GetTimeStamp(datetime);
             message.GroupType = "";
-            message.Text = Zallevel.Unity.Chat.Legacy.Utility.HtmlToPlainText(text);
+            message.Text = Zallevel.Unity.Utility.HtmlToPlainText(text);
             message.Html = text;
             message.MySelf = false;
             message.Timestamp = datetime;
