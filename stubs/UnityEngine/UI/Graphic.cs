@@ -9,7 +9,10 @@ namespace UnityEngine.UI
     {
         public virtual Color color { get; set; } = Color.white;
         public virtual bool raycastTarget { get; set; } = true;
-        public virtual Material material { get; set; }
+        public virtual Material material { get => customMaterial ?? defaultMaterial; set => customMaterial = value; }
+        Material customMaterial;
+        static Material uiDefault;
+        public virtual Material defaultMaterial => uiDefault ??= new Material(Shader.Find("UI/Default"));
         public RectTransform rectTransform => (RectTransform)transform;
         public virtual Texture mainTexture => null;
 
@@ -63,6 +66,11 @@ namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour
     {
+        protected virtual void Awake() { }
+        protected virtual void OnEnable() { }
+        protected virtual void Start() { }
+        protected virtual void OnDisable() { }
+        protected virtual void OnDestroy() { }
         public virtual bool IsActive() => isActiveAndEnabled;
         public bool IsDestroyed() => this == null;
     }
