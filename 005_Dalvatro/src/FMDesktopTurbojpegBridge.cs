@@ -1,5 +1,4 @@
 using UnityEngine;
-using NativeGalleryNamespace;
 
 public struct FMPacket
 {

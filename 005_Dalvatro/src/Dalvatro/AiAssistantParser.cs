@@ -1,6 +1,6 @@
 using FrameS;
 using FrameS.Online;
-using Piglet.Newtonsoft.Json;
+using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Zallevel;
 using Dalvatro;
-using EasyLocalization;
 using FrameS;
 using Paroxe.PdfRenderer;
 using UnityEngine;

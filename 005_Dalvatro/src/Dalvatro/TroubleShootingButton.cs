@@ -1,4 +1,3 @@
-using InfernoSteelStudio.PdfRenderer.extra;
 using System.IO;
 using TMPro;
 using UnityEngine;

@@ -1,4 +1,4 @@
-using Piglet.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 
 namespace Piglet.GLTF.Schema
 {
