@@ -72,7 +72,7 @@ namespace SimpleFileBrowser
             NextPick = null;
             EngineLoop.Post(() =>
             {
-                if (dialog != shown) return;
+                if (!ReferenceEquals(dialog, shown)) return;
                 Close();
                 if (pick != null) onSuccess?.Invoke(new[] { pick });
                 else onCancel?.Invoke();
