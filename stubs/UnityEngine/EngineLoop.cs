@@ -44,6 +44,7 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in Behaviours()) if (mb.started && Runs(mb)) Call(mb, "LateUpdate");
             StepCoroutines(true);
             RunDestroys();
+            Input.EndFrame();
         }
 
         /// <summary>Runs frames until the condition holds or the timeout (in real seconds) passes; returns the condition.</summary>
@@ -78,6 +79,7 @@ namespace UnityEngine
             deferDepth = 0;
             SceneManager.ResetScenes();
             context.Clear();
+            Input.Reset();
         }
 
         /// <summary>Runs the [RuntimeInitializeOnLoadMethod] methods of the given load type found in the assemblies.</summary>

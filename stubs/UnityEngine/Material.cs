@@ -20,6 +20,10 @@ namespace UnityEngine
             }
         }
 
+        static readonly Dictionary<string, Vector4> globalVectors = new Dictionary<string, Vector4>();
+
+        public static void SetGlobalVector(string name, Vector4 value) { lock (globalVectors) globalVectors[name] = value; }
+
         internal static string NameOf(int id) { lock (ids) foreach (var p in ids) if (p.Value == id) return p.Key; return null; }
     }
 

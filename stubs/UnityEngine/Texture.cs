@@ -145,14 +145,19 @@ namespace UnityEngine
         public bool Resize(int width, int height) => Reinitialize(width, height);
         public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) => Reinitialize(width, height, format, hasMipMap);
 
-        /// <summary>Reads from the active render target; nothing is rendered here, so the block reads as clear.</summary>
+        /// <summary>Reads from RenderTexture.active; with none (the screen, where nothing is rendered) the block reads as clear.</summary>
         public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, true);
 
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
         {
             for (int j = 0; j < (int)source.height; j++)
                 for (int i = 0; i < (int)source.width; i++)
-                    SetPixel(destX + i, destY + j, Color.clear);
+                {
+                    int x = (int)source.x + i, y = (int)source.y + j;
+                    RenderTexture rt = RenderTexture.active;
+                    bool inside = rt != null && x >= 0 && y >= 0 && x < rt.width && y < rt.height;
+                    SetPixel(destX + i, destY + j, inside ? rt.pixels[y * rt.width + x] : Color.clear);
+                }
         }
 
         // ---- ImageConversion ----
@@ -251,6 +256,8 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude) => Create(texture, rect, pivot, pixelsPerUnit, extrude, SpriteMeshType.Tight, Vector4.zero);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) => Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero);
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border, bool generateFallbackPhysicsShape) => Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, border);
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
         {
