@@ -13,7 +13,6 @@ namespace UnityEngine
     {
         /// <summary>A stand-in clip has no curves, so whoever makes it sets its length.</summary>
         public float length { get; set; }
-        public WrapMode wrapMode { get; set; }
     }
 
     public sealed class AnimationState
@@ -21,7 +20,7 @@ namespace UnityEngine
         float timeValue, stamp;
         bool enabledValue;
 
-        internal AnimationState(AnimationClip clip, string name) { this.clip = clip; this.name = name; wrapMode = clip.wrapMode; }
+        internal AnimationState(AnimationClip clip, string name) { this.clip = clip; this.name = name; }
 
         public AnimationClip clip { get; }
         public string name { get; set; }
@@ -49,7 +48,8 @@ namespace UnityEngine
     {
         readonly List<AnimationState> states = new List<AnimationState>();
 
-        public AnimationClip clip { get; set; }
+        AnimationClip clip;
+
         public bool isPlaying => states.Any(s => s.enabled);
         public AnimationState this[string name] => states.FirstOrDefault(s => s.name == name);
 
@@ -62,8 +62,6 @@ namespace UnityEngine
             states.Add(new AnimationState(clip, newName));
             if (this.clip == null) this.clip = clip;
         }
-
-        public bool IsPlaying(string name) => this[name]?.enabled == true;
 
         public bool Play() => clip != null && Play(states.FirstOrDefault(s => s.clip == clip)?.name);
 

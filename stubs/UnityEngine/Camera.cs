@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
+    public enum RenderTextureFormat { Default = 7 }
     public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
 
     public class Camera : Behaviour
@@ -13,15 +13,12 @@ namespace UnityEngine
 
         public float fieldOfView { get; set; } = 60f;
         public int cullingMask { get; set; } = -1;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
-        public RenderTexture targetTexture { get; set; }
-        public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
-        public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
-        public float aspect => (float)pixelWidth / pixelHeight;
 
+        static int pixelWidth => Screen.width;
+        static int pixelHeight => Screen.height;
+        static float aspect => (float)pixelWidth / pixelHeight;
         float TanHalfFov => Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 
         public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z);
@@ -36,46 +33,35 @@ namespace UnityEngine
 
         public Vector3 WorldToScreenPoint(Vector3 p) => ViewportToScreenPoint(WorldToViewportPoint(p));
 
-        /// <summary>A ray from the near plane through the viewport point.</summary>
+        /// <summary>A ray from the camera through the viewport point.</summary>
         public Ray ViewportPointToRay(Vector3 p)
         {
             var local = new Vector3((p.x - 0.5f) * 2f * TanHalfFov * aspect, (p.y - 0.5f) * 2f * TanHalfFov, 1f);
             Vector3 dir = transform.rotation * local;
-            return new Ray(transform.position + dir * nearClipPlane, dir);
+            return new Ray(transform.position, dir);
         }
 
         public Ray ScreenPointToRay(Vector3 p) => ViewportPointToRay(ScreenToViewportPoint(p));
-
-        /// <summary>Nothing is drawn: the target keeps the background colour.</summary>
-        public void Render() { if (targetTexture != null) targetTexture.Fill(backgroundColor); }
     }
 
     public class RenderTexture : Texture
     {
         internal Color32[] pixels;
 
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
+        RenderTexture(int width, int height)
         {
-            widthValue = width; heightValue = height; this.depth = depth; this.format = format;
+            widthValue = width; heightValue = height;
             pixels = new Color32[width * height];
         }
 
         public static RenderTexture active { get; set; }
 
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
         public bool sRGB { get; private set; } = true;
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default, RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default) =>
-            new RenderTexture(width, height, depthBuffer, format) { sRGB = readWrite != RenderTextureReadWrite.Linear };
+            new RenderTexture(width, height) { sRGB = readWrite != RenderTextureReadWrite.Linear };
 
         public static void ReleaseTemporary(RenderTexture temp) { if (active == temp) active = null; }
-
-        public bool Create() => true;
-        public void Release() { }
-
-        internal void Fill(Color c) => Array.Fill(pixels, (Color32)c);
     }
 
     public static class Graphics
@@ -114,7 +100,6 @@ namespace UnityEngine
     public struct WebCamDevice
     {
         public string name { get; internal set; }
-        public bool isFrontFacing { get; internal set; }
     }
 
     /// <summary>A camera that gives frames of one fixed colour while it plays.</summary>
@@ -122,30 +107,18 @@ namespace UnityEngine
     {
         internal Color32 color = new Color32(128, 128, 128, 255);
 
-        public WebCamTexture() : this("") { }
-        public WebCamTexture(string deviceName) : this(deviceName, 640, 480, 30) { }
-        public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS)
-        {
-            this.deviceName = string.IsNullOrEmpty(deviceName) ? devices[0].name : deviceName;
-            this.requestedWidth = requestedWidth; this.requestedHeight = requestedHeight; this.requestedFPS = requestedFPS;
-            widthValue = heightValue = 16;
-        }
+        /// <summary>Before it plays the texture is 16 × 16, as in the engine.</summary>
+        public WebCamTexture(string deviceName) { widthValue = heightValue = 16; }
 
         public static WebCamDevice[] devices => new[] { new WebCamDevice { name = "Stand-in Camera" } };
 
-        public string deviceName { get; set; }
-        public int requestedWidth { get; set; }
-        public int requestedHeight { get; set; }
-        public float requestedFPS { get; set; }
+        public int requestedWidth { get; set; } = 640;
+        public int requestedHeight { get; set; } = 480;
         public bool isPlaying { get; private set; }
         public bool didUpdateThisFrame => isPlaying;
         public int videoRotationAngle => 0;
-        public bool videoVerticallyMirrored => false;
 
         public void Play() { isPlaying = true; widthValue = requestedWidth; heightValue = requestedHeight; }
-        public void Pause() => isPlaying = false;
         public void Stop() => isPlaying = false;
-
-        public Color32[] GetPixels32() { var all = new Color32[width * height]; Array.Fill(all, color); return all; }
     }
 }

@@ -5,11 +5,7 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public struct BoneWeight
-    {
-        public int boneIndex0 { get; set; }
-        public float weight0 { get; set; }
-    }
+    public struct BoneWeight { }
 
     /// <summary>A vertex of UI geometry.</summary>
     public struct UIVertex { }
@@ -105,17 +101,15 @@ namespace UnityEngine
         public void GetSharedMaterials(List<Material> m) { m.Clear(); m.AddRange(materialsValue); }
 
         /// <summary>As in the engine, the first read gives the renderer its own copies of the shared materials.</summary>
-        public Material[] materials
+        public Material material
         {
             get
             {
                 if (!instanced) { materialsValue = materialsValue.Select(m => m == null ? null : new Material(m)).ToArray(); instanced = true; }
-                return (Material[])materialsValue.Clone();
+                return materialsValue.FirstOrDefault();
             }
-            set => sharedMaterials = value;
+            set => sharedMaterial = value;
         }
-
-        public Material material { get => materials.FirstOrDefault(); set => sharedMaterial = value; }
 
         /// <summary>The world-space box around the drawn mesh.</summary>
         public Bounds bounds
@@ -142,8 +136,6 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh { get; set; }
-        public Transform[] bones { get; set; } = new Transform[0];
-        public Transform rootBone { get; set; }
 
         public void BakeMesh(Mesh mesh) => BakeMesh(mesh, false);
 

@@ -18,7 +18,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
         public int triangleIndex { get; set; }
@@ -64,7 +63,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
 
         /// <summary>The world-space box around the shape.</summary>
         public Bounds bounds => Renderer.WorldBounds(transform, LocalBounds());
@@ -75,8 +73,8 @@ namespace UnityEngine
         internal virtual bool Hit(Ray ray, out RaycastHit hit)
         {
             hit = new RaycastHit { collider = this, triangleIndex = -1 };
-            if (!Physics.HitBox(ray, bounds, out float d, out Vector3 normal)) return false;
-            hit.distance = d; hit.point = ray.GetPoint(d); hit.normal = normal;
+            if (!Physics.HitBox(ray, bounds, out float d)) return false;
+            hit.distance = d; hit.point = ray.GetPoint(d);
             return true;
         }
     }
@@ -88,17 +86,9 @@ namespace UnityEngine
         internal override Bounds LocalBounds() => new Bounds(center, size);
     }
 
-    public class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        internal override Bounds LocalBounds() => new Bounds(center, Vector3.one * radius * 2f);
-    }
-
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
         internal override Bounds LocalBounds() => sharedMesh != null ? sharedMesh.bounds : new Bounds();
 
         /// <summary>The nearest triangle of the mesh that the ray crosses (Möller–Trumbore, both faces).</summary>
@@ -117,7 +107,7 @@ namespace UnityEngine
                 Vector3 s = ray.origin - a, q = Vector3.Cross(s, e1);
                 float u = Vector3.Dot(s, p) / det, w = Vector3.Dot(ray.direction, q) / det, d = Vector3.Dot(e2, q) / det;
                 if (u < 0f || w < 0f || u + w > 1f || d < 0f || d >= hit.distance) continue;
-                hit.distance = d; hit.point = ray.GetPoint(d); hit.normal = Vector3.Cross(e1, e2).normalized; hit.triangleIndex = i / 3;
+                hit.distance = d; hit.point = ray.GetPoint(d); hit.triangleIndex = i / 3;
             }
             return hit.triangleIndex >= 0;
         }
@@ -133,7 +123,7 @@ namespace UnityEngine
             bool found = false;
             foreach (Collider c in Object.FindAll(typeof(Collider), false).Cast<Collider>())
             {
-                if (!c.enabled || c.isTrigger || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
+                if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
                 if (!c.Hit(ray, out RaycastHit hit) || hit.distance > maxDistance || found && hit.distance >= hitInfo.distance) continue;
                 hitInfo = hit;
                 found = true;
@@ -141,10 +131,10 @@ namespace UnityEngine
             return found;
         }
 
-        // Slab test; the normal is that of the face the ray enters through.
-        internal static bool HitBox(Ray ray, Bounds box, out float enter, out Vector3 normal)
+        // Slab test: the distance at which the ray enters the box.
+        internal static bool HitBox(Ray ray, Bounds box, out float enter)
         {
-            enter = 0f; normal = -ray.direction;
+            enter = 0f;
             float exit = float.PositiveInfinity;
             for (int axis = 0; axis < 3; axis++)
             {
@@ -152,7 +142,7 @@ namespace UnityEngine
                 if (Mathf.Approximately(d, 0f)) { if (o < lo || o > hi) return false; continue; }
                 float t1 = (lo - o) / d, t2 = (hi - o) / d;
                 if (t1 > t2) (t1, t2) = (t2, t1);
-                if (t1 > enter) { enter = t1; normal = Vector3.zero; normal[axis] = d > 0f ? -1f : 1f; }
+                enter = Math.Max(enter, t1);
                 exit = Math.Min(exit, t2);
                 if (enter > exit) return false;
             }

@@ -16,7 +16,7 @@ namespace UnityEngine.Rendering
 namespace UnityEngine
 {
     public enum RenderingPath { UsePlayerSettings = -1, Forward = 1, DeferredShading = 3 }
-    public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
+    public enum DeviceType { Desktop = 3 }
 
     public sealed class ReflectionProbe : Behaviour
     {
