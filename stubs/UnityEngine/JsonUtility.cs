@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -29,7 +30,7 @@ namespace UnityEngine
         {
             if (string.IsNullOrEmpty(json)) return null;
             if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException($"Cannot deserialize JSON to new instances of type '{type.Name}.'");
-            object target = type.IsValueType ? Activator.CreateInstance(type) : Activator.CreateInstance(type, true);
+            object target = New(type);
             Fill(target, Parse(json), 0);
             return target;
         }
@@ -122,9 +123,14 @@ namespace UnityEngine
                 foreach (JToken item in array) items.Add(ReadValue(item, e, null, depth + 1));
                 return SerializedFields.MakeCollection(t, items);
             }
-            object target = existing ?? (t.IsValueType ? Activator.CreateInstance(t) : Activator.CreateInstance(t, true));
+            object target = existing ?? New(t);
             if (token is JObject obj) Fill(target, obj, depth);
             return target;
         }
+
+        /// <summary>A new instance as the engine's serializer makes one: by its parameterless constructor, else with none run.</summary>
+        static object New(Type t) =>
+            t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's Resources: reads the Resources/ folders shipped beside the code (copied next to
-// the program). A ScriptableObject is a JSON ".asset" file of its fields; a prefab is a JSON ".prefab" file of its
-// objects, their component types and field values; any other file is a TextAsset. A missing resource gives null.
+// the program). A ScriptableObject is a JSON ".asset" file of its fields (a field naming another asset holds
+// {"$resource": path}); a prefab is a JSON ".prefab" file of its objects, their component types and field values;
+// any other file is a TextAsset. A missing resource gives null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -108,7 +109,7 @@ namespace UnityEngine
                 string json = File.ReadAllText(file);
                 Type assetType = JObject.Parse(json).Value<string>("$type") is string name ? Prefabs.TypeByName(name) : type;
                 if (assetType == null || !typeof(ScriptableObject).IsAssignableFrom(assetType) || !type.IsAssignableFrom(assetType)) return null;
-                return ScriptableObject.Create(assetType, so => { SerializedFields.InitNulls(so); JsonUtility.FromJsonOverwrite(json, so); });
+                return ScriptableObject.Create(assetType, so => { SerializedFields.InitNulls(so); Prefabs.Fill(so, JObject.Parse(json), null); });
             }
             Object media = null;
             ReadMedia(file, type, ref media);
@@ -153,7 +154,7 @@ namespace UnityEngine
             return go;
         }
 
-        static void Fill(Component c, JObject fields, GameObject root)
+        internal static void Fill(Object c, JObject fields, GameObject root)
         {
             var plain = new JObject();
             foreach (JProperty p in fields.Properties())
