@@ -13,7 +13,7 @@ namespace Dorlenia.Services
 
         public DynamicResourceIndex(ResourceIndex index)
         {
-            resources = new DynamicResourceIndexResources(index.resources);
+            resources = new DynamicResourceIndexResources(index?.resources);
         }
 
         //  -- Methods --

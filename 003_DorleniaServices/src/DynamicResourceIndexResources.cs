@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace Dorlenia.Services
 {
     /// <summary>
-    /// List-based categories built from the array form; null arrays become empty lists.
+    /// List-based categories built from the array form; null arrays (or no arrays at all) become empty lists.
     /// </summary>
     [System.Serializable]
     public class DynamicResourceIndexResources
@@ -18,10 +18,10 @@ namespace Dorlenia.Services
         //  -- Constructors --
         public DynamicResourceIndexResources(ResourceIndexResources resources)
         {
-            product = new DynamicSubResourceIndex(resources.product);
-            user = new DynamicSubResourceIndex(resources.user);
-            resSpec = new DynamicSubResourceIndex(resources.resSpec);
-            role = new DynamicSubResourceIndex(resources.role);
+            product = new DynamicSubResourceIndex(resources?.product);
+            user = new DynamicSubResourceIndex(resources?.user);
+            resSpec = new DynamicSubResourceIndex(resources?.resSpec);
+            role = new DynamicSubResourceIndex(resources?.role);
         }
 
         //  -- Methods --
