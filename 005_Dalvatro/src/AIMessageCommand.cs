@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using UnityEngine;
 using Dorlenia;
+using Dalvatro;
 
 public class AIMessageCommand : BaseCommand {
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using Dalvatro;
 
 /* Interactive command for a simple virtual button, with an hit test on 3d world coordinates
  */
@@ -46,7 +47,7 @@ public abstract class AbstractHitAreaCommand : InteractiveCommand {
             // With interaction disabled the action is marked skipped and the command does not
             // wait.
             requireInteraction = animation.objectSystem.interactionEnabled;
-            actionStatus = requireInteraction ? ActionStatus.actionAvailable: ActionStatus.actionSkipped;
+            actionStatus = requireInteraction ? ActionStatus.untouched: ActionStatus.actionSkipped;
         }
         return requireInteraction;
     }

@@ -2,6 +2,8 @@ using System.ComponentModel;
 using System.Linq;
 using UnityEngine;
 using Dorlenia;
+using Dalvatro;
+using Dorlenia.ExtendVector;
 
 public class ArrowCommand : BaseCommand {
     public enum ArrowType : int {

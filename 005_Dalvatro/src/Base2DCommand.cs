@@ -1,5 +1,6 @@
 using UnityEngine;
 using Dorlenia;
+using Dalvatro;
 
 public abstract class Base2DCommand : BaseCommand {
 

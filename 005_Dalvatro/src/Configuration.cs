@@ -230,6 +230,7 @@ public class Configuration : GenericSettings<Configuration>
     public const string TEMP_UNDO_MAT = "tempUndoMat.txt";
     public const string TEMP_ASSISTANT_MSG = "tempAssistantMsg.txt";
     public const string TEMP_PROC_INIT = "tempProcedureInit.txt";
+    public const string STD_CONFIG_FILE = "configuration.json";
 
     #region APP Paths
 

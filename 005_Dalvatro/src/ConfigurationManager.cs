@@ -158,7 +158,7 @@ public class ConfigurationManager : LazyCreateSingleton<ConfigurationManager>
 			sceneDownloader.AddChildCoroutine(downloaderCorutineFileList);
 		}
 
-		AllSceneFilesDownloader dataCorutine = new AllSceneFilesDownloader(fileListProvider, GenericSettings<Configuration>.instance.currentSceneName, StatusHolder.instance.selectedProcedure.procedureFileName, StatusHolder.instance.selectedProcedure.slideNumber, retryUntilSuccess:true);
+		AllSceneFilesDownloader dataCorutine = new AllSceneFilesDownloader(fileListProvider, GenericSettings<Configuration>.instance.currentSceneName, StatusHolder.instance.selectedProcedure.procedureFileName, StatusHolder.instance.selectedProcedure.slideNumber);
 		sceneDownloader.AddChildCoroutine(dataCorutine);
 		// Runs after the data downloader, so the configuration is built from the files it
 		// produced.

@@ -2,7 +2,6 @@ using System.Linq;
 using UnityEngine;
 using Dorlenia;
 using Dorlenia.ExtendGameObjects;
-using Dorlenia.ExtendSystemObject;
 
 public class LabelsRoot : MonoBehaviour
 {

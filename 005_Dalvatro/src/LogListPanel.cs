@@ -71,7 +71,7 @@ public class LogListPanel : AbstractPanel
             PopupManager.GetPopup("LoginPopup").inputFieldCanBeEmpty = false;
             // Adds a handler with += on every call, so handlers from earlier calls remain unless
             // the popup clears them.
-            PopupManager.GetPopup("LoginPopup").okAction += () => { SendLogToDeveloper(pathLogFile, PopupManager.mainPopup.getInputFieldValue()); };
+            PopupManager.GetPopup("LoginPopup").okAction += () => { SendLogToDeveloper(pathLogFile, PopupManager.GetPopup("LoginPopup").getInputFieldValue()); };
             PopupManager.GetPopup("LoginPopup").Open("INSERT_CLIENT_NAME_LOG", PopupManager.PopupType.input, false, true);
         }
         else

@@ -150,10 +150,10 @@ public class QuestionsPanelManager : MonoBehaviour
         // current panel unchanged.
         switch (nextPanelData.node.nodeType)
         {
-            case NodeType.question:
+            case NodeType.QUESTION:
                 ShowQuestions(nextPanelData);
                 break;
-            case NodeType.response:
+            case NodeType.SOLUTION:
                 ShowResponse(nextPanelData);
                 break;
         }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Dorlenia;
 
 /// <summary>
 /// Forwards scrollbar drag start and end as parameterless events.

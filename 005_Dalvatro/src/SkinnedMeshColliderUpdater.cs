@@ -1,4 +1,5 @@
 using UnityEngine;
+using Dorlenia;
 
 [RequireComponent(typeof(MeshCollider), typeof(SkinnedMeshRenderer))]
 public class SkinnedMeshColliderUpdater : MonoBehaviour

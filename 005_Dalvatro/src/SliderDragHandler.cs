@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Dorlenia.UI;
  
 /// <summary>
 /// Reports slider drags and plain clicks with the slider value at event time.

@@ -1,6 +1,4 @@
 using FrameS;
-using FrameS.Camera;
-using FrameS.Online;
 using FrameS.UI;
 using System;
 using System.Collections;

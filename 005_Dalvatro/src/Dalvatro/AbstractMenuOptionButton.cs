@@ -8,7 +8,6 @@ using Dorlenia.UI;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using RemoteAssistance;
-using Dorlenia.MultiPoll;
 
 namespace Dalvatro{
 	/// <summary>

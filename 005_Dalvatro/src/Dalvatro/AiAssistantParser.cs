@@ -1,5 +1,4 @@
 using FrameS;
-using FrameS.Online;
 using Piglet.Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Xml.Serialization;

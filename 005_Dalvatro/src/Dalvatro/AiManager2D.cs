@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Dorlenia;
+using Dorlenia.UI;
 
 namespace Dalvatro
 {

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Dorlenia;
+using FrameS;
 
 namespace Dalvatro
 {

@@ -1608,7 +1608,7 @@ namespace Dalvatro
 					}
 					
 					if (lastCommand.CanProceedWhileInteracting())
-						lastCommand.GoToTime(time);
+						lastCommand.GoToTime(time, curFracTime);
 				}
 				catch (Exception ex)
 				{

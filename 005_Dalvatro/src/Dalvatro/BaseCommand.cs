@@ -296,12 +296,12 @@ namespace Dalvatro
             return true;
         }
 
-        public virtual void SetTranslationData(Dorlenia.ProcedureTranslationItem translationData)
+        public virtual void SetTranslationData(ProcedureTranslationItem translationData)
         {
         }
 
 
-        public virtual Dorlenia.ProcedureTranslationItem GetTranslationData()
+        public virtual ProcedureTranslationItem GetTranslationData()
         {
             return null;
         }

@@ -45,7 +45,7 @@ namespace Dalvatro
         /// </summary>
         public void SetAsMainBranch()
         {
-            foreach (var interaction in step.commands.OfType<InteractiveCommand>().Where(c => c.executionMode != InteractiveCommand.ExecutionMode.REQUIRED))
+            foreach (var interaction in step.commands.OfType<InteractiveCommand>().Where(c => c.executionMode != InteractiveCommand.ExecutionMode.MANDATORY))
             {
                 interaction.executionMode = InteractiveCommand.ExecutionMode.OPTIONAL;
             }

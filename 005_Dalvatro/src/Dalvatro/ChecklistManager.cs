@@ -50,7 +50,7 @@ namespace Dalvatro
         /// A null or blank language gives the default "assets" folder. A language such as "de"
         /// gives "de_assets".
         /// </summary>
-        public static string GetLocalizedAssetsFolderName(string language)
+        public static string GetLocalizedAssetsFolderName(string language = null)
         {
             if (string.IsNullOrWhiteSpace(language))
                 return assetsFolderName;
@@ -242,7 +242,7 @@ namespace Dalvatro
                     var value = row.cells[1] as ChecklistTableCell_Input;
                     if (label != null && value != null)
                     {
-                        if (value.inputType == CellInputType.STRING)
+                        if (value.inputType == CellInputType.TEXT)
                         {
                             var entry = new ProcedureInfo.DatasheetFormEntry();
                             entry.labelKey = label.key;
@@ -369,7 +369,7 @@ namespace Dalvatro
                     checklistResult.status = ExecutionStatus.in_progress;
                     if (failureCallback != null)
                         PopupManager.mainPopup.okAction += failureCallback;
-                    PopupManager.mainPopup.Open("ERROR_INTERRUPTION_REQUIRE_ONLINE", PopupManager.PopupType.alert, operatorCall: false);
+                    PopupManager.mainPopup.Open("ERROR_INTERRUPTION_REQUIRE_ONLINE", PopupManager.PopupType.alert);
                     return;
                 }
                 else if (!isTemporary)
@@ -390,7 +390,7 @@ namespace Dalvatro
                 else
                 {
                     coroutine.AddChildCoroutine(
-                        new ChecklistDataUploader(procedureInfo, datasheet, isTemporary, isComplete: !isTemporary)
+                        new ChecklistDataUploader(procedureInfo, datasheet, isTemporary, updateRemoteProgressStatus: !isTemporary)
                             .SetWeight(80f)
                     );
                 }
@@ -409,7 +409,7 @@ namespace Dalvatro
                 
                 if (failureCallback != null)
                     popup.okAction += failureCallback;
-                popup.Open("ERROR_UPLOADING_CHECKLIST_DATA", PopupManager.PopupType.alert, operatorCall: false);
+                popup.Open("ERROR_UPLOADING_CHECKLIST_DATA", PopupManager.PopupType.alert);
             };
             coroutine.successEvent += () =>
             {
@@ -488,7 +488,7 @@ namespace Dalvatro
                     BaseCoroutine uploader = null;
                     if (item.datasheet != null && !string.IsNullOrWhiteSpace(item.datasheet.version))
                     {
-                        uploader = new ChecklistDataUploader(procInfo, item.datasheet, false, isComplete: true);
+                        uploader = new ChecklistDataUploader(procInfo, item.datasheet, false, updateRemoteProgressStatus: true);
                     }
                     else
                     {

@@ -1,11 +1,10 @@
 using UnityEngine;
-using static ProcedureInfo;
+using static Dalvatro.ProcedureInfo;
 using Dorlenia.UI;
 using Dorlenia;
 using FrameS;
-using static ProcedureChecklistResult;
+using static Dalvatro.ProcedureChecklistResult;
 using System.Linq;
-using Dorlenia.Debug;
 using System.Collections.Generic;
 
 namespace Dalvatro

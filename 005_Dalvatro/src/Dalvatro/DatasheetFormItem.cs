@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using TMPro;
 using Dorlenia;
-using static ProcedureInfo;
+using static Dalvatro.ProcedureInfo;
 
 namespace Dalvatro
 {

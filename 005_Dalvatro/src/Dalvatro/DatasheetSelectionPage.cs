@@ -348,7 +348,7 @@ namespace Dalvatro
                 getRemoteDatasheets.Stop();
             }
 
-            getRemoteDatasheets = new SyncRemoteDatasheets(LazyCreateSingleton<StatusHolder>.instance.selectedProcedure, upload: true, force: false);
+            getRemoteDatasheets = new SyncRemoteDatasheets(LazyCreateSingleton<StatusHolder>.instance.selectedProcedure, true, false);
             getRemoteDatasheets.successEvent += GetDatasheetSuccessCallback;
             getRemoteDatasheets.failureEvent += GetDatasheetFailureCallback;
             // Clears the field when the sync ends, whether it succeeded or failed.

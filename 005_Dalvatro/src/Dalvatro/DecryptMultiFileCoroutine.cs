@@ -1,5 +1,4 @@
 using FrameS;
-using FrameS.Online;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -51,7 +50,7 @@ namespace Dalvatro
 				string decryptedFilePath = Path.Combine(GenericSettings<Configuration>.instance.tempSharedPath, cleanName);
 				if (File.Exists(encryptedFilePath))
 				{
-					AddChildCoroutine(new HTTP.DecryptFileThread(encryptedFilePath, decryptedFilePath));
+					AddChildCoroutine(new Dorlenia.HTTP.DecryptFileThread(encryptedFilePath, decryptedFilePath));
 				}
 			}
 		}

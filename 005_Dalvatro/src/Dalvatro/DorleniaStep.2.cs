@@ -19,6 +19,7 @@ namespace Dalvatro
         public int uid = -1;
 
         public string name;
+        public const int NO_NEXT_STEP = -1;
         public int nextStepUid = -1;
 
         [XmlIgnore]
@@ -136,7 +137,7 @@ namespace Dalvatro
             commands.RemoveAll( command => command is BranchCommand);
 
             // non auto commands are turned into optional ones.
-            var allConditions = commands.OfType<InteractiveCommand>().Where( c => c.executionMode != InteractiveCommand.ExecutionMode.AUTO);
+            var allConditions = commands.OfType<InteractiveCommand>().Where( c => c.executionMode != InteractiveCommand.ExecutionMode.MANDATORY);
             foreach (var condition in allConditions)
             {
                 // Every non-auto interactive command becomes optional, so the step no longer waits
@@ -154,7 +155,7 @@ namespace Dalvatro
             // interactive window drift apart.
             var interactables = commands.Where(x => x is InteractiveCommand) // interactive commands are notably non lerping highlights
                                         .Where(x => !(x is MoveCommand) || ((MoveCommand)x).interactable) // non interactable moves should not prevent step switching
-                                        .Where(x => ((InteractiveCommand)x).executionMode != InteractiveCommand.ExecutionMode.AUTO); // auto command do not prevent interaction
+                                        .Where(x => ((InteractiveCommand)x).executionMode != InteractiveCommand.ExecutionMode.MANDATORY); // auto command do not prevent interaction
 
             hasOptionals = interactables.Any(); // interct to switch step
             hasConditions = commands.Any(x => x is BranchCommand); // must wait for all branches to finish to switch
@@ -172,7 +173,7 @@ namespace Dalvatro
                                         .Where(x => !(x is MoveCommand) || ((MoveCommand)x).interactable);
                 // Only non-auto commands open the interactive window, while the window's end also
                 // counts auto interactive commands.
-                var currentCommands = optionals.Where(x => ((InteractiveCommand)x).executionMode != InteractiveCommand.ExecutionMode.AUTO);
+                var currentCommands = optionals.Where(x => ((InteractiveCommand)x).executionMode != InteractiveCommand.ExecutionMode.MANDATORY);
 
 
                 if (currentCommands.Any())

@@ -1,5 +1,4 @@
 using FrameS;
-using FrameS.External;
 using System.IO;
 using System.Linq;
 using UnityEngine;

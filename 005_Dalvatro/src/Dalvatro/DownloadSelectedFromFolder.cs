@@ -1,5 +1,4 @@
 using FrameS;
-using FrameS.External;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

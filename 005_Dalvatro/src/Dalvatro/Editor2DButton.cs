@@ -7,7 +7,6 @@ using Dorlenia.Services;
 using Dorlenia.UI;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
-using Dorlenia.MultiPoll;
 
 namespace Dalvatro
 {

@@ -8,8 +8,6 @@ using UnityEngine.Networking;
 using UnityEngine.UI;
 using Dorlenia;
 using Dorlenia.UI;
-using static Dorlenia.BundleSystem;
-using static Dorlenia.Utility;
 
 
 namespace Dalvatro

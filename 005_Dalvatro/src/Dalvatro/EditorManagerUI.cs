@@ -2,7 +2,6 @@ using FrameS;
 using UnityEngine;
 using UnityEngine.UI;
 using Dorlenia;
-using static Dorlenia.BundleSystem;
 
 namespace Dalvatro
 {

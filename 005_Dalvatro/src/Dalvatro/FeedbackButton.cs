@@ -73,7 +73,7 @@ namespace Dalvatro
             } 
             else
             {
-                ProceduresEngine engine = SingleAccessPoint<ProcedureManager>.instance.engine;
+                AnimationEngine engine = SingleAccessPoint<ProcedureManager>.instance.engine;
                 int stepIndex = engine.curStep.index;
                 // The step index is read even when last is set, so curStep must exist in both
                 // cases.

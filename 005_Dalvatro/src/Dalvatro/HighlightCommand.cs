@@ -95,7 +95,7 @@ namespace Dalvatro
 
         private void ApplyHighlight(int time)
         {
-            objectID.gameObject.SetOverlayColor(highlightColor, applyToChildrens, preserveAlpha: true);
+            objectID.gameObject.SetOverlayColor(highlightColor, applyToChildrens);
         }
 
         public override string GetDescriptiveCommandName()

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using Zallevel.HTTP;
 using FrameS;
 using SimpleFileBrowser;
 using TMPro;
@@ -10,9 +9,8 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using Dorlenia;
-using Dorlenia.BaseCoroutine;
+using static Dorlenia.BaseCoroutine;
 using Dorlenia.UI;
-using Dorlenia.Digital3D;
 
 namespace Dalvatro
 {

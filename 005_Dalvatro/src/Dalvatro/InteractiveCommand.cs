@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 using UnityEngine;
 using Dorlenia;
-using Dorlenia.ObjectSystem;
 
 namespace Dalvatro
 {

@@ -1,12 +1,9 @@
-using Zallevel.HTTP;
 using FrameS;
-using ScopeBuilder;
 using UnityEngine;
 using Dorlenia;
 using Dorlenia.Services;
-using Dorlenia.BaseCoroutine;
+using static Dorlenia.BaseCoroutine;
 using Dorlenia.UI;
-using Dorlenia.Digital3D;
 
 namespace Dalvatro
 {

@@ -85,7 +85,7 @@ namespace Dalvatro
 			{
 				// The handler is added on every connection change in editor mode.
 				PopupManager.mainPopup.okAction += Dalvatro_AppSettings.instance.GotoHome;
-				PopupManager.mainPopup.Open("FORCE_EXIT_EDIT_OFFLINE_MESSAGE", PopupManager.PopupType.alert, horizontalLayout: false);
+				PopupManager.mainPopup.Open("FORCE_EXIT_EDIT_OFFLINE_MESSAGE", PopupManager.PopupType.alert);
 			} 
 			else 
 			{

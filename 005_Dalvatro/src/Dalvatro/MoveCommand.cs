@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 using UnityEngine;
 using Dorlenia;
-using Dorlenia.ObjectSystem;
 
 namespace Dalvatro
 {
@@ -385,7 +384,7 @@ namespace Dalvatro
         {
             if (requireInteraction)
             {
-                objectSystem.StopInteraction(objectID);
+                objectSystem.StopInteraction(objectID, false);
                 requireInteraction = false;
             }
         }

@@ -3,10 +3,8 @@ using FrameS;
 using UnityEngine;
 using UnityEngine.UI;
 using Dorlenia;
-using static Dorlenia.BundleSystem;
 using SimpleFileBrowser;
 using Dorlenia.UI;
-using Utility = Dorlenia.Utility;
 namespace Dalvatro
 {
     public class MultimediaBrowser : SingleAccessPoint<MultimediaBrowser>

@@ -466,7 +466,7 @@ namespace Dalvatro
 
             // In checklist mode the run is recorded as aborted with a required reason, then saved
             // before going home. Otherwise the local session state is discarded without saving.
-            if (LazyCreateSingleton<StatusHolder>.instance.menuMode == MenuMode.checklist && SingleAccessPoint<ProcedureManager>.instance.engine.checklistEnabled)
+            if (LazyCreateSingleton<StatusHolder>.instance.menuMode == MenuMode.Maintenance && SingleAccessPoint<ProcedureManager>.instance.engine.checklistEnabled)
             {
                 // The handler is added to okAction, so nothing is saved or closed if the popup is
                 // cancelled.

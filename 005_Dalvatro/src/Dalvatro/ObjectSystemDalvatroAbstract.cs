@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Dorlenia;
 using Dorlenia.UI;
-using static StepImageHandler;
+using static Dalvatro.StepImageHandler;
 
 namespace Dalvatro
 {

@@ -1,7 +1,6 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using com.dorlenia.services.core.model;
 
 namespace Dalvatro
 {

@@ -1,13 +1,8 @@
 using UnityEngine;
 using Dorlenia;
-using Dorlenia.ProcedureModel;
 using Dorlenia.UI;
 
-using Dorlenia.Request;
 using FrameS;
-using Dorlenia.UserModel;
-using Dorlenia.Encode;
-using Dorlenia.ProcedureModel.MotionRecorder;
 
 namespace Dalvatro
 {
@@ -19,11 +14,11 @@ namespace Dalvatro
     {
         public PartialSaveSceneCoroutine() : base()
         {
-            AddChildCoroutine(new SceneLocalSaver(resetModifiedFlag: false));
+            AddChildCoroutine(new SceneLocalSaver(false));
 
             AddChildCoroutine(new LoginRequest(""));
 
-            AddChildCoroutine(new SceneStatusUploader(resetModifiedFlag: false));
+            AddChildCoroutine(new SceneStatusUploader(false));
         }
     }
 }

@@ -74,7 +74,7 @@ namespace Dalvatro
 
 			// The progress popup reads its percentage from the coroutine. The handlers are
 			// attached before Run, so an immediate completion is not missed.
-			PopupManager.mainPopup.Open("SEND_PENDING_FILES", PopupManager.PopupType.progress, horizontalLayout: false).setPercentageProvider(coroutine);
+			PopupManager.mainPopup.Open("SEND_PENDING_FILES", PopupManager.PopupType.progress).setPercentageProvider(coroutine);
 			coroutine.successEvent += UploadSuccessEvent;
 			coroutine.failureEvent += UploadFailureEvent;
 

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Zallevel.Log;
-using AnimationEngine;
+using static Dalvatro.AnimationEngine;
 using EnhancedUI.EnhancedScroller;
 using FrameS;
-using PlayerInteraction;
 using TMPro;
 using UnityEngine;
 

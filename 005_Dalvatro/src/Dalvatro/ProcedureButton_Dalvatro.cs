@@ -4,7 +4,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Dorlenia;
-using Dorlenia.Digital3D.TimelineBuilder;
 using Dorlenia.UI;
 
 namespace Dalvatro

@@ -1,4 +1,3 @@
-using Dalvatro.XMLMessages;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,7 +35,7 @@ namespace Dalvatro {
 
         #region member methods
 
-        public DownloadLanguagesForProcedures(IEnumerable<ModelData> modelDataProvider, List<string> ignoredErrorsList, bool removeDrafts)
+        public DownloadLanguagesForProcedures(IEnumerable<ModelData> modelDataProvider, List<string> ignoredErrorsList, bool removeDrafts = false)
             : base( Dorlenia.GenericSettings<Configuration>.instance.maxParallelHTTP ) {
             modelDataList = modelDataProvider;
             errorsList = ignoredErrorsList;

@@ -231,7 +231,7 @@ namespace Dalvatro
 
 			if(null != datasheetData)
 			{
-				if(ExecutionStatus.pending == datasheetData.status)
+				if(ExecutionStatus.ready == datasheetData.status)
 					datasheetData.status = ExecutionStatus.in_progress;
 
 				// The datasheet uid becomes the session GUID, so progress files and checklist data

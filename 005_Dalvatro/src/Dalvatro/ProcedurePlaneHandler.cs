@@ -1,5 +1,6 @@
 using UnityEngine;
 using Dorlenia;
+using Dorlenia.ExtendColors;
 
 namespace Dalvatro
 {

@@ -316,7 +316,7 @@ namespace Dalvatro
 
         public void OnClickShowDraftOrProcedures()
         {
-            LazyCreateSingleton<StatusHolder>.instance.procedureStatusFilter = showDraftsCheckbox.IsOn ? ProcedureStatusFilter.AllIncludingDrafts : ProcedureStatusFilter.Procedure;
+            LazyCreateSingleton<StatusHolder>.instance.procedureStatusFilter = showDraftsCheckbox.IsOn ? ProcedureStatusFilter.All : ProcedureStatusFilter.Procedure;
             RefreshProcedures();
 
             if (draftSeparator)

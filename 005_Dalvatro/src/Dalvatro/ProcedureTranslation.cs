@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Dorlenia;
 using UnityEngine;
-using Dorlenia.CustomUI;
 
 namespace Dalvatro {
 

@@ -28,7 +28,7 @@ namespace Dalvatro
         /// Shows a progress popup while saving. The result alert's OK runs onSuccess or onFail.
         /// With showSuccesPopup false, onSuccess runs right away.
         /// </summary>
-        public static void SaveProcedure(AbstractUploader uploader, ProcedureInfo procedureInfo, DorleniaAnimation anim, Action onSuccess, Action onFail, bool uploadToRemote = true, bool showSuccesPopup = true)
+        public static void SaveProcedure(AbstractUploader uploader, ProcedureInfo procedureInfo, DorleniaAnimation anim, Action onSuccess, Action onFail = null, bool uploadToRemote = true, bool showSuccesPopup = true)
         {
             if (uploader != null)
             {

@@ -1,5 +1,4 @@
 using FrameS;
-using FrameS.Online;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -94,7 +93,7 @@ namespace Dalvatro
 							// NOTE: since we don't need anymore this content, we can FREE THE MEMORY to be used for other operations..
 							downloader.FreeMemory();
 
-							DorleniaAnimation procedure = DorleniaAnimation.Deserialize(str);
+							DorleniaAnimation procedure = DorleniaAnimation.Deserialize(str, null);
 							ProcedureInfo info = new ProcedureInfo(sceneName, procedureFileName);
 							info.Init(procedure);
 							// The parses run in parallel, so the models list lookup and insertion
@@ -104,7 +103,7 @@ namespace Dalvatro
 								ModelData model = modelsList.Find(x => x.displayName == procedure.modelGuid);
 								if (model == null)
 								{
-									model = new ModelData(procedure.modelGuid);
+									model = new ModelData(procedure.modelGuid, null);
 									modelsList.Add(model);
 								}
 								model.procedureInfos.Add(info);

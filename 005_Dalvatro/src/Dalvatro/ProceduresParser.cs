@@ -208,7 +208,7 @@ namespace Dalvatro
             }
             else if ( fileType == ".json" )
             {
-                var format = DorleniaCommand.ProcedureFileFormat.CreateFromJson(contentToParse);
+                var format = Dorlenia.DorleniaCommand.ProcedureFileFormat.CreateFromJson(contentToParse);
                 procedure = new DorleniaAnimation();
                 procedure.InitFromProcedureFileFormat(format, objectSystem);
             }

@@ -1,5 +1,4 @@
 using FrameS;
-using FrameS.External;
 using System.IO;
 using UnityEngine;
 using Dorlenia;
@@ -19,7 +18,7 @@ namespace Dalvatro
 			{
 				ReadBinaryFileThread readThr = new ReadBinaryFileThread(localFilePath);
 				AddChildCoroutine(readThr);
-				PositionedBinaryFileUploader pbfu = new PositionedBinaryFileUploader(remoteMainpath, remoteSubpath, remoteFileName, readThr, isTemporary).SetWeight(3f);
+				BaseCoroutine pbfu = new PositionedBinaryFileUploader(remoteMainpath, remoteSubpath, remoteFileName, readThr, isTemporary).SetWeight(3f);
 				AddChildCoroutine(pbfu);
 			}
 			else

@@ -113,7 +113,6 @@ namespace Dalvatro
                         break;
                     case ExecutionStatus.completed:
                     case ExecutionStatus.aborted:
-                    case ExecutionStatus.archived:
                         AddChildCoroutine(new PositionedFileDeleter(ChecklistManager.mainFolderName,
                                                                     ChecklistManager.GetProcedureSubFolderPath(
                                                                         this.procedureInfo),

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using UnityEngine;
 using Dorlenia;
-using Dorlenia.ObjectSystem;
 
 namespace Dalvatro
 {

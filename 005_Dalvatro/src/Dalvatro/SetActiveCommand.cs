@@ -1,5 +1,4 @@
 using Dorlenia;
-using Dorlenia.ObjectSystem;
 
 namespace Dalvatro
 {

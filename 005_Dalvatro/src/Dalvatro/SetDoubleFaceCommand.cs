@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using Dorlenia;
 using Dorlenia.Lib3D;
-using Dorlenia.ObjectSystem;
 
 namespace Dalvatro
 {

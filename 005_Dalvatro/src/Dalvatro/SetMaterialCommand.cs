@@ -2,9 +2,9 @@ using System.ComponentModel;
 using UnityEngine;
 using Dorlenia;
 using Dorlenia.ExtendColors;
-using TranslationItem = FrameS.ProceduraleV2.Translations.ProcedureTranslationItem;
-using TranslationStatusEnum = FrameS.ProceduraleV2.Translations.ProcedureTranslationStatus;
-using TranslationElementEnum = FrameS.ProceduraleV2.Translations.ProcedureTranslatableElementType;
+using TranslationItem = Dalvatro.ProcedureTranslationItem;
+using TranslationStatusEnum = Dalvatro.ProcedureTranslationStatus;
+using TranslationElementEnum = Dalvatro.ProcedureTranslatableElementType;
 
 namespace Dalvatro
 {

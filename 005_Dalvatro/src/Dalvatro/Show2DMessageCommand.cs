@@ -2,10 +2,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using Dorlenia;
 using System.ComponentModel;
-using static TranslationUtil;
-using TranslationItem = FrameS.ProceduraleV2.Translations.ProcedureTranslationItem;
-using TranslationStatusEnum = FrameS.ProceduraleV2.Translations.ProcedureTranslationStatus;
-using TranslationElementEnum = FrameS.ProceduraleV2.Translations.ProcedureTranslatableElementType;
+using TranslationItem = Dalvatro.ProcedureTranslationItem;
+using TranslationStatusEnum = Dalvatro.ProcedureTranslationStatus;
+using TranslationElementEnum = Dalvatro.ProcedureTranslatableElementType;
 namespace Dalvatro
 {
 	/// <summary>

@@ -15,7 +15,7 @@ namespace Dalvatro
         /// </summary>
         private void Start()
         {
-            if((GenericSettings<Configuration>.instance.detectServerType != ServerType.JAVA_ANIM))
+            if((GenericSettings<Configuration>.instance.detectServerType != ServerType.PRODUCTION))
             {
                 serverTypeText.text = GenericSettings<Configuration>.instance.detectServerType.ToString() + " MODE";
             }

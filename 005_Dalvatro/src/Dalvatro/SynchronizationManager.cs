@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using Dorlenia;
 using Dorlenia.UI;
+using FrameS;
 
 namespace Dalvatro
 {
@@ -33,7 +34,7 @@ namespace Dalvatro
             }
             // A selected datasheet reopens its page only in digital work instructions mode;
             // otherwise a selected procedure takes priority.
-            if (LazyCreateSingleton<StatusHolder>.instance.menuMode == StatusHolder.MenuMode.digitalWorkInstructions && LazyCreateSingleton<StatusHolder>.instance.HasSelectedDatasheet())
+            if (LazyCreateSingleton<StatusHolder>.instance.menuMode == MenuMode.Maintenance && LazyCreateSingleton<StatusHolder>.instance.HasSelectedDatasheet())
             {
                 PageManager.instance.SetPageByName("DatasheetSelection");
                 return;

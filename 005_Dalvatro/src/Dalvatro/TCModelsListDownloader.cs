@@ -213,7 +213,7 @@ namespace Dalvatro
                     GenericSettings<Configuration>.instance.DynamicModelDownloadUrl,
                     GenericSettings<Configuration>.instance.persistentBundlePath,
                     requiredModelFilesProvider,
-                    useRegex: requiredModelFilesProvider.UsesRegex());
+                    regexEnabled: requiredModelFilesProvider.UsesRegex());
                 dmCheckDownloader.weight = 10;
                 AddChildCoroutine(dmCheckDownloader);
             }

@@ -1,4 +1,3 @@
-using com.dorlenia.services.runtime;
 using RenderHeads.Media.AVProVideo;
 using TMPro;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System.IO;
-using com.dorlenia.services.runtime;
 using RenderHeads.Media.AVProVideo;
 using TMPro;
 using UnityEngine;
@@ -7,6 +6,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using Helper = RenderHeads.Media.AVProVideo.Helper;
+using Dorlenia;
 
 namespace Dalvatro
 {

@@ -300,7 +300,7 @@ namespace Dorlenia
         /// The pivot is at the centre, 100 pixels per unit, and FullRect avoids building a tight
         /// mesh.
         /// </summary>
-        public static Sprite CreateSpriteFromTexture(Texture2D texture)
+        public static Sprite CreateSpriteFromTexture(this Texture2D texture)
         {
             return Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100f, 0u, SpriteMeshType.FullRect, Vector4.zero, false);
         }

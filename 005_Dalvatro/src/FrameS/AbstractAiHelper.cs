@@ -3,7 +3,6 @@ using Zallevel.Unity;
 using Zallevel.Unity.Audio;
 using Zallevel.Unity.Chat;
 using UnityEngine;
-using webrtcassistant;
 
 namespace FrameS
 {

@@ -1,8 +1,6 @@
 using UnityEngine;
 using Dorlenia;
 using Dorlenia.UI;
-using Dorlenia.ProcessingThreads;
-using Dorlenia.WebSocket;
 
 namespace FrameS
 {

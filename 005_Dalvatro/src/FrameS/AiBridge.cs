@@ -7,8 +7,6 @@ using Zallevel.Unity.Audio.Stt;
 using Zallevel.Unity.Chat;
 using UnityEngine;
 using Dorlenia;
-using Dorlenia.Core;
-using webrtcassistant;
 
 namespace FrameS
 {

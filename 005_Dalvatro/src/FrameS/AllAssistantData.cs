@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using Dorlenia;
-using Dorlenia.Core;
 
 namespace FrameS
 {

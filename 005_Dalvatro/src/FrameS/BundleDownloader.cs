@@ -32,7 +32,7 @@ namespace FrameS
             }
 
             var fileSavePath = IOUtility.SanifyPath(Path.Combine(GenericSettings<Configuration>.instance.persistentBundlePath, entry.Value.cleanName));
-            if (entry.Value.ExistsAndIsUpdated(GenericSettings<Configuration>.instance.persistentBundlePath, verboseLog: false))
+            if (entry.Value.ExistsAndIsUpdated(GenericSettings<Configuration>.instance.persistentBundlePath))
             {
                 if (verbose)
                     Debug.Log("---> file already up to date: " + fileSavePath);

@@ -37,7 +37,7 @@ namespace FrameS
             // sent without "product".
             if (GenericSettings<Configuration>.instance.appType == AppTypeEnum.dalvatro)
                 request.addField("product", "dalvatro");
-            else if (GenericSettings<Configuration>.instance.appType == AppTypeEnum.miniframe)
+            else if (GenericSettings<Configuration>.instance.appType == AppTypeEnum.standalone3df)
                 request.addField("product", "3dframe");
             else
                 Debug.LogError("Unsupported app type "+ GenericSettings<Configuration>.instance.appType);

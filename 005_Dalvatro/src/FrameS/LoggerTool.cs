@@ -131,7 +131,7 @@ namespace FrameS
 				});
 
 				serialCoroutine.AddChildCoroutine(delayedAsk);
-				var condition = new WaitPopupResultCoroutine(null);
+				var condition = new WaitPopupResultCoroutine();
 				SwitchCoroutine<PopupManager.PopupEventType> conditionCoroutine = new SwitchCoroutine<PopupManager.PopupEventType>();
 				conditionCoroutine.SetConditionCoroutine(condition, 0.1f);
 				conditionCoroutine.AddCaseCoroutine(PopupManager.PopupEventType.yes, new SendLogsCoroutine());

@@ -14,7 +14,7 @@ namespace FrameS
 		private string username;
 		private string password;
 		private JsonDownloadRequest<string> downloader;
-		public LoginRequest(string userkey)
+		public LoginRequest(string userkey = "")
 		{
 			this.userkey = userkey;
 		}

@@ -1,5 +1,4 @@
 using LitJson;
-using dorlenia.services.Helpers;
 using UnityEngine;
 namespace Dorlenia.DorleniaCommand
 {

@@ -2,9 +2,6 @@ using UnityEngine;
 using System;
 using System.Globalization;
 using Dorlenia.Services;
-using Dorlenia.XR.ScriptingAPI;
-using Dorlenia.XR.ScriptingAPI.ClassModel;
-using Dorlenia.XR.ScriptingAPI.Utils;
 
 namespace Dorlenia.DorleniaCommand
 {
@@ -115,8 +112,8 @@ namespace Dorlenia.DorleniaCommand
         /// Typed fields read by ToCommand when building most commands; nothing in this class fills
         /// them from the string fields below.
         /// </summary>
-        public CameraDataStruct CameraData = null;
-        public AnimationDataStruct AnimationData = null;
+        public CameraDataStruct CameraData;
+        public AnimationDataStruct AnimationData;
         public ObjectData Obj = null;
         public ObjectData GhostObjData = null;
         public ObjectData GrabObjData = null;
@@ -127,10 +124,10 @@ namespace Dorlenia.DorleniaCommand
         public string ActionLabel = null;
         public string Name = null;
 
-        public SpaceDataStruct FromDataStruct = null;
-        public SpaceDataStruct ToDataStruct = null;
-        public SpaceDataStruct CkptDataStruct = null;
-        public SpaceDataStruct GrptDataStruct = null;
+        public SpaceDataStruct FromDataStruct;
+        public SpaceDataStruct ToDataStruct;
+        public SpaceDataStruct CkptDataStruct;
+        public SpaceDataStruct GrptDataStruct;
         public Vector4 AxesConstr;
         public Vector2[] AxesLimit;
 

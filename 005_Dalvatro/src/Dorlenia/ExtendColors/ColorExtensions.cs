@@ -22,7 +22,7 @@ namespace Dorlenia.ExtendColors
         }
 
 
-        public static Color ColorFromHexString(string hexString)
+        public static Color ColorFromHexString(this string hexString)
         {
             Color color = new Color();
 
@@ -43,7 +43,7 @@ namespace Dorlenia.ExtendColors
         /// anything else gives black. A string of the right length with non-hex digits makes Parse
         /// throw FormatException instead.
         /// </summary>
-        public static Color ThreadSafeColorFromHexString(string hexString)
+        public static Color ThreadSafeColorFromHexString(this string hexString)
         {
             Color c = new Color();
             bool bad = true;

@@ -320,7 +320,7 @@ namespace Dorlenia.ExtendGameObjects
         /// <summary>
         /// Callback for each component T
         /// </summary>
-        public static void RecursiveCallbackOnComponent<T>(this GameObject obj, InitComponentFunc<T> callback, bool includeInactive) where T : Component
+        public static void RecursiveCallbackOnComponent<T>(this GameObject obj, InitComponentFunc<T> callback, bool includeInactive = true) where T : Component
         {
             T[] components = obj.GetComponentsInChildren<T>(includeInactive);
 

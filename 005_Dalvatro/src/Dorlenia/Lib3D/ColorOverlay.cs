@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Dorlenia.Util;
-using Dorlenia.ExtendObject;
 using Dorlenia.ExtendVector;
 using Dorlenia.ExtendColors;
 using System.Linq;

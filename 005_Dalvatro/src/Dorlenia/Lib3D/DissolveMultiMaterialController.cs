@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;
 
-using Dorlenia.Util;
 using Dorlenia.ExtendVector;
 using Dorlenia.ExtendMaterials;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using Dorlenia.Util;
 
 namespace Dorlenia.Lib3D
 {

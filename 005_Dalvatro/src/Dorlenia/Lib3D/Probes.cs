@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Rendering;
-using Dorlenia.Util;
 
 namespace Dorlenia.Lib3D
 {

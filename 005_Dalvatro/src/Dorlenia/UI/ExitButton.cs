@@ -36,7 +36,7 @@ namespace Dorlenia.UI {
         /// </summary>
         void Start() {
             if(autoDisableInWindowedMode) {
-                global::LazyCreateSingleton<FullScreenDetector>.instance.screenModeChangedEvent += UpdateOnScreenMode;
+                LazyCreateSingleton<FullScreenDetector>.instance.screenModeChangedEvent += UpdateOnScreenMode;
                 UpdateOnScreenMode();
             }
         }
@@ -45,11 +45,11 @@ namespace Dorlenia.UI {
         /// </summary>
         void OnDestroy() {
             if(autoDisableInWindowedMode) {
-                global::LazyCreateSingleton<FullScreenDetector>.instance.screenModeChangedEvent -= UpdateOnScreenMode;
+                LazyCreateSingleton<FullScreenDetector>.instance.screenModeChangedEvent -= UpdateOnScreenMode;
             }
         }
         void UpdateOnScreenMode() {
-            gameObject.SetActive(global::LazyCreateSingleton<FullScreenDetector>.instance.isFullscreen);
+            gameObject.SetActive(LazyCreateSingleton<FullScreenDetector>.instance.isFullscreen);
         }
     
     }

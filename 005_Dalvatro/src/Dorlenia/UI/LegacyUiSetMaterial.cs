@@ -17,6 +17,7 @@ namespace Dorlenia.UI {
         public Vector2 screenPos = new Vector2(1,1);
 
         Material curMaterial;
+#if ENABLE_LEGACY_INPUT_MANAGER
         void OnGUI() {
             LegacyUISettings.BeginPositioning(screenPos);
             GUILayout.BeginHorizontal();
@@ -30,5 +31,6 @@ namespace Dorlenia.UI {
             GUILayout.EndHorizontal();
             LegacyUISettings.EndPositioning();
         }
+#endif
     }
 }

@@ -17,17 +17,17 @@ namespace Dorlenia.UI {
 
         void Start() {
             if(autoDisableInWindowedMode) {
-                global::LazyCreateSingleton<FullScreenDetector>.instance.screenModeChangedEvent += UpdateOnScreenMode;
+                LazyCreateSingleton<FullScreenDetector>.instance.screenModeChangedEvent += UpdateOnScreenMode;
                 UpdateOnScreenMode();
             }
         }
         void OnDestroy() {
             if(autoDisableInWindowedMode) {
-                global::LazyCreateSingleton<FullScreenDetector>.instance.screenModeChangedEvent -= UpdateOnScreenMode;
+                LazyCreateSingleton<FullScreenDetector>.instance.screenModeChangedEvent -= UpdateOnScreenMode;
             }
         }
         void UpdateOnScreenMode() {
-            gameObject.SetActive(global::LazyCreateSingleton<FullScreenDetector>.instance.isFullscreen);
+            gameObject.SetActive(LazyCreateSingleton<FullScreenDetector>.instance.isFullscreen);
         }
 
         public void MinimizeWindow(){

@@ -1,4 +1,3 @@
-using Zallevel.UI;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -80,7 +80,7 @@ namespace Dorlenia.UI {
                 points.Add(new Vector2(endPoint.x, beginPoint.y));
             }
 
-            AddPolyLine(points, width, smoothLineCorners, isPolygon: true, close: false);
+            AddPolyLine(points, width, smoothLineCorners, closed: true);
         }
     }
 }

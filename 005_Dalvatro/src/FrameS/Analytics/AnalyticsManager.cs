@@ -7,7 +7,6 @@ using UnityEngine;
 using Unity;
 using Dorlenia;
 using Dalvatro;
-using Dorlenia.DorleniaOperator;
 
 namespace FrameS.Analytics
 {
