@@ -1,0 +1,129 @@
+using System.IO;
+using System.Linq;
+using Dorlenia;
+using Dorlenia.HTTP;
+using Dorlenia.Lib3D;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Library
+{
+    public class LibraryTests : EngineTest
+    {
+        static void RunToEnd(BaseCoroutine job)
+        {
+            job.Run();
+            EngineLoop.RunUntil(() => job.completed, 20);
+        }
+
+        [Fact]
+        public void FolderZipsAndUnzipsBack()
+        {
+            Directory.CreateDirectory("src/sub");
+            File.WriteAllText("src/a.txt", "first");
+            File.WriteAllBytes("src/sub/b.bin", Enumerable.Range(0, 5000).Select(i => (byte)i).ToArray());
+
+            var zip = new ZipFolderThread("out.zip", "src", 5, "pw");
+            RunToEnd(zip);
+            var unzip = new UnzipFolderThread("dest", "out.zip", "pw");
+            RunToEnd(unzip);
+
+            Assert.True(zip.success && unzip.success, zip.errorMsg + unzip.errorMsg);
+            Assert.Equal("first", File.ReadAllText("dest/a.txt"));
+            Assert.Equal(File.ReadAllBytes("src/sub/b.bin"), File.ReadAllBytes("dest/sub/b.bin"));
+        }
+
+        [Fact]
+        public void FileHeaderIsEncryptedAndDecryptedBack()
+        {
+            // The shipped all-zero DES key is a placeholder that .NET rejects as weak; the caller sets one.
+            EncryptionUtility.SetDESEncryptionkeys(new byte[] { 1, 35, 69, 103, 137, 171, 205, 239 }, new byte[] { 18, 52, 86, 120, 144, 171, 205, 239 });
+            byte[] plain = Enumerable.Range(0, 10000).Select(i => (byte)(i * 7)).ToArray();
+            File.WriteAllBytes("plain.bin", plain);
+
+            RunToEnd(new EncryptFileThread("plain.bin", "enc/plain.bin"));
+            byte[] encrypted = File.ReadAllBytes("enc/plain.bin");
+            int headerLength = System.BitConverter.ToInt32(encrypted, 0);
+            // [length][encrypted first 4096 bytes] then the rest as it was
+            Assert.NotEqual(plain.Take(16), encrypted.Skip(4).Take(16));
+            Assert.Equal(plain.Skip(4096), encrypted.Skip(4 + headerLength));
+
+            RunToEnd(new DecryptFileThread("enc/plain.bin", "dec/plain.bin"));
+            Assert.Equal(plain, File.ReadAllBytes("dec/plain.bin"));
+        }
+
+        [Fact]
+        public void MaterialFileIsWrittenAndReadBack()
+        {
+            var texture = new Texture2D(4, 4);
+            texture.SetPixels(Enumerable.Repeat(new Color(1f, 0.5f, 0f, 1f), 16).ToArray());
+            texture.Apply();
+            var material = new Material(Shader.Find("Standard")) { name = "Oak" };
+            material.SetColor("_Color", Color.red);
+            material.SetTexture("_MainTex", texture);
+            string path = "MatCustom/Oak" + DorleniaMaterialFormat.extension;
+
+            var serializer = new DorleniaMaterialFormat.SerializeCoroutine(new DorleniaMaterialFormat(material, "Oak", "Wood"));
+            var write = new SerialCoroutine();
+            write.AddChildCoroutine(serializer);
+            write.AddChildCoroutine(new WriteBinaryFileThread(path, serializer));
+            RunToEnd(write);
+
+            var read = new ReadBinaryFileThread(path);
+            var deserializer = new DorleniaMaterialFormat.DeserializeCoroutine(read);
+            var load = new SerialCoroutine();
+            load.AddChildCoroutine(read);
+            load.AddChildCoroutine(deserializer);
+            RunToEnd(load);
+
+            Assert.True(load.success, load.errorMsg);
+            DorleniaMaterialFormat loaded = deserializer.GetContent();
+            Assert.Equal(("Oak", "Wood"), (loaded.header.displayName, loaded.header.category));
+            Assert.Equal(Color.red, loaded.material.GetColor("_Color"));
+            Texture2D albedo = (Texture2D)loaded.material.GetTexture("_MainTex");
+            Assert.Equal(texture.GetPixel(2, 2), albedo.GetPixel(2, 2));
+
+            var notMaterial = new DorleniaMaterialFormat.DeserializeCoroutine(new byte[] { 1, 2, 3, 4, 5, 6, 7 });
+            RunToEnd(notMaterial);
+            Assert.Equal((false, "invalid format"), (notMaterial.success, notMaterial.errorMsg));
+        }
+
+        [Fact]
+        public void KeyIsTranslatedWithArguments()
+        {
+            var texts = TextManager.instance;
+            texts.languages.Add(new TextManager.LanguageData { languageCode = "en", assets = new[] { new TextAsset("GREETING;Hello {0}, {1} new\nBAD ROW") } });
+            texts.SetLanguage("en");
+
+            Assert.Equal("Hello Ann, 3 new", "GREETING".Translate("Ann", 3));
+            Assert.Equal("MISSING_KEY", TextManager.Translate("MISSING_KEY"));
+        }
+
+        [Fact]
+        public void FailingChildStopsSerialAndParallelUnlessIgnored()
+        {
+            bool ranAfter = false;
+            var serial = new SerialCoroutine();
+            serial.AddChildCoroutine(new ReadBinaryFileThread("missing.bin"));
+            serial.AddChildCoroutine(new DelegateCoroutine(() => ranAfter = true));
+            RunToEnd(serial);
+            Assert.False(serial.success);
+            Assert.False(ranAfter);
+
+            var tolerant = new SerialCoroutine { ignoreChildFailure = true };
+            tolerant.AddChildCoroutine(new ReadBinaryFileThread("missing.bin") { canIgnoreFailureAsChild = true });
+            tolerant.AddChildCoroutine(new DelegateCoroutine(() => ranAfter = true));
+            RunToEnd(tolerant);
+            Assert.True(tolerant.success && ranAfter);
+
+            var waiting = new WaitForEventCoroutine();
+            var parallel = new ParallelCoroutine();
+            parallel.AddChildCoroutine(waiting);
+            parallel.AddChildCoroutine(new DelegateCoroutine(() => throw new IOException("broken")));
+            RunToEnd(parallel);
+            Assert.False(parallel.success);
+            Assert.Contains("broken", parallel.errorMsg);
+            Assert.False(waiting.running);
+        }
+    }
+}
