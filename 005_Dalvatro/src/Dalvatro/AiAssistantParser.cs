@@ -1,5 +1,4 @@
 using FrameS;
-using FrameS.Online;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Xml.Serialization;
