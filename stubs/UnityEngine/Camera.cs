@@ -6,6 +6,7 @@ namespace UnityEngine
 {
     public enum RenderTextureFormat { Default = 7 }
     public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     public class Camera : Behaviour
     {
@@ -15,6 +16,15 @@ namespace UnityEngine
         public int cullingMask { get; set; } = -1;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
+        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+        public RenderTexture targetTexture { get; set; }
+
+        /// <summary>Nothing is drawn: the target only receives the cleared background.</summary>
+        public void Render()
+        {
+            if (targetTexture == null || clearFlags == CameraClearFlags.Nothing) return;
+            for (int i = 0; i < targetTexture.pixels.Length; i++) targetTexture.pixels[i] = backgroundColor;
+        }
 
         static int pixelWidth => Screen.width;
         static int pixelHeight => Screen.height;
@@ -48,6 +58,8 @@ namespace UnityEngine
     {
         internal Color32[] pixels;
 
+        public RenderTexture(int width, int height, int depth) : this(width, height) { }
+
         RenderTexture(int width, int height)
         {
             widthValue = width; heightValue = height;
@@ -60,6 +72,8 @@ namespace UnityEngine
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default, RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default) =>
             new RenderTexture(width, height) { sRGB = readWrite != RenderTextureReadWrite.Linear };
+
+        public void Release() { }
 
         public static void ReleaseTemporary(RenderTexture temp) { if (active == temp) active = null; }
     }

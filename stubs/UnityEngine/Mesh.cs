@@ -39,6 +39,7 @@ namespace UnityEngine
         public int[] GetTriangles(int submesh) => (int[])submeshes[submesh].Clone();
         public void GetTriangles(List<int> triangles, int submesh) { triangles.Clear(); triangles.AddRange(submeshes[submesh]); }
         public void SetTriangles(int[] tris, int submesh) => submeshes[submesh] = (int[])tris.Clone();
+        public void SetTriangles(List<int> tris, int submesh) => submeshes[submesh] = tris.ToArray();
 
         public void RecalculateBounds()
         {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EnhancedScrollerDemos.SuperSimpleDemo;
 using EnhancedUI.EnhancedScroller;
 using FrameS;
 using TMPro;

@@ -1,5 +1,4 @@
 using EnhancedUI.EnhancedScroller;
-using EnhancedUI.SimpleSampleEnhancedScroller;
 using TMPro;
 using UnityEngine;
 using Dorlenia;

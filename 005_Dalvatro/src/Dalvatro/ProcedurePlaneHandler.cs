@@ -1,6 +1,8 @@
 using UnityEngine;
 using Dorlenia;
 using Dorlenia.ExtendColors;
+using Dorlenia.ExtendGameObjects;
+using Dorlenia.ExtendMaterials;
 
 namespace Dalvatro
 {

@@ -6,6 +6,7 @@ using Dalvatro;
 using Piglet;
 using UnityEngine;
 using Dorlenia;
+using Dorlenia.ExtendGameObjects;
 
 namespace FrameS
 {

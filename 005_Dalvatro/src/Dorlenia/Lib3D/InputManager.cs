@@ -688,7 +688,7 @@ namespace Dorlenia.Lib3D
                 if (Input.GetMouseButton(1)) m = PointerEventData.InputButton.Right;
                 else if (Input.GetMouseButton(2)) m = PointerEventData.InputButton.Middle;
                 pressed = Input.GetMouseButton(0) || Input.GetMouseButton(1) || Input.GetMouseButton(2);
-                var mousePos = Camera.main.ScreenToViewportPoint(Input.mousePosition);
+                Vector2 mousePos = Camera.main.ScreenToViewportPoint(Input.mousePosition);
                 bool pinchKeysPressed = enableEmulation && pinchEmulateKeys.Any(x => Input.GetKey(x)); // check if some key for pinch emulation is down
                 bool dragKeysPressed = enableEmulation && dragEmulateKeys.Any(x => Input.GetKey(x)); // check if some key for drag emulation is down
 

@@ -103,7 +103,7 @@ namespace Dorlenia.Lib3D
         };
 
 
-        public static bool IsUnrealLikeMaterial(Material mat)
+        public static bool IsUnrealLikeMaterial(this Material mat)
         {
             if (mat == null)
             {
