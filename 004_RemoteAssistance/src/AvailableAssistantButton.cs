@@ -1,3 +1,4 @@
+using Dorlenia;
 using TMPro;
 using UnityEngine;
 

@@ -1,6 +1,7 @@
 using Byn.Awrtc;
 using Byn.Awrtc.Native;
 using Byn.Awrtc.Unity;
+using Dorlenia;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

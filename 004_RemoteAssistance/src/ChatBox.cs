@@ -106,4 +106,13 @@ namespace RemoteAssistance
         }
         #endregion
     }
+
+    public class ChatMessageModel
+    {
+        public string text;
+        /// <summary>
+        /// Set for a file entry: opens the file.
+        /// </summary>
+        public System.Action onClick;
+    }
 }

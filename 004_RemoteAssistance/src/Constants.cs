@@ -9,10 +9,10 @@ namespace RemoteAssistance
         PNG, PDF, mp4, jpg
     }
     /// <summary>
-    /// The order of the members fixes their numeric values: offline 0, busy 1, available 2.
+    /// The order of the members fixes their numeric values: offline 0, busy 1, available 2, DISCONNECTED 3.
     /// </summary>
     public enum EStatus
     {
-        offline, busy, available
+        offline, busy, available, DISCONNECTED
     }
 }

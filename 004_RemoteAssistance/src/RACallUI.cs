@@ -1,5 +1,5 @@
 using Byn.Awrtc.Unity;
-using Byn.Awrtc.UI;
+using Dorlenia;
 using System.IO;
 using TMPro;
 using UnityEngine;

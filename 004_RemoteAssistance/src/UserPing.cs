@@ -44,7 +44,7 @@ namespace RemoteAssistance
         {
             var header = new Dorlenia.Services.DorleniaHTTPRequest(MethodType.PUT, "login", "postUserActivity");
             header.authentication = ServicesManager.Instance.dorleniaSettings.Session.token;
-            header.body = new HTTPUploadHandler<Dorlenia.Services.User>(BodyContentType.APPLICATION_JSON, ServicesManager.Instance.dorleniaSettings.Session.user);
+            header.body = new HTTPUploadHandler<Dorlenia.Services.User>(BodyContentType.JSON, ServicesManager.Instance.dorleniaSettings.Session.user);
 
             ServicesManager.Instance.EnqueueRequest(header, RequestPriorityType.HIGH);
         }

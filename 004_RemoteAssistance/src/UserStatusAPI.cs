@@ -89,7 +89,7 @@ namespace RemoteAssistance
             userstatepost.clientID = _clientID;
             _request = new Dorlenia.Services.DorleniaHTTPRequest(MethodType.POST, "ra", "postRAUser");
 
-            _request.body = new HTTPUploadHandler<UserStatusPost>(BodyContentType.APPLICATION_JSON, userstatepost);
+            _request.body = new HTTPUploadHandler<UserStatusPost>(BodyContentType.JSON, userstatepost);
 
             _request.downloadHandler = new HTTPDownloadHandlerBuffer();
             _request.authentication = ServicesManager.Instance.dorleniaSettings.Session.token;

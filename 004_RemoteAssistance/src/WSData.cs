@@ -54,6 +54,11 @@ namespace RemoteAssistance
     }
 
     [Serializable]
+    public class EmptyData
+    {
+    }
+
+    [Serializable]
     public class NotificationCall : WSData
     {
         public string from_clientID;

@@ -41,9 +41,10 @@ namespace UnityEngine
         public bool spatialize { get; set; }
         public float spatialBlend { get; set; }
         public float maxDistance { get; set; } = 500f;
+        public bool loop { get; set; }
 
-        /// <summary>True from Play until the clip's length has passed or Stop.</summary>
-        public bool isPlaying => playing.IsRunning && clip != null && playing.Elapsed.TotalSeconds < clip.length;
+        /// <summary>True from Play until the clip's length has passed (never, when it loops) or Stop.</summary>
+        public bool isPlaying => playing.IsRunning && clip != null && (loop || playing.Elapsed.TotalSeconds < clip.length);
 
         public void Play() => playing.Restart();
         public void Stop() => playing.Reset();
