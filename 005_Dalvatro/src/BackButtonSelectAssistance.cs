@@ -6,7 +6,7 @@ public class BackButtonSelectAssistance : MonoBehaviour
     public void OnClick()
     {
         // The socket is closed before the remote assistance scene is unloaded.
-        RemoteAssistance.LazyCreateSingleton<RemoteAssistance.RemoteAssistanceManager>.instance.QuitWebSocket();
+        Dorlenia.LazyCreateSingleton<RemoteAssistance.RemoteAssistanceManager>.instance.QuitWebSocket();
 
         GenericSettings<Dalvatro_AppSettings>.instance.UnloadSceneRa();
     }

@@ -46,7 +46,7 @@ namespace Dalvatro
 
         public void AcceptCallButton()
         {
-            RemoteAssistance.LazyCreateSingleton<RemoteAssistanceManager>.instance.AcceptIncomingCall();
+            Dorlenia.LazyCreateSingleton<RemoteAssistanceManager>.instance.AcceptIncomingCall();
             GenericSettings<Dalvatro_AppSettings>.instance.GoToAssistantCall();
         }
 

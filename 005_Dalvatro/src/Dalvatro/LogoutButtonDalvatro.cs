@@ -43,7 +43,7 @@ namespace Dalvatro
         /// </summary>
         protected override void AfterLogoutSuccess()
         {
-            RemoteAssistance.LazyCreateSingleton<RemoteAssistance.RemoteAssistanceManager>.instance.QuitWebSocket();
+            Dorlenia.LazyCreateSingleton<RemoteAssistance.RemoteAssistanceManager>.instance.QuitWebSocket();
 
             if (ServicesManager.Instance != null && ServicesManager.Instance.dorleniaSettings.Session != null)
             {

@@ -62,7 +62,7 @@ namespace Dalvatro
             bool active = !Dorlenia.LazyCreateSingleton<FrameS.UserManager>.instance.offlineMode && ServicesManager.Instance.dorleniaSettings.Session != null;
             // A button that is shown can still be disabled while a call is running, so a second
             // call cannot start.
-            mainButton.SetInteractable(active && !RemoteAssistance.LazyCreateSingleton<RemoteAssistanceManager>.instance.IsInCall);
+            mainButton.SetInteractable(active && !Dorlenia.LazyCreateSingleton<RemoteAssistanceManager>.instance.IsInCall);
             if (objectToHide != null)
             {
                 objectToHide.SetActive(active);
@@ -90,12 +90,12 @@ namespace Dalvatro
                 iceServerUri2 = "stun:stun.l.google.com:19302",
             };
             PopupManager.mainPopup.Open("RA_INITIALIZE", PopupManager.PopupType.waiting);
-            RemoteAssistance.LazyCreateSingleton<RemoteAssistanceManager>.instance.Init(config);
+            Dorlenia.LazyCreateSingleton<RemoteAssistanceManager>.instance.Init(config);
             // The handlers are added on each click and removed by whichever outcome fires first,
             // so at most one result is handled per attempt.
             RemoteAssistanceManager.OnConnected += OnRAConnected;
             RemoteAssistanceManager.OnFailConnectToWebSocket += OnRAConnectionFail;
-            RemoteAssistance.LazyCreateSingleton<RemoteAssistanceManager>.instance.Connect();
+            Dorlenia.LazyCreateSingleton<RemoteAssistanceManager>.instance.Connect();
         }
 
         protected virtual void OnRAConnected()
