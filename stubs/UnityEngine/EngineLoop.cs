@@ -82,6 +82,18 @@ namespace UnityEngine
             Input.Reset();
         }
 
+        /// <summary>Starts the player as the engine does: BeforeSceneLoad methods, the first scene (its objects awake),
+        /// AfterSceneLoad methods; Start and the first Update come with the first Frame().</summary>
+        public static void StartPlayer(string firstScene, params Assembly[] assemblies)
+        {
+            mainThreadId = Thread.CurrentThread.ManagedThreadId;
+            if (SynchronizationContext.Current != context) SynchronizationContext.SetSynchronizationContext(context);
+            RunInitializeOnLoadMethods(RuntimeInitializeLoadType.BeforeSceneLoad, assemblies);
+            SceneManager.LoadScene(firstScene);
+            SceneManager.ProcessPendingLoads();
+            RunInitializeOnLoadMethods(RuntimeInitializeLoadType.AfterSceneLoad, assemblies);
+        }
+
         /// <summary>Runs the [RuntimeInitializeOnLoadMethod] methods of the given load type found in the assemblies.</summary>
         public static void RunInitializeOnLoadMethods(RuntimeInitializeLoadType loadType, params Assembly[] assemblies)
         {

@@ -1,0 +1,90 @@
+// The user's side of the start: commands read from standard input, carried out on the main thread between frames.
+//   list                 what is on screen: active buttons, toggles, input fields and texts, by name
+//   click NAME           a click on the named object (pointer down, up, click)
+//   type NAME TEXT       types TEXT into the named input field and leaves it
+//   quit                 ends the program
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Threading;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace Host
+{
+    public sealed class UserInput
+    {
+        readonly BlockingCollection<string> lines = new BlockingCollection<string>();
+        public bool quit;
+
+        public UserInput()
+        {
+            new Thread(() => { string line; while ((line = System.Console.ReadLine()) != null) lines.Add(line); lines.Add("quit"); }) { IsBackground = true }.Start();
+        }
+
+        public void Poll()
+        {
+            while (lines.TryTake(out string line)) Run(line.Trim());
+        }
+
+        public void Run(string line)
+        {
+            string[] words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0) return;
+            switch (words[0])
+            {
+                case "list": List(); break;
+                case "click" when words.Length > 1: Click(Find(string.Join(" ", words.Skip(1)))); break;
+                case "type" when words.Length > 1: Type(Find(words[1]), words.Length > 2 ? words[2] : ""); break;
+                case "quit": quit = true; break;
+                default: System.Console.WriteLine("commands: list | click NAME | type NAME TEXT | quit"); break;
+            }
+        }
+
+        static GameObject Find(string name)
+        {
+            GameObject found = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
+            if (found == null) System.Console.WriteLine($"nothing named '{name}' is on screen");
+            return found;
+        }
+
+        public static void Click(GameObject target)
+        {
+            if (target == null) return;
+            var pointer = new PointerEventData(EventSystem.current);
+            EventSystem.current?.SetSelectedGameObject(target);
+            ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerClickHandler);
+        }
+
+        public static void Type(GameObject target, string text)
+        {
+            if (target == null) return;
+            EventSystem.current?.SetSelectedGameObject(target);
+            if (target.GetComponent<TMP_InputField>() is TMP_InputField tmp) tmp.text = text;
+            else if (target.GetComponent<InputField>() is InputField field) field.text = text;
+            else { System.Console.WriteLine($"'{target.name}' is not an input field"); return; }
+            EventSystem.current?.SetSelectedGameObject(null);
+        }
+
+        static void List()
+        {
+            foreach (Transform t in Object.FindObjectsOfType<Transform>())
+            {
+                GameObject g = t.gameObject;
+                string what = g.GetComponent<TMP_InputField>() is TMP_InputField tf ? $"input  '{tf.text}'"
+                    : g.GetComponent<InputField>() is InputField f ? $"input  '{f.text}'"
+                    : g.GetComponent<Toggle>() is Toggle tg ? $"toggle {(tg.isOn ? "on" : "off")}"
+                    : g.GetComponent<Button>() is Button b ? (b.interactable ? "button" : "button (disabled)")
+                    : g.GetComponent<TMP_Text>() is TMP_Text tx && !string.IsNullOrWhiteSpace(tx.text) && g.GetComponentInParent<TMP_InputField>() == null ? $"text   {tx.text}"
+                    : g.GetComponent<Text>() is Text lt && !string.IsNullOrWhiteSpace(lt.text) ? $"text   {lt.text}"
+                    : null;
+                if (what != null) System.Console.WriteLine($"{g.name,-28} {what}");
+            }
+        }
+    }
+}
