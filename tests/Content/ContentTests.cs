@@ -1,0 +1,248 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Dalvatro;
+using Dorlenia;
+using Dorlenia.Lib3D;
+using FrameS;
+using FrameS.Analytics;
+using Host.Scenes;
+using Microsoft.AspNetCore.Builder;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests.Content
+{
+    /// <summary>Catalogue sync, procedure scene load and analytics against stubs/Server, logged in as the code logs in.</summary>
+    public class ContentTests : EngineTest
+    {
+        readonly string data;
+        readonly WebApplication server;
+
+        public ContentTests()
+        {
+            data = Path.Combine(WorkDir, "server");
+            Directory.CreateDirectory(data);
+            File.WriteAllText(Path.Combine(data, "users.json"), "[{\"user\":\"ann\",\"password\":\"secret\"}]");
+            server = StandInServer.Server.Start(data, 0);
+            Host.Program.RegisterScenes();
+            EngineLoop.RunInitializeOnLoadMethods(RuntimeInitializeLoadType.BeforeSceneLoad, Host.Program.Scripts);
+            string url = StandInServer.Server.BaseUrl(server);
+            Local("config.txt", $"{{\"serverRoot\":\"{url}\"}}");
+            Configuration.instance.Init();
+            // The shipped DES key is all zeros, which .NET refuses; the desktop build encrypts shared files with it.
+            EncryptionUtility.SetDESEncryptionkeys(new byte[] { 1, 35, 69, 103, 137, 171, 205, 239 }, new byte[] { 18, 52, 86, 120, 144, 171, 205, 239 });
+            Assert.True(Run(new LoginRequest("ann", "secret")).success);
+            // The server's API version, which the start's get-version reads: analytics need 2.4.0.
+            Installer.availableVersionData.API_version = "2.4.0";
+        }
+
+        public override void Dispose()
+        {
+            EngineLoop.Quit();
+            Installer.availableVersionData = new Installer.AvailableVersionData();
+            // Stopped off this thread, whose engine context no frame runs any more.
+            System.Threading.Tasks.Task.Run(() => server.StopAsync()).Wait();
+            base.Dispose();
+        }
+
+        static T Run<T>(T job) where T : CoroutineInterface
+        {
+            EngineLoop.Frame();
+            job.Run();
+            Assert.True(EngineLoop.RunUntil(() => job.completed, 30));
+            return job;
+        }
+
+        void Remote(string path, string text) => Remote(path, System.Text.Encoding.UTF8.GetBytes(text));
+
+        void Remote(string path, byte[] bytes)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(data, path)));
+            File.WriteAllBytes(Path.Combine(data, path), bytes);
+        }
+
+        static string Local(string path, string text = null)
+        {
+            string file = Path.Combine(Configuration.instance.persistentAppPath, path);
+            if (text == null) return file;
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, text);
+            return file;
+        }
+
+        /// <summary>A scene "Pump" on the server: its configuration with model 0 (pump.zip) running proc_check.xml,
+        /// whose step shows the model and the slide image M1 (photo.png); the custom material Paint on the model's body;
+        /// a 3D text; the model's bundle, thumbnail and info; the image in the shared files.</summary>
+        void PublishScene()
+        {
+            Remote("scenes/Pump/configuration.json", "{\"version\":3,\"sceneName\":\"Pump\",\"models\":[{\"id\":0,\"modelName\":\"pump.zip\",\"position\":{\"x\":0.0,\"y\":0.0,\"z\":0.0},\"procedureNames\":[\"proc_check.xml\"]}]}");
+            var anim = new DorleniaAnimation { name = "Check" };
+            anim.steps.Add(new DorleniaStep { uid = 0, name = DorleniaAnimation.BASESTEP_LABEL, nextStepUid = 1 });
+            anim.steps.Add(new DorleniaStep { uid = 1, name = "Step 1" });
+            foreach (string guid in new[] { "0", "M1" })
+            {
+                var show = new SetActiveCommand();
+                show.SetObjectID(guid);
+                anim.steps[1].commands.Add(show);
+            }
+            Remote("scenes/Pump/proc_check.xml", anim.Serialize());
+            string media = string.Join("|-|", new[] { "photo.png" }.Concat(Enumerable.Repeat("0", 10)).Concat(new[] { "M1", "0", "0", "0", "0", "0", "False", "True" }));
+            Remote("scenes/Pump/sharedfile0.txt", media);
+            var paint = new SharedMaterialStatus.SyncAllMat { new SharedMaterialStatus.NetworkableMatData { idObj = 0, idTransform = 1, matName = "Paint", col = Color.red } };
+            Remote("scenes/Pump/materials0.txt", paint.serializza());
+            var material = new DorleniaMaterialFormat.SerializeCoroutine(new DorleniaMaterialFormat(new Material(Shader.Find("Standard")) { name = "Paint" }, "Paint", "Custom"));
+            Remote("materials/custom/Paint" + DorleniaMaterialFormat.extension, Run(material).GetContent());
+            Remote("scenes/Pump/text3d0.txt", "{\"version\":2,\"text3dList\":[{\"version\":2,\"id\":5,\"modelName\":\"Hi\",\"position\":{\"x\":0.0,\"y\":1.0,\"z\":0.0}}]}");
+            var image = new Texture2D(2, 2);
+            Remote("shared/photo.png", image.EncodeToPNG());
+            Remote("assetbundles/pump.png", image.EncodeToPNG());
+            Remote("assetbundles/pump.json", "{}");
+
+            byte[] triangle = new float[] { 0, 0, 0, 1, 0, 0, 0, 1, 0 }.SelectMany(BitConverter.GetBytes).ToArray();
+            string gltf = "{\"asset\":{\"version\":\"2.0\"},\"scene\":0,\"scenes\":[{\"nodes\":[0]}],\"nodes\":[{\"name\":\"body\",\"mesh\":0}]," +
+                "\"meshes\":[{\"primitives\":[{\"attributes\":{\"POSITION\":0},\"material\":0}]}],\"materials\":[{\"name\":\"steel\"}]," +
+                "\"accessors\":[{\"bufferView\":0,\"componentType\":5126,\"count\":3,\"type\":\"VEC3\",\"min\":[0,0,0],\"max\":[1,1,0]}]," +
+                $"\"bufferViews\":[{{\"buffer\":0,\"byteLength\":36}}],\"buffers\":[{{\"byteLength\":36,\"uri\":\"data:application/octet-stream;base64,{Convert.ToBase64String(triangle)}\"}}]}}";
+            using var zip = new MemoryStream();
+            using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            using (var writer = new StreamWriter(archive.CreateEntry("pump.gltf").Open()))
+                writer.Write(gltf);
+            Remote("assetbundles/pump.zip", zip.ToArray());
+        }
+
+        [Fact]
+        public void CatalogueSyncListsTheScenesModelsAndDeletesStaleLocalFiles()
+        {
+            PublishScene();
+            string staleSceneFile = Local("scenes/Pump/old.txt", "gone"), staleBundle = Local("assetbundle/stale.zip", "gone");
+
+            var errors = new List<string>();
+            var sync = new GameObject("Sync").AddComponent<DefaultDownloaderConfiguration>().CreateModelsSyncCoroutine(errors);
+            Assert.True(Run(sync).success, sync.errorMsg);
+
+            ModelData model = Assert.Single(sync.GetContent());
+            Assert.Equal("pump", model.displayName);
+            ProcedureInfo procedure = Assert.Single(model.procedureInfos);
+            Assert.Equal(("Pump", "Check", "photo.png"), (procedure.sceneName, procedure.displayName, Assert.Single(procedure.used2DMedias)));
+            Assert.True(File.Exists(procedure.localFilePath) && File.Exists(Local("assetbundle/pump.png")));
+            Assert.False(File.Exists(staleSceneFile) || File.Exists(staleBundle));
+            Assert.Empty(errors);
+        }
+
+        /// <summary>Syncs the catalogue and selects its procedure, as the home screen does, then opens the 3D player.</summary>
+        Procedure3dPlayerBridge OpenPlayer(out ProcedureInfo procedure)
+        {
+            var sync = Run(new GameObject("Sync").AddComponent<DefaultDownloaderConfiguration>().CreateModelsSyncCoroutine(new List<string>()));
+            StatusHolder.instance.selectedModel = sync.GetContent()[0];
+            StatusHolder.instance.selectedProcedure = procedure = StatusHolder.instance.selectedModel.procedureInfos[0];
+            SceneManager.LoadScene(Player3DScene.Name);
+            EngineLoop.Frame();
+            return UnityEngine.Object.FindObjectOfType<Procedure3dPlayerBridge>();
+        }
+
+        [Fact]
+        public void ProcedureLoadBuildsTheModelTextAndSlideImageThenTearsThemDown()
+        {
+            PublishScene();
+            Procedure3dPlayerBridge bridge = OpenPlayer(out ProcedureInfo procedure);
+
+            var load = Run(bridge.GetProcedureLoader(procedure, null));
+            Assert.True(load.success, load.errorMsg);
+            Assert.Equal("Check", load.GetContent().name);
+            ModelsManager models = ManagersHUB.instance.modelsMan;
+            Assert.Equal(new long[] { 0, 5 }, models.naveAttiva.Select(m => m.positionIndex).OrderBy(i => i));
+            GameObject pump = models.naveAttiva.Single(m => m.positionIndex == 0).gameObject;
+            Assert.Equal(3, pump.GetComponentInChildren<MeshFilter>().sharedMesh.vertexCount);
+            Assert.Equal("Paint", pump.GetComponentInChildren<MeshRenderer>().sharedMaterial.name);
+            Image3D image = Assert.Single(MultimediaManager.instance.multimedia3DList.OfType<Image3D>());
+            Assert.True(EngineLoop.RunUntil(() => image.GetComponentInChildren<UnityEngine.UI.Image>(true).sprite != null, 10));
+
+            bridge.FreeProcedureAssets();
+            EngineLoop.Frame();
+            Assert.Empty(models.naveAttiva);
+            Assert.True(pump == null && image == null);
+        }
+
+        [Fact]
+        public void ProcedureLoadFailsWhenTheModelIsMissingFromTheBundleListing()
+        {
+            PublishScene();
+            Procedure3dPlayerBridge bridge = OpenPlayer(out ProcedureInfo procedure);
+            File.Delete(Path.Combine(data, "assetbundles/pump.zip"));
+
+            var load = Run(bridge.GetProcedureLoader(procedure, null));
+            Assert.False(load.success);
+            Assert.Contains("model file not found on server file list: pump.zip", load.errorMsg);
+        }
+
+        [Fact]
+        public void SceneFilesSavedAreWrittenLocallyUploadedAsUtf16AndFetchedBack()
+        {
+            PublishScene();
+            Procedure3dPlayerBridge bridge = OpenPlayer(out ProcedureInfo procedure);
+            Assert.True(Run(bridge.GetProcedureLoader(procedure, null)).success);
+            ConfigurationManager.instance.configuration.SaveLocalStatus("modeltree0.txt", "àè tree");
+
+            Assert.True(Run(new PartialSaveSceneCoroutine()).success);
+            Assert.Equal("àè tree", File.ReadAllText(Local("scenes/Pump/modeltree0.txt")));
+            Assert.Equal("àè tree", System.Text.Encoding.Unicode.GetString(File.ReadAllBytes(Path.Combine(data, "scenes/Pump/modeltree0.txt"))));
+            File.Delete(Local("scenes/Pump/modeltree0.txt"));
+            var files = Run(new AllSceneFilesDownloader(Run(new FileInfoListDownloader(Configuration.instance.loadSceneUrl)), "Pump", procedure.procedureFileName));
+            Assert.Equal("àè tree", files.GetContent()["modeltree0.txt"].GetContent());
+        }
+
+        [Fact]
+        public void SceneConfigurationsOfOlderVersionsAreMigrated()
+        {
+            ConfigFile v0 = ConfigFile.Deserialize("{\"idVersion\":123,\"sceneName\":\"S\",\"objects\":[\"pump-a.fbx\"],\"objectsPosition\":[{\"x\":1.0,\"y\":2.0,\"z\":3.0}]}");
+            Assert.Equal((3, "123", "pump_a.prefab", new Vector3(1, 2, 3)), (v0.version, v0.idVersion, v0.models[0].modelName, v0.models[0].position));
+            ConfigFile v2 = ConfigFile.Deserialize("{\"version\":2,\"sceneName\":\"S\",\"models\":[{\"id\":3,\"modelName\":\"pump.zip\",\"procedureNames\":[\"proc_a\",\"proc_b.xml\"]}],\"orphanProcedures\":[\"proc_c\"]}");
+            Assert.Equal(new[] { "proc_a.json", "proc_b.xml", "proc_c.json" }, v2.models[0].procedureNames.Concat(v2.orphanProcedures));
+        }
+
+        /// <summary>A procedure opened, half done and closed, as the player reports it.</summary>
+        static void PlayProcedure()
+        {
+            var anim = new DorleniaAnimation { name = "Check" };
+            AnalyticsManager.instance.ProcedureOpen("Pump", anim, 1, 0f);
+            AnalyticsManager.instance.ProcedureProgress("Pump", anim, 1, true, 0.5f);
+            AnalyticsManager.instance.ProcedureClose("Pump", anim, 1, 1f);
+        }
+
+        JsonArray SentAnalytics() => File.Exists(Path.Combine(data, "analytics.json")) ? JsonNode.Parse(File.ReadAllText(Path.Combine(data, "analytics.json"))).AsArray() : new JsonArray();
+
+        [Fact]
+        public void AnalyticsAreSentOneAtATimeInOrder()
+        {
+            PlayProcedure();
+            Assert.True(EngineLoop.RunUntil(() => !AnalyticsManager.instance.IsSending(), 10));
+
+            JsonArray sent = SentAnalytics();
+            Assert.Equal(new[] { "procedure-opened", "procedure-progress", "procedure-closed" }, sent.Select(e => (string)e["api"]));
+            Assert.Single(sent.Select(e => (string)e["session_id"]).Distinct());
+            Assert.Equal(("Check", "Pump", "50", "interactive"), ((string)sent[0]["procedure_name"], (string)sent[0]["scene_name"], (string)sent[1]["completion_percentage"], (string)sent[1]["interactive"]));
+        }
+
+        [Fact]
+        public void AnalyticsQueuedOfflineAreStoredThenSentAfterTheNextStart()
+        {
+            UserManager.instance.offlineMode = true;
+            PlayProcedure();
+            Assert.True(File.Exists(Local("analytics.xml")));
+            Assert.Empty(SentAnalytics());
+
+            EngineLoop.Reset();
+            Run(new GameObject("Panels").AddComponent<ReadPendingData>().GetOpenIfNeededCoroutine());
+            Assert.True(PendingFilesSender.IsPendingDataAvailable());
+            Assert.True(Run(PendingFilesSender.GetSendPendingDataCoroutine()).success);
+
+            Assert.Equal(new[] { "procedure-opened", "procedure-progress", "procedure-closed" }, SentAnalytics().Select(e => (string)e["api"]));
+            Assert.False(File.Exists(Local("analytics.xml")));
+        }
+    }
+}
