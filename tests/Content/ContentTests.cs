@@ -37,8 +37,8 @@ namespace Tests.Content
             // The shipped DES key is all zeros, which .NET refuses; the desktop build encrypts shared files with it.
             EncryptionUtility.SetDESEncryptionkeys(new byte[] { 1, 35, 69, 103, 137, 171, 205, 239 }, new byte[] { 18, 52, 86, 120, 144, 171, 205, 239 });
             Assert.True(Run(new LoginRequest("ann", "secret")).success);
-            // The server's API version, which the start's get-version reads: analytics need 2.4.0.
-            Installer.availableVersionData.API_version = "2.4.0";
+            // The server API version the start reads with get-version (analytics need 2.4.0, the procedures database 2.4.4).
+            Installer.availableVersionData.API_version = "2.4.4";
         }
 
         public override void Dispose()

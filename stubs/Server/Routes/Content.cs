@@ -45,6 +45,16 @@ namespace StandInServer.Routes
             app.MapPost(Api + "file-delete", (HttpRequest r) => Authorized(r, store, f => Delete(store, FileOf(f, "shared"))));
             app.MapPost(Api + "delete-file-from-assetbundle", (HttpRequest r) => Authorized(r, store, f => Delete(store, FileOf(f, "assetbundles"))));
 
+            // The procedures database: scene ids (given on saving a scene, or to a scene folder when first asked), and
+            // the procedures and datasheets kept in procedures.json / datasheets.json, filtered as asked.
+            app.MapPost(Api + "save-scene-db", (HttpRequest r) => Authorized(r, store, f => SceneId(store, f["scene"], true)));
+            app.MapPost(Api + "get-scene-from-name", (HttpRequest r) => Authorized(r, store, f => SceneId(store, f["sceneName"], Directory.Exists(store.PathOf($"scenes/{f["sceneName"]}")))));
+            app.MapPost(Api + "get-procedures", (HttpRequest r) => Authorized(r, store, f => Found("procedures", Kept(store, "procedures.json").Where(p =>
+                (f["scene_id"].ToString() == "" || p["sceneId"]?.ToString() == f["scene_id"]) && (f["with_checklist"] != "1" || (bool?)p["data"]?["hasChecklist"] == true)))));
+            app.MapPost(Api + "get-datasheets-by-procedure", (HttpRequest r) => Authorized(r, store, f => Found("datasheets", Kept(store, "datasheets.json").Where(d =>
+                (f["procedureId"].ToString() == "" || d["procedure_id"]?.ToString() == f["procedureId"]) &&
+                (f["completed"] == "1" || (string)d["status"] != "completed") && (f["aborted"] == "1" || (string)d["status"] != "aborted")))));
+
             // Analytics events are kept, one JSON object per call, in analytics.json.
             app.MapPost("/analytics/api/kpi/{api}", (string api, HttpRequest r) => Authorized(r, store, f =>
             {
@@ -77,6 +87,27 @@ namespace StandInServer.Routes
             IFormCollection form = await request.ReadFormAsync();
             return store.Sessions.ContainsKey(form["token"].ToString())
                 ? answer(form) : Results.Json(new JsonObject { ["success"] = false, ["error"] = "Invalid token" }, statusCode: 401);
+        }
+
+        static JsonNode[] Kept(Store store, string document) => (store.Read(document) as JsonArray ?? new JsonArray()).ToArray();
+
+        static IResult Found(string name, System.Collections.Generic.IEnumerable<JsonNode> items) =>
+            Results.Json(new JsonObject { ["success"] = true, [name] = new JsonArray(items.Select(i => i.DeepClone()).ToArray()) });
+
+        /// <summary>The scene's id, given it when it has none and may have one.</summary>
+        static IResult SceneId(Store store, string scene, bool create)
+        {
+            lock (folders)
+            {
+                var ids = store.Read("scene-ids.json") as JsonObject ?? new JsonObject();
+                if (ids[scene] == null && create)
+                {
+                    ids[scene] = ids.Count + 1;
+                    store.Write("scene-ids.json", ids);
+                }
+                return ids[scene] == null ? Results.Json(new JsonObject { ["success"] = false, ["error"] = "scene not found" })
+                    : Results.Json(new JsonObject { ["success"] = true, ["sceneId"] = (int)ids[scene] });
+            }
         }
 
         /// <summary>The file a form names in a folder: its "path", else [mainpath/subpath/] and its file name field.</summary>
