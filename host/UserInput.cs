@@ -2,6 +2,8 @@
 //   list                 what is on screen: active buttons, toggles, input fields and texts, by name
 //   click NAME           a click on the named object (pointer down, up, click)
 //   type NAME TEXT       types TEXT into the named input field and leaves it
+//   choose NAME OPTION   picks the option of that text in the named dropdown
+//   scroll NAME          scrolls the named scroll view to its end
 //   quit                 ends the program
 using System;
 using System.Collections.Concurrent;
@@ -39,8 +41,10 @@ namespace Host
                 case "list": List(); break;
                 case "click" when words.Length > 1: Click(Find(string.Join(" ", words.Skip(1)))); break;
                 case "type" when words.Length > 1: Type(Find(words[1]), words.Length > 2 ? words[2] : ""); break;
+                case "choose" when words.Length > 2: Choose(Find(words[1]), words[2]); break;
+                case "scroll" when words.Length > 1: Scroll(Find(words[1])); break;
                 case "quit": quit = true; break;
-                default: System.Console.WriteLine("commands: list | click NAME | type NAME TEXT | quit"); break;
+                default: System.Console.WriteLine("commands: list | click NAME | type NAME TEXT | choose NAME OPTION | scroll NAME | quit"); break;
             }
         }
 
@@ -71,6 +75,19 @@ namespace Host
             EventSystem.current?.SetSelectedGameObject(null);
         }
 
+        public static void Choose(GameObject target, string option)
+        {
+            if (target?.GetComponent<TMP_Dropdown>() is not TMP_Dropdown dropdown) return;
+            int index = dropdown.options.FindIndex(o => o.text == option);
+            if (index < 0) System.Console.WriteLine($"'{target.name}' has no option '{option}'");
+            else dropdown.value = index;
+        }
+
+        public static void Scroll(GameObject target)
+        {
+            if (target?.GetComponent<ScrollRect>() is ScrollRect view) view.verticalNormalizedPosition = 0f;
+        }
+
         static void List()
         {
             foreach (Transform t in Object.FindObjectsOfType<Transform>())
@@ -79,6 +96,8 @@ namespace Host
                 string what = g.GetComponent<TMP_InputField>() is TMP_InputField tf ? $"input  '{tf.text}'"
                     : g.GetComponent<InputField>() is InputField f ? $"input  '{f.text}'"
                     : g.GetComponent<Toggle>() is Toggle tg ? $"toggle {(tg.isOn ? "on" : "off")}"
+                    : g.GetComponent<TMP_Dropdown>() is TMP_Dropdown d ? $"choice {string.Join(" | ", d.options.Select(o => o.text))}"
+                    : g.GetComponent<ScrollRect>() is ScrollRect ? "scroll view"
                     : g.GetComponent<Button>() is Button b ? (b.interactable ? "button" : "button (disabled)")
                     : g.GetComponent<TMP_Text>() is TMP_Text tx && !string.IsNullOrWhiteSpace(tx.text) && g.GetComponentInParent<TMP_InputField>() == null ? $"text   {tx.text}"
                     : g.GetComponent<Text>() is Text lt && !string.IsNullOrWhiteSpace(lt.text) ? $"text   {lt.text}"

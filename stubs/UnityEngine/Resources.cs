@@ -156,17 +156,25 @@ namespace UnityEngine
 
         internal static void Fill(Object c, JObject fields, GameObject root)
         {
-            var plain = new JObject();
+            JsonUtility.FromJsonOverwrite(fields.ToString(), c);
+            FillReferences(c, fields, root);
+        }
+
+        /// <summary>Sets the fields that name objects, in the target and in the serializable objects it holds.</summary>
+        static void FillReferences(object target, JObject fields, GameObject root)
+        {
             foreach (JProperty p in fields.Properties())
             {
-                if (p.Name == "$type") continue;
-                System.Reflection.FieldInfo f = SerializedFields.Fields(c.GetType()).FirstOrDefault(x => x.Name == p.Name);
-                if (f != null && typeof(Object).IsAssignableFrom(f.FieldType)) f.SetValue(c, Resolve(p.Value, f.FieldType, root));
-                else if (f != null && SerializedFields.IsCollection(f.FieldType) && typeof(Object).IsAssignableFrom(SerializedFields.ElementType(f.FieldType)))
-                    f.SetValue(c, SerializedFields.MakeCollection(f.FieldType, p.Value.Select(v => (object)Resolve(v, SerializedFields.ElementType(f.FieldType), root)).ToList()));
-                else plain[p.Name] = p.Value;
+                System.Reflection.FieldInfo f = SerializedFields.Fields(target.GetType()).FirstOrDefault(x => x.Name == p.Name);
+                if (f == null) continue;
+                if (typeof(Object).IsAssignableFrom(f.FieldType)) f.SetValue(target, Resolve(p.Value, f.FieldType, root));
+                else if (SerializedFields.IsCollection(f.FieldType) && typeof(Object).IsAssignableFrom(SerializedFields.ElementType(f.FieldType)))
+                    f.SetValue(target, SerializedFields.MakeCollection(f.FieldType, p.Value.Select(v => (object)Resolve(v, SerializedFields.ElementType(f.FieldType), root)).ToList()));
+                else if (p.Value is JObject o && !f.FieldType.IsValueType && f.GetValue(target) is object nested) FillReferences(nested, o, root);
+                else if (p.Value is JArray a && f.GetValue(target) is System.Collections.IList list)
+                    for (int i = 0; i < a.Count && i < list.Count; i++)
+                        if (a[i] is JObject item && list[i] != null && !list[i].GetType().IsValueType) FillReferences(list[i], item, root);
             }
-            JsonUtility.FromJsonOverwrite(plain.ToString(), c);
         }
 
         static Object Resolve(JToken value, Type type, GameObject root)

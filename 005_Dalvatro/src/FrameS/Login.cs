@@ -228,7 +228,8 @@ namespace FrameS
             //reset User and URL
             UserManager.instance.launchedFromUrl = false;
             // Removes the saved user so the next start does not retry the same failing autologin.
-            PlayerPrefs.DeleteKey( "frames_usermodel" );
+            UserManager.instance.ResetUser();
+            UserManager.instance.SaveEncryptedUser();
         }
 
         protected void negative_login( int errorCode, string errorMsg )
