@@ -29,12 +29,11 @@ namespace Host
             return t;
         }
 
-        public static Button Button(string name, Transform parent, UnityAction onClick = null, string label = null)
+        public static Button Button(string name, Transform parent, UnityAction onClick = null)
         {
             var b = Add<Button>(name, parent);
             b.targetGraphic = b.gameObject.AddComponent<Image>();
             if (onClick != null) b.onClick.AddListener(onClick);
-            if (label != null) Text("Label", b.transform, label);
             return b;
         }
 

@@ -3,6 +3,7 @@
 // top bar.
 using System.Collections.Generic;
 using Dalvatro;
+using Dorlenia;
 using Dorlenia.UI;
 using FrameS;
 using FrameS.UI;
@@ -27,11 +28,11 @@ namespace Host.Scenes
             TMP_InputField password = Ui.Input("Password", form.transform, _ => form.CheckMailAndPassFilled());
             password.contentType = TMP_InputField.ContentType.Password;
             Ui.Set(form, "loginPassword", password);
-            Ui.Set(form, "loginButton", Shared.CanvasButton("LoginButton", form.transform, form.StartLogin, "LOGIN"));
+            Ui.Set(form, "loginButton", Shared.CanvasButton("LoginButton", form.transform, form.StartLogin));
 
             var eula = Ui.Add<EULAManager>("Eula", null, false);
             ScrollRect eulaText = Ui.Scroll("EulaText", eula.transform, _ => eula.CheckEndScrollEULA());
-            Ui.Text("Text", eulaText.content, "EULA_TEXT");
+            Ui.Text("Text", eulaText.content, "EULA_TEXT").gameObject.AddComponent<DynamicTMPTranslator>();
             UnityCanvasButton accept = Shared.CanvasButton("Accept", eula.transform, eula.OnClickAcceptBtn);
             accept.SetInteractable(false);
             Ui.Set(eula, "scrollViewEULA", eulaText);

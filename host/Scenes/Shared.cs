@@ -13,9 +13,9 @@ namespace Host.Scenes
     {
         public static EventSystem EventSystem() => Ui.Add<EventSystem>("EventSystem", null);
 
-        public static UnityCanvasButton CanvasButton(string name, Transform parent, UnityAction onClick = null, string label = null)
+        public static UnityCanvasButton CanvasButton(string name, Transform parent, UnityAction onClick = null)
         {
-            Button button = Ui.Button(name, parent, onClick, label);
+            Button button = Ui.Button(name, parent, onClick);
             var wrapper = button.gameObject.AddComponent<UnityCanvasButton>();
             wrapper.button = button;
             return wrapper;

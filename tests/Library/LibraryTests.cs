@@ -92,8 +92,8 @@ namespace Tests.Library
         public void KeyIsTranslatedWithArguments()
         {
             var texts = TextManager.instance;
-            texts.languages.Add(new TextManager.LanguageData { languageCode = "en", assets = new[] { new TextAsset("GREETING;Hello {0}, {1} new\nBAD ROW") } });
-            texts.SetLanguage("en");
+            texts.languages.Add(new TextManager.LanguageData { languageCode = "xx", assets = new[] { new TextAsset("GREETING;Hello {0}, {1} new\nBAD ROW") } });
+            texts.SetLanguage("xx");
 
             Assert.Equal("Hello Ann, 3 new", "GREETING".Translate("Ann", 3));
             Assert.Equal("MISSING_KEY", TextManager.Translate("MISSING_KEY"));
