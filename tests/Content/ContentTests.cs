@@ -27,7 +27,7 @@ namespace Tests.Content
         {
             data = Path.Combine(WorkDir, "server");
             Directory.CreateDirectory(data);
-            File.WriteAllText(Path.Combine(data, "users.json"), "[{\"user\":\"ann\",\"password\":\"secret\"}]");
+            File.WriteAllText(Path.Combine(data, "users.json"), "[{\"user\":\"ann\",\"password\":\"secret\",\"company\":\"company\",\"client_id\":1,\"key\":\"ann\",\"expiry\":\"2030-12-31\",\"key_access\":\"editor\",\"max_models\":10}]");
             server = StandInServer.Server.Start(data, 0);
             Host.Program.RegisterScenes();
             EngineLoop.RunInitializeOnLoadMethods(RuntimeInitializeLoadType.BeforeSceneLoad, Host.Program.Scripts);

@@ -65,20 +65,6 @@ namespace StandInServer.Routes
                 store.Write("analytics.json", events);
                 return Results.Json(new JsonObject { ["success"] = true, ["session_id"] = f["session_id"].ToString() });
             }));
-
-            // Minimal login for the content tests (license/api/v1/new-login); the start's License.cs is to hold it.
-            app.MapPost(Api + "new-login", async (HttpRequest r) =>
-            {
-                IFormCollection f = await r.ReadFormAsync();
-                JsonNode user = (store.Read("users.json") as JsonArray)?.FirstOrDefault(u => (string)u["user"] == f["username"] && (string)u["password"] == f["password"]);
-                if (user == null) return Results.Json(new JsonObject { ["success"] = false, ["error"] = "Wrong credentials" }, statusCode: 401);
-                string expiry = DateTimeOffset.UtcNow.AddDays(30).ToUnixTimeSeconds().ToString();
-                return Results.Json(new JsonObject
-                {
-                    ["appkey"] = new JsonObject { ["expiry_date"] = expiry, ["client_name"] = "company", ["name"] = (string)user["user"], ["max_models"] = 10, ["key"] = (string)user["user"] },
-                    ["session"] = new JsonObject { ["expiryDate"] = expiry, ["client_id"] = 1, ["token"] = store.NewSession((string)user["user"]) },
-                });
-            });
         }
 
         /// <summary>Runs the answer with the posted form when its token is a live session, else answers 401.</summary>
