@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -17,6 +18,14 @@ namespace Tests
             Directory.CreateDirectory(WorkDir);
             Directory.SetCurrentDirectory(WorkDir);
             EngineLoop.Reset();
+            ForgetSettings();
+        }
+
+        /// <summary>Drops the settings singletons, so the next use reads their assets and files again as a new run does.</summary>
+        protected static void ForgetSettings()
+        {
+            foreach (Type t in typeof(Dorlenia.GenericSettings<>).Assembly.GetTypes().Where(t => t.BaseType is { IsGenericType: true } b && b.GetGenericTypeDefinition() == typeof(Dorlenia.GenericSettings<>)))
+                t.BaseType.GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         }
 
         public virtual void Dispose()

@@ -78,6 +78,7 @@ namespace UnityEngine
             coroutines.Clear(); invocations.Clear(); destroys.Clear(); deferred.Clear();
             deferDepth = 0;
             SceneManager.ResetScenes();
+            Resources.Unload();
             context.Clear();
             Input.Reset();
         }

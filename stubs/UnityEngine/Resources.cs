@@ -45,6 +45,9 @@ namespace UnityEngine
         /// <summary>The folder that holds the shipped resources.</summary>
         public static string folder => Path.Combine(AppContext.BaseDirectory, "Resources");
 
+        /// <summary>Forgets the loaded assets, as a new run of the player does.</summary>
+        internal static void Unload() { lock (loaded) loaded.Clear(); }
+
         public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 

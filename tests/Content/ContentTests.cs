@@ -27,15 +27,13 @@ namespace Tests.Content
         {
             data = Path.Combine(WorkDir, "server");
             Directory.CreateDirectory(data);
-            File.WriteAllText(Path.Combine(data, "users.json"), "[{\"user\":\"ann\",\"password\":\"secret\",\"company\":\"company\",\"client_id\":1,\"key\":\"ann\",\"expiry\":\"2030-12-31\",\"key_access\":\"editor\",\"max_models\":10}]");
+            File.WriteAllText(Path.Combine(data, "users.json"), "[{\"user\":\"ann\",\"password\":\"secret\",\"company\":\"company\",\"client_id\":1,\"key\":\"ann\",\"expiry\":\"2030-12-31\",\"key_access\":\"editor\",\"max_models\":10,\"decrypt_key\":\"0123456789abcdef1234567890abcdef\"}]");
             server = StandInServer.Server.Start(data, 0);
             Host.Program.RegisterScenes();
             EngineLoop.RunInitializeOnLoadMethods(RuntimeInitializeLoadType.BeforeSceneLoad, Host.Program.Scripts);
             string url = StandInServer.Server.BaseUrl(server);
             Local("config.txt", $"{{\"serverRoot\":\"{url}\"}}");
             Configuration.instance.Init();
-            // The shipped DES key is all zeros, which .NET refuses; the desktop build encrypts shared files with it.
-            EncryptionUtility.SetDESEncryptionkeys(new byte[] { 1, 35, 69, 103, 137, 171, 205, 239 }, new byte[] { 18, 52, 86, 120, 144, 171, 205, 239 });
             Assert.True(Run(new LoginRequest("ann", "secret")).success);
             // The server API version the start reads with get-version (analytics need 2.4.0, the procedures database 2.4.4).
             Installer.availableVersionData.API_version = "2.4.4";

@@ -54,8 +54,7 @@ namespace Tests.Start
         static void StartProgram()
         {
             EngineLoop.Reset();
-            foreach (Type t in Program.Scripts.GetTypes().Where(t => t.BaseType is { IsGenericType: true } b && b.GetGenericTypeDefinition() == typeof(GenericSettings<>)))
-                t.BaseType.GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            ForgetSettings();
             Program.Start(Program.FirstScene);
         }
 

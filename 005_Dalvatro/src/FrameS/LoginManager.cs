@@ -250,6 +250,17 @@ namespace FrameS
 		public bool procedureEditing;
 		public bool assistantEditing;
 		public string customAvatarUrl = "";
+		/// <summary>
+		/// Hands the licence's content key (16 bytes in hex: the DES key, then its seed) to the file encryption.
+		/// </summary>
+		public void ApplyDecryptKey()
+		{
+			if (string.IsNullOrEmpty(decryptKey) || decryptKey.Length != 32) return;
+			byte[] bytes = new byte[16];
+			for (int i = 0; i < 16; i++) bytes[i] = Convert.ToByte(decryptKey.Substring(i * 2, 2), 16);
+			EncryptionUtility.SetDESEncryptionkeys(new ArraySegment<byte>(bytes, 0, 8).ToArray(), new ArraySegment<byte>(bytes, 8, 8).ToArray());
+		}
+
 		public User ShallowCopy()
 		{
 			return (User)this.MemberwiseClone();
@@ -331,6 +342,7 @@ namespace FrameS
 			{
 				decryptKey = null;
 			}
+			ApplyDecryptKey();
 
 			// parse session
 			var sessionObj = globalObj["session"];
@@ -470,6 +482,7 @@ namespace FrameS
 							using (StreamReader reader = new StreamReader(stream))
 							{
 								user = JsonUtility.FromJson<User>(reader.ReadToEnd()) ?? new User();
+								user.ApplyDecryptKey();
 							}
 						}
 					}

@@ -66,13 +66,15 @@ namespace StandInServer.Routes
         {
             long expiry = DateTimeOffset.Parse((string)user["expiry"]).ToUnixTimeSeconds();
             if (expiry < DateTimeOffset.UtcNow.ToUnixTimeSeconds()) return Refuse(403, "Licence expired");
+            var appkey = new JsonObject
+            {
+                ["expiry_date"] = expiry.ToString(), ["client_name"] = (string)user["company"], ["name"] = (string)user["user"],
+                ["max_models"] = (int)user["max_models"], ["key"] = (string)user["key"], ["key_access"] = (string)user["key_access"],
+            };
+            if (user["decrypt_key"] != null) appkey["decrypt_key"] = (string)user["decrypt_key"];
             return Reply(new JsonObject
             {
-                ["appkey"] = new JsonObject
-                {
-                    ["expiry_date"] = expiry.ToString(), ["client_name"] = (string)user["company"], ["name"] = (string)user["user"],
-                    ["max_models"] = (int)user["max_models"], ["key"] = (string)user["key"], ["key_access"] = (string)user["key_access"],
-                },
+                ["appkey"] = appkey,
                 ["session"] = new JsonObject
                 {
                     ["expiryDate"] = DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeSeconds().ToString(), ["client_id"] = (int)user["client_id"],
