@@ -166,10 +166,21 @@ namespace RemoteAssistance
         }
 
         /// <summary>
-        /// This method has no body, so calling it sends nothing and OnComplete is never invoked.
+        /// Uploads the file to the services' storage, in folder "ra", then tells the peer its path there. OnComplete
+        /// reports false when the upload fails.
         /// </summary>
         public void SendFile(string from_clientID, string to_clientID, string extension, byte[] file, string markers = "", Action<bool> OnComplete = null)
         {
+            string name = Guid.NewGuid().ToString("N");
+            var upload = new Dorlenia.Services.SaveObject("ra", name, extension, file);
+            upload.OnComplete += () =>
+            {
+                if (upload.isSuccess)
+                    NotifyFileUploaded(from_clientID, to_clientID, extension, "ra/" + name + "." + extension, markers, OnComplete);
+                else
+                    OnComplete?.Invoke(false);
+            };
+            upload.Send();
         }
 
         /// <summary>

@@ -86,7 +86,7 @@ namespace StandInServer.Routes
         }
 
         /// <summary>The services' reply envelope: status "ok" with the result, or an error status with its message.</summary>
-        static IResult Reply(string error, JsonNode result = null)
+        internal static IResult Reply(string error, JsonNode result = null)
         {
             var reply = new JsonObject { ["status"] = error == null ? "ok" : "error", ["message"] = error ?? "" };
             if (result != null) reply["result"] = result;
