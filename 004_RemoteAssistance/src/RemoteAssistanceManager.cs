@@ -7,7 +7,6 @@ namespace RemoteAssistance
     /// The servers a remote-assistance session uses: the notification server (presence and call set-up) and the
     /// signaling and ICE servers of the WebRTC call.
     /// </summary>
-    [Serializable]
     public class RemoteAssistanceConfig
     {
         public string notificationServerUri;

@@ -17,7 +17,7 @@ namespace Byn.Awrtc
     public struct ConnectionId : IEquatable<ConnectionId>
     {
         public static readonly ConnectionId INVALID = new ConnectionId(-1);
-        public readonly short id;
+        readonly short id;
 
         public ConnectionId(short id) { this.id = id; }
 

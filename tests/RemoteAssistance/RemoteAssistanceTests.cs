@@ -165,9 +165,10 @@ namespace Tests.RemoteAssistance
         public void BothClientsConnectAndSeeEachOtherAsAvailable()
         {
             Peer peer = ConnectBoth();
+            UserStatusPost seenByAnn = Assert.Single(Available()).value, seenByBob = Assert.Single(Available(bob)).value;
 
-            Assert.Equal(("bob", peer.id), Assert.Single(Available()).value is var b ? (b.user, b.clientID) : default);
-            Assert.Equal(("ann", "available"), Assert.Single(Available(bob)).value is var a ? (a.user, a.status) : default);
+            Assert.Equal(("bob", peer.id), (seenByAnn.user, seenByAnn.clientID));
+            Assert.Equal(("ann", "available"), (seenByBob.user, seenByBob.status));
         }
 
         [Fact]
