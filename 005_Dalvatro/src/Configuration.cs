@@ -838,6 +838,9 @@ public class Configuration : GenericSettings<Configuration>
         //ICE server URL for Remote Assistance
         public string ra_ice_server_url = "203.0.113.20:3478";
 
+        //Chatbot API URL of the AI assistants
+        public string aiBotApiUrl = "https://virtualassistant.alghoncloud.com";
+
         internal void AdjustVersion()
         {
             if (version <= 2 && !string.IsNullOrWhiteSpace(serverURL))

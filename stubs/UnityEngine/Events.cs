@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's UnityEvent family: runtime listeners, invoked in the order added.
+// Stand-in for the Unity engine's UnityEvent family: listeners invoked in the order added; those the editor wires
+// (UnityEditor.Events.UnityEventTools) are persistent: an Instantiate copies them onto the copy's objects.
 using System;
 using System.Collections.Generic;
 
@@ -21,6 +22,18 @@ namespace UnityEngine.Events
         protected void Add(Delegate d) { if (d != null) listeners.Add(d); }
         protected void Remove(Delegate d) { int i = listeners.LastIndexOf(d); if (i >= 0) listeners.RemoveAt(i); }
         protected List<Delegate> Snapshot() => new List<Delegate>(listeners);
+
+        internal readonly List<Delegate> persistent = new List<Delegate>();
+        internal void AddPersistent(Delegate d) { Add(d); persistent.Add(d); }
+
+        /// <summary>A new event of the same type with the persistent listeners, aimed at the copies of their objects.</summary>
+        internal UnityEventBase CopyFor(Dictionary<Object, Object> map)
+        {
+            var copy = (UnityEventBase)Activator.CreateInstance(GetType());
+            foreach (Delegate d in persistent)
+                copy.AddPersistent(d.Target is Object o && map != null && map.TryGetValue(o, out Object to) ? Delegate.CreateDelegate(d.GetType(), to, d.Method) : d);
+            return copy;
+        }
 
         public void RemoveAllListeners() => listeners.Clear();
         public int GetPersistentEventCount() => 0;
@@ -70,5 +83,13 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0, T1, T2, T3> call) => Add(call);
         public void RemoveListener(UnityAction<T0, T1, T2, T3> call) => Remove(call);
         public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) { foreach (UnityAction<T0, T1, T2, T3> a in Snapshot()) a(arg0, arg1, arg2, arg3); }
+    }
+}
+
+namespace UnityEditor.Events
+{
+    public static class UnityEventTools
+    {
+        public static void AddPersistentListener(UnityEngine.Events.UnityEvent unityEvent, UnityEngine.Events.UnityAction call) => unityEvent.AddPersistent(call);
     }
 }

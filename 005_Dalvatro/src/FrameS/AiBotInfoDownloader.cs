@@ -60,7 +60,7 @@ namespace FrameS
 
         override public System.Collections.IEnumerator MainCoroutine()
         {
-            GetHTTPRequest req = new GetHTTPRequest("https://virtualassistant.alghoncloud.com/api/bot/" + botId);
+            GetHTTPRequest req = new GetHTTPRequest(GenericSettings<Configuration>.instance.config.aiBotApiUrl + "/api/bot/" + botId);
             int savedMaxRetry = HttpUtility.maxRetry;
             // The retry limit is global, so it is lowered only for this request and restored after
             // the download finishes.
