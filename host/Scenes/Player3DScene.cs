@@ -7,8 +7,9 @@ using UnityEngine.UI;
 
 namespace Host.Scenes
 {
-    /// <summary>The 3D procedure player: the managers the procedure load looks up (ManagersHUB and what it names,
-    /// LoadAssetsManager, MultimediaManager) and the bridge that hands the load on to them.</summary>
+    /// <summary>The 3D procedure player: the managers the procedure load looks up (ManagersHUB and what it names, the AI
+    /// assistants among them, LoadAssetsManager, MultimediaManager), the bridge that hands the load on to them and the
+    /// main popup.</summary>
     public static class Player3DScene
     {
         public const string Name = "Player3D";
@@ -21,6 +22,7 @@ namespace Host.Scenes
             hub.modelsManager = managers.AddComponent<ModelsManager>();
             hub.mngModelTreeView = managers.AddComponent<ModelTreeViewer>();
             hub.sharedMatStatus = managers.AddComponent<SharedMaterialStatus>();
+            hub.aiManager = Assistants.Build();
 
             hub.matMan = managers.AddComponent<MaterialManager>();
             hub.matMan.defaultMaterial = new Material(Shader.Find("Standard")) { name = "Default" };
@@ -44,6 +46,7 @@ namespace Host.Scenes
             media.multimediaContainer = new GameObject("Multimedia").transform;
             media.image3DPrefab = MediaPanel<Image3D>(media.gameObject, "Image3D");
             media.video3DPrefab = MediaPanel<Video3D>(media.gameObject, "Video3D");
+            Shared.Popup<Dorlenia.UI.PopupInstanceTMPro>("MainPopup");
         }
 
         /// <summary>An inactive object standing for a prefab the editor would name.</summary>

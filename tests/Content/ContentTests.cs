@@ -14,6 +14,7 @@ using Microsoft.AspNetCore.Builder;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using Zallevel.Unity.Chat;
 
 namespace Tests.Content
 {
@@ -32,7 +33,7 @@ namespace Tests.Content
             Host.Program.RegisterScenes();
             EngineLoop.RunInitializeOnLoadMethods(RuntimeInitializeLoadType.BeforeSceneLoad, Host.Program.Scripts);
             string url = StandInServer.Server.BaseUrl(server);
-            Local("config.txt", $"{{\"serverRoot\":\"{url}\"}}");
+            Local("config.txt", $"{{\"serverRoot\":\"{url}\",\"aiBotApiUrl\":\"{url}\"}}");
             Configuration.instance.Init();
             Assert.True(Run(new LoginRequest("ann", "secret")).success);
             // The server API version the start reads with get-version (analytics need 2.4.0, the procedures database 2.4.4).
@@ -201,6 +202,64 @@ namespace Tests.Content
             Assert.Equal((3, "123", "pump_a.prefab", new Vector3(1, 2, 3)), (v0.version, v0.idVersion, v0.models[0].modelName, v0.models[0].position));
             ConfigFile v2 = ConfigFile.Deserialize("{\"version\":2,\"sceneName\":\"S\",\"models\":[{\"id\":3,\"modelName\":\"pump.zip\",\"procedureNames\":[\"proc_a\",\"proc_b.xml\"]}],\"orphanProcedures\":[\"proc_c\"]}");
             Assert.Equal(new[] { "proc_a.json", "proc_b.xml", "proc_c.json" }, v2.models[0].procedureNames.Concat(v2.orphanProcedures));
+        }
+
+        /// <summary>Loads the procedure, gives the pump an avatar's rig (body postures, a mouth clip per viseme) and adds the
+        /// bot to it as the slide's assistant, saved to the slide's file and spawned from it as the procedure load does.</summary>
+        AbstractAiHelper Assistant(string botId, out Animation rig)
+        {
+            PublishScene();
+            Procedure3dPlayerBridge bridge = OpenPlayer(out ProcedureInfo procedure);
+            Assert.True(Run(bridge.GetProcedureLoader(procedure, null)).success);
+            rig = ManagersHUB.instance.modelsMan.FindNaveById(0).gameObject.AddComponent<Animation>();
+            foreach (string clip in "body_waiting body_talking lip_sil lip_a lip_e lip_i lip_o lip_u lip_p lip_f lip_t lip_s lip_k lip_r".Split(' '))
+                rig.AddClip(new AnimationClip { length = 0.5f }, clip);
+            AiManager assistants = ManagersHUB.instance.aiManager;
+            assistants.AddAiToModel(0, botId);
+            assistants.SaveSlideData(0);
+            assistants.DestroyAllAssistants();
+            assistants.LoadSlideData(0);
+            return assistants.GetAssistant(0);
+        }
+
+        static IEnumerable<string> Changes(IEnumerable<string> names) => names.Where((n, i) => i == 0 || n != names.ElementAt(i - 1));
+
+        [Fact]
+        public void AnAssistantAddedToTheModelAnswersInItsPanelWhileItsLipsFollowTheVisemes()
+        {
+            AbstractAiHelper helper = Assistant("demo", out Animation rig);
+            var panel = (AIPopup)null;
+            Assert.True(EngineLoop.RunUntil(() => (panel = helper.aiCanvas as AIPopup)?.chatMessages.Count == 1 && !helper.StillWaitingAnswerCompletion(), 10));
+            Message answer = null;
+            helper.audioPlayer.OnPlayMessage += (_, message) => answer = message;
+            Host.UserInput.Type(GameObject.Find("ChatInput"), "how can I switch the pump on");
+            Host.UserInput.Click(GameObject.Find("Send"));
+
+            var lips = new List<string>();
+            Assert.True(EngineLoop.RunUntil(() =>
+            {
+                if (answer != null) lips.Add(rig.Cast<AnimationState>().FirstOrDefault(s => s.layer == 3 && s.enabled)?.name);
+                return answer != null && !helper.StillWaitingAnswerCompletion();
+            }, 10));
+            Assert.Equal(("how can I switch the pump on", "Press the <color=#008000>green button</color>.<br>Then wait for the <b>beep</b>."),
+                (panel.chatMessages[1].message, panel.chatMessages[2].message));
+            // The first timestamp only ends the silence before the second; at the end the mouth closes.
+            var visemes = Changes(answer.LipSync.TimeStamps.Skip(1).Select(t => "lip_" + t.Viseme)).ToList();
+            List<string> seen = Changes(lips.Where(l => l != null)).SkipWhile(l => l == "lip_sil").ToList();
+            Assert.Equal(visemes.Take(10), seen.Take(10));
+            Assert.Equal("lip_sil", seen.Last());
+
+            ManagersHUB.instance.aiManager.RemoveAiFromModel(0);
+            EngineLoop.Frame();
+            Assert.True(helper == null && panel == null);
+        }
+
+        [Fact]
+        public void AnInvalidBotIdIsReportedAndItsAssistantHidden()
+        {
+            AbstractAiHelper helper = Assistant("nobody", out _);
+            Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Message")?.GetComponent<TMPro.TMP_Text>().text == "The assistant's bot id is not valid.", 10));
+            Assert.False(helper.gameObject.activeSelf);
         }
 
         /// <summary>A procedure opened, half done and closed, as the player reports it.</summary>
