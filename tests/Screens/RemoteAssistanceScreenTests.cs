@@ -64,7 +64,7 @@ namespace Tests.Screens
         }
 
         [Fact]
-        public void TheOperatorChoosesTheConnectedAssistantAndCallsHimFromTheScreens()
+        public void TheOperatorChoosesTheConnectedAssistantCallsHimAndLogsOutFromTheScreens()
         {
             Program.Start(Program.FirstScene);
             Until(() => GameObject.Find("Eula") != null);
@@ -106,6 +106,16 @@ namespace Tests.Screens
             Until(() => !bobCall.IsCallActive && GameObject.Find("Call") == null);
             Assert.False(RemoteAssistanceManager.instance.IsInCall);
             Assert.NotNull(GameObject.Find("Home"));
+
+            // A logout from home with the selection open shuts remote assistance down with the session.
+            Click("RemoteAssistance");
+            Until(() => GameObject.Find("SelectAssistant") != null);
+            Click("Logout");
+            Click("Yes");
+            Until(() => GameObject.Find("Message")?.GetComponent<TMP_Text>().text == "You are logged out.");
+            Click("Ok");
+            Until(() => GameObject.Find("LoginForm") != null);
+            Assert.True(GameObject.Find("SelectAssistant") == null && Services.Session == null);
         }
     }
 }
