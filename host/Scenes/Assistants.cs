@@ -1,6 +1,6 @@
 // The AI assistants of the 3D player (ManagersHUB.aiManager): the manager with its two prefabs, the chat panel that
 // stands beside the model and the avatar's helper (chatbot messaging at the config's bot API, its voice and the
-// animator), and the bridge to the microphone and speech to text.
+// animator), the bridge to the microphone and speech to text, and the microphone chooser.
 using System.Collections.Generic;
 using Dalvatro;
 using Dorlenia;
@@ -9,6 +9,7 @@ using EnhancedUI.EnhancedScroller;
 using FrameS;
 using UnityEditor.Events;
 using UnityEngine;
+using UnityEngine.UI;
 using Zallevel.Unity;
 using Zallevel.Unity.Audio;
 using Zallevel.Unity.Audio.Stt;
@@ -57,7 +58,28 @@ namespace Host.Scenes
             ai.messaging.ApiUrl = GenericSettings<Configuration>.instance.config.aiBotApiUrl;
             ai.animationController = helper.AddComponent<AiAnimator>();
             manager.aiHelperPrefab = ai;
+            Microphones(prefabs);
             return manager;
+        }
+
+        /// <summary>The microphone chooser (AudioOptions), whose choice the assistants' microphone follows.</summary>
+        static void Microphones(Transform prefabs)
+        {
+            var options = Ui.Add<AudioOptions>("AudioOptions", null);
+            Ui.Set(options, "selectedMicText", Ui.Text("Microphone", Ui.Button("MicrophoneButton", options.transform, options.ToggleDropdown).transform));
+            Ui.Set(Ui.Set(options, "openArrow", Ui.Panel("OpenArrow", options.transform)), "closeArrow", Ui.Panel("CloseArrow", options.transform));
+            GameObject list = Ui.Scroll("Microphones", options.transform).gameObject;
+            Ui.Set(options, "dropdownContainer", list);
+            var item = Ui.Add<MicrophoneItem>("MicrophoneItem", prefabs);
+            foreach (string state in new[] { "Idle", "Selected" })
+            {
+                Button button = Ui.Button("button" + state, item.transform);
+                UnityEventTools.AddPersistentListener(button.onClick, item.OnSelectMicrophone);
+                Ui.Set(Ui.Set(item, "button" + state, button.gameObject), "text" + state, Ui.Text("text" + state, button.transform));
+            }
+            var scroller = list.AddComponent<MicrophoneScroller>();
+            Ui.Set(Ui.Set(Ui.Set(scroller, "audioOptions", options), "microphoneItemPrefab", item), "enhancedScroller", list.AddComponent<EnhancedScroller>());
+            Ui.Set(options, "microphoneScroller", scroller);
         }
 
         /// <summary>A chat line: the question's and the answer's text, each in its container.</summary>
