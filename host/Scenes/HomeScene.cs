@@ -1,8 +1,11 @@
 // The home scene (Dalvatro_AppSettings' home scene): the page manager with the home page, which the
-// synchronization manager opens, the logout button, the top bar and the main popup.
+// synchronization manager opens, and the procedure page; the training menu button, the logout button, the top bar
+// and the main popup.
 using System.Collections.Generic;
 using Dalvatro;
 using Dorlenia.UI;
+using EnhancedUI.EnhancedScroller;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 
 namespace Host.Scenes
@@ -17,11 +20,43 @@ namespace Host.Scenes
             Shared.Topbar();
             var pages = Ui.Add<PageManager>("PageManager", null);
             var home = Ui.Add<HomePage>("Home", pages.transform);
-            Ui.Set(pages, "pages", new List<Page> { home });
-            Ui.Add<SynchronizationManager>("SynchronizationManager", null);
+            Ui.Set(pages, "pages", new List<Page> { home, ProcedurePage(pages.transform) });
+            var sync = Ui.Add<SynchronizationManager>("SynchronizationManager", null);
+            sync.downloaderConfiguration = sync.gameObject.AddComponent<DefaultDownloaderConfiguration>();
+            var training = Shared.CanvasButton("Training", home.transform).gameObject.AddComponent<TrainingButton>();
+            training.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(training.OnClick);
             var logout = Shared.CanvasButton("Logout", home.transform).gameObject.AddComponent<LogoutButtonDalvatro>();
             logout.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(logout.Logout);
             Shared.Popup<PopupInstanceTMPro>("MainPopup");
+        }
+
+        /// <summary>The procedure list: the search field, the count, the "none found" notice, the model's name and the
+        /// scroller whose rows are copies of a procedure button (title, description, draft chip, progress).</summary>
+        static ProcedureSelectionPage ProcedurePage(Transform parent)
+        {
+            var page = Ui.Add<ProcedureSelectionPage>("ProcedureSelection", parent, false);
+            page.proceduresFilterInputText = Ui.Input("ProcedureSearch", page.transform, page.OnProcedureSearch);
+            Ui.Set(page, "proceduresCounterText", Ui.Text("ProceduresFound", page.transform));
+            page.noProceduresFoundError = Ui.Panel("NoProceduresFound", page.transform, false);
+            Ui.Set(page, "productText", Ui.Text("Product", page.transform));
+            var scroll = Ui.Scroll("Procedures", page.transform);
+            Ui.Set(page, "enhancedScroller", scroll.gameObject.AddComponent<EnhancedScroller>());
+            Ui.Set(page, "procedureButtonPrefab", ProcedureRow(page.transform));
+            Ui.Set(page, "sizeCalculationCell", ProcedureRow(page.transform));
+            return page;
+        }
+
+        static ProcedureButton ProcedureRow(Transform parent)
+        {
+            var row = Ui.Add<ProcedureButton>("ProcedureButton", parent, false);
+            var open = Shared.CanvasButton("Open", row.transform);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(open.button.onClick, row.OnClickProcedureButton);
+            Ui.Set(row, "mainButton", open);
+            Ui.Set(row, "titleText", Ui.Text("Title", row.transform));
+            Ui.Set(row, "descriptionText", Ui.Text("Description", row.transform));
+            Ui.Set(row, "chipDraft", Ui.Panel("Draft", row.transform));
+            Ui.Set(row, "progressArea", Ui.Panel("Progress", row.transform));
+            return row;
         }
     }
 }

@@ -8,7 +8,8 @@ using UnityEngine.UI;
 namespace Host.Scenes
 {
     /// <summary>The 3D procedure player: the managers the procedure load looks up (ManagersHUB and what it names,
-    /// LoadAssetsManager, MultimediaManager) and the bridge that hands the load on to them.</summary>
+    /// LoadAssetsManager, MultimediaManager), the bridge that hands the load on to them, the procedure player with the
+    /// 3D object system, the ground plane and the arrows.</summary>
     public static class Player3DScene
     {
         public const string Name = "Player3D";
@@ -38,7 +39,11 @@ namespace Host.Scenes
 
             var loader = new GameObject("LoadAssetsManager").AddComponent<LoadAssetsManager>();
             loader.modelContainer = new GameObject("Models").transform;
-            loader.gameObject.AddComponent<Procedure3dPlayerBridge>();
+            Player2DScene.Player<ObjectSystemDalvatro>(loader.gameObject.AddComponent<Procedure3dPlayerBridge>());
+            Ui.Set(new GameObject("ProcedurePlane").AddComponent<ProcedurePlaneHandler>(), "planeGO", Template(managers, "Plane"));
+            var arrows = new GameObject("Arrows").AddComponent<ArrowManager>();
+            arrows.straightArrowPrefab = arrows.rotateArrowPrefab = new GameObject("Arrow");
+            arrows.straightArrowPrefab.transform.SetParent(Template(managers, "Prefabs").transform);
 
             var media = new GameObject("MultimediaManager").AddComponent<MultimediaManager>();
             media.multimediaContainer = new GameObject("Multimedia").transform;

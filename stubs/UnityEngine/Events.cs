@@ -1,6 +1,8 @@
-// Stand-in for the Unity engine's UnityEvent family: runtime listeners, invoked in the order added.
+// Stand-in for the Unity engine's UnityEvent family: runtime listeners, invoked in the order added, after the
+// persistent ones the editor saves with the object (which a copy keeps, pointed at the copy).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.Events
 {
@@ -17,10 +19,20 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal readonly List<Delegate> listeners = new List<Delegate>();
+        internal readonly List<Delegate> persistent = new List<Delegate>();
 
         protected void Add(Delegate d) { if (d != null) listeners.Add(d); }
         protected void Remove(Delegate d) { int i = listeners.LastIndexOf(d); if (i >= 0) listeners.RemoveAt(i); }
-        protected List<Delegate> Snapshot() => new List<Delegate>(listeners);
+        protected List<Delegate> Snapshot() => new List<Delegate>(persistent.Concat(listeners));
+
+        /// <summary>The event as Instantiate copies it: its persistent listeners, each on the copy of its target.</summary>
+        internal UnityEventBase CopyFor(Dictionary<Object, Object> map)
+        {
+            var copy = (UnityEventBase)Activator.CreateInstance(GetType());
+            foreach (Delegate d in persistent)
+                copy.persistent.Add(d.Target is Object o && map.TryGetValue(o, out Object target) ? Delegate.CreateDelegate(d.GetType(), target, d.Method) : d);
+            return copy;
+        }
 
         public void RemoveAllListeners() => listeners.Clear();
         public int GetPersistentEventCount() => 0;
@@ -70,5 +82,14 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0, T1, T2, T3> call) => Add(call);
         public void RemoveListener(UnityAction<T0, T1, T2, T3> call) => Remove(call);
         public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) { foreach (UnityAction<T0, T1, T2, T3> a in Snapshot()) a(arg0, arg1, arg2, arg3); }
+    }
+}
+
+namespace UnityEditor.Events
+{
+    /// <summary>The editor's way of saving a listener with the object, as a scene or prefab built in the editor has it.</summary>
+    public static class UnityEventTools
+    {
+        public static void AddPersistentListener(UnityEngine.Events.UnityEvent unityEvent, UnityEngine.Events.UnityAction call) => unityEvent.persistent.Add(call);
     }
 }

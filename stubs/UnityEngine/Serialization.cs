@@ -137,7 +137,7 @@ namespace UnityEngine
             for (Type t = type; t != null && t != typeof(Object); t = t.BaseType)
                 if (t.Assembly == SerializedFields.EngineAssembly)
                     all.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                        .Where(f => !engineState.Contains(f.Name) && !typeof(Delegate).IsAssignableFrom(f.FieldType) && !typeof(Events.UnityEventBase).IsAssignableFrom(f.FieldType)));
+                        .Where(f => !engineState.Contains(f.Name) && !typeof(Delegate).IsAssignableFrom(f.FieldType)));
                 else all.AddRange(SerializedFields.Fields(t).Where(f => f.DeclaringType == t));
             return all;
         }
@@ -149,7 +149,7 @@ namespace UnityEngine
                 case null: return null;
                 case Object o: return map != null && map.TryGetValue(o, out Object mapped) ? mapped : o;
                 case string _: return value;
-                case Events.UnityEventBase _: return Activator.CreateInstance(value.GetType());
+                case Events.UnityEventBase e: return map == null ? Activator.CreateInstance(value.GetType()) : e.CopyFor(map);
             }
             Type t = value.GetType();
             if (t.IsPrimitive || t.IsEnum || depth > 10) return value;

@@ -7,6 +7,7 @@ using System.Text.Json.Nodes;
 using Dalvatro;
 using Dorlenia;
 using Dorlenia.Lib3D;
+using Dorlenia.UI;
 using FrameS;
 using FrameS.Analytics;
 using Host.Scenes;
@@ -132,26 +133,26 @@ namespace Tests.Content
             Assert.Empty(errors);
         }
 
-        /// <summary>Syncs the catalogue and selects its procedure, as the home screen does, then opens the 3D player.</summary>
-        Procedure3dPlayerBridge OpenPlayer(out ProcedureInfo procedure)
+        /// <summary>Syncs the catalogue and selects its procedure, as the home screen does, then opens the 3D player,
+        /// whose procedure manager loads it.</summary>
+        ProcedureManager OpenPlayer(out ProcedureInfo procedure)
         {
             var sync = Run(new GameObject("Sync").AddComponent<DefaultDownloaderConfiguration>().CreateModelsSyncCoroutine(new List<string>()));
             StatusHolder.instance.selectedModel = sync.GetContent()[0];
             StatusHolder.instance.selectedProcedure = procedure = StatusHolder.instance.selectedModel.procedureInfos[0];
             SceneManager.LoadScene(Player3DScene.Name);
             EngineLoop.Frame();
-            return UnityEngine.Object.FindObjectOfType<Procedure3dPlayerBridge>();
+            return ProcedureManager.instance;
         }
 
         [Fact]
         public void ProcedureLoadBuildsTheModelTextAndSlideImageThenTearsThemDown()
         {
             PublishScene();
-            Procedure3dPlayerBridge bridge = OpenPlayer(out ProcedureInfo procedure);
+            ProcedureManager player = OpenPlayer(out _);
 
-            var load = Run(bridge.GetProcedureLoader(procedure, null));
-            Assert.True(load.success, load.errorMsg);
-            Assert.Equal("Check", load.GetContent().name);
+            Assert.True(EngineLoop.RunUntil(() => player.engine.isReady, 30));
+            Assert.Equal("Check", player.anim.name);
             ModelsManager models = ManagersHUB.instance.modelsMan;
             Assert.Equal(new long[] { 0, 5 }, models.naveAttiva.Select(m => m.positionIndex).OrderBy(i => i));
             GameObject pump = models.naveAttiva.Single(m => m.positionIndex == 0).gameObject;
@@ -160,7 +161,7 @@ namespace Tests.Content
             Image3D image = Assert.Single(MultimediaManager.instance.multimedia3DList.OfType<Image3D>());
             Assert.True(EngineLoop.RunUntil(() => image.GetComponentInChildren<UnityEngine.UI.Image>(true).sprite != null, 10));
 
-            bridge.FreeProcedureAssets();
+            player.playerBridge.FreeProcedureAssets();
             EngineLoop.Frame();
             Assert.Empty(models.naveAttiva);
             Assert.True(pump == null && image == null);
@@ -170,20 +171,20 @@ namespace Tests.Content
         public void ProcedureLoadFailsWhenTheModelIsMissingFromTheBundleListing()
         {
             PublishScene();
-            Procedure3dPlayerBridge bridge = OpenPlayer(out ProcedureInfo procedure);
             File.Delete(Path.Combine(data, "assetbundles/pump.zip"));
+            ProcedureManager player = OpenPlayer(out _);
 
-            var load = Run(bridge.GetProcedureLoader(procedure, null));
-            Assert.False(load.success);
-            Assert.Contains("model file not found on server file list: pump.zip", load.errorMsg);
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.mainPopup.IsOpen() && PopupManager.mainPopup.GetComponent<PopupInstanceTMPro>().text.text == TextManager.Translate("OPEN_SCENE_ERROR"), 30));
+            Assert.False(player.engine.isReady);
+            Assert.Empty(ManagersHUB.instance.modelsMan.naveAttiva);
         }
 
         [Fact]
         public void SceneFilesSavedAreWrittenLocallyUploadedAsUtf16AndFetchedBack()
         {
             PublishScene();
-            Procedure3dPlayerBridge bridge = OpenPlayer(out ProcedureInfo procedure);
-            Assert.True(Run(bridge.GetProcedureLoader(procedure, null)).success);
+            ProcedureManager player = OpenPlayer(out ProcedureInfo procedure);
+            Assert.True(EngineLoop.RunUntil(() => player.engine.isReady, 30));
             ConfigurationManager.instance.configuration.SaveLocalStatus("modeltree0.txt", "àè tree");
 
             Assert.True(Run(new PartialSaveSceneCoroutine()).success);
