@@ -1,66 +1,21 @@
 using System;
-using System.IO;
 using System.Linq;
 using Dalvatro;
 using Dorlenia;
 using Dorlenia.UI;
-using FrameS;
 using Host;
-using Microsoft.AspNetCore.Builder;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests.Procedures
 {
-    /// <summary>Procedures browsed on the home scene's procedure page and played in the player scenes, logged in
-    /// against stubs/Server as the code logs in.</summary>
-    public class ProceduresTests : EngineTest
+    /// <summary>Procedures browsed on the home scene's procedure page and played in the player scenes.</summary>
+    public class ProceduresTests : Content.ContentTest
     {
-        readonly string data;
-        readonly WebApplication server;
-
-        public ProceduresTests()
-        {
-            data = Path.Combine(WorkDir, "server");
-            Directory.CreateDirectory(data);
-            File.WriteAllText(Path.Combine(data, "users.json"), "[{\"user\":\"ann\",\"password\":\"secret\",\"company\":\"company\",\"client_id\":1,\"key\":\"ann\",\"expiry\":\"2030-12-31\",\"key_access\":\"editor\",\"max_models\":10,\"decrypt_key\":\"0123456789abcdef1234567890abcdef\"}]");
-            server = StandInServer.Server.Start(data, 0);
-            Program.RegisterScenes();
-            EngineLoop.RunInitializeOnLoadMethods(RuntimeInitializeLoadType.BeforeSceneLoad, Program.Scripts);
-            Local("config.txt", $"{{\"serverRoot\":\"{StandInServer.Server.BaseUrl(server)}\"}}");
-            Configuration.instance.Init();
-            var login = new LoginRequest("ann", "secret");
-            login.Run();
-            Until(() => login.completed);
-            Installer.availableVersionData.API_version = "2.4.4";
-        }
-
-        public override void Dispose()
-        {
-            EngineLoop.Quit();
-            Installer.availableVersionData = new Installer.AvailableVersionData();
-            System.Threading.Tasks.Task.Run(() => server.StopAsync()).Wait();
-            base.Dispose();
-        }
-
         static void Until(Func<bool> condition) => Assert.True(EngineLoop.RunUntil(condition, 20));
         static void Click(string name) { Until(() => GameObject.Find(name) != null); UserInput.Click(GameObject.Find(name)); }
         static string Text(string name) => GameObject.Find(name)?.GetComponent<TMPro.TMP_Text>().text;
-
-        void Remote(string path, string text)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(data, path)));
-            File.WriteAllText(Path.Combine(data, path), text);
-        }
-
-        static string Local(string path, string text)
-        {
-            string file = Path.Combine(Configuration.instance.persistentAppPath, path);
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllText(file, text);
-            return file;
-        }
 
         static DorleniaStep Step(int uid, string name, int next, params BaseCommand[] commands)
         {
