@@ -33,7 +33,7 @@ public class ArrowCommand : BaseCommand {
     [DefaultValue(ArrowType.ROTATION)]
     public ArrowType arrowType = ArrowType.ROTATION;
     [DefaultValue(true)]
-    public bool alwaysVisible;
+    public bool alwaysVisible = true;
     public Vector3 eulers = Vector3.zero;
     [DefaultValue(1.0f)]
     public float size = 1f;

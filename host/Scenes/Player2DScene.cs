@@ -18,7 +18,7 @@ namespace Host.Scenes
         public static void Build(Scene scene) =>
             Player<ObjectSystemDalvatro2D>(Ui.Panel("Procedure2dPlayerBridge").AddComponent<Procedure2dPlayerBridge>()).objectSystem.enableCommandsAtStepStart = true;
 
-        /// <summary>The procedure manager with its engine, object system (its message, image, video and 2D button
+        /// <summary>The procedure manager with its engine, object system (its message, image, video, PDF and 2D button
         /// panels) and player bar (play, next, previous, start, end, step name, feedback), the end-of-procedure
         /// events and the popups they open.</summary>
         public static ProcedureManager Player<T>(AbstractPlayerBridge bridge) where T : ObjectSystemDalvatroAbstract
@@ -53,6 +53,7 @@ namespace Host.Scenes
             video.volumeGraphic = Ui.Add<Image>("Volume", video.transform);
             video.timeDurationText = Ui.Text("Time", video.transform);
             Ui.Set(objects, "videoPanel", video);
+            Ui.Set(objects, "pdfViewer", Ui.Add<Paroxe.PdfRenderer.PDFViewer>("PdfViewer", Ui.Panel("Pdf", null).transform, false));
             var spawnables = Ui.Add<Spawnables2DManager>("Buttons2D", null);
             spawnables.parent = spawnables.GetComponent<RectTransform>();
             // The button prefab: active itself, under an inactive holder that keeps it out of the scene.

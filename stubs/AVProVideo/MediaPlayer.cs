@@ -139,7 +139,7 @@ namespace RenderHeads.Media.AVProVideo
     {
         readonly MediaPlayerEvent events = new MediaPlayerEvent();
         readonly BaseMediaPlayer player = new BaseMediaPlayer();
-        int opening;
+        Action opened;
         bool started;
 
         public MediaPlayerEvent Events => events;
@@ -149,22 +149,20 @@ namespace RenderHeads.Media.AVProVideo
         public bool AudioMuted { get; set; }
         public float AudioVolume { get; set; } = 1f;
 
-        /// <summary>Opens the file at once; its events (or Error) come in the next frame, as from a decoder.</summary>
+        /// <summary>Opens the file at once; its events (or Error) come with the player's next update, as from a decoder.</summary>
         public bool OpenMedia(MediaPath path, bool autoPlay = true)
         {
             CloseMedia();
-            int id = opening;
             MediaOpened = true;
             ErrorCode error = player.Load(path.Path);
-            EngineLoop.Post(() =>
+            opened = () =>
             {
-                if (id != opening) return;
                 if (error != ErrorCode.None) { Raise(MediaPlayerEvent.EventType.Error, error); return; }
                 Raise(MediaPlayerEvent.EventType.MetaDataReady);
                 Raise(MediaPlayerEvent.EventType.ReadyToPlay);
                 Raise(MediaPlayerEvent.EventType.FirstFrameReady);
                 if (autoPlay) Play();
-            });
+            };
             return true;
         }
 
@@ -180,7 +178,7 @@ namespace RenderHeads.Media.AVProVideo
 
         public void CloseMedia()
         {
-            opening++;
+            opened = null;
             started = false;
             MediaOpened = false;
             player.Load(null);
@@ -188,6 +186,9 @@ namespace RenderHeads.Media.AVProVideo
 
         void Update()
         {
+            Action events = opened;
+            opened = null;
+            events?.Invoke();
             if (player.Advance(Time.deltaTime)) Raise(MediaPlayerEvent.EventType.FinishedPlaying);
         }
 

@@ -71,15 +71,16 @@ namespace UnityEngine
         {
             get
             {
-                if (sharedMesh != null && meshValue != sharedMesh) { meshValue = Copy(sharedMesh); sharedMesh = meshValue; }
+                if (sharedMesh != null && meshValue != sharedMesh) { meshValue = Copy(sharedMesh, sharedMesh.name + " Instance"); sharedMesh = meshValue; }
                 return sharedMesh;
             }
             set { sharedMesh = meshValue = value; }
         }
 
-        static Mesh Copy(Mesh m)
+        /// <summary>A new mesh with the geometry of m (as a filter's own copy or as Instantiate makes it).</summary>
+        internal static Mesh Copy(Mesh m, string name)
         {
-            var copy = new Mesh { name = m.name + " Instance", vertices = m.vertices, normals = m.normals, tangents = m.tangents, uv = m.uv, uv2 = m.uv2, uv3 = m.uv3, uv4 = m.uv4, colors32 = m.colors32, boneWeights = m.boneWeights, indexFormat = m.indexFormat, bounds = m.bounds, subMeshCount = m.subMeshCount };
+            var copy = new Mesh { name = name, vertices = m.vertices, normals = m.normals, tangents = m.tangents, uv = m.uv, uv2 = m.uv2, uv3 = m.uv3, uv4 = m.uv4, colors32 = m.colors32, boneWeights = m.boneWeights, indexFormat = m.indexFormat, bounds = m.bounds, subMeshCount = m.subMeshCount };
             for (int i = 0; i < m.subMeshCount; i++) copy.SetTriangles(m.GetTriangles(i), i);
             return copy;
         }

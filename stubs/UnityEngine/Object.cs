@@ -83,6 +83,7 @@ namespace UnityEngine
         {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             if (original is ScriptableObject so) return ScriptableObject.Clone(so);
+            if (original is Mesh mesh) return MeshFilter.Copy(mesh, mesh.name + "(Clone)");
             GameObject sourceObject = original as GameObject ?? (original as Component)?.gameObject;
             if (sourceObject == null) throw new ArgumentException($"Cannot instantiate {original.GetType().Name}");
             var map = new Dictionary<Object, Object>();

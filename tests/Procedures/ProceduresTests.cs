@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Dalvatro;
 using Dorlenia;
+using Dorlenia.Lib3D;
 using Dorlenia.UI;
 using Host;
 using UnityEngine;
@@ -52,13 +53,13 @@ namespace Tests.Procedures
             }
         }
 
-        /// <summary>Home, the training menu and the model "Manuals" chosen, as the model list does.</summary>
-        static ProcedureSelectionPage OpenProcedurePage()
+        /// <summary>Home, the training menu and a model chosen, as the model list does.</summary>
+        static ProcedureSelectionPage OpenProcedurePage(string model = "Manuals")
         {
             SceneManager.LoadScene(Host.Scenes.HomeScene.Name);
             Click("Training");
             Until(() => StatusHolder.instance.IsPopulated() && !PopupManager.AnyPopupIsOpen());
-            StatusHolder.instance.selectedModel = StatusHolder.instance.modelList.Single(m => m.displayName == "Manuals");
+            StatusHolder.instance.selectedModel = StatusHolder.instance.modelList.Single(m => m.displayName == model);
             ModelButtonScript.onModelSelected();
             var page = UnityEngine.Object.FindObjectOfType<ProcedureSelectionPage>();
             Until(() => page.GetComponentsInChildren<ProcedureButton>().Length > 0);
@@ -80,6 +81,64 @@ namespace Tests.Procedures
             UserInput.Type(page.proceduresFilterInputText.gameObject, "valve");
             Assert.Empty(Rows(page));
             Assert.NotNull(GameObject.Find("NoProceduresFound"));
+        }
+
+        /// <summary>The scene "Pump" whose procedure "Check" lifts the pump's body, scales the pump, highlights and paints
+        /// the body, points an arrow at it and shows a message and an image; then hides the body.</summary>
+        void Publish3D()
+        {
+            PublishScene();
+            var check = new DorleniaAnimation { name = "Check" };
+            check.steps.Add(Step(0, DorleniaAnimation.BASESTEP_LABEL, 1));
+            check.steps.Add(Step(1, "Lift", 2,
+                On(Timed(new MoveCommand { moveEnabled = true, endPos = Vector3.up }, 10, 0f, 0.3f), "1"),
+                On(Timed(new ScaleCommand { startScale = 1f, endScale = 2f }, 11, 0f, 0.3f), "0"),
+                On(Timed(new HighlightCommand { color = "#FF0000" }, 12), "1"),
+                On(Timed(new SetMaterialCommand { endMaterial = "Default", endColor = "#00FF00" }, 13), "1"),
+                On(Timed(new ArrowCommand { arrowType = ArrowCommand.ArrowType.STRAIGHT }, 14), "1"),
+                On(Timed(new SetDoubleFaceCommand(), 15), "1"),
+                Timed(new Show2DMessageCommand { message = "Lift the body" }, 16),
+                Timed(new Show2DImageCommand { image = "photo.png" }, 17)));
+            check.steps.Add(Step(2, "Hide", -1, On(Timed(new SetActiveCommand { startVisible = true, endVisible = false }, 20, 0f, 0.1f), "1"),
+                On(Timed(new PlayAnimCommand { animationName = "open" }, 21), "0"), On(Timed(new PlaySyncedAnimCommand { animationName = "open" }, 22), "0"),
+                On(Timed(new HitBoxCommand(), 23), "1"), On(Timed(new HitSphereCommand(), 24), "1"), On(Timed(new AIMessageCommand { message = "Done?" }, 25), "0"),
+                Timed(new Show2DVideoCommand { video = "clip.mp4" }, 26), Timed(new Show2DPdfCommand { pdf = "manual.pdf" }, 27)));
+            Remote("scenes/Pump/proc_check.xml", check.Serialize());
+            Remote("shared/clip.mp4", Convert.FromHexString("000000246D6F6F760000001C6D766864000000000000000000000000000003E8000001F4"));
+            Remote("shared/manual.pdf", "%PDF-1.4");
+        }
+
+        static T On<T>(T command, string mesh) where T : BaseCommand
+        {
+            command.SetObjectID("0", mesh);
+            return command;
+        }
+
+        [Fact]
+        public void A3DProcedurePlaysItsCommandsOnTheModel()
+        {
+            Publish3D();
+            OpenProcedurePage("pump");
+            Click("Open");
+            Until(() => ProcedureManager.instanceIsValid && ProcedureManager.instance.engine.isReady);
+            GameObject pump = ManagersHUB.instance.modelsMan.naveAttiva.Single(m => m.positionIndex == 0).gameObject;
+            GameObject body = pump.GetComponentInChildren<MeshRenderer>().gameObject;
+            Click("Play");
+            Until(() => GameObject.Find("Arrow_14") != null && body.HasOverlayColor() && Text("bottomText") == "Lift the body");
+            Until(() => !ProcedureManager.instance.engine.isPlaying);
+            Assert.Equal((Vector3.up, 2 * Vector3.one, Color.green), (body.transform.localPosition, pump.transform.localScale, body.GetComponent<MeshRenderer>().sharedMaterial.color));
+            Assert.NotNull(body.GetComponent<DoubleFaceMesh>());
+            Assert.Equal("photo.png", GameObject.Find("StepImage/Image").GetComponent<UnityEngine.UI.Image>().sprite.name);
+
+            Click("Next");
+            Click("Play");
+            Until(() => ProcedureManager.instance.engine.atProcedureEnd && PopupManager.GetPopup("ProcedureEndPopup").IsOpen());
+            Assert.False(body.activeSelf);
+            Assert.Equal("clip.mp4", UnityEngine.Object.FindObjectOfType<VideoPanel>().videoName);
+            Assert.EndsWith("manual.pdf", UnityEngine.Object.FindObjectOfType<Paroxe.PdfRenderer.PDFViewer>().FilePath);
+            Until(() => !ProcedureManager.instance.engine.isPlaying);
+            Click("Previous");
+            Assert.Equal((1, Vector3.zero, Vector3.one, true), (ProcedureManager.instance.engine.currentStepUid, body.transform.localPosition, pump.transform.localScale, body.activeSelf));
         }
 
         [Fact]

@@ -1622,8 +1622,9 @@ namespace Dalvatro
 		AnimStatus afterInterationStatus = AnimStatus.Idle;
 
 		/// <summary>
-		/// Jumps the clock to the latest interaction end and restores the deferred status. It then
-		/// releases a held onSeekDone and, the first time, a held onReady.
+		/// Jumps the clock to the latest interaction end and restores the deferred status; a
+		/// procedure ending there completes. It then releases a held onSeekDone and, the first
+		/// time, a held onReady.
 		/// </summary>
 		private void ProceedAfterInteraction()
 		{
@@ -1632,6 +1633,7 @@ namespace Dalvatro
 			StopInteraction();
 			//in case of status change requests, apply them after interaction end
 			status = afterInterationStatus;
+			ManageProcedureCompletion();
 			if (signalSeekDoneAfterInteraction)
 			{
 				signalSeekDoneAfterInteraction = false;
