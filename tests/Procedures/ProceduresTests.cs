@@ -142,6 +142,22 @@ namespace Tests.Procedures
         }
 
         [Fact]
+        public void AJsonProcedureIsReadIntoStepsOfCommands()
+        {
+            string json = "{\"header\":{\"modelGuid\":\"pump\"},\"data\":{\"Command\":\"Block\",\"id\":\"Lift\",\"Commands\":[{\"Command\":\"Step\",\"step\":\"baseStep\",\"Commands\":[]}," +
+                "{\"Command\":\"Step\",\"step\":\"1\",\"Commands\":[{\"Command\":\"SetActive\",\"obj\":\"0\",\"bounds\":\"(0,2)\",\"active\":true}," +
+                "{\"Command\":\"ShowMessage\",\"message\":\"Lift it\",\"bounds\":\"(0,1)\"},{\"Command\":\"SetGhost\",\"obj\":\"0\"}]}]}}";
+            DorleniaAnimation lift = ProceduresParser.DeserializeProcedureByType("lift.json", json, null);
+            Assert.Equal(("Lift", "pump"), (lift.name, lift.modelGuid));
+            Assert.Equal(new[] { DorleniaAnimation.BASESTEP_LABEL, "Step 1" }, lift.steps.Select(s => s.name));
+            var show = Assert.IsType<SetActiveCommand>(lift.steps[1].commands[0]);
+            Assert.Equal(("0", true, 0f, 2f), (show.objectID.modelGuid, show.endVisible, show.startTime, show.endTime));
+            Assert.Equal("Lift it", Assert.IsType<Show2DMessageCommand>(lift.steps[1].commands[1]).message);
+            Assert.Contains("unmanaged command type SetGhost", lift.importErrors);
+            Assert.Throws<Exception>(() => ProceduresParser.DeserializeProcedureByType("bad.json", json.Replace("ShowMessage", "Shout"), null));
+        }
+
+        [Fact]
         public void A2DProcedurePlaysItsStepsAndFollowsTheBranchOfTheClickedButton()
         {
             Publish2D();

@@ -852,7 +852,7 @@ namespace Dalvatro
                     throw new Exception ("invalid step type " + command.Command);
                 
                 DorleniaCommandStep commandStep = command as DorleniaCommandStep;
-                DorleniaStep newStep = new DorleniaStep ();
+                DorleniaStep newStep = new DorleniaStep { camera = new OrbitCameraData() };
                 steps.Add (newStep);
 
                 newStep.camera.pivot = commandStep.CameraData.Coordinate;

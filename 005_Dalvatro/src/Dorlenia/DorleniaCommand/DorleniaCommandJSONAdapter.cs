@@ -109,11 +109,11 @@ namespace Dorlenia.DorleniaCommand
 
 
         /// <summary>
-        /// Typed fields read by ToCommand when building most commands; nothing in this class fills
-        /// them from the string fields below.
+        /// Typed fields read by ToCommand when building most commands; ToCommand fills the object,
+        /// bounds, priority, names, activity and media from the string fields below.
         /// </summary>
         public CameraDataStruct CameraData;
-        public AnimationDataStruct AnimationData;
+        public AnimationDataStruct AnimationData = new AnimationDataStruct(DorleniaMovementMeasureType.Speed);
         public ObjectData Obj = null;
         public ObjectData GhostObjData = null;
         public ObjectData GrabObjData = null;
@@ -320,6 +320,17 @@ namespace Dorlenia.DorleniaCommand
             }
 
 
+            Obj = Obj ?? objData;
+            if (!string.IsNullOrEmpty(bounds)) Bounds = boundsVector;
+            if (!string.IsNullOrEmpty(priority)) Priority = priorityI;
+            Step = Step ?? step;
+            Name = Name ?? name;
+            ActionLabel = ActionLabel ?? actionLabel;
+            Active = Active || active;
+            Message = Message ?? message;
+            Image = Image ?? image;
+            Video = Video ?? video;
+
             // check for command type: 
             if (Command == null)
             {
@@ -445,8 +456,7 @@ namespace Dorlenia.DorleniaCommand
                 {
                     level = "0.0";
                 }
-                // Unlike the other object commands, SetGhost uses the values parsed from the raw
-                // strings here and always passes false as the last argument.
+                // SetGhost always passes false as the last argument.
                 commandO = new DorleniaCommandSetGhost(objData, boundsVector, priorityI, active, false);
             }
             else if (Command.Equals(COMMAND_SHOW_MESSAGE) || Command.Equals(COMMAND_SHOW_MESSAGE_OBJ))
