@@ -838,6 +838,9 @@ public class Configuration : GenericSettings<Configuration>
         //ICE server URL for Remote Assistance
         public string ra_ice_server_url = "203.0.113.20:3478";
 
+        //Google Translate API base URL
+        public string googleTranslateUrl = "https://translation.googleapis.com/";
+
         internal void AdjustVersion()
         {
             if (version <= 2 && !string.IsNullOrWhiteSpace(serverURL))

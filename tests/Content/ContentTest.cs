@@ -27,7 +27,7 @@ namespace Tests.Content
             Host.Program.RegisterScenes();
             EngineLoop.RunInitializeOnLoadMethods(RuntimeInitializeLoadType.BeforeSceneLoad, Host.Program.Scripts);
             string url = StandInServer.Server.BaseUrl(server);
-            Local("config.txt", $"{{\"serverRoot\":\"{url}\"}}");
+            Local("config.txt", $"{{\"serverRoot\":\"{url}\",\"googleTranslateUrl\":\"{url}\"}}");
             Configuration.instance.Init();
             Assert.True(Run(new LoginRequest("ann", "secret")).success);
             // The server API version the start reads with get-version (analytics need 2.4.0, the procedures database 2.4.4).

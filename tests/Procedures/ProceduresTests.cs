@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Dalvatro;
 using Dorlenia;
+using Dorlenia.GoogleTranslate;
 using Dorlenia.Lib3D;
 using Dorlenia.UI;
 using Host;
@@ -139,6 +140,49 @@ namespace Tests.Procedures
             Until(() => !ProcedureManager.instance.engine.isPlaying);
             Click("Previous");
             Assert.Equal((1, Vector3.zero, Vector3.one, true), (ProcedureManager.instance.engine.currentStepUid, body.transform.localPosition, pump.transform.localScale, body.activeSelf));
+        }
+
+        [Fact]
+        public void A3DProcedurePlaysInTheChosenLanguageWithItsOwnMedia()
+        {
+            Publish3D();
+            Remote("folders/translations/Pump/proc_check/it.json", "{\"language\":\"it\",\"list\":[{\"type\":0,\"key\":\"STEP_NAME:1\",\"text\":\"Solleva\",\"status\":3}," +
+                "{\"type\":0,\"key\":\"16\",\"text\":\"Solleva il corpo\",\"status\":3},{\"type\":1,\"key\":\"17\",\"text\":\"foto.png\",\"status\":3}]}");
+            Remote("shared/foto.png", new Texture2D(2, 2).EncodeToPNG());
+            PlayerPrefs.SetString("procedureLanguage", "it"); // as the settings' procedure language panel keeps it
+            OpenProcedurePage("pump");
+            Click("Open");
+            Until(() => ProcedureManager.instanceIsValid && ProcedureManager.instance.engine.isReady);
+            Click("Play");
+            Until(() => Text("bottomText") == "Solleva il corpo" && GameObject.Find("StepImage/Image")?.GetComponent<UnityEngine.UI.Image>().sprite?.name == "foto.png");
+            Assert.Equal("Solleva", Text("StepName"));
+        }
+
+        [Fact]
+        public void ASaved2DProcedureIsPublishedWithItsTranslations()
+        {
+            Publish2D();
+            OpenProcedurePage();
+            ProcedureInfo guide = StatusHolder.instance.selectedModel.procedureInfos.Single(p => p.displayName == "Pump guide");
+            new ProcedureTranslationData { language = "it" }.Serialize(guide);
+            bool saved = false;
+            var anim = ProceduresParser.DeserializeProcedureByType(guide.procedureFileName, System.IO.File.ReadAllText(guide.localFilePath), null);
+            ProcedureUtilities.SaveProcedure(new GameObject("Uploader").AddComponent<Procedure2DUploaders>(), guide, anim, () => saved = true);
+            Until(() => PopupManager.mainPopup.IsOpen() && Text("Message") == TextManager.Translate("SUCCESS_SAVE_PROCEDURE"));
+            Click("Ok");
+            Assert.True(saved && System.IO.File.Exists(System.IO.Path.Combine(data, "folders/translations/Manuals/Manuals_guide_1/it.json")));
+        }
+
+        [Fact]
+        public void TextsAreTranslatedByTheTranslationServiceWithItsKey()
+        {
+            GoogleTranslate.GoogleKey = "key";
+            var list = Run(new GoogleListTranslateCoroutine("en", "it", new[] { "Lift the body", "Stop the pump & check" }));
+            Assert.Equal(new[] { "Solleva il corpo", "Ferma il pompa & controlla" }, list.GetContent());
+            Assert.Equal("Öffne den deckel", Run(new GoogleTranslateV3Coroutine("en", "de", "Open the cover")).GetContent());
+            Assert.False(Run(new GoogleTranslateV2Coroutine("en", "xx", "Lift")).success);
+            GoogleTranslate.GoogleKey = "";
+            Assert.False(Run(new GoogleTranslateV2Coroutine("en", "it", "Lift")).success);
         }
 
         [Fact]

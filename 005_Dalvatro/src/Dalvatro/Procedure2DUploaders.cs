@@ -29,9 +29,10 @@ namespace Dalvatro
             if (uploadToRemote)
             {
                 // A login request comes before the upload so that the remote call runs with a
-                // fresh session.
+                // fresh session. The procedure's translations go up with it.
                 serial.AddChildCoroutine(new LoginRequest(""));
                 serial.AddChildCoroutine(new SceneTextFileUploader(procedureInfo.sceneName, procedureInfo.procedureFileName, animationTextGenerator));
+                serial.AddChildCoroutine(new ProcedureLanguagesUploader(procedureInfo));
             }
 
             return serial;

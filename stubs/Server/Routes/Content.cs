@@ -121,7 +121,8 @@ namespace StandInServer.Routes
         }
 
         /// <summary>A signed link to one page of the folder's listing (under [mainpath/[subpath]] when given), written as
-        /// ListObjectsV2 XML into the data folder; keys are relative to the folder.</summary>
+        /// ListObjectsV2 XML into the data folder; keys are relative to the folder, and those of files named by a main path
+        /// hold the user's company after it, as the bucket keeps each customer's files.</summary>
         static IResult List(HttpRequest request, Store store, IFormCollection f, string folder)
         {
             string root = store.PathOf(folder = Positioned(f, folder));
@@ -132,9 +133,14 @@ namespace StandInServer.Routes
                 : new System.Collections.Generic.List<string>();
             int start = int.TryParse(f["NextContinuationToken"], out int s) ? s : 0, max = int.TryParse(f["MaxKeys"], out int m) ? m : 1000;
             var xml = new StringBuilder("<?xml version=\"1.0\" encoding=\"UTF-8\"?><ListBucketResult xmlns=\"http://s3.amazonaws.com/doc/2006-03-01/\">");
+            string company = (string)(store.Read("users.json") as JsonArray)?.FirstOrDefault(u => (string)u["user"] == store.Sessions[f["token"].ToString()])?["company"];
             foreach (string file in files.Skip(start).Take(max))
-                xml.Append($"<Contents><Key>{SecurityElement.Escape(Uri.EscapeDataString(Path.GetRelativePath(root, file).Replace('\\', '/')).Replace("%2F", "/"))}</Key>")
+            {
+                string key = Path.GetRelativePath(root, file).Replace('\\', '/');
+                if (folder == "folders") key = key.Insert(key.IndexOf('/') + 1, company + "/");
+                xml.Append($"<Contents><Key>{SecurityElement.Escape(Uri.EscapeDataString(key).Replace("%2F", "/"))}</Key>")
                    .Append($"<LastModified>{File.GetLastWriteTimeUtc(file):yyyy-MM-ddTHH:mm:ss.fffZ}</LastModified><Size>{new FileInfo(file).Length}</Size></Contents>");
+            }
             if (start + max < files.Count) xml.Append($"<NextContinuationToken>{start + max}</NextContinuationToken>");
             string listing = string.Join("/", new[] { "listings", folder, prefix, $"{start}.xml" }.Where(x => x != ""));
             lock (folders)

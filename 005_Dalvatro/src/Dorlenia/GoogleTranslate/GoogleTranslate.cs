@@ -18,14 +18,14 @@ namespace Dorlenia.GoogleTranslate
         /// returns an empty string.
         /// </summary>
         const string GOOGLE_KEY_PREFS = "GoogleTranslateApiKey";
-        public const string V2_POST_TRANSLATE_REQUEST_URL = "https://translation.googleapis.com/language/translate/v2";
+        public static string V2_POST_TRANSLATE_REQUEST_URL => Configuration.instance.config.googleTranslateUrl.TrimEnd('/') + "/language/translate/v2";
         public const string V2_API_KEY_GET_PARAM = "key";
         /// <summary>
         /// Matches the block size that GoogleListTranslateCoroutine uses as a literal 128, so the
         /// two must be changed together.
         /// </summary>
         public const int V2_MAX_TEXT_SEGMENTS = 128;
-        public const string V3_POST_TRANSLATE_REQUEST_URL = "https://translation.googleapis.com/v3/projects/";
+        public static string V3_POST_TRANSLATE_REQUEST_URL => Configuration.instance.config.googleTranslateUrl.TrimEnd('/') + "/v3/projects/";
         public const string V3_POST_TRANSLATE_REQUEST_URL_SUFFIX = ":translateText";
         /// <summary>
         /// Every get and set goes straight to PlayerPrefs, so a new value applies to the next
