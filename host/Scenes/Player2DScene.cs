@@ -20,7 +20,7 @@ namespace Host.Scenes
 
         /// <summary>The procedure manager with its engine, object system (its message, image, video, PDF and 2D button
         /// panels) and player bar (play, next, previous, start, end, step name, feedback), the end-of-procedure
-        /// events and the popups they open.</summary>
+        /// events and the popups they open (the end popup offers feedback on the whole procedure).</summary>
         public static ProcedureManager Player<T>(AbstractPlayerBridge bridge) where T : ObjectSystemDalvatroAbstract
         {
             Shared.EventSystem();
@@ -70,6 +70,12 @@ namespace Host.Scenes
             bar.gotoStartButton = Shared.CanvasButton("GotoStart", bar.transform, bar.GotoStartButtonClick);
             bar.gotoEndButton = Shared.CanvasButton("GotoEnd", bar.transform, bar.GotoEndButtonClick);
             bar.stepName = Ui.Add<TMPro.TextMeshProUGUI>("StepName", bar.transform);
+            Button feedback = Ui.Button("Feedback", bar.transform);
+            var feedbackButton = Ui.Set(feedback.gameObject.AddComponent<DorleniaButton>(), "button", feedback);
+            feedbackButton.OnClick = new UnityEngine.Events.UnityEvent();
+            var feedbackPopup = Ui.Set(feedback.gameObject.AddComponent<FeedbackButton>(), "feedbackButton", feedbackButton);
+            bar.feedbackButton = feedback.gameObject;
+            end.feedbackButton = Ui.Button("EndFeedback", end.transform, () => feedbackPopup.OpenFeedbackPopup(true)).gameObject;
             manager.procedureUIs = new List<ProcedureUIBase> { bar };
             return manager;
         }

@@ -5,6 +5,7 @@ using Dorlenia;
 using Dorlenia.GoogleTranslate;
 using Dorlenia.Lib3D;
 using Dorlenia.UI;
+using FrameS;
 using Host;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -156,6 +157,58 @@ namespace Tests.Procedures
             Click("Play");
             Until(() => Text("bottomText") == "Solleva il corpo" && GameObject.Find("StepImage/Image")?.GetComponent<UnityEngine.UI.Image>().sprite?.name == "foto.png");
             Assert.Equal("Solleva", Text("StepName"));
+        }
+
+        /// <summary>Feedback typed into the feedback popup and sent, as the player's feedback button offers.</summary>
+        static void SendFeedback(string button, string text)
+        {
+            EngineLoop.Frame(); // the button, shown once the procedure is ready, starts a frame later
+            Click(button);
+            Until(() => PopupManager.GetPopup("FeedbackInputPanel").IsOpen());
+            UserInput.Type(GameObject.Find("FeedbackInputPanel/PopupInput"), text);
+            UserInput.Click(PopupManager.GetPopup("FeedbackInputPanel").buttonOk);
+            Until(() => PopupManager.GetPopup("FeedbackSentPanel").IsOpen());
+        }
+
+        string[] FeedbackSent() => System.IO.File.Exists(System.IO.Path.Combine(data, "feedback.json"))
+            ? System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(data, "feedback.json"))).AsArray().Select(f => $"{f["procedure_id"]}:{f["step"]}:{f["text"]}").ToArray() : new string[0];
+
+        [Fact]
+        public void FeedbackIsSentOnlineAndQueuedOfflineUntilTheNextStart()
+        {
+            Publish3D();
+            Remote("procedures.json", "[{\"id\":7,\"sceneId\":1,\"data\":{\"displayName\":\"Check\",\"databaseId\":7,\"fileName\":\"proc_check.xml\",\"sceneName\":\"Pump\"}}]");
+            OpenProcedurePage("pump");
+            Click("Open");
+            Until(() => ProcedureManager.instanceIsValid && ProcedureManager.instance.engine.isReady);
+            SendFeedback("Feedback", "Body is stuck");
+            Until(() => !FeedbackQueue.instance.IsSending());
+            Assert.Equal(new[] { "7:0:Body is stuck" }, FeedbackSent());
+
+            UserManager.instance.offlineMode = true;
+            Click("GotoEnd");
+            Until(() => PopupManager.GetPopup("ProcedureEndPopup").IsOpen());
+            SendFeedback("EndFeedback", "Valve leaks");
+            Assert.Equal(TextManager.Translate("PLAY_FEEDBACK_QUEUE_MESSAGE"), PopupManager.GetPopup("FeedbackSentPanel").GetComponent<PopupInstanceTMPro>().text.text);
+            Assert.Single(FeedbackSent());
+
+            EngineLoop.Reset();
+            Run(new GameObject("Panels").AddComponent<ReadPendingData>().GetOpenIfNeededCoroutine());
+            Assert.True(Run(PendingFilesSender.GetSendPendingDataCoroutine()).success);
+            Assert.Equal(new[] { "7:0:Body is stuck", "7::Valve leaks" }, FeedbackSent());
+        }
+
+        [Fact]
+        public void TheProceduresDatabaseCreatesUpdatesAndDeletesAScenesProcedures()
+        {
+            var check = new ProcedureInfo("Pump", "proc_check.xml") { displayName = "Check" };
+            Assert.True(Run(new RemoteSaveProcedure(1, check)).success);
+            check.displayName = "Check again";
+            Assert.True(Run(new RemoteSaveProcedure(1, check)).success);
+            ProcedureInfo.ProcedureDataForDB listed = Assert.Single(Run(new GetRemoteProcedures(1)).GetContent());
+            Assert.Equal((check.databaseId, "Check again"), (listed.databaseId, listed.displayName));
+            Assert.True(Run(new RemoteDeleteScene("Pump", true)).success);
+            Assert.Empty(Run(new GetRemoteProcedures(1)).GetContent());
         }
 
         [Fact]

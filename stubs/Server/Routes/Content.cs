@@ -68,7 +68,7 @@ namespace StandInServer.Routes
         }
 
         /// <summary>Runs the answer with the posted form when its token is a live session, else answers 401.</summary>
-        static async Task<IResult> Authorized(HttpRequest request, Store store, Func<IFormCollection, IResult> answer)
+        internal static async Task<IResult> Authorized(HttpRequest request, Store store, Func<IFormCollection, IResult> answer)
         {
             IFormCollection form = await request.ReadFormAsync();
             return store.Sessions.ContainsKey(form["token"].ToString())
