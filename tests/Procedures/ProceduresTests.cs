@@ -58,7 +58,7 @@ namespace Tests.Procedures
         /// <summary>Home, the training menu and a model chosen, as the model list does.</summary>
         static ProcedureSelectionPage OpenProcedurePage(string model = "Manuals")
         {
-            SceneManager.LoadScene(Host.Scenes.HomeScene.Name);
+            if (SceneManager.GetActiveScene().name != Host.Scenes.HomeScene.Name) SceneManager.LoadScene(Host.Scenes.HomeScene.Name);
             Click("Training");
             Until(() => StatusHolder.instance.IsPopulated() && !PopupManager.AnyPopupIsOpen());
             StatusHolder.instance.selectedModel = StatusHolder.instance.modelList.Single(m => m.displayName == model);
@@ -266,6 +266,15 @@ namespace Tests.Procedures
             Click("Next");
             Until(() => Text("bottomText") == "Stop the pump");
             Click("Previous");
+            Until(() => Text("bottomText") == "Is the pump running?");
+
+            Click("HomeButton");
+            Until(() => SceneManager.GetActiveScene().name == Host.Scenes.HomeScene.Name);
+            UserInput.Type(OpenProcedurePage().proceduresFilterInputText.gameObject, "pump");
+            Click("Open");
+            Until(() => Text("Message") == TextManager.Translate("RESUME_SAVED_STATE_MESSAGE")); // in progress
+            Click("Yes");
+            Until(() => SceneManager.GetActiveScene().name == Host.Scenes.Player2DScene.Name && ProcedureManager.instance.engine.isReady);
             Until(() => Text("bottomText") == "Is the pump running?");
             Until(() => UnityEngine.Object.FindObjectOfType<Spawnable2DButton>()?.command != null);
             UserInput.Click(UnityEngine.Object.FindObjectOfType<Spawnable2DButton>().gameObject);
