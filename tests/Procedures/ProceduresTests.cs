@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Dalvatro;
 using Dorlenia;
@@ -42,7 +43,8 @@ namespace Tests.Procedures
             var guide = new DorleniaAnimation { name = "Pump guide", description = "Daily check", procedureType = ProcedureType.PROC_2D, modelGuid = "Manuals" };
             guide.steps.Add(Step(0, DorleniaAnimation.BASESTEP_LABEL, 1));
             guide.steps.Add(Step(1, "Is it running?", 2, Timed(new Show2DMessageCommand { message = "Is the pump running?" }, 10),
-                Timed(new Button2DCommand { text = "Yes", executionMode = InteractiveCommand.ExecutionMode.OPTIONAL }, 11, 0f, 0.2f), Timed(new CheckActionSetBranchCommand { destinationStep = 3, actionDoneUids = { new CheckActionSetBranchCommand.ActionWithPriority { uid = 11 } } }, 12, 0.2f),
+                Timed(new Button2DCommand { text = "Yes", executionMode = InteractiveCommand.ExecutionMode.OPTIONAL }, 11, 0f, 0.2f),
+                Timed(new CheckActionSetBranchCommand { destinationStep = 3, actionDoneUids = { new CheckActionSetBranchCommand.ActionWithPriority { uid = 11 } } }, 12, 0.2f),
                 Timed(new DefaultBranchCommand { destinationStep = 2 }, 13, 0.2f)));
             guide.steps.Add(Step(2, "Stop the pump", -1, Timed(new Show2DMessageCommand { message = "Stop the pump" }, 20)));
             guide.steps.Add(Step(3, "Check the valve", -1, Timed(new Show2DMessageCommand { message = "Check the valve" }, 30)));
@@ -68,6 +70,20 @@ namespace Tests.Procedures
             return page;
         }
 
+        /// <summary>A model's procedure opened from the procedure page and loaded in its player.</summary>
+        static void OpenPlayer(string model)
+        {
+            OpenProcedurePage(model);
+            Click("Open");
+            Until(() => ProcedureManager.instanceIsValid && ProcedureManager.instance.engine.isReady);
+        }
+
+        static void ClickButton2D()
+        {
+            Until(() => UnityEngine.Object.FindObjectOfType<Spawnable2DButton>()?.command != null);
+            UserInput.Click(UnityEngine.Object.FindObjectOfType<Spawnable2DButton>().gameObject);
+        }
+
         static string[] Rows(ProcedureSelectionPage page) => page.GetComponentsInChildren<ProcedureButton>().Select(b => b.transform.Find("Title").GetComponent<TMPro.TMP_Text>().text).ToArray();
 
         [Fact]
@@ -86,7 +102,8 @@ namespace Tests.Procedures
         }
 
         /// <summary>The scene "Pump" whose procedure "Check" lifts the pump's body, scales the pump, highlights and paints
-        /// the body, points an arrow at it and shows a message and an image; then hides the body.</summary>
+        /// the body, points an arrow at it and shows a message and an image; then hides the body, plays animations, waits
+        /// at hit areas, asks the assistant and shows a video and a PDF.</summary>
         void Publish3D()
         {
             PublishScene();
@@ -120,9 +137,7 @@ namespace Tests.Procedures
         public void A3DProcedurePlaysItsCommandsOnTheModel()
         {
             Publish3D();
-            OpenProcedurePage("pump");
-            Click("Open");
-            Until(() => ProcedureManager.instanceIsValid && ProcedureManager.instance.engine.isReady);
+            OpenPlayer("pump");
             GameObject pump = ManagersHUB.instance.modelsMan.naveAttiva.Single(m => m.positionIndex == 0).gameObject;
             GameObject body = pump.GetComponentInChildren<MeshRenderer>().gameObject;
             Click("Play");
@@ -151,9 +166,7 @@ namespace Tests.Procedures
                 "{\"type\":0,\"key\":\"16\",\"text\":\"Solleva il corpo\",\"status\":3},{\"type\":1,\"key\":\"17\",\"text\":\"foto.png\",\"status\":3}]}");
             Remote("shared/foto.png", new Texture2D(2, 2).EncodeToPNG());
             PlayerPrefs.SetString("procedureLanguage", "it"); // as the settings' procedure language panel keeps it
-            OpenProcedurePage("pump");
-            Click("Open");
-            Until(() => ProcedureManager.instanceIsValid && ProcedureManager.instance.engine.isReady);
+            OpenPlayer("pump");
             Click("Play");
             Until(() => Text("bottomText") == "Solleva il corpo" && GameObject.Find("StepImage/Image")?.GetComponent<UnityEngine.UI.Image>().sprite?.name == "foto.png");
             Assert.Equal("Solleva", Text("StepName"));
@@ -170,17 +183,15 @@ namespace Tests.Procedures
             Until(() => PopupManager.GetPopup("FeedbackSentPanel").IsOpen());
         }
 
-        string[] FeedbackSent() => System.IO.File.Exists(System.IO.Path.Combine(data, "feedback.json"))
-            ? System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(data, "feedback.json"))).AsArray().Select(f => $"{f["procedure_id"]}:{f["step"]}:{f["text"]}").ToArray() : new string[0];
+        string[] FeedbackSent() => File.Exists(Path.Combine(data, "feedback.json"))
+            ? System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(data, "feedback.json"))).AsArray().Select(f => $"{f["procedure_id"]}:{f["step"]}:{f["text"]}").ToArray() : new string[0];
 
         [Fact]
         public void FeedbackIsSentOnlineAndQueuedOfflineUntilTheNextStart()
         {
             Publish3D();
             Remote("procedures.json", "[{\"id\":7,\"sceneId\":1,\"data\":{\"displayName\":\"Check\",\"databaseId\":7,\"fileName\":\"proc_check.xml\",\"sceneName\":\"Pump\"}}]");
-            OpenProcedurePage("pump");
-            Click("Open");
-            Until(() => ProcedureManager.instanceIsValid && ProcedureManager.instance.engine.isReady);
+            OpenPlayer("pump");
             SendFeedback("Feedback", "Body is stuck");
             Until(() => !FeedbackQueue.instance.IsSending());
             Assert.Equal(new[] { "7:0:Body is stuck" }, FeedbackSent());
@@ -219,11 +230,11 @@ namespace Tests.Procedures
             ProcedureInfo guide = StatusHolder.instance.selectedModel.procedureInfos.Single(p => p.displayName == "Pump guide");
             new ProcedureTranslationData { language = "it" }.Serialize(guide);
             bool saved = false;
-            var anim = ProceduresParser.DeserializeProcedureByType(guide.procedureFileName, System.IO.File.ReadAllText(guide.localFilePath), null);
+            var anim = ProceduresParser.DeserializeProcedureByType(guide.procedureFileName, File.ReadAllText(guide.localFilePath), null);
             ProcedureUtilities.SaveProcedure(new GameObject("Uploader").AddComponent<Procedure2DUploaders>(), guide, anim, () => saved = true);
             Until(() => PopupManager.mainPopup.IsOpen() && Text("Message") == TextManager.Translate("SUCCESS_SAVE_PROCEDURE"));
             Click("Ok");
-            Assert.True(saved && System.IO.File.Exists(System.IO.Path.Combine(data, "folders/translations/Manuals/Manuals_guide_1/it.json")));
+            Assert.True(saved && File.Exists(Path.Combine(data, "folders/translations/Manuals/Manuals_guide_1/it.json")));
         }
 
         [Fact]
@@ -276,8 +287,7 @@ namespace Tests.Procedures
             Click("Yes");
             Until(() => SceneManager.GetActiveScene().name == Host.Scenes.Player2DScene.Name && ProcedureManager.instance.engine.isReady);
             Until(() => Text("bottomText") == "Is the pump running?");
-            Until(() => UnityEngine.Object.FindObjectOfType<Spawnable2DButton>()?.command != null);
-            UserInput.Click(UnityEngine.Object.FindObjectOfType<Spawnable2DButton>().gameObject);
+            ClickButton2D();
             Until(() => Text("bottomText") == "Check the valve" && PopupManager.GetPopup("ProcedureEndPopup").IsOpen());
         }
     }
