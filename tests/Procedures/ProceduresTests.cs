@@ -87,7 +87,7 @@ namespace Tests.Procedures
         static string[] Rows(ProcedureSelectionPage page) => page.GetComponentsInChildren<ProcedureButton>().Select(b => b.transform.Find("Title").GetComponent<TMPro.TMP_Text>().text).ToArray();
 
         [Fact]
-        public void TheProcedurePageListsPublishedProceduresAndFiltersThemByText()
+        public void TheProcedurePageListsPublishedProceduresFiltersThemAndListsThemOfflineFromTheCache()
         {
             Publish2D();
             var page = OpenProcedurePage();
@@ -99,6 +99,11 @@ namespace Tests.Procedures
             UserInput.Type(page.proceduresFilterInputText.gameObject, "valve");
             Assert.Empty(Rows(page));
             Assert.NotNull(GameObject.Find("NoProceduresFound"));
+
+            EngineLoop.Reset(); // the next start, offline, lists what the sync kept
+            Run(new LoginRequest("ann", "secret"));
+            UserManager.instance.offlineMode = true;
+            Assert.Equal(new[] { "Cover guide", "Pump guide" }, Rows(OpenProcedurePage()));
         }
 
         /// <summary>The scene "Pump" whose procedure "Check" lifts the pump's body, scales the pump, highlights and paints
