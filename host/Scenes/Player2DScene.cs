@@ -18,9 +18,9 @@ namespace Host.Scenes
         public static void Build(Scene scene) =>
             Player<ObjectSystemDalvatro2D>(Ui.Panel("Procedure2dPlayerBridge").AddComponent<Procedure2dPlayerBridge>()).objectSystem.enableCommandsAtStepStart = true;
 
-        /// <summary>The top bar (home) and the procedure manager with its engine, object system (its message, image, video, PDF and 2D button
-        /// panels) and player bar (play, next, previous, start, end, step name, feedback), the end-of-procedure
-        /// events and the popups they open (the end popup offers feedback on the whole procedure).</summary>
+        /// <summary>The top bar (home) and the procedure manager with its engine, object system (its message, image,
+        /// video, PDF and 2D button panels) and player bar (play, next, previous, start, end, step name, feedback), the
+        /// end-of-procedure events and the popups they open (the end popup offers feedback on the whole procedure).</summary>
         public static ProcedureManager Player<T>(AbstractPlayerBridge bridge) where T : ObjectSystemDalvatroAbstract
         {
             Shared.EventSystem();
