@@ -841,6 +841,9 @@ public class Configuration : GenericSettings<Configuration>
         //Chatbot API URL of the AI assistants
         public string aiBotApiUrl = "https://virtualassistant.alghoncloud.com";
 
+        //Google Translate API base URL
+        public string googleTranslateUrl = "https://translation.googleapis.com/";
+
         internal void AdjustVersion()
         {
             if (version <= 2 && !string.IsNullOrWhiteSpace(serverURL))

@@ -1,7 +1,8 @@
-// Stand-in for the Unity engine's UnityEvent family: listeners invoked in the order added; those the editor wires
-// (UnityEditor.Events.UnityEventTools) are persistent: an Instantiate copies them onto the copy's objects.
+// Stand-in for the Unity engine's UnityEvent family: runtime listeners, invoked in the order added, after the
+// persistent ones the editor saves with the object (which a copy keeps, pointed at the copy).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.Events
 {
@@ -18,20 +19,18 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal readonly List<Delegate> listeners = new List<Delegate>();
+        internal readonly List<Delegate> persistent = new List<Delegate>();
 
         protected void Add(Delegate d) { if (d != null) listeners.Add(d); }
         protected void Remove(Delegate d) { int i = listeners.LastIndexOf(d); if (i >= 0) listeners.RemoveAt(i); }
-        protected List<Delegate> Snapshot() => new List<Delegate>(listeners);
+        protected List<Delegate> Snapshot() => new List<Delegate>(persistent.Concat(listeners));
 
-        internal readonly List<Delegate> persistent = new List<Delegate>();
-        internal void AddPersistent(Delegate d) { Add(d); persistent.Add(d); }
-
-        /// <summary>A new event of the same type with the persistent listeners, aimed at the copies of their objects.</summary>
+        /// <summary>The event as Instantiate copies it: its persistent listeners, each on the copy of its target.</summary>
         internal UnityEventBase CopyFor(Dictionary<Object, Object> map)
         {
             var copy = (UnityEventBase)Activator.CreateInstance(GetType());
             foreach (Delegate d in persistent)
-                copy.AddPersistent(d.Target is Object o && map != null && map.TryGetValue(o, out Object to) ? Delegate.CreateDelegate(d.GetType(), to, d.Method) : d);
+                copy.persistent.Add(d.Target is Object o && map.TryGetValue(o, out Object target) ? Delegate.CreateDelegate(d.GetType(), target, d.Method) : d);
             return copy;
         }
 
@@ -88,8 +87,9 @@ namespace UnityEngine.Events
 
 namespace UnityEditor.Events
 {
+    /// <summary>The editor's way of saving a listener with the object, as a scene or prefab built in the editor has it.</summary>
     public static class UnityEventTools
     {
-        public static void AddPersistentListener(UnityEngine.Events.UnityEvent unityEvent, UnityEngine.Events.UnityAction call) => unityEvent.AddPersistent(call);
+        public static void AddPersistentListener(UnityEngine.Events.UnityEvent unityEvent, UnityEngine.Events.UnityAction call) => unityEvent.persistent.Add(call);
     }
 }

@@ -149,7 +149,7 @@ namespace UnityEngine
                 case null: return null;
                 case Object o: return map != null && map.TryGetValue(o, out Object mapped) ? mapped : o;
                 case string _: return value;
-                case Events.UnityEventBase e: return e.CopyFor(map);
+                case Events.UnityEventBase e: return map == null ? Activator.CreateInstance(value.GetType()) : e.CopyFor(map);
             }
             Type t = value.GetType();
             if (t.IsPrimitive || t.IsEnum || depth > 10) return value;

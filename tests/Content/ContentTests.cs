@@ -1,16 +1,13 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Dalvatro;
 using Dorlenia;
-using Dorlenia.Lib3D;
+using Dorlenia.UI;
 using FrameS;
 using FrameS.Analytics;
 using Host.Scenes;
-using Microsoft.AspNetCore.Builder;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -18,102 +15,9 @@ using Zallevel.Unity.Chat;
 
 namespace Tests.Content
 {
-    /// <summary>Catalogue sync, procedure scene load and analytics against stubs/Server, logged in as the code logs in.</summary>
-    public class ContentTests : EngineTest
+    /// <summary>Catalogue sync, procedure scene load and analytics.</summary>
+    public class ContentTests : ContentTest
     {
-        readonly string data;
-        readonly WebApplication server;
-
-        public ContentTests()
-        {
-            data = Path.Combine(WorkDir, "server");
-            Directory.CreateDirectory(data);
-            File.WriteAllText(Path.Combine(data, "users.json"), "[{\"user\":\"ann\",\"password\":\"secret\",\"company\":\"company\",\"client_id\":1,\"key\":\"ann\",\"expiry\":\"2030-12-31\",\"key_access\":\"editor\",\"max_models\":10,\"decrypt_key\":\"0123456789abcdef1234567890abcdef\"}]");
-            server = StandInServer.Server.Start(data, 0);
-            Host.Program.RegisterScenes();
-            EngineLoop.RunInitializeOnLoadMethods(RuntimeInitializeLoadType.BeforeSceneLoad, Host.Program.Scripts);
-            string url = StandInServer.Server.BaseUrl(server);
-            Local("config.txt", $"{{\"serverRoot\":\"{url}\",\"aiBotApiUrl\":\"{url}\"}}");
-            Configuration.instance.Init();
-            Assert.True(Run(new LoginRequest("ann", "secret")).success);
-            // The server API version the start reads with get-version (analytics need 2.4.0, the procedures database 2.4.4).
-            Installer.availableVersionData.API_version = "2.4.4";
-        }
-
-        public override void Dispose()
-        {
-            EngineLoop.Quit();
-            Installer.availableVersionData = new Installer.AvailableVersionData();
-            // Stopped off this thread, whose engine context no frame runs any more.
-            System.Threading.Tasks.Task.Run(() => server.StopAsync()).Wait();
-            base.Dispose();
-        }
-
-        static T Run<T>(T job) where T : CoroutineInterface
-        {
-            EngineLoop.Frame();
-            job.Run();
-            Assert.True(EngineLoop.RunUntil(() => job.completed, 30));
-            return job;
-        }
-
-        void Remote(string path, string text) => Remote(path, System.Text.Encoding.UTF8.GetBytes(text));
-
-        void Remote(string path, byte[] bytes)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(data, path)));
-            File.WriteAllBytes(Path.Combine(data, path), bytes);
-        }
-
-        static string Local(string path, string text = null)
-        {
-            string file = Path.Combine(Configuration.instance.persistentAppPath, path);
-            if (text == null) return file;
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllText(file, text);
-            return file;
-        }
-
-        /// <summary>A scene "Pump" on the server: its configuration with model 0 (pump.zip) running proc_check.xml,
-        /// whose step shows the model and the slide image M1 (photo.png); the custom material Paint on the model's body;
-        /// a 3D text; the model's bundle, thumbnail and info; the image in the shared files.</summary>
-        void PublishScene()
-        {
-            Remote("scenes/Pump/configuration.json", "{\"version\":3,\"sceneName\":\"Pump\",\"models\":[{\"id\":0,\"modelName\":\"pump.zip\",\"position\":{\"x\":0.0,\"y\":0.0,\"z\":0.0},\"procedureNames\":[\"proc_check.xml\"]}]}");
-            var anim = new DorleniaAnimation { name = "Check" };
-            anim.steps.Add(new DorleniaStep { uid = 0, name = DorleniaAnimation.BASESTEP_LABEL, nextStepUid = 1 });
-            anim.steps.Add(new DorleniaStep { uid = 1, name = "Step 1" });
-            foreach (string guid in new[] { "0", "M1" })
-            {
-                var show = new SetActiveCommand();
-                show.SetObjectID(guid);
-                anim.steps[1].commands.Add(show);
-            }
-            Remote("scenes/Pump/proc_check.xml", anim.Serialize());
-            string media = string.Join("|-|", new[] { "photo.png" }.Concat(Enumerable.Repeat("0", 10)).Concat(new[] { "M1", "0", "0", "0", "0", "0", "False", "True" }));
-            Remote("scenes/Pump/sharedfile0.txt", media);
-            var paint = new SharedMaterialStatus.SyncAllMat { new SharedMaterialStatus.NetworkableMatData { idObj = 0, idTransform = 1, matName = "Paint", col = Color.red } };
-            Remote("scenes/Pump/materials0.txt", paint.serializza());
-            var material = new DorleniaMaterialFormat.SerializeCoroutine(new DorleniaMaterialFormat(new Material(Shader.Find("Standard")) { name = "Paint" }, "Paint", "Custom"));
-            Remote("materials/custom/Paint" + DorleniaMaterialFormat.extension, Run(material).GetContent());
-            Remote("scenes/Pump/text3d0.txt", "{\"version\":2,\"text3dList\":[{\"version\":2,\"id\":5,\"modelName\":\"Hi\",\"position\":{\"x\":0.0,\"y\":1.0,\"z\":0.0}}]}");
-            var image = new Texture2D(2, 2);
-            Remote("shared/photo.png", image.EncodeToPNG());
-            Remote("assetbundles/pump.png", image.EncodeToPNG());
-            Remote("assetbundles/pump.json", "{}");
-
-            byte[] triangle = new float[] { 0, 0, 0, 1, 0, 0, 0, 1, 0 }.SelectMany(BitConverter.GetBytes).ToArray();
-            string gltf = "{\"asset\":{\"version\":\"2.0\"},\"scene\":0,\"scenes\":[{\"nodes\":[0]}],\"nodes\":[{\"name\":\"body\",\"mesh\":0}]," +
-                "\"meshes\":[{\"primitives\":[{\"attributes\":{\"POSITION\":0},\"material\":0}]}],\"materials\":[{\"name\":\"steel\"}]," +
-                "\"accessors\":[{\"bufferView\":0,\"componentType\":5126,\"count\":3,\"type\":\"VEC3\",\"min\":[0,0,0],\"max\":[1,1,0]}]," +
-                $"\"bufferViews\":[{{\"buffer\":0,\"byteLength\":36}}],\"buffers\":[{{\"byteLength\":36,\"uri\":\"data:application/octet-stream;base64,{Convert.ToBase64String(triangle)}\"}}]}}";
-            using var zip = new MemoryStream();
-            using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
-            using (var writer = new StreamWriter(archive.CreateEntry("pump.gltf").Open()))
-                writer.Write(gltf);
-            Remote("assetbundles/pump.zip", zip.ToArray());
-        }
-
         [Fact]
         public void CatalogueSyncListsTheScenesModelsAndDeletesStaleLocalFiles()
         {
@@ -133,26 +37,26 @@ namespace Tests.Content
             Assert.Empty(errors);
         }
 
-        /// <summary>Syncs the catalogue and selects its procedure, as the home screen does, then opens the 3D player.</summary>
-        Procedure3dPlayerBridge OpenPlayer(out ProcedureInfo procedure)
+        /// <summary>Syncs the catalogue and selects its procedure, as the home screen does, then opens the 3D player,
+        /// whose procedure manager loads it.</summary>
+        ProcedureManager OpenPlayer(out ProcedureInfo procedure)
         {
             var sync = Run(new GameObject("Sync").AddComponent<DefaultDownloaderConfiguration>().CreateModelsSyncCoroutine(new List<string>()));
             StatusHolder.instance.selectedModel = sync.GetContent()[0];
             StatusHolder.instance.selectedProcedure = procedure = StatusHolder.instance.selectedModel.procedureInfos[0];
             SceneManager.LoadScene(Player3DScene.Name);
             EngineLoop.Frame();
-            return UnityEngine.Object.FindObjectOfType<Procedure3dPlayerBridge>();
+            return ProcedureManager.instance;
         }
 
         [Fact]
         public void ProcedureLoadBuildsTheModelTextAndSlideImageThenTearsThemDown()
         {
             PublishScene();
-            Procedure3dPlayerBridge bridge = OpenPlayer(out ProcedureInfo procedure);
+            ProcedureManager player = OpenPlayer(out _);
 
-            var load = Run(bridge.GetProcedureLoader(procedure, null));
-            Assert.True(load.success, load.errorMsg);
-            Assert.Equal("Check", load.GetContent().name);
+            Assert.True(EngineLoop.RunUntil(() => player.engine.isReady, 30));
+            Assert.Equal("Check", player.anim.name);
             ModelsManager models = ManagersHUB.instance.modelsMan;
             Assert.Equal(new long[] { 0, 5 }, models.naveAttiva.Select(m => m.positionIndex).OrderBy(i => i));
             GameObject pump = models.naveAttiva.Single(m => m.positionIndex == 0).gameObject;
@@ -161,7 +65,7 @@ namespace Tests.Content
             Image3D image = Assert.Single(MultimediaManager.instance.multimedia3DList.OfType<Image3D>());
             Assert.True(EngineLoop.RunUntil(() => image.GetComponentInChildren<UnityEngine.UI.Image>(true).sprite != null, 10));
 
-            bridge.FreeProcedureAssets();
+            player.playerBridge.FreeProcedureAssets();
             EngineLoop.Frame();
             Assert.Empty(models.naveAttiva);
             Assert.True(pump == null && image == null);
@@ -171,20 +75,20 @@ namespace Tests.Content
         public void ProcedureLoadFailsWhenTheModelIsMissingFromTheBundleListing()
         {
             PublishScene();
-            Procedure3dPlayerBridge bridge = OpenPlayer(out ProcedureInfo procedure);
             File.Delete(Path.Combine(data, "assetbundles/pump.zip"));
+            ProcedureManager player = OpenPlayer(out _);
 
-            var load = Run(bridge.GetProcedureLoader(procedure, null));
-            Assert.False(load.success);
-            Assert.Contains("model file not found on server file list: pump.zip", load.errorMsg);
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.mainPopup.IsOpen() && PopupManager.mainPopup.GetComponent<PopupInstanceTMPro>().text.text == TextManager.Translate("OPEN_SCENE_ERROR"), 30));
+            Assert.False(player.engine.isReady);
+            Assert.Empty(ManagersHUB.instance.modelsMan.naveAttiva);
         }
 
         [Fact]
         public void SceneFilesSavedAreWrittenLocallyUploadedAsUtf16AndFetchedBack()
         {
             PublishScene();
-            Procedure3dPlayerBridge bridge = OpenPlayer(out ProcedureInfo procedure);
-            Assert.True(Run(bridge.GetProcedureLoader(procedure, null)).success);
+            ProcedureManager player = OpenPlayer(out ProcedureInfo procedure);
+            Assert.True(EngineLoop.RunUntil(() => player.engine.isReady, 30));
             ConfigurationManager.instance.configuration.SaveLocalStatus("modeltree0.txt", "àè tree");
 
             Assert.True(Run(new PartialSaveSceneCoroutine()).success);
@@ -209,8 +113,8 @@ namespace Tests.Content
         AbstractAiHelper Assistant(string botId, out Animation rig)
         {
             PublishScene();
-            Procedure3dPlayerBridge bridge = OpenPlayer(out ProcedureInfo procedure);
-            Assert.True(Run(bridge.GetProcedureLoader(procedure, null)).success);
+            ProcedureManager player = OpenPlayer(out _);
+            Assert.True(EngineLoop.RunUntil(() => player.engine.isReady, 30));
             rig = ManagersHUB.instance.modelsMan.FindNaveById(0).gameObject.AddComponent<Animation>();
             foreach (string clip in "body_waiting body_talking lip_sil lip_a lip_e lip_i lip_o lip_u lip_p lip_f lip_t lip_s lip_k lip_r".Split(' '))
                 rig.AddClip(new AnimationClip { length = 0.5f }, clip);
