@@ -21,16 +21,20 @@ namespace Tests
             ForgetSettings();
         }
 
-        /// <summary>Drops the settings singletons, so the next use reads their assets and files again as a new run does.</summary>
+        /// <summary>Drops the settings singletons, so the next use reads their assets and files again as a new run does,
+        /// and clears the start-up's once-a-run flags (the logger's init, the login scene's first start).</summary>
         protected static void ForgetSettings()
         {
+            const System.Reflection.BindingFlags statics = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
             foreach (Type t in typeof(Dorlenia.GenericSettings<>).Assembly.GetTypes().Where(t => t.BaseType is { IsGenericType: true } b && b.GetGenericTypeDefinition() == typeof(Dorlenia.GenericSettings<>)))
-                t.BaseType.GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+                t.BaseType.GetField("_instance", statics).SetValue(null, null);
+            foreach (Type t in new[] { typeof(FrameS.LoggerTool), typeof(FrameS.Login) }) t.GetField("initDone", statics).SetValue(null, false);
         }
 
         public virtual void Dispose()
         {
             EngineLoop.Reset();
+            ForgetSettings(); // a log setting a test switched on ends with it, before its folder goes
             Directory.SetCurrentDirectory(previousDirectory);
             try { Directory.Delete(WorkDir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
         }

@@ -1,6 +1,6 @@
 // The first scene (Dalvatro_AppSettings' login scene): FrameS.Login with its start-up and after-login panels, the
-// login form, the EULA, the settings (credits, language, delete cache, server config editor), the popups and the
-// top bar.
+// login form, the EULA, the settings (credits, language, delete cache, server config editor, log list), the skins,
+// the popups and the top bar.
 using System.Collections.Generic;
 using Dalvatro;
 using Dorlenia;
@@ -8,6 +8,8 @@ using Dorlenia.UI;
 using FrameS;
 using FrameS.UI;
 using TMPro;
+using UnityEditor.Events;
+using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -68,7 +70,8 @@ namespace Host.Scenes
             Ui.Set(config, "saveButton", Shared.CanvasButton("Apply", config.transform, config.ApplyConfigChanges));
             Ui.Button("ResetConfig", config.transform, config.ResetConfigFile);
             Ui.Button("CloseConfig", config.transform, config.ToggleConfigPanel);
-            Ui.Set(form, "coveringPanels", new List<AbstractPanel> { settings, config });
+            LogListPanel logs = LogList(settings);
+            Ui.Set(form, "coveringPanels", new List<AbstractPanel> { settings, config, logs });
 
             var login = Ui.Add<Login>("Login", null);
             login.loginUI = form;
@@ -76,11 +79,13 @@ namespace Host.Scenes
             login.startupSequence = new List<AbstractAsyncBehaviourPanel>
             {
                 panels.AddComponent<CheckConnectionManager>(), eula, panels.AddComponent<ResourcesCheckManager>(),
-                panels.AddComponent<LoggerTool>(), panels.AddComponent<SelectCustomUI>(),
+                panels.AddComponent<LoggerTool>(),
             };
+            var skins = new List<SelectCustomUI.UISkinSettings> { new SelectCustomUI.UISkinSettings { customerName = "Default", skinJson = Resources.Load<TextAsset>("Skins/Default") } };
             login.afterLoginSequence = new List<AbstractAsyncBehaviourPanel>
             {
-                panels.AddComponent<CheckCredentialsExpiration>(), panels.AddComponent<CustomerLogoDownloader>(), panels.AddComponent<RA_Login>(),
+                panels.AddComponent<CheckCredentialsExpiration>(), panels.AddComponent<CustomerLogoDownloader>(),
+                Ui.Set(panels.AddComponent<SelectCustomUI>(), "customSkins", skins), panels.AddComponent<RA_Login>(),
                 panels.AddComponent<ReadPendingData>(), panels.AddComponent<StartConnectionPolling>(),
             };
 
@@ -91,6 +96,24 @@ namespace Host.Scenes
             lowRam.checkbox = Ui.Set(Ui.Set(box.gameObject.AddComponent<DorleniaCheckbox>(), "button", box), "checkIcon", Ui.Add<Image>("Check", box.transform));
             lowRam.checkbox.OnCheckboxValueChanged = new UnityEvent<bool>();
             lowRam.checkbox.OnCheckboxValueChanged.AddListener(lowRam.SetDontShowAgainState);
+        }
+
+        /// <summary>The settings' list of the log files, each with its send button, and the button that opens it.</summary>
+        static LogListPanel LogList(AdvancedSettingsPanel settings)
+        {
+            var logs = Ui.Add<LogListPanel>("LogList", null, false);
+            Ui.Set(logs, "listTitle", Ui.Text("LogListTitle", logs.transform));
+            Ui.Set(logs, "listDescription", Ui.Text("LogListDescription", logs.transform));
+            Ui.Set(logs, "listLogsElementsContainer", Ui.Scroll("Logs", logs.transform).content.gameObject);
+            var element = Ui.Add<LogListElement>("LogElement", Ui.Panel("Prefabs", logs.transform, false).transform);
+            Ui.Set(element, "iconCrashLog", Ui.Panel("CrashIcon", element.transform));
+            Ui.Set(element, "logDescription", Ui.Text("LogName", element.transform));
+            UnityEventTools.AddPersistentListener(Ui.Button("SendLog", element.transform).onClick, element.SendLog);
+            Ui.Set(logs, "prefabLogElement", element);
+            Ui.Button("CloseLogList", logs.transform, logs.Close);
+            var opener = Ui.Set(Ui.Set(settings.gameObject.AddComponent<ChildPanelOpener>(), "parentPanel", settings), "childPanel", logs);
+            Ui.Button("LogListButton", settings.transform, opener.Open);
+            return logs;
         }
     }
 }

@@ -68,7 +68,7 @@ namespace UnityEngine
 
         /// <summary>The last URL passed to OpenURL; nothing is opened.</summary>
         public static string lastOpenedURL { get; private set; }
-        public static bool quitRequested { get; private set; }
+        public static bool quitRequested { get; internal set; }
 
         public static void OpenURL(string url) { lastOpenedURL = url; Debug.Log("OpenURL " + url); }
 

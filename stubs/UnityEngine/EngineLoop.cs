@@ -88,6 +88,7 @@ namespace UnityEngine
         public static void StartPlayer(string firstScene, params Assembly[] assemblies)
         {
             mainThreadId = Thread.CurrentThread.ManagedThreadId;
+            Application.quitRequested = false;
             if (SynchronizationContext.Current != context) SynchronizationContext.SetSynchronizationContext(context);
             RunInitializeOnLoadMethods(RuntimeInitializeLoadType.BeforeSceneLoad, assemblies);
             SceneManager.LoadScene(firstScene);

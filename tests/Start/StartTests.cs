@@ -50,11 +50,13 @@ namespace Tests.Start
             }
         }
 
-        /// <summary>A new start of the program, as a new process: settings are read again from their files.</summary>
-        static void StartProgram()
+        /// <summary>A new start of the program, as a new process: settings are read again from their files. With
+        /// developerLog, the settings turn the developer log and the crash-log offer on, as a build that ships them on.</summary>
+        static void StartProgram(bool developerLog = false)
         {
             EngineLoop.Reset();
             ForgetSettings();
+            if (developerLog) LogSettings.instance.DeveloperLoggingEnabled = Dalvatro_AppSettings.instance.sendCrashLogAutomatically = true;
             Program.Start(Program.FirstScene);
         }
 
@@ -197,6 +199,100 @@ namespace Tests.Start
             Until(() => InScene("Login") && Shown("LoginForm"));
             StartProgram();
             Assert.Equal("it", TextManager.instance.currentLanguage);
+        }
+
+        string ServerFile(string path) => Path.Combine(WorkDir, "server", path);
+
+        /// <summary>A run that ended without quitting, then the next start, which offers its log; the user says yes and
+        /// gives the company name.</summary>
+        void SendTheCrashLogAs(string client)
+        {
+            StartProgram(true);
+            PassFirstStart();
+            StartProgram(true);
+            Until(() => Message == "The application closed unexpectedly last time. Send its log to the developers?");
+            Click("Yes");
+            Type("PopupInput", client);
+            Click("Ok");
+        }
+
+        static string[] LogsToSend => JsonUtility.FromJson<LogList>(PlayerPrefs.GetString(LoggerTool.LOGGER_LIST_TO_SEND_SERVER_SAVEKEY)).Filenames;
+
+        [Serializable] class LogList { public string[] Filenames; }
+
+        [Fact]
+        public void TheLogOfARunThatDidNotQuitIsSentAfterAsking()
+        {
+            SendTheCrashLogAs("Demo");
+            Until(() => Message == "The log has been sent.");
+            Assert.True(File.Exists(ServerFile("logs/Demo/CrashLog_dev_log.log")));
+            Assert.Empty(LogsToSend);
+        }
+
+        [Fact]
+        public void AFailedCrashLogUploadKeepsTheLogToSend()
+        {
+            SendTheCrashLogAs("Nobody");
+            Until(() => Message?.StartsWith("The log could not be sent: ") == true);
+            Assert.Equal(new[] { "CrashLog_dev_log.log" }, LogsToSend);
+        }
+
+        [Fact]
+        public void TheSettingsLogListSendsALogUnderTheCompanyGiven()
+        {
+            StartProgram(true);
+            PassFirstStart();
+            Click("SettingsButton");
+            Click("LogListButton");
+            Click("SendLog");
+            Type("PopupInput", "Demo");
+            Click("Ok");
+            Until(() => Message == "The log has been sent.");
+            Assert.True(File.Exists(ServerFile("logs/Demo/dev_log.log")));
+        }
+
+        /// <summary>The server offers version 2.0.0, whose installer is a file of its store.</summary>
+        void OfferANewVersion()
+        {
+            File.WriteAllText(ServerFile("version.json"), "{\"dalvatro\":{\"API_version\":\"2.4.4\",\"version\":\"2.0.0\",\"win_link\":\"installers/setup.exe\",\"mandatory\":\"n\"}}");
+            Directory.CreateDirectory(ServerFile("installers"));
+            File.WriteAllText(ServerFile("installers/setup.exe"), "installer");
+            StartProgram();
+            Until(() => Message == "Version 2.0.0 is available (you have 1.0.0). Download it now?");
+        }
+
+        [Fact]
+        public void ANewerVersionIsOfferedAndNoGoesOnWhenNotMandatory()
+        {
+            OfferANewVersion();
+            Click("No");
+            Until(() => Shown("Eula"));
+            Assert.False(Application.quitRequested);
+        }
+
+        [Fact]
+        public void YesDownloadsTheNewVersionOpensItAndQuits()
+        {
+            OfferANewVersion();
+            Click("Yes");
+            Until(() => Application.quitRequested);
+            string installer = Application.lastOpenedURL.Substring("file://".Length);
+            Assert.StartsWith(Application.temporaryCachePath, installer);
+            Assert.Equal("installer", File.ReadAllText(installer));
+        }
+
+        [Fact]
+        public void AfterLoginTheSkinOfTheUsersCustomerIsChosen()
+        {
+            StartProgram();
+            var skins = (System.Collections.Generic.List<SelectCustomUI.UISkinSettings>)typeof(SelectCustomUI)
+                .GetField("customSkins", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(UnityEngine.Object.FindObjectOfType<SelectCustomUI>());
+            skins.Add(new SelectCustomUI.UISkinSettings { customerName = "Dem", skinJson = new TextAsset("{\"list\":[{\"skinName\":\"DemoSkin\"}]}") });
+            PassFirstStart();
+            Assert.Equal("Default", Dorlenia.UI.UISkinSettings.instance.skinName);
+            LogIn("demo");
+            Until(() => InScene("Home"));
+            Assert.Equal(("Dem", "DemoSkin"), (Dorlenia.UI.UISkinSettings.instance.skinName, Dorlenia.UI.UISkinSettings.instance.skinAttributeSet[0].skinName));
         }
     }
 }

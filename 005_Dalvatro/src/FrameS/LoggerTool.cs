@@ -167,6 +167,9 @@ namespace FrameS
 					};
 					PopupManager.mainPopup.Open("INSERT_CLIENT_NAME_LOG", PopupManager.PopupType.input);
 					AddChildCoroutine(new WaitPopupClose());
+					// the uploads are built once the name is given
+					AddChildCoroutine(new SendLogsCoroutine());
+					return;
 				}
 
 				if (!LogFileUploader.IsAPIavailable())

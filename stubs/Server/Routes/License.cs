@@ -1,6 +1,7 @@
 // Stand-in for the backend's licence routes (license/api/v1/*) and the web page the app pings: the logins of the
 // users in users.json, refused (403) for a wrong password or an expired licence; each product's version data from
-// version.json; the company logo (logos/<company>.png) and log uploads (logs/<client>/) through FileStore links.
+// version.json, its installer (win_link, a file of the data folder) as a FileStore link; the company logo
+// (logos/<company>.png) and log uploads (logs/<client>/, for the companies of users.json) through FileStore links.
 using System;
 using System.IO;
 using System.Linq;
@@ -23,7 +24,11 @@ namespace StandInServer.Routes
             app.MapGet("/", () => Results.Text("stand-in server"));
 
             app.MapPost(api + "get-version", async (HttpRequest request) =>
-                store.Read("version.json")?[(await request.ReadFormAsync())["product"].ToString()] is JsonNode version ? Reply(version) : Refuse(404, "Unknown product"));
+            {
+                if (!(store.Read("version.json")?[(await request.ReadFormAsync())["product"].ToString()] is JsonNode version)) return Refuse(404, "Unknown product");
+                if ((string)version["win_link"] is string installer && installer != "") version["win_link"] = FileStore.SignedUrl(request, installer);
+                return Reply(version);
+            });
 
             app.MapPost(api + "new-login", async (HttpRequest request) =>
             {
@@ -55,7 +60,7 @@ namespace StandInServer.Routes
                 IFormCollection form = await request.ReadFormAsync();
                 string client = (string)UserOf(form)?["company"] ?? form["client"].ToString();
                 string file = Path.GetFileName(form["files"].ToString());
-                if (client == "" || file == "") return Refuse(403, "Unknown client");
+                if (UserBy("company", client) == null || file == "") return Refuse(403, "Unknown client");
                 var upload = new JsonObject { ["response"] = FileStore.SignedUrl(request, $"logs/{client}/{file}"), ["header_key"] = "x-amz-meta-type", ["header_value"] = form["type"].ToString() };
                 return Reply(new JsonObject { ["result"] = new JsonArray(upload) });
             });

@@ -16,25 +16,13 @@ namespace Dorlenia.UI
         public WaitPopupResultCoroutine(PopupInstance popupInstance)
         {
             popup = popupInstance;
-
-            // Handlers are added and never removed, so the popup keeps this object alive and any
-            // later click still overwrites the result.
-            popup.yesAction += () => { PopupEventFired(PopupManager.PopupEventType.yes); };
-            popup.noAction += () => { PopupEventFired(PopupManager.PopupEventType.no); };
-            popup.okAction += () => { PopupEventFired(PopupManager.PopupEventType.ok); };
-            popup.deleteAction += () => { PopupEventFired(PopupManager.PopupEventType.delete); };
         }
 
         public WaitPopupResultCoroutine(string popupGuid=null)
         {
             // A null guid is passed straight through; whatever GetPopup returns for it must be
-            // non-null, or the subscriptions below throw.
+            // non-null, or the subscriptions in MainCoroutine throw.
             popup = PopupManager.GetPopup(popupGuid);
-
-            popup.yesAction += () => { PopupEventFired(PopupManager.PopupEventType.yes); };
-            popup.noAction += () => { PopupEventFired(PopupManager.PopupEventType.no); };
-            popup.okAction += () => { PopupEventFired(PopupManager.PopupEventType.ok); };
-            popup.deleteAction += () => { PopupEventFired(PopupManager.PopupEventType.delete); };
         }
 
         void PopupEventFired(PopupManager.PopupEventType popupEventType)
@@ -56,6 +44,11 @@ namespace Dorlenia.UI
             // Set at start rather than in the constructor, so an answer that arrives before the
             // coroutine runs is reset and the wait never ends.
             waiting = true;
+            // Added when the wait starts, as the popup clears its button handlers on every Close.
+            popup.yesAction += () => { PopupEventFired(PopupManager.PopupEventType.yes); };
+            popup.noAction += () => { PopupEventFired(PopupManager.PopupEventType.no); };
+            popup.okAction += () => { PopupEventFired(PopupManager.PopupEventType.ok); };
+            popup.deleteAction += () => { PopupEventFired(PopupManager.PopupEventType.delete); };
             // Polls once per frame; completion is seen on the frame after the popup event fires.
             yield return new WaitWhile(() => waiting);
 
