@@ -10,7 +10,7 @@ using UnityEngine.SceneManagement;
 
 namespace Host.Scenes
 {
-    public static class HomeScene
+    public static partial class HomeScene
     {
         public const string Name = "Home";
 
@@ -20,7 +20,9 @@ namespace Host.Scenes
             Shared.Topbar();
             var pages = Ui.Add<PageManager>("PageManager", null);
             var home = Ui.Add<HomePage>("Home", pages.transform);
-            Ui.Set(pages, "pages", new List<Page> { home, ProcedurePage(pages.transform) });
+            // Each page of the scene, in its order; other files of this partial class add theirs here.
+            var pageList = new List<Page> { home, ProcedurePage(pages.transform) };
+            Ui.Set(pages, "pages", pageList);
             var sync = Ui.Add<SynchronizationManager>("SynchronizationManager", null);
             sync.downloaderConfiguration = sync.gameObject.AddComponent<DefaultDownloaderConfiguration>();
             var training = Shared.CanvasButton("Training", home.transform).gameObject.AddComponent<TrainingButton>();
