@@ -51,6 +51,7 @@ namespace Host.Scenes
             media.image3DPrefab = MediaPanel<Image3D>(media.gameObject, "Image3D");
             media.video3DPrefab = MediaPanel<Video3D>(media.gameObject, "Video3D");
             Shared.Popup<Dorlenia.UI.PopupInstanceTMPro>("MainPopup");
+            Viewing.Build(hub);
         }
 
         /// <summary>An inactive object standing for a prefab the editor would name.</summary>

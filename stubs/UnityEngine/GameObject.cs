@@ -96,6 +96,7 @@ namespace UnityEngine
                 foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                     if (t != null && GetComponent(t) == null) AddComponent(t);
             var component = (Component)Activator.CreateInstance(componentType, true);
+            if (component is MeshCollider collider) collider.sharedMesh = GetComponent<MeshFilter>()?.sharedMesh; // as the engine does on adding one
             AttachComponent(component);
             return component;
         }

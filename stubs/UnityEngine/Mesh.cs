@@ -38,8 +38,9 @@ namespace UnityEngine
 
         public int[] GetTriangles(int submesh) => (int[])submeshes[submesh].Clone();
         public void GetTriangles(List<int> triangles, int submesh) { triangles.Clear(); triangles.AddRange(submeshes[submesh]); }
-        public void SetTriangles(int[] tris, int submesh) => submeshes[submesh] = (int[])tris.Clone();
-        public void SetTriangles(List<int> tris, int submesh) => submeshes[submesh] = tris.ToArray();
+        // As in the engine, setting triangles recalculates the bounds.
+        public void SetTriangles(int[] tris, int submesh) { submeshes[submesh] = (int[])tris.Clone(); RecalculateBounds(); }
+        public void SetTriangles(List<int> tris, int submesh) => SetTriangles(tris.ToArray(), submesh);
 
         public void RecalculateBounds()
         {

@@ -6,15 +6,11 @@ namespace Dorlenia
     public static class MathUtility
     {
         /// <summary>
-        /// Brings the angle (degrees) within one turn, then clamps it.
+        /// Wraps the angle (degrees) to (-180, 180], then clamps it.
         /// </summary>
         public static float ClampAngle(float angle, float min, float max)
         {
-            if (angle < -360f)
-                angle += 360f;
-            if (angle > 360f)
-                angle -= 360f;
-            return Mathf.Clamp(angle, min, max);
+            return Mathf.Clamp(NormalizeAngle(angle), min, max);
         }
 
         /// <summary>

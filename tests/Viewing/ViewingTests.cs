@@ -1,0 +1,105 @@
+using System;
+using System.Linq;
+using Dalvatro;
+using Dorlenia.Lib3D;
+using Dorlenia.UI;
+using Host;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests.Viewing
+{
+    /// <summary>3D viewing in the 3D player: the orbit camera and dragging driven by the mouse, painting with undo, the
+    /// model tree and the labels of a model's parts.</summary>
+    public class ViewingTests : Content.ContentTest
+    {
+        static void Until(Func<bool> condition) => Assert.True(EngineLoop.RunUntil(condition, 20));
+        static void Click(string name) { Until(() => GameObject.Find(name) != null); UserInput.Click(GameObject.Find(name)); }
+
+        /// <summary>The scene "Pump" (its procedure made of the commands given, if any) opened in the 3D player from the
+        /// procedure page; its body, part 1 of model 0.</summary>
+        GameObject OpenPump(params BaseCommand[] commands)
+        {
+            PublishScene();
+            if (commands.Length > 0)
+            {
+                var check = new DorleniaAnimation { name = "Check" };
+                check.steps.Add(new DorleniaStep { uid = 0, name = DorleniaAnimation.BASESTEP_LABEL, nextStepUid = 1 });
+                check.steps.Add(new DorleniaStep { uid = 1, name = "Step 1" });
+                check.steps[1].commands.AddRange(commands);
+                Remote("scenes/Pump/proc_check.xml", check.Serialize());
+            }
+            SceneManager.LoadScene(Host.Scenes.HomeScene.Name);
+            Click("Training");
+            Until(() => StatusHolder.instance.IsPopulated() && !PopupManager.AnyPopupIsOpen());
+            StatusHolder.instance.selectedModel = StatusHolder.instance.modelList.Single(m => m.displayName == "pump");
+            ModelButtonScript.onModelSelected();
+            Click("Open");
+            Until(() => ProcedureManager.instanceIsValid && ProcedureManager.instance.engine.isReady && !Camera.main.GetComponent<GestureOrbitCam>().isMoving);
+            return TransformLabel.FindObjectFromTransformId(0, 1).gameObject;
+        }
+
+        /// <summary>A press at one screen point, a move to the other over a few frames, and the release there.</summary>
+        static void Drag(Vector3 from, Vector3 to, KeyCode button = KeyCode.Mouse0)
+        {
+            Input.mousePosition = from;
+            Input.SetKey(button, true);
+            EngineLoop.Frame();
+            for (int i = 1; i <= 4; i++)
+            {
+                Input.mousePosition = Vector3.Lerp(from, to, i / 4f);
+                EngineLoop.Frame();
+            }
+            Input.SetKey(button, false);
+            EngineLoop.Frame();
+        }
+
+        [Fact]
+        public void TheCameraOrbitsPansAndZoomsAsTheMouseSays()
+        {
+            OpenPump();
+            var orbit = Camera.main.GetComponent<GestureOrbitCam>();
+            (float yaw, float pitch, float distance, Vector3 pivot) = (orbit.yaw, orbit.pitch, orbit.distance, orbit.targetPos);
+
+            // A left drag of a tenth of the screen to the right and a twentieth down turns the camera by 100 × 1.6
+            // degrees per screen width, against the drag.
+            Drag(new Vector3(960, 540), new Vector3(960 + 192, 540 - 54));
+            Assert.Equal(yaw + 16f, orbit.yaw + 360f, 2);
+            Assert.Equal(pitch + 8f, orbit.pitch, 2);
+            Assert.Equal(Quaternion.Euler(orbit.pitch, orbit.yaw, 0f), Camera.main.transform.rotation);
+
+            Input.SetAxis("Mouse ScrollWheel", 2f); // the wheel zooms in by its amount
+            EngineLoop.Frame();
+            Input.SetAxis("Mouse ScrollWheel", 0f);
+            Assert.Equal(distance - 2f, orbit.distance, 3);
+            Assert.True((Camera.main.transform.position - (pivot - Camera.main.transform.rotation * new Vector3(0f, 0f, orbit.distance))).magnitude < 1e-3f);
+
+            Drag(new Vector3(960, 540), new Vector3(960 + 192, 540), KeyCode.Mouse1); // the right button pans
+            Assert.True(Vector3.Dot(orbit.targetPos - pivot, Camera.main.transform.right) < -1f);
+        }
+
+        [Fact]
+        public void APartIsDraggedAlongItsTrackWhenTheProcedureAsksForTheMove()
+        {
+            var move = new MoveCommand { uid = 10, moveEnabled = true, endPos = Vector3.right, startTime = 0f, endTime = 0.4f };
+            move.SetObjectID("0", "1");
+            GameObject body = OpenPump(move);
+            ProcedureManager.instance.engine.SetInteractMode(true); // as the player bar's interaction toggle does
+            Click("Play");
+            Until(() => body.GetComponent<DraggableObjectDesktop>() != null);
+            var orbit = Camera.main.GetComponent<GestureOrbitCam>();
+            float yaw = orbit.yaw;
+
+            Vector3 grab = body.transform.TransformPoint(new Vector3(0.2f, 0.2f, 0f));
+            Drag(Camera.main.WorldToScreenPoint(grab), Camera.main.WorldToScreenPoint(grab + Vector3.right * 0.5f));
+            Assert.True((body.transform.localPosition - Vector3.right * 0.5f).magnitude < 0.01f);
+            Assert.Equal(yaw, orbit.yaw); // the camera stays while a part is dragged
+
+            grab = body.transform.TransformPoint(new Vector3(0.2f, 0.2f, 0f));
+            Drag(Camera.main.WorldToScreenPoint(grab), Camera.main.WorldToScreenPoint(grab + Vector3.right));
+            Until(() => move.IsActionDone() && body.GetComponent<DraggableObjectDesktop>() == null);
+            Assert.Equal(Vector3.right, body.transform.localPosition);
+        }
+    }
+}
