@@ -57,6 +57,15 @@ public class ModelTreeViewer : MonoBehaviour
         //removed plus sign from float exporter
         JsonMapper.RegisterExporter<float>((obj, writer) => writer.Write(Convert.ToDouble(obj)));
         JsonMapper.RegisterImporter<double, float>(input => Convert.ToSingle(input));
+        // Vectors are written as their x, y and z alone: their other properties (normalized) are vectors again.
+        JsonMapper.RegisterExporter<Vector3>((v, writer) =>
+        {
+            writer.WriteObjectStart();
+            writer.WritePropertyName("x"); writer.Write(Convert.ToDouble(v.x));
+            writer.WritePropertyName("y"); writer.Write(Convert.ToDouble(v.y));
+            writer.WritePropertyName("z"); writer.Write(Convert.ToDouble(v.z));
+            writer.WriteObjectEnd();
+        });
     }
 
     GameObject GetElemParent(GameObject elem)

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Dalvatro;
+using Dorlenia;
 using Dorlenia.Lib3D;
 using Dorlenia.UI;
 using Host;
@@ -100,6 +101,50 @@ namespace Tests.Viewing
             Drag(Camera.main.WorldToScreenPoint(grab), Camera.main.WorldToScreenPoint(grab + Vector3.right));
             Until(() => move.IsActionDone() && body.GetComponent<DraggableObjectDesktop>() == null);
             Assert.Equal(Vector3.right, body.transform.localPosition);
+        }
+
+        [Fact]
+        public void APartIsPaintedInThePickedColourAndTheUndoPutsItsMaterialBack()
+        {
+            var renderer = OpenPump().GetComponent<MeshRenderer>();
+            (string name, Color color) before = (renderer.sharedMaterial.name, renderer.sharedMaterial.color);
+            MaterialManager materials = ManagersHUB.instance.matMan;
+            materials.CreatePaintMat("Default");
+            UserInput.Type(GameObject.Find("ColorInput"), "00FF00"); // the colour picker's hex field
+            materials.PreviewMat(renderer.GetComponent<TransformLabel>(), 0);
+            materials.AssignMat();
+            Assert.Equal(("Default", Color.green), (renderer.sharedMaterial.name, renderer.sharedMaterial.color));
+
+            Assert.True(Run(materials.ApplyBackupMaterialsForUndo(materials.GetBackupMaterialsForUndo())).success);
+            Assert.Equal(before, (renderer.sharedMaterial.name, renderer.sharedMaterial.color));
+        }
+
+        [Fact]
+        public void APartHiddenInTheModelTreeIsHiddenAgainWhenTheSavedTreeIsReadBack()
+        {
+            GameObject body = OpenPump();
+            ModelTreeViewer tree = ManagersHUB.instance.mngModelTreeView;
+            tree.ApplyUpdateOnTree(0, 1, false);
+            tree.ChangeDoubleFaceAndWalkableOnMesh(0, 1, true, false, true);
+            tree.ApplyUpdateOnTreeAll();
+            string file = Configuration.instance.modelTreeFilePart + ManagersHUB.instance.mngSlides.actualSlide + ".txt";
+            ConfigurationManager.instance.configuration.SaveLocalStatus(file, tree.GetCurrModelTreeSerialized());
+
+            tree.ResetAllModelTree();
+            ModelTreeViewer.SetDoubleFaceOnMesh(body, false);
+            Assert.True(body.activeSelf);
+            tree.DeserializeTreeComplete();
+            Assert.Equal((false, true), (body.activeSelf, body.GetComponent<DoubleFaceMesh>().isDoubleFace));
+        }
+
+        [Fact]
+        public void TheLoadedModelsPartsAreLabelledInHierarchyOrder()
+        {
+            GameObject body = OpenPump();
+            LabelsRoot root = ManagersHUB.instance.modelsMan.FindNaveById(0).labelsRoot;
+            Assert.Equal(new[] { root.gameObject, body }, root.labels.Select(l => l.gameObject));
+            Assert.Equal((1, 0L), (body.GetComponent<TransformLabel>().transformIndex, body.GetComponent<TransformLabel>().modelRoot.objId));
+            Assert.Same(body.GetComponent<TransformLabel>(), TransformLabel.FindObjectFromMeshName(0, "body"));
         }
     }
 }
