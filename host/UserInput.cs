@@ -4,6 +4,7 @@
 //   type NAME TEXT       types TEXT into the named input field and leaves it
 //   choose NAME OPTION   picks the option of that text in the named dropdown
 //   scroll NAME          scrolls the named scroll view to its end
+//   drag X Y X2 Y2 [right|middle]   a mouse drag between two screen points (the 3D player's camera and parts)
 //   quit                 ends the program
 using System;
 using System.Collections.Concurrent;
@@ -43,8 +44,11 @@ namespace Host
                 case "type" when words.Length > 1: Type(Find(words[1]), words.Length > 2 ? words[2] : ""); break;
                 case "choose" when words.Length > 2: Choose(Find(words[1]), words[2]); break;
                 case "scroll" when words.Length > 1: Scroll(Find(words[1])); break;
+                case "drag" when line.Split(' ', StringSplitOptions.RemoveEmptyEntries) is string[] d && d.Length > 4:
+                    Drag(new Vector3(float.Parse(d[1]), float.Parse(d[2])), new Vector3(float.Parse(d[3]), float.Parse(d[4])), KeyCode.Mouse0 + Array.IndexOf(new[] { "right", "middle" }, d.ElementAtOrDefault(5)) + 1);
+                    break;
                 case "quit": quit = true; break;
-                default: System.Console.WriteLine("commands: list | click NAME | type NAME TEXT | choose NAME OPTION | scroll NAME | quit"); break;
+                default: System.Console.WriteLine("commands: list | click NAME | type NAME TEXT | choose NAME OPTION | scroll NAME | drag X Y X2 Y2 [right|middle] | quit"); break;
             }
         }
 
@@ -86,6 +90,20 @@ namespace Host
         public static void Scroll(GameObject target)
         {
             if (target?.GetComponent<ScrollRect>() is ScrollRect view) view.verticalNormalizedPosition = 0f;
+        }
+
+        /// <summary>Presses the mouse button at one screen point, moves to the other over a few frames and releases it.</summary>
+        public static void Drag(Vector3 from, Vector3 to, KeyCode button = KeyCode.Mouse0)
+        {
+            Input.mousePosition = from;
+            Input.SetKey(button, true);
+            for (int i = 0; i <= 4; i++)
+            {
+                Input.mousePosition = Vector3.Lerp(from, to, i / 4f);
+                EngineLoop.Frame();
+            }
+            Input.SetKey(button, false);
+            EngineLoop.Frame();
         }
 
         static void List()

@@ -41,21 +41,6 @@ namespace Tests.Viewing
             return TransformLabel.FindObjectFromTransformId(0, 1).gameObject;
         }
 
-        /// <summary>A press at one screen point, a move to the other over a few frames, and the release there.</summary>
-        static void Drag(Vector3 from, Vector3 to, KeyCode button = KeyCode.Mouse0)
-        {
-            Input.mousePosition = from;
-            Input.SetKey(button, true);
-            EngineLoop.Frame();
-            for (int i = 1; i <= 4; i++)
-            {
-                Input.mousePosition = Vector3.Lerp(from, to, i / 4f);
-                EngineLoop.Frame();
-            }
-            Input.SetKey(button, false);
-            EngineLoop.Frame();
-        }
-
         [Fact]
         public void TheCameraOrbitsPansAndZoomsAsTheMouseSays()
         {
@@ -65,7 +50,7 @@ namespace Tests.Viewing
 
             // A left drag of a tenth of the screen to the right and a twentieth down turns the camera by 100 × 1.6
             // degrees per screen width, against the drag.
-            Drag(new Vector3(960, 540), new Vector3(960 + 192, 540 - 54));
+            UserInput.Drag(new Vector3(960, 540), new Vector3(960 + 192, 540 - 54));
             Assert.Equal(yaw + 16f, orbit.yaw + 360f, 2);
             Assert.Equal(pitch + 8f, orbit.pitch, 2);
             Assert.Equal(Quaternion.Euler(orbit.pitch, orbit.yaw, 0f), Camera.main.transform.rotation);
@@ -76,7 +61,7 @@ namespace Tests.Viewing
             Assert.Equal(distance - 2f, orbit.distance, 3);
             Assert.True((Camera.main.transform.position - (pivot - Camera.main.transform.rotation * new Vector3(0f, 0f, orbit.distance))).magnitude < 1e-3f);
 
-            Drag(new Vector3(960, 540), new Vector3(960 + 192, 540), KeyCode.Mouse1); // the right button pans
+            UserInput.Drag(new Vector3(960, 540), new Vector3(960 + 192, 540), KeyCode.Mouse1); // the right button pans
             Assert.True(Vector3.Dot(orbit.targetPos - pivot, Camera.main.transform.right) < -1f);
         }
 
@@ -93,12 +78,12 @@ namespace Tests.Viewing
             float yaw = orbit.yaw;
 
             Vector3 grab = body.transform.TransformPoint(new Vector3(0.2f, 0.2f, 0f));
-            Drag(Camera.main.WorldToScreenPoint(grab), Camera.main.WorldToScreenPoint(grab + Vector3.right * 0.5f));
+            UserInput.Drag(Camera.main.WorldToScreenPoint(grab), Camera.main.WorldToScreenPoint(grab + Vector3.right * 0.5f));
             Assert.True((body.transform.localPosition - Vector3.right * 0.5f).magnitude < 0.01f);
             Assert.Equal(yaw, orbit.yaw); // the camera stays while a part is dragged
 
             grab = body.transform.TransformPoint(new Vector3(0.2f, 0.2f, 0f));
-            Drag(Camera.main.WorldToScreenPoint(grab), Camera.main.WorldToScreenPoint(grab + Vector3.right));
+            UserInput.Drag(Camera.main.WorldToScreenPoint(grab), Camera.main.WorldToScreenPoint(grab + Vector3.right));
             Until(() => move.IsActionDone() && body.GetComponent<DraggableObjectDesktop>() == null);
             Assert.Equal(Vector3.right, body.transform.localPosition);
         }
