@@ -75,7 +75,9 @@ namespace Tests.Viewing
             Click("Play");
             Until(() => body.GetComponent<DraggableObjectDesktop>() != null);
             var orbit = Camera.main.GetComponent<GestureOrbitCam>();
+            UserInput.Drag(new Vector3(100, 100), new Vector3(292, 100)); // off the part: the camera turns, the part stays
             float yaw = orbit.yaw;
+            Assert.Equal((Vector3.zero, 196f), (body.transform.localPosition, (float)Math.Round(yaw + 360f, 3)));
 
             Vector3 grab = body.transform.TransformPoint(new Vector3(0.2f, 0.2f, 0f));
             UserInput.Drag(Camera.main.WorldToScreenPoint(grab), Camera.main.WorldToScreenPoint(grab + Vector3.right * 0.5f));
@@ -130,6 +132,79 @@ namespace Tests.Viewing
             Assert.Equal(new[] { root.gameObject, body }, root.labels.Select(l => l.gameObject));
             Assert.Equal((1, 0L), (body.GetComponent<TransformLabel>().transformIndex, body.GetComponent<TransformLabel>().modelRoot.objId));
             Assert.Same(body.GetComponent<TransformLabel>(), TransformLabel.FindObjectFromMeshName(0, "body"));
+        }
+
+        [Fact]
+        public void TwoFingersSpreadApartZoomInAndThePitchStopsAtItsLimit()
+        {
+            OpenPump();
+            var orbit = Camera.main.GetComponent<GestureOrbitCam>();
+            float distance = orbit.distance;
+            Touch Finger(int id, float x, TouchPhase phase) => new Touch { fingerId = id, position = new Vector2(x * Screen.width, 540), phase = phase };
+            foreach (var (a, b, phase) in new[] { (0.3f, 0.7f, TouchPhase.Began), (0.2f, 0.8f, TouchPhase.Moved), (0.2f, 0.8f, TouchPhase.Ended) })
+            {
+                Input.SetTouches(Finger(0, a, phase), Finger(1, b, phase));
+                EngineLoop.Frame();
+            }
+            Input.SetTouches();
+            // Fingers 1.5 times as far apart: the distance from the start of the pinch × (2 - 1.5) × (1 - 0.5 × 30 / 100).
+            Assert.Equal(distance * 0.5f * 0.85f, orbit.distance, 3);
+
+            UserInput.Drag(new Vector3(960, 1000), new Vector3(960, 100));
+            Assert.Equal(orbit.maxPitch, orbit.pitch);
+        }
+
+        [Fact]
+        public void APaintOfAnUnknownMaterialIsTheDefaultAndAPreviewNotAssignedIsTakenBack()
+        {
+            var renderer = OpenPump().GetComponent<MeshRenderer>();
+            Material before = renderer.sharedMaterial;
+            MaterialManager materials = ManagersHUB.instance.matMan;
+            materials.AssignMat(); // nothing previewed: nothing assigned
+            materials.CreatePaintMat("Unknown");
+            Assert.Equal("Default", materials.paintMatName);
+
+            UserInput.Type(GameObject.Find("ColorInput"), "0000FF");
+            UserInput.Type(GameObject.Find("ColorInput"), ""); // an emptied field shows the colour again
+            Assert.Equal(("#0000FF", Color.blue), (GameObject.Find("ColorInput").GetComponent<TMPro.TMP_InputField>().text, materials.paintMaterial.color));
+            materials.PreviewMat(renderer.GetComponent<TransformLabel>(), 0);
+            Assert.Same(materials.paintMaterial, renderer.sharedMaterial);
+            materials.ResetPreview();
+            Assert.Same(before, renderer.sharedMaterial);
+        }
+
+        [Fact]
+        public void ASavedTreeIsReadByModelIdAndSkipsModelsNotLoaded()
+        {
+            GameObject body = OpenPump();
+            string part = "{\"numId\":0,\"disabled\":false,\"doubleFace\":false,\"pos\":{\"x\":0,\"y\":0,\"z\":0}}";
+            string hidden = part.Replace("\"disabled\":false", "\"disabled\":true");
+            ConfigurationManager.instance.configuration.SetFileContent(Configuration.instance.modelTreeFilePart + "0.txt",
+                $"{{\"version\":0,\"treeDict\":{{\"7\":[{hidden}],\"0|pump\":[{part},{hidden}]}}}}");
+            ManagersHUB.instance.mngModelTreeView.DeserializeTreeComplete();
+            Assert.Equal((true, false), (body.transform.parent.gameObject.activeSelf, body.activeSelf));
+        }
+    }
+
+    /// <summary>The labels of a model's parts, as the model load assigns them.</summary>
+    public class LabelsTests : EngineTest
+    {
+        [Fact]
+        public void APartsLabelSpansItsDescendantsAndPartsAddedLaterAreLabelledAtTheEnd()
+        {
+            var model = new GameObject("model");
+            GameObject Part(string name, GameObject parent) { var g = new GameObject(name); g.transform.SetParent(parent.transform); return g; }
+            GameObject arm = Part("arm", model), hand = Part("hand", arm), leg = Part("leg", model);
+            LabelsRoot root = AssignLabels.AssignGroupedLabels(model);
+            TransformLabel armLabel = arm.GetComponent<TransformLabel>();
+            Assert.Equal((1, 2, 3), (armLabel.transformIndex, armLabel.maxChildIndex, leg.GetComponent<TransformLabel>().transformIndex));
+            Assert.Null(TransformLabel.FindObjectFromTransformId(root, 4));
+
+            root.AddTransformLabelAtEnd(Part("foot", leg).transform);
+            Assert.Equal("foot", TransformLabel.FindObjectFromTransformId(root, 4).fastName);
+            UnityEngine.Object.DestroyImmediate(root.labels[4].gameObject);
+            root.RemoveTransformLabelAtEnd();
+            Assert.Equal(4, root.labels.Length);
         }
     }
 }
