@@ -71,7 +71,7 @@ namespace Tests.Viewing
             var move = new MoveCommand { uid = 10, moveEnabled = true, endPos = Vector3.right, startTime = 0f, endTime = 0.4f };
             move.SetObjectID("0", "1");
             GameObject body = OpenPump(move);
-            ProcedureManager.instance.engine.SetInteractMode(true); // as the player bar's interaction toggle does
+            Click("Interact");
             Click("Play");
             Until(() => body.GetComponent<DraggableObjectDesktop>() != null);
             var orbit = Camera.main.GetComponent<GestureOrbitCam>();
