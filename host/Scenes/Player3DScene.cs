@@ -50,7 +50,6 @@ namespace Host.Scenes
             media.multimediaContainer = new GameObject("Multimedia").transform;
             media.image3DPrefab = MediaPanel<Image3D>(media.gameObject, "Image3D");
             media.video3DPrefab = MediaPanel<Video3D>(media.gameObject, "Video3D");
-            Shared.Popup<Dorlenia.UI.PopupInstanceTMPro>("MainPopup");
             Viewing.Build(hub);
         }
 
