@@ -6,7 +6,7 @@ using static Dorlenia.UI.PopupInstance;
 
 public class AICheckManager
 {
-    const string URL_AI = "http://203.0.113.10:8585/check_step";
+    static string URL_AI => Configuration.instance.config.aiCheckUrl;
     const string STEP_KEY = "step_id";
     const string IMAGE_STEP_KEY = "image_step";
     const string MIME_TYPE = "image/png";

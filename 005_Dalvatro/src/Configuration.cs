@@ -844,6 +844,9 @@ public class Configuration : GenericSettings<Configuration>
         //Google Translate API base URL
         public string googleTranslateUrl = "https://translation.googleapis.com/";
 
+        //URL of the photo check of the checklists (AICheckManager)
+        public string aiCheckUrl = "http://203.0.113.10:8585/check_step";
+
         internal void AdjustVersion()
         {
             if (version <= 2 && !string.IsNullOrWhiteSpace(serverURL))

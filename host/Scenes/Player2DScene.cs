@@ -78,6 +78,7 @@ namespace Host.Scenes
             bar.feedbackButton = feedback.gameObject;
             end.feedbackButton = Ui.Button("EndFeedback", end.transform, () => feedbackPopup.OpenFeedbackPopup(true)).gameObject;
             manager.procedureUIs = new List<ProcedureUIBase> { bar };
+            Checklists.Add(manager);
             return manager;
         }
     }

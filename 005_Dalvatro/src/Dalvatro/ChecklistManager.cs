@@ -383,7 +383,7 @@ namespace Dalvatro
                 if (datasheet == null)
                 {
                     coroutine.AddChildCoroutine(
-                        new ChecklistDataUploader(procedureInfo, checklistVersion, sessionGuid, isTemporary)
+                        new ChecklistDataUploader(procedureInfo, checklistVersion ?? checklistPlayer.checklistVersion, sessionGuid, isTemporary)
                             .SetWeight(80f)
                     );
                 }

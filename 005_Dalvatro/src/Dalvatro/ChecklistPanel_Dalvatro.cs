@@ -7,7 +7,7 @@ namespace Dalvatro
     public class ChecklistPanel_Dalvatro : AbstractChecklistPanel
     {
         /// <summary>
-        /// After closing in training, a supervisor who is online is sent home only when the
+        /// After closing in maintenance, a supervisor who is online is sent home only when the
         /// datasheet is completed; other users get a save and an alert when the datasheet is back
         /// at to_validate.
         /// </summary>
@@ -15,7 +15,7 @@ namespace Dalvatro
         {
             base.Close();
 
-            if (StatusHolder.instance.menuMode == MenuMode.Training && datasheet != null)
+            if (StatusHolder.instance.menuMode == MenuMode.Maintenance && datasheet != null)
             {
                 if (UserManager.instance.loggedUser.supervisorRole && !UserManager.instance.offlineMode)
                 {
@@ -56,7 +56,7 @@ namespace Dalvatro
         {
             base.OnConfirm();
 
-            if (StatusHolder.instance.menuMode == MenuMode.Training)
+            if (StatusHolder.instance.menuMode == MenuMode.Training || datasheet != null)
             {
                 // Close is passed as both completion callbacks, so the panel closes whether the
                 // save succeeds or fails.
