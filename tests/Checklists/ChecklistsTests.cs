@@ -67,14 +67,28 @@ namespace Tests.Checklists
         /// <summary>Home, training, the model's procedure opened with its checklist and played to the checklist page.</summary>
         static void PlayWithChecklist()
         {
+            Sync();
+            ModelButtonScript.onModelSelected();
+            Click("Open");
+            Until(() => Shows("PLAY_WITH_CHECKLIST_QUESTION"));
+            Click("Yes");
+            Play();
+        }
+
+        /// <summary>Home, training and its sync; the model "pump" chosen.</summary>
+        static void Sync()
+        {
             SceneManager.LoadScene(Host.Scenes.HomeScene.Name);
             Click("Training");
             Until(() => StatusHolder.instance.IsPopulated() && !PopupManager.AnyPopupIsOpen());
             StatusHolder.instance.selectedModel = StatusHolder.instance.modelList.Single(m => m.displayName == "pump");
-            ModelButtonScript.onModelSelected();
-            Click("Open");
-            Until(() => PopupManager.mainPopup.IsOpen() && GameObject.Find("Message").GetComponent<TMPro.TMP_Text>().text == TextManager.Translate("PLAY_WITH_CHECKLIST_QUESTION"));
-            Click("Yes");
+        }
+
+        static bool Shows(string message) => PopupManager.mainPopup.IsOpen() && GameObject.Find("Message").GetComponent<TMPro.TMP_Text>().text == TextManager.Translate(message);
+
+        /// <summary>The player loaded, played to the checklist page and the page's cells started.</summary>
+        static void Play()
+        {
             Until(() => SceneManager.GetActiveScene().name == Host.Scenes.Player3DScene.Name && ProcedureManager.instance.engine.isReady);
             Click("Play");
             Until(() => Cell<ChecklistPlayInputPDF>() != null);
@@ -83,18 +97,19 @@ namespace Tests.Checklists
 
         static void Type(GameObject field, string text) => UserInput.Type(field.GetComponentInChildren<TMPro.TMP_InputField>().gameObject, text);
 
-        /// <summary>Every cell of the page filled as a user does; the photo taken and passed by the photo check.</summary>
-        static void FillPage()
+        /// <summary>Every cell of the page filled as a user does (the notes when given); the photo taken and passed by
+        /// the photo check.</summary>
+        static void FillPage(string notes = "Seal worn", string pressure = "4.5")
         {
-            Type(Cell<ChecklistPlayCellTextBox>().gameObject, "Seal worn");
+            if (notes != null) Type(Cell<ChecklistPlayCellTextBox>().gameObject, notes);
             var inputs = UnityEngine.Object.FindObjectsOfType<ChecklistPlayCellInputField>();
-            Type(inputs[0].gameObject, "4.5");
+            Type(inputs[0].gameObject, pressure);
             Type(inputs[1].gameObject, "SN-7");
             UserInput.Choose(Cell<ChecklistPlayCellDropdown>().GetComponentInChildren<TMPro.TMP_Dropdown>().gameObject, "sam");
             Click("TakePhoto");
             Click("CapturePhoto");
             Click("ConfirmPhoto");
-            Until(() => PopupManager.mainPopup.IsOpen() && GameObject.Find("Message").GetComponent<TMPro.TMP_Text>().text == TextManager.Translate("SUCCESS_PHOTO_AI"));
+            Until(() => Shows("SUCCESS_PHOTO_AI"));
             Click("Ok");
             Click("AddDocument");
             Until(() => GameObject.Find("ChangeDocument") != null);
@@ -120,6 +135,55 @@ namespace Tests.Checklists
             Assert.All(new[] { "Seal worn", "4.5", "SN-7", "sam", "assets/Photo_photo.png" }, value => Assert.Contains(value, report));
             foreach (string file in new[] { "data.json", "index.html", "assets/Photo_photo.png", "assets/report.pdf" })
                 Assert.True(File.Exists(Path.Combine(data, $"folders/{Folder}/data/{guid}/{file}")), file);
+        }
+    
+        [Fact]
+        public void AChecklistSavedOfflineIsQueuedAndSentAtTheNextStart()
+        {
+            PublishChecklist();
+            PlayWithChecklist();
+            Type(Cell<ChecklistPlayCellTextBox>().gameObject, "Seal worn");
+            UserManager.instance.offlineMode = true;
+            Click("Confirm");
+            Until(() => !GameObject.Find("ChecklistPanel"));
+            string guid = ProcedureManager.instance.engine.sessionGuid, sent = Path.Combine(data, $"folders/{Folder}/data/{guid}/data.json");
+            Assert.True(File.Exists(Local($"{Folder}/data/{guid}/index.html")) && File.Exists(Local("checklistQueue.json")) && !File.Exists(sent));
+
+            EngineLoop.Reset(); // the next start, online
+            Run(new LoginRequest("ann", "secret"));
+            Sync();
+            PendingFilesSender.SendPendingDataIfAny(); // as the model list offers it
+            Click("Ok");
+            Until(() => Shows("SEND_PENDING_FILES_SUCCESS"));
+            Assert.Contains("Seal worn", File.ReadAllText(sent));
+            Assert.False(File.Exists(Local("checklistQueue.json")));
+        }
+
+        /// <summary>Outside training a page with a required cell left empty can't be confirmed; a value out of its range
+        /// is kept but sends the datasheet back to validation at its page; the results are saved with the datasheet.</summary>
+        [Fact]
+        public void AMaintenancePageIsConfirmedOnlyWhenItsRequiredCellsAreFilled()
+        {
+            PublishChecklist();
+            Sync();
+            StatusHolder status = StatusHolder.instance;
+            status.menuMode = MenuMode.Maintenance;
+            status.selectedProcedure = status.selectedModel.procedureInfos.Single();
+            status.selectedDatasheet = status.selectedProcedure.CreateNewDatasheet(new DatasheetMetadataForDB()); // as the datasheet page's play does
+            GenericSettings<Dalvatro_AppSettings>.instance.GoToPlayer();
+            Play();
+            FillPage(notes: null, pressure: "12");
+            Assert.False(Confirmable);
+            Type(Cell<ChecklistPlayCellTextBox>().gameObject, "Seal worn");
+            Assert.True(Confirmable);
+
+            UserManager.instance.offlineMode = true;
+            Click("Confirm");
+            Until(() => Shows("CHECKLIST_INVALID_MESSAGE"));
+            Assert.Equal(ExecutionStatus.to_validate, status.selectedDatasheet.status);
+            var saved = ProcedureChecklist.DeserializeResult(File.ReadAllText(Local($"{Folder}/data/{status.selectedDatasheet.uid}/data.json")));
+            Assert.Equal("12", saved.stepChecklistResults.Single(r => r.key == "pressure").value);
+            Assert.True(ChecklistManager.IsPendingChecklistAvailable());
         }
     }
 }
