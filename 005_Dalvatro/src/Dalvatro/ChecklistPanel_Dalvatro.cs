@@ -72,7 +72,7 @@ namespace Dalvatro
             }
             else
             {
-                // Do nothing for basic editor, saved on datasheet behavior
+                // Do nothing for basic editor
                 Close();
             }
         }
