@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Xml.Serialization;
 using Dalvatro;
 using Dorlenia;
 using Dorlenia.UI;
@@ -47,7 +46,7 @@ namespace Tests.Checklists
             {
                 new ChecklistTableInput { key = "pressure", inputType = "Numeric", min = 1, max = 10 },
                 new ChecklistTableInput { key = "serial", inputType = "Text" },
-            }, new ChecklistTableFlag { key = "operator", enabled = true }, new ChecklistTableFlag { key = "supervisor", enabled = true });
+            }, new ChecklistTableFlag { key = "operator", enabled = true }, new ChecklistTableFlag { key = "supervisor", enabled = true }) { uid = 4 };
             var checklist = new ProcedureChecklist();
             checklist.pages.Add(new ChecklistPage { uid = 0, elements = { new TextElement("Valve check") { uid = 0 } } });
             checklist.pages.Add(new ChecklistPage
@@ -56,7 +55,6 @@ namespace Tests.Checklists
                 elements = { new TextElement("Inspect the valve") { uid = 1 }, new ImageElement("valve.png") { uid = 2 }, new TextBoxElement("notes", false) { uid = 3 }, row,
                     new UploadImageElement("photo", false) { uid = 5, aiValidation = true, aiAssistant = "valve-step" }, new UploadFileElement("report", false) { uid = 6 } }
             });
-            row.uid = 4;
             Remote($"folders/{Folder}/template/index.xml", checklist.Serialize());
             Remote($"folders/{Folder}/template/assets/valve.png", new Texture2D(2, 2).EncodeToPNG());
             string users = File.ReadAllText(Path.Combine(data, "users.json"));
