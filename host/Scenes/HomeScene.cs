@@ -22,6 +22,7 @@ namespace Host.Scenes
             var home = Ui.Add<HomePage>("Home", pages.transform);
             // Each page of the scene, in its order; other files of this partial class add theirs here.
             var pageList = new List<Page> { home, ProcedurePage(pages.transform) };
+            pageList.Add(DatasheetPage(pages.transform));
             Ui.Set(pages, "pages", pageList);
             var sync = Ui.Add<SynchronizationManager>("SynchronizationManager", null);
             sync.downloaderConfiguration = sync.gameObject.AddComponent<DefaultDownloaderConfiguration>();
@@ -29,6 +30,7 @@ namespace Host.Scenes
             training.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(training.OnClick);
             var logout = Shared.CanvasButton("Logout", home.transform).gameObject.AddComponent<LogoutButtonDalvatro>();
             logout.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(logout.Logout);
+            MenuButton<MaintenanceButton>("Maintenance", home.transform);
             MenuButton<RemoteAssistanceButton>("RemoteAssistance", home.transform);
             Ui.Set(MenuButton<TroubleShootingButton>("Troubleshooting", home.transform), "troubleShootingScene", TroubleshootingScene.Name);
             Shared.Popup<PopupInstanceTMPro>("MainPopup");

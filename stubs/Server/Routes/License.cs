@@ -77,6 +77,7 @@ namespace StandInServer.Routes
                 ["max_models"] = (int)user["max_models"], ["key"] = (string)user["key"], ["key_access"] = (string)user["key_access"],
             };
             if (user["decrypt_key"] != null) appkey["decrypt_key"] = (string)user["decrypt_key"];
+            foreach (string right in new[] { "supervisor", "checklist" }) if (user[right] != null) appkey[right] = (bool)user[right];
             return Reply(new JsonObject
             {
                 ["appkey"] = appkey,

@@ -66,7 +66,7 @@ namespace StandInServer.Routes
         }
 
         /// <summary>Changes a document of the data folder under a lock and answers the reply the change gives.</summary>
-        static IResult Change(Store store, string document, System.Func<JsonArray, JsonObject> change)
+        internal static IResult Change(Store store, string document, System.Func<JsonArray, JsonObject> change)
         {
             lock (store)
             {
