@@ -99,7 +99,7 @@ namespace Tests.Datasheets
         }
 
         [Fact]
-        public void ChangedStatusesAreSentAndTheNextStartListsTheServersDatasheets()
+        public void APlayedDatasheetAndChangedStatusesAreSentAndTheNextStartListsTheServersOpenDatasheets()
         {
             var page = OpenDatasheetPage();
             Create("SN-1", "Milan");
@@ -108,14 +108,22 @@ namespace Tests.Datasheets
             Until(() => Rows(page).Length == 2);
             UserInput.Type(page.datasheetsFilterInputText.gameObject, "turin");
             Assert.Equal(new[] { "Serial: SN-2\nSite: Turin" }, Rows(page));
-
-            ProcedureInfo procedure = StatusHolder.instance.selectedProcedure;
+            Click("Open"); // played, then left: in progress, with its progress file on the server
+            Until(() => ProcedureManager.instanceIsValid && ProcedureManager.instance.engine.isReady);
+            Click("HomeButton");
+            Until(() => SceneManager.GetActiveScene().name == Host.Scenes.HomeScene.Name);
+            ProcedureInfo procedure = StatusHolder.instance.modelList.SelectMany(m => m.procedureInfos).Single(p => p.databaseId == 7);
             DatasheetData milan = procedure.datasheets.Single(d => d.metadata.parameter[0].value == "SN-1"), turin = procedure.datasheets.Single(d => d != milan);
+            string progress = Path.Combine(data, "folders/datasheet/Pump/proc_check", procedure.GetLocalProgressFileName(turin.uid));
+            Until(() => File.Exists(progress));
+            Assert.Equal(new[] { "ready", "in_progress" }, Sheets().Select(s => (string)s["status"]));
+
             (milan.status, turin.status) = (ExecutionStatus.to_sign, ExecutionStatus.completed); // as the checklist leaves them
             Assert.True(Run(new RemoteDatasheetUpdate(procedure, milan, true)).success);
             Assert.True(Run(new RemoteDatasheetUpdate(procedure, turin, true)).success);
-            Assert.Equal((ExecutionStatus.to_sign, "to_sign"), (milan.remoteStatus, (string)milan.metadata.request.Single().status));
+            Assert.Equal((ExecutionStatus.to_sign, "to_sign"), (milan.remoteStatus, milan.metadata.request.Single().status));
             Assert.Equal(new[] { "to_sign", "completed" }, Sheets().Select(s => (string)s["status"]));
+            Assert.False(File.Exists(progress));
 
             EngineLoop.Reset(); // the next start syncs the datasheets the server keeps open
             Run(new LoginRequest("ann", "secret"));
