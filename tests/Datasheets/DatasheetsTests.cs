@@ -85,6 +85,7 @@ namespace Tests.Datasheets
         public void ASupervisorCreatesADatasheetFromTheFormAndTheSameValuesAreRefused()
         {
             var page = OpenDatasheetPage();
+            Assert.Equal(new[] { "ann" }, ChecklistPlayer.supervisors); // as the sync lists them
             Assert.Empty(Rows(page));
             Create("SN-1", "Milan");
             Until(() => Rows(page).Length == 1);
@@ -146,14 +147,22 @@ namespace Tests.Datasheets
         }
 
         [Fact]
-        public void AServerWithoutTheDatasheetsApiTakesNoNewDatasheet()
+        public void ANewDatasheetNeedsTheConnectionAndAServerWithTheDatasheetsApi()
         {
             var page = OpenDatasheetPage();
-            Installer.availableVersionData.API_version = "2.4.3";
             Create("SN-1", "Milan");
+            Until(() => Rows(page).Length == 1);
+            UserManager.instance.offlineMode = true; // as the connection poll finds it
+            ConnectionManager.onConnectionChange();
+            Assert.False(GameObject.Find("CreateDatasheet").GetComponent<UnityEngine.UI.Button>().interactable);
+
+            UserManager.instance.offlineMode = false;
+            ConnectionManager.onConnectionChange();
+            Installer.availableVersionData.API_version = "2.4.3";
+            Create("SN-2", "Turin");
             Until(() => PopupManager.mainPopup.IsOpen() && Text("Message") == TextManager.Translate("ERROR_CREATE_DATASHEET_UNAVAILABLE"));
-            Assert.Empty(Sheets());
-            Assert.Empty(Rows(page));
+            Assert.Single(Sheets());
+            Assert.Single(Rows(page));
         }
     }
 }

@@ -32,7 +32,7 @@ namespace Dalvatro
                 PageManager.instance.SetPageByName("Home");
                 return;
             }
-            // A selected datasheet reopens its page only in digital work instructions mode;
+            // A selected datasheet reopens its page only in Maintenance mode;
             // otherwise a selected procedure takes priority.
             if (LazyCreateSingleton<StatusHolder>.instance.menuMode == MenuMode.Maintenance && LazyCreateSingleton<StatusHolder>.instance.HasSelectedDatasheet())
             {
