@@ -137,12 +137,15 @@ namespace Tests.Datasheets
         [Fact]
         public void OnlySupervisorsCreateDatasheetsAndOpenThoseToValidate()
         {
-            Remote("datasheets.json", "[{\"uid\":\"a1\",\"procedure_id\":7,\"version\":\"0.0.0\",\"status\":\"to_validate\",\"creation_date\":1700000000," +
-                "\"metadata\":{\"parameter\":[{\"key\":\"serial\",\"value\":\"SN-9\"},{\"key\":\"site\",\"value\":\"Rome\"}],\"language\":\"en\"}}]");
             SignIn(supervisor: false);
             var page = OpenDatasheetPage();
-            Assert.Equal(new[] { "Serial: SN-9\nSite: Rome" }, Rows(page));
             Assert.Null(GameObject.Find("CreateDatasheet"));
+            Assert.Empty(Rows(page));
+            Remote("datasheets.json", "[{\"uid\":\"a1\",\"procedure_id\":7,\"version\":\"0.0.0\",\"status\":\"to_validate\",\"creation_date\":1700000000," +
+                "\"metadata\":{\"parameter\":[{\"key\":\"serial\",\"value\":\"SN-9\"},{\"key\":\"site\",\"value\":\"Rome\"}],\"progress\":50,\"language\":\"en\"}}]");
+            Click("RefreshDatasheets");
+            Until(() => Rows(page).Length == 1 && !PopupManager.AnyPopupIsOpen());
+            Assert.Equal("Serial: SN-9\nSite: Rome", Rows(page)[0]);
             Assert.False(page.GetComponentInChildren<DatasheetButton>().transform.Find("Open").GetComponent<UnityEngine.UI.Button>().interactable);
         }
 
