@@ -22,6 +22,7 @@ namespace Host.Scenes
             var home = Ui.Add<HomePage>("Home", pages.transform);
             // Each page of the scene, in its order; other files of this partial class add theirs here.
             var pageList = new List<Page> { home, ProcedurePage(pages.transform) };
+            pageList.Add(ModelPage(pages.transform));
             Ui.Set(pages, "pages", pageList);
             var sync = Ui.Add<SynchronizationManager>("SynchronizationManager", null);
             sync.downloaderConfiguration = sync.gameObject.AddComponent<DefaultDownloaderConfiguration>();

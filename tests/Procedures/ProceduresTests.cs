@@ -57,14 +57,13 @@ namespace Tests.Procedures
             }
         }
 
-        /// <summary>Home, the training menu and a model chosen, as the model list does.</summary>
+        /// <summary>Home, the training menu and a model's row clicked in the model list.</summary>
         static ProcedureSelectionPage OpenProcedurePage(string model = "Manuals")
         {
             if (SceneManager.GetActiveScene().name != Host.Scenes.HomeScene.Name) SceneManager.LoadScene(Host.Scenes.HomeScene.Name);
             Click("Training");
             Until(() => StatusHolder.instance.IsPopulated() && !PopupManager.AnyPopupIsOpen());
-            StatusHolder.instance.selectedModel = StatusHolder.instance.modelList.Single(m => m.displayName == model);
-            ModelButtonScript.onModelSelected();
+            UserInput.Click(UnityEngine.Object.FindObjectsOfType<ModelButtonScript>().Single(b => b.transform.Find("Name").GetComponent<TMPro.TMP_Text>().text == model).transform.Find("Select").gameObject);
             var page = UnityEngine.Object.FindObjectOfType<ProcedureSelectionPage>();
             Until(() => page.GetComponentsInChildren<ProcedureButton>().Length > 0);
             return page;
