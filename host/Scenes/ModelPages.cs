@@ -1,7 +1,7 @@
 // The home scene's model list (ModelSelection), which the synchronization manager opens after a menu button: the
 // search field, the count, the header, the "none found" notice, the 2D/3D/AR filter, the editor's create button with
-// its name popup and the scroller whose rows are copies of a model button (name, thumbnail, the editor's image button
-// and its thumbnail popup).
+// its name popup and the scroller whose rows are copies of a model button (name, thumbnail, assistant, the editor's
+// image and assistant buttons and their popups).
 using System.Collections.Generic;
 using Dalvatro;
 using Dorlenia.UI;
@@ -34,6 +34,7 @@ namespace Host.Scenes
             assistant.secondInputField = Ui.Input("AssistantId", name.transform);
             ImageSetter(name.gameObject, sync);
             ImageSetter(Ui.Panel("ImageSetter", Shared.Popup<PopupInstanceTMPro>("EditImagePopup").transform), sync);
+            Shared.Popup<PopupInstanceTMPro>("EditAIPopup");
             return page;
         }
 
@@ -52,8 +53,8 @@ namespace Host.Scenes
             return group;
         }
 
-        /// <summary>A model row: its select button, name, placeholder and thumbnail, the "unavailable offline" notice
-        /// and, in the editor, the button that opens the thumbnail popup.</summary>
+        /// <summary>A model row: its select button, name, placeholder and thumbnail, the "unavailable offline" notice,
+        /// the assistant's icon and, in the editor, the buttons that open the thumbnail and assistant popups.</summary>
         static ModelButtonDesktop ModelRow(Transform parent)
         {
             var row = Ui.Add<ModelButtonDesktop>("ModelButton", parent, false);
@@ -69,6 +70,13 @@ namespace Host.Scenes
             var edit = Shared.CanvasButton("EditImage", row.transform);
             UnityEditor.Events.UnityEventTools.AddPersistentListener(edit.button.onClick, row.OnClickEditImage);
             Ui.Set(row, "buttonModelGO", edit.gameObject);
+            Ui.Set(row, "imageAvailableAI", Ui.Add<Image>("AssistantIcon", row.transform));
+            foreach (var (field, name) in new[] { ("buttonAddAI", "AddAssistant"), ("buttonEditAI", "EditAssistant"), ("buttonShowAI", "ShowAssistant") })
+            {
+                var button = Shared.CanvasButton(name, row.transform);
+                UnityEditor.Events.UnityEventTools.AddPersistentListener(button.button.onClick, name == "ShowAssistant" ? row.OnClickShowAI : row.OnClickButtonAI);
+                Ui.Set(row, field, button);
+            }
             return row;
         }
 

@@ -21,7 +21,7 @@ namespace Tests.Models
         static void Until(Func<bool> condition) => Assert.True(EngineLoop.RunUntil(condition, 20));
         static void Click(string name) { Until(() => GameObject.Find(name) != null); UserInput.Click(GameObject.Find(name)); }
         static string Text(string name) => GameObject.Find(name)?.GetComponent<TMPro.TMP_Text>().text;
-        static string Page => PageManager.instance.currentPage?.name;
+        static string Page => PageManager.instanceIsValid ? PageManager.instance.currentPage?.name : null;
         static string Message => PopupManager.mainPopup.IsOpen() ? ((PopupInstanceTMPro)PopupManager.mainPopup).text.text : null;
         static PopupInstance NamePopup => PopupManager.GetPopup("ModelsInputFieldPopup");
 
@@ -40,10 +40,16 @@ namespace Tests.Models
             Remote("scenes/-2d-procedures-/Manuals_guide_1.xml", guide.Serialize());
         }
 
+        static void Home()
+        {
+            SceneManager.LoadScene(HomeScene.Name);
+            Until(() => Page == "Home");
+        }
+
         /// <summary>The model list of the training menu, once its sync is done.</summary>
         static void Training()
         {
-            SceneManager.LoadScene(HomeScene.Name);
+            Home();
             Click("Training");
             Until(() => Page == "ModelSelection" && !PopupManager.AnyPopupIsOpen());
         }
@@ -52,8 +58,7 @@ namespace Tests.Models
         /// editor and assistant rights.</summary>
         static void Editor()
         {
-            SceneManager.LoadScene(HomeScene.Name);
-            Until(() => SynchronizationManager.instanceIsValid);
+            Home();
             UserManager.instance.loggedUser.editor2dAvailable = UserManager.instance.loggedUser.assistantEditing = true;
             var button = Shared.CanvasButton("EditorOption", null);
             button.gameObject.SetActive(false);
@@ -174,6 +179,32 @@ namespace Tests.Models
             Assert.Equal(("Valve", "nobot"), (NamePopup.getInputFieldValue(), GameObject.Find("AssistantId").GetComponent<TMPro.TMP_InputField>().text));
             Assert.DoesNotContain(StatusHolder.instance.modelList, m => m.displayName == "Valve");
             Assert.Equal("ModelSelection", Page);
+        }
+    
+        [Fact]
+        public void TheEditorGivesAModelAKnownAssistantThatTrainingShowsAndTakesItAway()
+        {
+            Publish();
+            Editor();
+            GameObject Part(string model, string name) => Row(model).transform.Find(name).gameObject;
+            string saved() => File.ReadAllText(Path.Combine(data, "assetbundles/Manuals.json"));
+            UserInput.Click(Part("Manuals", "AddAssistant"));
+            Until(() => PopupManager.GetPopup("EditAIPopup").IsOpen());
+            UserInput.Type(GameObject.Find("PopupInput"), "demo");
+            Click("Ok");
+            Until(() => Part("Manuals", "EditAssistant").activeSelf && !PopupManager.AnyPopupIsOpen());
+            Assert.Contains("\"assistantName\":\"Demo\"", saved());
+
+            Training();
+            Assert.Equal((true, false, false), (Part("Manuals", "AssistantIcon").activeSelf, Part("pump", "AssistantIcon").activeSelf, Part("Manuals", "EditAssistant").activeSelf));
+
+            Editor();
+            UserInput.Click(Part("Manuals", "EditAssistant"));
+            Until(() => PopupManager.GetPopup("EditAIPopup").IsOpen());
+            UserInput.Type(GameObject.Find("PopupInput"), "");
+            Click("Ok");
+            Until(() => Part("Manuals", "AddAssistant").activeSelf && !PopupManager.AnyPopupIsOpen());
+            Assert.DoesNotContain("demo", saved());
         }
     }
 }
