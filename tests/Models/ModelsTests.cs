@@ -206,5 +206,27 @@ namespace Tests.Models
             Until(() => Part("Manuals", "AddAssistant").activeSelf && !PopupManager.AnyPopupIsOpen());
             Assert.DoesNotContain("demo", saved());
         }
+    
+        [Fact]
+        public void WhenTheConnectionDropsTheEditorsListSendsHomeAndTheTrainingListDisablesModelsNotDownloaded()
+        {
+            Publish();
+            Editor();
+            Dorlenia.HTTP.PollConnectionCoroutine.debugSimulateOffline = true;
+            try
+            {
+                ConnectionManager.instance.StartPolling();
+                Until(() => Message == TextManager.Translate("FORCE_EXIT_EDIT_OFFLINE_MESSAGE"));
+                UserInput.Click(PopupManager.mainPopup.buttonOk);
+                Until(() => Page == "Home" && UserManager.instance.offlineMode);
+
+                Click("Training");
+                Until(() => Page == "ModelSelection");
+                bool Enabled(string model) => Row(model).transform.Find("Select").GetComponent<Button>().interactable;
+                bool Notice(string model) => Row(model).transform.Find("UnavailableOffline").gameObject.activeSelf;
+                Assert.Equal((true, false, false, true), (Enabled("Manuals"), Notice("Manuals"), Enabled("pump"), Notice("pump")));
+            }
+            finally { Dorlenia.HTTP.PollConnectionCoroutine.debugSimulateOffline = false; }
+        }
     }
 }
