@@ -54,7 +54,7 @@ namespace Tests.Models
             Until(() => Page == "ModelSelection" && !PopupManager.AnyPopupIsOpen());
         }
 
-        /// <summary>The model list of the editor menu (whose button the editor's home page holds), for a user with the
+        /// <summary>The model list of the editor menu option (the home page's editor button holds it), for a user with the
         /// editor and assistant rights.</summary>
         static void Editor()
         {
