@@ -1,6 +1,6 @@
 // The home scene (Dalvatro_AppSettings' home scene): the page manager with the home page, which the
 // synchronization manager opens, and the procedure page; the training menu button, the logout, remote-assistance and
-// troubleshooting buttons, the top bar and the main popup.
+// troubleshooting buttons, the top bar and the popups the code opens by name.
 using System.Collections.Generic;
 using Dalvatro;
 using Dorlenia.UI;
@@ -23,6 +23,7 @@ namespace Host.Scenes
             // Each page of the scene, in its order; other files of this partial class add theirs here.
             var pageList = new List<Page> { home, ProcedurePage(pages.transform) };
             pageList.Add(DatasheetPage(pages.transform));
+            pageList.Add(ModelPage(pages.transform));
             Ui.Set(pages, "pages", pageList);
             var sync = Ui.Add<SynchronizationManager>("SynchronizationManager", null);
             sync.downloaderConfiguration = sync.gameObject.AddComponent<DefaultDownloaderConfiguration>();
@@ -34,6 +35,8 @@ namespace Host.Scenes
             MenuButton<RemoteAssistanceButton>("RemoteAssistance", home.transform);
             Ui.Set(MenuButton<TroubleShootingButton>("Troubleshooting", home.transform), "troubleShootingScene", TroubleshootingScene.Name);
             Shared.Popup<PopupInstanceTMPro>("MainPopup");
+            Shared.Popup<PopupInstanceTMPro>("EnableChecklist");
+            Shared.Popup<PopupInstanceTMPro>("SendOfflineDataPopup");
         }
 
         /// <summary>A menu option on its button, which the option enables and whose click it takes.</summary>

@@ -82,7 +82,7 @@ namespace Tests.Checklists
             StatusHolder.instance.selectedModel = StatusHolder.instance.modelList.Single(m => m.displayName == "pump");
         }
 
-        static bool Shows(string message) => PopupManager.mainPopup.IsOpen() && GameObject.Find("Message").GetComponent<TMPro.TMP_Text>().text == TextManager.Translate(message);
+        static bool Shows(string message) => PopupManager.AnyPopupIsOpen() && GameObject.Find("Message").GetComponent<TMPro.TMP_Text>().text == TextManager.Translate(message);
 
         /// <summary>The player loaded, played to the checklist page and the page's cells started.</summary>
         static void Play()
@@ -149,8 +149,9 @@ namespace Tests.Checklists
 
             EngineLoop.Reset(); // the next start, online
             Run(new LoginRequest("ann", "secret"));
-            Sync();
-            PendingFilesSender.SendPendingDataIfAny(); // as the model list offers it
+            SceneManager.LoadScene(Host.Scenes.HomeScene.Name);
+            Click("Training"); // the model list offers the pending data when it opens
+            Until(() => Shows("SEND_PENDING_FILES_POPUP_MESSAGE"));
             Click("Ok");
             Until(() => Shows("SEND_PENDING_FILES_SUCCESS"));
             Assert.Contains("Seal worn", File.ReadAllText(sent));
