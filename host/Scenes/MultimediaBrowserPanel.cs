@@ -1,0 +1,65 @@
+// The media library of the 2D editor, which the step inspector opens: the browser with its list handler and its
+// panel (logo, type filters, search, upload, close and the scroller whose rows are copies of a media row).
+using Dalvatro;
+using Dorlenia.UI;
+using EnhancedUI.EnhancedScroller;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host.Scenes
+{
+    public static class MultimediaBrowserPanel
+    {
+        /// <summary>The browser wakes once its panel and handler are set, so its Awake hooks the panel's list.</summary>
+        public static MultimediaBrowser Build(Transform parent)
+        {
+            var browser = Ui.Add<MultimediaBrowser>("MultimediaBrowser", parent, false);
+            Ui.Set(browser, "handler", browser.gameObject.AddComponent<MultimediaHandler>());
+            var ui = Ui.Add<MultimediaBrowserUI>("MultimediaBrowserUI", browser.transform, false);
+            Ui.Set(browser, "multimediaUI", ui);
+            var logo = Ui.Add<Image>("Logo", ui.transform);
+            Ui.Set(ui, "logoImage", logo);
+            Ui.Set(ui, "logoLayoutElement", logo.gameObject.AddComponent<LayoutElement>());
+            Ui.Set(ui, "filtersContent", Ui.Panel("Filters", ui.transform).transform);
+            Transform prefabs = Ui.Panel("Prefabs", ui.transform, false).transform;
+            Ui.Set(ui, "multimediaFilterPrefab", Filter(prefabs));
+            Ui.Set(ui, "searchField", Ui.Input("MultimediaSearch", ui.transform, _ => ui.OnSearchInputChange()));
+            Ui.Button("ClearSearch", ui.transform, ui.ClearInput);
+            Ui.Button("UploadMedia", ui.transform, ui.OnUploadMedia);
+            Ui.Button("CloseBrowser", ui.transform, ui.Close);
+
+            var scroller = Ui.Add<MultimediaScroller>("Multimedia", ui.transform, false);
+            scroller.browserUI = ui;
+            scroller.enhancedScroller = Ui.Scroll("MultimediaList", scroller.transform).gameObject.AddComponent<EnhancedScroller>();
+            scroller.multimediaElemPrefab = Row(prefabs);
+            scroller.gameObject.SetActive(true);
+            Ui.Set(ui, "multimediaScroller", scroller);
+            browser.gameObject.SetActive(true);
+            return browser;
+        }
+
+        /// <summary>A type filter: a button that flips the toggle it shows.</summary>
+        static MultimediaFilter Filter(Transform parent)
+        {
+            Button button = Ui.Button("Filter", parent);
+            var filter = button.gameObject.AddComponent<MultimediaFilter>();
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(button.onClick, filter.OnClick);
+            Ui.Set(filter, "filterToggle", Ui.Toggle("Toggle", button.transform));
+            Ui.Set(filter, "filterText", Ui.Text("Label", button.transform));
+            return filter;
+        }
+
+        /// <summary>A media row: its name and the download mark of a file not yet on this device; a click selects it.</summary>
+        static MultimediaElem Row(Transform parent)
+        {
+            Button button = Ui.Button("MultimediaElem", parent);
+            var row = button.gameObject.AddComponent<MultimediaElem>();
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(button.onClick, row.OnMultimediaSelect);
+            Ui.Set(row, "multimediaText", Ui.Text("Name", row.transform));
+            Ui.Set(row, "downloadImage", Ui.Panel("Download", row.transform));
+            Ui.Set(row, "skinTag", row.gameObject.AddComponent<SkinTag>());
+            Ui.Set(Ui.Set(row, "evenSkin", "Default"), "oddSkin", "Default");
+            return row;
+        }
+    }
+}
