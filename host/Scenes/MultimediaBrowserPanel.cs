@@ -38,14 +38,14 @@ namespace Host.Scenes
             return browser;
         }
 
-        /// <summary>A type filter: a button that flips the toggle it shows.</summary>
+        /// <summary>A type filter: a toggle whose click the filter turns back before the browser sets the filters.</summary>
         static MultimediaFilter Filter(Transform parent)
         {
-            Button button = Ui.Button("Filter", parent);
-            var filter = button.gameObject.AddComponent<MultimediaFilter>();
-            UnityEditor.Events.UnityEventTools.AddPersistentListener(button.onClick, filter.OnClick);
-            Ui.Set(filter, "filterToggle", Ui.Toggle("Toggle", button.transform));
-            Ui.Set(filter, "filterText", Ui.Text("Label", button.transform));
+            Toggle toggle = Ui.Toggle("Filter", parent);
+            var filter = toggle.gameObject.AddComponent<MultimediaFilter>();
+            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(toggle.onValueChanged, filter.OnClick);
+            Ui.Set(filter, "filterToggle", toggle);
+            Ui.Set(filter, "filterText", Ui.Text("Label", toggle.transform));
             return filter;
         }
 

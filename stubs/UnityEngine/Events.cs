@@ -57,7 +57,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
         public void RemoveListener(UnityAction<T0> call) => Remove(call);
-        public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in Snapshot()) a(arg0); }
+        public void Invoke(T0 arg0) { foreach (Delegate a in Snapshot()) if (a is UnityAction call) call(); else ((UnityAction<T0>)a)(arg0); }
     }
 
     [Serializable]
@@ -91,5 +91,7 @@ namespace UnityEditor.Events
     public static class UnityEventTools
     {
         public static void AddPersistentListener(UnityEngine.Events.UnityEvent unityEvent, UnityEngine.Events.UnityAction call) => unityEvent.persistent.Add(call);
+        /// <summary>A method without arguments saved on an event that has one (as a toggle's value change calling it).</summary>
+        public static void AddVoidPersistentListener<T0>(UnityEngine.Events.UnityEvent<T0> unityEvent, UnityEngine.Events.UnityAction call) => unityEvent.persistent.Add(call);
     }
 }

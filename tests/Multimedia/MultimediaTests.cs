@@ -58,5 +58,49 @@ namespace Tests.Multimedia
             Until(() => selected == "My-Clip.mp4");
             Assert.Equal(clip, File.ReadAllBytes(decrypted));
         }
+
+        static string[] Names() => Rows().Select(Name).OrderBy(n => n, StringComparer.Ordinal).ToArray();
+        static MultimediaFilter ClickFilter(MultimediaType type)
+        {
+            MultimediaFilter filter = UnityEngine.Object.FindObjectsOfType<MultimediaFilter>().Single(f => f.multimediaType == type);
+            UserInput.Click(filter.gameObject);
+            return filter;
+        }
+
+        /// <summary>Offline the shared folder is listed; images and videos show (a PDF or an unknown type never), and the
+        /// search (any case) and the one type chosen narrow them.</summary>
+        [Fact]
+        public void OfflineTheLocalMediaAreListedAndFilteredBySearchAndType()
+        {
+            Directory.CreateDirectory(Configuration.instance.sharedPath);
+            foreach (string name in new[] { "Pump.png", "pump-run.mp4", "valve.JPG", "manual.pdf", "notes.txt" })
+                File.WriteAllText(Path.Combine(Configuration.instance.sharedPath, name), name);
+            FrameS.UserManager.instance.offlineMode = true;
+            OpenBrowser();
+            Until(() => Names().SequenceEqual(new[] { "Pump.png", "pump-run.mp4", "valve.JPG" }));
+
+            UserInput.Type(GameObject.Find("MultimediaSearch"), "PUMP");
+            Until(() => Names().SequenceEqual(new[] { "Pump.png", "pump-run.mp4" }));
+            ClickFilter(MultimediaType.VIDEO);
+            Until(() => Names().SequenceEqual(new[] { "pump-run.mp4" }));
+            Assert.True(ClickFilter(MultimediaType.VIDEO).GetToggle()); // already chosen: stays
+            ClickFilter(MultimediaType.IMAGE);
+            Until(() => Names().SequenceEqual(new[] { "Pump.png" }));
+            UserInput.Click(GameObject.Find("ClearSearch"));
+            Until(() => Names().Length == 3);
+        }
+
+        /// <summary>A file of the size limit or more is refused before anything is sent.</summary>
+        [Fact]
+        public void AFileOfTheSizeLimitIsNotUploaded()
+        {
+            string picked = Path.Combine(WorkDir, "big.mp4");
+            using (FileStream file = File.Create(picked)) file.SetLength(2000000000L); // sparse: no disk used
+            OpenBrowser();
+            FileBrowser.NextPick = picked;
+            UserInput.Click(GameObject.Find("UploadMedia"));
+            Until(() => GameObject.Find("Message")?.GetComponent<TMPro.TMP_Text>().text == TextManager.Translate("FILE_LESS_THAN", "2", "GB"));
+            Assert.False(File.Exists(Path.Combine(data, "shared", "big.mp4")));
+        }
     }
 }
