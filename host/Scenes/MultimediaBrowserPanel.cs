@@ -28,11 +28,11 @@ namespace Host.Scenes
             Ui.Button("UploadMedia", ui.transform, ui.OnUploadMedia);
             Ui.Button("CloseBrowser", ui.transform, ui.Close);
 
-            var scroller = Ui.Add<MultimediaScroller>("Multimedia", ui.transform, false);
+            // The list's data source wakes with the browser, so the panel may fill the list as soon as it opens.
+            var scroller = Ui.Add<MultimediaScroller>("MultimediaScroller", browser.transform);
             scroller.browserUI = ui;
-            scroller.enhancedScroller = Ui.Scroll("MultimediaList", scroller.transform).gameObject.AddComponent<EnhancedScroller>();
+            scroller.enhancedScroller = Ui.Scroll("MultimediaList", ui.transform).gameObject.AddComponent<EnhancedScroller>();
             scroller.multimediaElemPrefab = Row(prefabs);
-            scroller.gameObject.SetActive(true);
             Ui.Set(ui, "multimediaScroller", scroller);
             browser.gameObject.SetActive(true);
             return browser;

@@ -60,7 +60,8 @@ namespace Dalvatro
 
         private string fileNameToSelect;
 
-        private void Start()
+        // Awake, not Start: OnEnable asks for the list, which offline may come back and be filtered at once.
+        private void Awake()
         {
             if (LazyCreateSingleton<UserManager>.instance.companyLogo != null && logoImage != null)
             {

@@ -47,7 +47,8 @@ namespace Dorlenia
         {
             if(thread != null)
             {
-                thread.Abort();
+                // This runtime cannot abort a thread: it is waited for, so its work never overlaps the next run.
+                thread.Join();
                 thread = null;
             }
             base.Stop();
