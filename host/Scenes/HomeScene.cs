@@ -30,6 +30,7 @@ namespace Host.Scenes
             var logout = Shared.CanvasButton("Logout", home.transform).gameObject.AddComponent<LogoutButtonDalvatro>();
             logout.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(logout.Logout);
             MenuButton<RemoteAssistanceButton>("RemoteAssistance", home.transform);
+            MenuButton<Editor2DButton>("Editor2D", home.transform);
             Ui.Set(MenuButton<TroubleShootingButton>("Troubleshooting", home.transform), "troubleShootingScene", TroubleshootingScene.Name);
             Shared.Popup<PopupInstanceTMPro>("MainPopup");
         }
@@ -56,6 +57,7 @@ namespace Host.Scenes
             Ui.Set(page, "enhancedScroller", scroll.gameObject.AddComponent<EnhancedScroller>());
             Ui.Set(page, "procedureButtonPrefab", ProcedureRow(page.transform));
             Ui.Set(page, "sizeCalculationCell", ProcedureRow(page.transform));
+            Ui.Set(page, "createProcedureButton", NewProcedureButton(page.transform));
             return page;
         }
 

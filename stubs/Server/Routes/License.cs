@@ -66,7 +66,7 @@ namespace StandInServer.Routes
             });
         }
 
-        /// <summary>The login answer: the licence (its expiry as Unix seconds) and a new session of one hour.</summary>
+        /// <summary>The login answer: the licence (its expiry as Unix seconds, the user's rights) and a new session of one hour.</summary>
         static IResult Login(JsonNode user, Store store)
         {
             long expiry = DateTimeOffset.Parse((string)user["expiry"]).ToUnixTimeSeconds();
@@ -77,6 +77,8 @@ namespace StandInServer.Routes
                 ["max_models"] = (int)user["max_models"], ["key"] = (string)user["key"], ["key_access"] = (string)user["key_access"],
             };
             if (user["decrypt_key"] != null) appkey["decrypt_key"] = (string)user["decrypt_key"];
+            foreach (string right in new[] { "procedure_editing", "editing2d", "ai_assistant", "supervisor", "checklist" })
+                if (user[right] != null) appkey[right] = (bool)user[right];
             return Reply(new JsonObject
             {
                 ["appkey"] = appkey,

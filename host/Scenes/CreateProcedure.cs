@@ -1,0 +1,19 @@
+// The home scene's part of the 2D editor: the procedure page's "new procedure" button (shown in the Editor menu mode),
+// the name popup it opens and the procedure manager whose uploader saves the new procedure before the editor opens.
+using Dalvatro;
+using UnityEngine;
+
+namespace Host.Scenes
+{
+    public static partial class HomeScene
+    {
+        static GameObject NewProcedureButton(Transform page)
+        {
+            Editor2DScene.NamePopup(null);
+            Ui.Add<ProcedureManager>("ProcedureManager", null).procedureUploader = new GameObject("ProcedureUploader").AddComponent<Procedure2DUploaders>();
+            var create = Shared.CanvasButton("CreateProcedure", page).gameObject.AddComponent<CreateProcedureButton>();
+            create.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(create.OnClick);
+            return create.gameObject;
+        }
+    }
+}

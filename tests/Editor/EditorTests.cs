@@ -1,0 +1,133 @@
+using System;
+using System.IO;
+using System.Linq;
+using Dalvatro;
+using Dorlenia;
+using Dorlenia.UI;
+using FrameS;
+using Host;
+using Host.Scenes;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests.Editor
+{
+    /// <summary>2D procedures made in the editor scene, reached from the home scene's Editor menu.</summary>
+    public class EditorTests : Content.ContentTest
+    {
+        static void Until(Func<bool> condition) => Assert.True(EngineLoop.RunUntil(condition, 20));
+        static GameObject Find(string name) { Until(() => GameObject.Find(name) != null); return GameObject.Find(name); }
+        static void Click(string name) => UserInput.Click(Find(name));
+        static void Type(string name, string text) => UserInput.Type(Find(name), text);
+        static string Text(string name) => Find(name).GetComponent<TMPro.TMP_Text>().text;
+        static ProcedureManager Manager => ProcedureManager.instance;
+
+        /// <summary>ann may edit 2D procedures; the model "Manuals" has the published procedure "Cover guide".</summary>
+        public EditorTests()
+        {
+            string users = Path.Combine(data, "users.json");
+            File.WriteAllText(users, File.ReadAllText(users).Replace("\"key_access\"", "\"editing2d\":true,\"key_access\""));
+            UserManager.instance.ResetUser();
+            Assert.True(Run(new LoginRequest("ann", "secret")).success);
+            var cover = new DorleniaAnimation { name = "Cover guide", description = "", procedureType = ProcedureType.PROC_2D, modelGuid = "Manuals" };
+            cover.steps.Add(new DorleniaStep { uid = 0, name = DorleniaAnimation.BASESTEP_LABEL, nextStepUid = -1 });
+            Remote("scenes/-2d-procedures-/Manuals_Cover_1.xml", cover.Serialize());
+        }
+
+        /// <summary>Home, the Editor menu and the model chosen, as the model list does.</summary>
+        static ProcedureSelectionPage OpenEditorPage()
+        {
+            if (SceneManager.GetActiveScene().name != HomeScene.Name) SceneManager.LoadScene(HomeScene.Name);
+            Click("Editor2D");
+            Until(() => StatusHolder.instance.IsPopulated() && !PopupManager.AnyPopupIsOpen());
+            StatusHolder.instance.selectedModel = StatusHolder.instance.modelList.Single(m => m.displayName == "Manuals");
+            ModelButtonScript.onModelSelected();
+            var page = UnityEngine.Object.FindObjectOfType<ProcedureSelectionPage>();
+            Until(() => page.GetComponentsInChildren<ProcedureButton>().Length > 0);
+            return page;
+        }
+
+        /// <summary>Types into a popup's field and confirms it.</summary>
+        static void Answer(string popup, string text)
+        {
+            Until(() => PopupManager.GetPopup(popup).IsOpen());
+            Transform p = PopupManager.GetPopup(popup).transform;
+            UserInput.Type(p.Find("PopupInput").gameObject, text);
+            UserInput.Click(p.Find("Ok").gameObject);
+        }
+
+        /// <summary>Waits for the main popup's alert (a save's result) and confirms it.</summary>
+        static string Confirm()
+        {
+            Until(() => PopupManager.mainPopup.IsOpen() && PopupManager.mainPopup.transform.Find("Ok").gameObject.activeSelf);
+            string message = PopupManager.mainPopup.transform.Find("Message").GetComponent<TMPro.TMP_Text>().text;
+            UserInput.Click(PopupManager.mainPopup.transform.Find("Ok").gameObject);
+            return message;
+        }
+
+        static void EditorReady() => Until(() => SceneManager.GetActiveScene().name == Editor2DScene.Name && ProcedureManager.instanceIsValid
+            && Manager.engine.isReady && Manager.engine.curStep != null && !PopupManager.AnyPopupIsOpen());
+
+        static void ClickRow(string rowName, string button) => UserInput.Click(Find(rowName).transform.Find(button).gameObject);
+
+        /// <summary>A new procedure "Pump check" on the model, opened in the editor.</summary>
+        static void CreateProcedure()
+        {
+            OpenEditorPage();
+            Click("CreateProcedure");
+            Answer(CreateProcedureButton.GUID_PROCEDURES_POPUP, "Pump check");
+            Confirm();
+            EditorReady();
+        }
+
+        /// <summary>A procedure's name, state, steps with their links and commands.</summary>
+        static string[] Shape(DorleniaAnimation a) => a.steps.Select(s => $"{s.uid} {s.name} > {s.nextStepUid}: " +
+            string.Join(", ", s.commands.Select(c => $"{c.uid} {c.GetType().Name} {c.GetDescriptiveCommandParams()}"))).Prepend($"{a.name} {a.description} {a.draft}").ToArray();
+
+        static string ServerFile(ProcedureInfo info) => Path.Combine("scenes", info.sceneName, info.procedureFileName);
+
+        [Fact]
+        public void AProcedureMadeInTheEditorWithAButtonAndABranchIsPublishedAndReopensEqual()
+        {
+            CreateProcedure();
+            Assert.Equal(new[] { DorleniaAnimation.BASESTEP_LABEL, "Step 1" }, Manager.anim.steps.Select(s => s.name));
+            Click("AddStepButton");
+            Until(() => Manager.anim.steps.Count == 3 && Manager.engine.curStep == Manager.anim.steps[2]);
+            DorleniaStep second = Manager.anim.steps[2];
+            Type("StepNameInput", "Check the valve");
+            Type("NoteInput", "Open the valve");
+            EditorReady();
+
+            ClickRow("STEP 1", "SelectStep");
+            Until(() => Manager.engine.curStep == Manager.anim.steps[1]);
+            Type("NoteInput", "Is the pump running?");
+            EditorReady();
+            Click("AddButton");
+            Type("ButtonTextInput", "Yes");
+            Click("ButtonGoTo");
+            UserInput.Click(Find("StepBrowser").GetComponentsInChildren<StepElem>().Single(e => e.transform.Find("ChoiceName").GetComponent<TMPro.TMP_Text>().text == "Check the valve").transform.Find("ChooseStep").gameObject);
+            Click("ConfirmStep");
+            Assert.Equal("Check the valve", Find("ButtonGoTo").GetComponentInChildren<TMPro.TMP_Text>().text);
+
+            Click("Publish");
+            Assert.Equal(TextManager.Translate("SUCCESS_SAVE_PROCEDURE"), Confirm());
+            ProcedureInfo info = StatusHolder.instance.selectedProcedure;
+            string saved = Run(new ReadTextFileThread(info.localFilePath)).GetContent();
+            Assert.Equal(saved, System.Text.Encoding.Unicode.GetString(File.ReadAllBytes(Path.Combine(data, ServerFile(info)))));
+            DorleniaAnimation published = ProceduresParser.DeserializeProcedureByType(info.procedureFileName, saved, Manager.objectSystem);
+            Assert.False(published.draft);
+            DorleniaStep first = published.steps[1];
+            Assert.Equal("Yes", first.commands.OfType<Button2DCommand>().Single().text);
+            Assert.Equal(second.uid, first.commands.OfType<CheckActionSetBranchCommand>().Single().destinationStep);
+            Assert.Equal("Open the valve", published.GetStepByUid(second.uid).commands.OfType<Show2DMessageCommand>().Single().message);
+
+            Click("BackEditor"); // home keeps the model chosen: the procedure page lists the new procedure
+            ProcedureButton row = null;
+            Until(() => (row = UnityEngine.Object.FindObjectsOfType<ProcedureButton>().FirstOrDefault(b => b.transform.Find("Title").GetComponent<TMPro.TMP_Text>().text == "Pump check")) != null);
+            UserInput.Click(row.transform.Find("Open").gameObject);
+            EditorReady();
+            Assert.Equal(Shape(published), Shape(Manager.anim));
+        }
+    }
+}
