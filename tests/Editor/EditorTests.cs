@@ -129,5 +129,35 @@ namespace Tests.Editor
             EditorReady();
             Assert.Equal(Shape(published), Shape(Manager.anim));
         }
+
+        [Fact]
+        public void ARenameIsSavedWithTheProcedureAndANameAlreadyUsedOnTheModelIsRefused()
+        {
+            CreateProcedure();
+            Click("RenameProcedure");
+            Answer(CreateProcedureButton.GUID_PROCEDURES_POPUP, "Cover guide");
+            Assert.Equal(TextManager.Translate("ERROR_PROCEDURE_NAME_ALREADY_USED"), Confirm());
+
+            Click("RenameProcedure");
+            Type("DescriptionInput", "Weekly");
+            Answer(CreateProcedureButton.GUID_PROCEDURES_POPUP, "Valve check");
+            Assert.Equal("Valve check", Text("ProcedureTitle"));
+            Click("SaveDraft");
+            Confirm();
+            ProcedureInfo info = StatusHolder.instance.selectedProcedure;
+            DorleniaAnimation saved = ProceduresParser.DeserializeProcedureByType(info.procedureFileName, Run(new ReadTextFileThread(info.localFilePath)).GetContent(), Manager.objectSystem);
+            Assert.Equal(("Valve check", "Weekly", true), (saved.name, saved.description, saved.draft));
+        }
+
+        [Fact]
+        public void ANewProcedureWithoutANameIsRefusedAndNothingIsSaved()
+        {
+            OpenEditorPage();
+            Click("CreateProcedure");
+            Answer(CreateProcedureButton.GUID_PROCEDURES_POPUP, "");
+            Assert.Equal(TextManager.Translate("ERROR_PROCEDURE_NAME_EMPTY"), Confirm());
+            Assert.Equal(HomeScene.Name, SceneManager.GetActiveScene().name);
+            Assert.Single(Directory.GetFiles(Path.Combine(data, "scenes", "-2d-procedures-")));
+        }
     }
 }
