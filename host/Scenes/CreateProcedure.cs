@@ -1,5 +1,6 @@
 // The home scene's part of the 2D editor: the procedure page's "new procedure" button (shown in the Editor menu mode),
-// the name popup it opens and the procedure manager whose uploader saves the new procedure before the editor opens.
+// the name popup it opens and the procedure manager whose uploader saves the new procedure before the editor opens
+// (and deletes one from its row's delete button).
 using Dalvatro;
 using UnityEngine;
 
@@ -14,6 +15,14 @@ namespace Host.Scenes
             var create = Shared.CanvasButton("CreateProcedure", page).gameObject.AddComponent<CreateProcedureButton>();
             create.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(create.OnClick);
             return create.gameObject;
+        }
+
+        /// <summary>A procedure row's delete button (shown in the Editor menu mode), whose click reaches the row's copies.</summary>
+        static GameObject DeleteProcedureButton(ProcedureButton row)
+        {
+            UnityCanvasButton delete = Shared.CanvasButton("Delete", row.transform);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(delete.button.onClick, row.OnClickDeleteButton);
+            return delete.gameObject;
         }
     }
 }

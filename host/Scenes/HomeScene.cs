@@ -71,6 +71,7 @@ namespace Host.Scenes
             Ui.Set(row, "descriptionText", Ui.Text("Description", row.transform));
             Ui.Set(row, "chipDraft", Ui.Panel("Draft", row.transform));
             Ui.Set(row, "progressArea", Ui.Panel("Progress", row.transform));
+            Ui.Set(row, "deleteButton", DeleteProcedureButton(row));
             return row;
         }
     }

@@ -69,6 +69,9 @@ namespace Tests.Editor
         static void EditorReady() => Until(() => SceneManager.GetActiveScene().name == Editor2DScene.Name && ProcedureManager.instanceIsValid
             && Manager.engine.isReady && Manager.engine.curStep != null && !PopupManager.AnyPopupIsOpen());
 
+        static ProcedureButton Row(string title) =>
+            UnityEngine.Object.FindObjectsOfType<ProcedureButton>().FirstOrDefault(b => b.transform.Find("Title").GetComponent<TMPro.TMP_Text>().text == title);
+
         static void ClickRow(string rowName, string button) => UserInput.Click(Find(rowName).transform.Find(button).gameObject);
 
         /// <summary>A new procedure "Pump check" on the model, opened in the editor.</summary>
@@ -123,8 +126,8 @@ namespace Tests.Editor
             Assert.Equal("Open the valve", published.GetStepByUid(second.uid).commands.OfType<Show2DMessageCommand>().Single().message);
 
             Click("BackEditor"); // home keeps the model chosen: the procedure page lists the new procedure
-            ProcedureButton row = null;
-            Until(() => (row = UnityEngine.Object.FindObjectsOfType<ProcedureButton>().FirstOrDefault(b => b.transform.Find("Title").GetComponent<TMPro.TMP_Text>().text == "Pump check")) != null);
+            Until(() => Row("Pump check") != null);
+            ProcedureButton row = Row("Pump check");
             UserInput.Click(row.transform.Find("Open").gameObject);
             EditorReady();
             Assert.Equal(Shape(published), Shape(Manager.anim));
@@ -158,6 +161,18 @@ namespace Tests.Editor
             Assert.Equal(TextManager.Translate("ERROR_PROCEDURE_NAME_EMPTY"), Confirm());
             Assert.Equal(HomeScene.Name, SceneManager.GetActiveScene().name);
             Assert.Single(Directory.GetFiles(Path.Combine(data, "scenes", "-2d-procedures-")));
+        }
+
+        [Fact]
+        public void AProcedureDeletedFromItsRowLeavesTheServerAndTheList()
+        {
+            OpenEditorPage();
+            UserInput.Click(Row("Cover guide").transform.Find("Delete").gameObject);
+            Until(() => PopupManager.mainPopup.IsOpen());
+            UserInput.Click(PopupManager.mainPopup.transform.Find("Yes").gameObject);
+            Assert.Equal(TextManager.Translate("SUCCESS_DELETE_PROCEDURE"), Confirm());
+            Assert.False(File.Exists(Path.Combine(data, "scenes", "-2d-procedures-", "Manuals_Cover_1.xml")));
+            Until(() => Row("Cover guide") == null);
         }
     }
 }

@@ -75,7 +75,7 @@ namespace Tests.Procedures
         {
             OpenProcedurePage(model);
             Click("Open");
-            Until(() => ProcedureManager.instanceIsValid && ProcedureManager.instance.engine.isReady);
+            Until(() => ProcedureManager.instanceIsValid && ProcedureManager.instance.engine?.isReady == true); // the home scene's procedure manager has no engine
         }
 
         static void ClickButton2D()
