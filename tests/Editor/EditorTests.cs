@@ -134,7 +134,7 @@ namespace Tests.Editor
         }
 
         [Fact]
-        public void ARenameIsSavedWithTheProcedureAndANameAlreadyUsedOnTheModelIsRefused()
+        public void ARenameIsSavedOnLeavingTheEditorAndANameAlreadyUsedOnTheModelIsRefused()
         {
             CreateProcedure();
             Click("RenameProcedure");
@@ -145,11 +145,14 @@ namespace Tests.Editor
             Type("DescriptionInput", "Weekly");
             Answer(CreateProcedureButton.GUID_PROCEDURES_POPUP, "Valve check");
             Assert.Equal("Valve check", Text("ProcedureTitle"));
-            Click("SaveDraft");
+            Click("BackEditor"); // leaving with the rename unsaved asks to save it
+            Until(() => PopupManager.mainPopup.IsOpen());
+            UserInput.Click(PopupManager.mainPopup.transform.Find("Yes").gameObject);
             Confirm();
+            Until(() => Row("Valve check") != null);
             ProcedureInfo info = StatusHolder.instance.selectedProcedure;
-            DorleniaAnimation saved = ProceduresParser.DeserializeProcedureByType(info.procedureFileName, Run(new ReadTextFileThread(info.localFilePath)).GetContent(), Manager.objectSystem);
-            Assert.Equal(("Valve check", "Weekly", true), (saved.name, saved.description, saved.draft));
+            DorleniaAnimation saved = ProceduresParser.DeserializeProcedureByType(info.procedureFileName, Run(new ReadTextFileThread(info.localFilePath)).GetContent(), null);
+            Assert.Equal(("Valve check", "Weekly"), (saved.name, saved.description));
         }
 
         [Fact]
