@@ -177,5 +177,16 @@ namespace Tests.Editor
             Assert.False(File.Exists(Path.Combine(data, "scenes", "-2d-procedures-", "Manuals_Cover_1.xml")));
             Until(() => Row("Cover guide") == null);
         }
+
+        [Fact]
+        public void TheEditorIsLeftWhenTheConnectionIsLost()
+        {
+            CreateProcedure();
+            ConnectionManager.instance.pollingDelaySeconds = 0.1f;
+            ConnectionManager.instance.StartPolling();
+            Configuration.instance.simulateOffline = true;
+            Assert.Equal(TextManager.Translate("CONNECTION_LOST_DURING_EDIT"), Confirm());
+            Until(() => SceneManager.GetActiveScene().name == HomeScene.Name);
+        }
     }
 }
