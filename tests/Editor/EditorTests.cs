@@ -26,13 +26,18 @@ namespace Tests.Editor
         /// <summary>ann may edit 2D procedures; the model "Manuals" has the published procedure "Cover guide".</summary>
         public EditorTests()
         {
-            string users = Path.Combine(data, "users.json");
-            File.WriteAllText(users, File.ReadAllText(users).Replace("\"key_access\"", "\"editing2d\":true,\"key_access\""));
-            UserManager.instance.ResetUser();
-            Assert.True(Run(new LoginRequest("ann", "secret")).success);
+            LoginWith(true);
             var cover = new DorleniaAnimation { name = "Cover guide", description = "", procedureType = ProcedureType.PROC_2D, modelGuid = "Manuals" };
             cover.steps.Add(new DorleniaStep { uid = 0, name = DorleniaAnimation.BASESTEP_LABEL, nextStepUid = -1 });
             Remote("scenes/-2d-procedures-/Manuals_Cover_1.xml", cover.Serialize());
+        }
+
+        void LoginWith(bool editor)
+        {
+            string users = Path.Combine(data, "users.json");
+            File.WriteAllText(users, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(users), "(\"editing2d\":\\w+,)?\"key_access\"", $"\"editing2d\":{(editor ? "true" : "false")},\"key_access\""));
+            UserManager.instance.ResetUser();
+            Assert.True(Run(new LoginRequest("ann", "secret")).success);
         }
 
         /// <summary>Home, the Editor menu and the model chosen, as the model list does.</summary>
@@ -187,6 +192,17 @@ namespace Tests.Editor
             Configuration.instance.simulateOffline = true;
             Assert.Equal(TextManager.Translate("CONNECTION_LOST_DURING_EDIT"), Confirm());
             Until(() => SceneManager.GetActiveScene().name == HomeScene.Name);
+        }
+
+        [Fact]
+        public void TheEditorMenuStaysClosedToAUserWithoutTheRight()
+        {
+            LoginWith(false);
+            SceneManager.LoadScene(HomeScene.Name);
+            Click("Editor2D");
+            EngineLoop.Frame();
+            Assert.False(Find("Editor2D").GetComponent<UnityEngine.UI.Button>().interactable);
+            Assert.NotEqual(MenuMode.Editor, StatusHolder.instance.menuMode);
         }
     }
 }
