@@ -77,6 +77,14 @@ namespace Tests.Editor
         static ProcedureButton Row(string title) =>
             UnityEngine.Object.FindObjectsOfType<ProcedureButton>().FirstOrDefault(b => b.transform.Find("Title").GetComponent<TMPro.TMP_Text>().text == title);
 
+        static void DeleteStep(string row)
+        {
+            ClickRow(row, "StepControls/DeleteStep");
+            Until(() => PopupManager.mainPopup.IsOpen());
+            UserInput.Click(PopupManager.mainPopup.transform.Find("Yes").gameObject);
+            EditorReady();
+        }
+
         static void ClickRow(string rowName, string button) => UserInput.Click(Find(rowName).transform.Find(button).gameObject);
 
         /// <summary>A new procedure "Pump check" on the model, opened in the editor.</summary>
@@ -203,6 +211,27 @@ namespace Tests.Editor
             EngineLoop.Frame();
             Assert.False(Find("Editor2D").GetComponent<UnityEngine.UI.Button>().interactable);
             Assert.NotEqual(MenuMode.Editor, StatusHolder.instance.menuMode);
+        }
+
+        [Fact]
+        public void StepsAddedAfterAStepJoinTheChainADeletedStepPassesOnItsLinkAndTheLastStepIsNeverLeftOut()
+        {
+            CreateProcedure();
+            ClickRow("STEP 1", "StepControls/AddStepHere");
+            EditorReady();
+            ClickRow("STEP 2", "StepControls/AddStepHere");
+            EditorReady();
+            int[] uids = Manager.anim.steps.Select(s => s.uid).ToArray();
+            Assert.Equal(new[] { uids[1], uids[2], uids[3], -1 }, Manager.anim.steps.Select(s => s.nextStepUid));
+
+            DeleteStep("STEP 2");
+            Assert.Equal(new[] { uids[1], uids[3], -1 }, Manager.anim.steps.Select(s => s.nextStepUid));
+            DeleteStep("STEP 2");
+            DorleniaStep only = Manager.anim.steps[1];
+            DeleteStep("STEP 1"); // the only step: an empty one takes its place
+            Assert.Equal(2, Manager.anim.steps.Count);
+            Assert.DoesNotContain(only, Manager.anim.steps);
+            Assert.Equal(Manager.anim.steps[1].uid, Manager.anim.steps[0].nextStepUid);
         }
     }
 }
