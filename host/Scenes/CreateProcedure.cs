@@ -11,7 +11,8 @@ namespace Host.Scenes
         static GameObject NewProcedureButton(Transform page)
         {
             Editor2DScene.NamePopup(null);
-            Ui.Add<ProcedureManager>("ProcedureManager", null).procedureUploader = new GameObject("ProcedureUploader").AddComponent<Procedure2DUploaders>();
+            var manager = Ui.Add<ProcedureManager>("ProcedureManager", null);
+            manager.procedureUploader = manager.gameObject.AddComponent<Procedure2DUploaders>();
             var create = Shared.CanvasButton("CreateProcedure", page).gameObject.AddComponent<CreateProcedureButton>();
             create.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(create.OnClick);
             return create.gameObject;
