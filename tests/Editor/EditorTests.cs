@@ -233,5 +233,16 @@ namespace Tests.Editor
             Assert.DoesNotContain(only, Manager.anim.steps);
             Assert.Equal(Manager.anim.steps[1].uid, Manager.anim.steps[0].nextStepUid);
         }
+
+        [Fact]
+        public void APublishTheServerRefusesLeavesTheProcedureADraft()
+        {
+            CreateProcedure();
+            UserManager.instance.loggedUser.sessionToken = "expired";
+            Click("Publish");
+            Assert.Equal(TextManager.Translate("ERROR_SAVE_PROCEDURE"), Confirm());
+            Assert.True(StatusHolder.instance.selectedProcedure.draft && Manager.anim.draft);
+            Assert.NotNull(Find("DraftLabel"));
+        }
     }
 }
