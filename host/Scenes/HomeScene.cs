@@ -33,6 +33,7 @@ namespace Host.Scenes
             logout.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(logout.Logout);
             MenuButton<MaintenanceButton>("Maintenance", home.transform);
             MenuButton<RemoteAssistanceButton>("RemoteAssistance", home.transform);
+            MenuButton<Editor2DButton>("Editor2D", home.transform);
             Ui.Set(MenuButton<TroubleShootingButton>("Troubleshooting", home.transform), "troubleShootingScene", TroubleshootingScene.Name);
             Shared.Popup<PopupInstanceTMPro>("MainPopup");
             Shared.Popup<PopupInstanceTMPro>("EnableChecklist");
@@ -61,6 +62,7 @@ namespace Host.Scenes
             Ui.Set(page, "enhancedScroller", scroll.gameObject.AddComponent<EnhancedScroller>());
             Ui.Set(page, "procedureButtonPrefab", ProcedureRow(page.transform));
             Ui.Set(page, "sizeCalculationCell", ProcedureRow(page.transform));
+            Ui.Set(page, "createProcedureButton", NewProcedureButton(page.transform));
             return page;
         }
 
@@ -74,6 +76,7 @@ namespace Host.Scenes
             Ui.Set(row, "descriptionText", Ui.Text("Description", row.transform));
             Ui.Set(row, "chipDraft", Ui.Panel("Draft", row.transform));
             Ui.Set(row, "progressArea", Ui.Panel("Progress", row.transform));
+            Ui.Set(row, "deleteButton", DeleteProcedureButton(row));
             return row;
         }
     }

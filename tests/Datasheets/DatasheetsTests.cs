@@ -110,7 +110,7 @@ namespace Tests.Datasheets
             UserInput.Type(page.datasheetsFilterInputText.gameObject, "turin");
             Assert.Equal(new[] { "Serial: SN-2\nSite: Turin" }, Rows(page));
             Click("Open"); // played, then left: in progress, with its progress file on the server
-            Until(() => ProcedureManager.instanceIsValid && ProcedureManager.instance.engine.isReady);
+            Until(() => ProcedureManager.instanceIsValid && ProcedureManager.instance.engine?.isReady == true);
             Click("HomeButton");
             Until(() => SceneManager.GetActiveScene().name == Host.Scenes.HomeScene.Name);
             ProcedureInfo procedure = StatusHolder.instance.modelList.SelectMany(m => m.procedureInfos).Single(p => p.databaseId == 7);

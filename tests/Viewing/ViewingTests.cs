@@ -37,7 +37,7 @@ namespace Tests.Viewing
             StatusHolder.instance.selectedModel = StatusHolder.instance.modelList.Single(m => m.displayName == "pump");
             ModelButtonScript.onModelSelected();
             Click("Open");
-            Until(() => ProcedureManager.instanceIsValid && ProcedureManager.instance.engine.isReady && !Camera.main.GetComponent<GestureOrbitCam>().isMoving);
+            Until(() => ProcedureManager.instanceIsValid && ProcedureManager.instance.engine?.isReady == true && !Camera.main.GetComponent<GestureOrbitCam>().isMoving);
             return TransformLabel.FindObjectFromTransformId(0, 1).gameObject;
         }
 
