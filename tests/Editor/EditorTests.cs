@@ -235,6 +235,29 @@ namespace Tests.Editor
         }
 
         [Fact]
+        public void AnImageChosenInTheMediaBrowserIsShownOnTheStepAndSaved()
+        {
+            Remote("shared/pump.png", new Texture2D(2, 2).EncodeToPNG());
+            CreateProcedure();
+            DorleniaStep step = Manager.engine.curStep;
+            Click("AddMedia");
+            Until(() => UnityEngine.Object.FindObjectsOfType<MultimediaElem>().Length == 1);
+            UserInput.Click(UnityEngine.Object.FindObjectOfType<MultimediaElem>().gameObject);
+            Until(() => PopupManager.mainPopup.buttonYes.activeInHierarchy); // not on this device yet: download it
+            UserInput.Click(PopupManager.mainPopup.buttonYes);
+            Until(() => step.commands.OfType<Show2DImageCommand>().Any());
+            Assert.Equal("pump.png", step.commands.OfType<Show2DImageCommand>().Single().image);
+            var shown = Find("StepImage").transform.Find("Image").GetComponent<UnityEngine.UI.Image>();
+            Until(() => shown.gameObject.activeInHierarchy && shown.sprite?.name == "pump.png");
+
+            Click("SaveDraft");
+            Assert.Equal(TextManager.Translate("SUCCESS_SAVE_PROCEDURE"), Confirm());
+            ProcedureInfo info = StatusHolder.instance.selectedProcedure;
+            DorleniaAnimation saved = ProceduresParser.DeserializeProcedureByType(info.procedureFileName, Run(new ReadTextFileThread(info.localFilePath)).GetContent(), null);
+            Assert.Equal("pump.png", saved.GetStepByUid(step.uid).commands.OfType<Show2DImageCommand>().Single().image);
+        }
+
+        [Fact]
         public void APublishTheServerRefusesLeavesTheProcedureADraft()
         {
             CreateProcedure();
