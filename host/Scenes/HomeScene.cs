@@ -77,6 +77,9 @@ namespace Host.Scenes
             Ui.Set(row, "chipDraft", Ui.Panel("Draft", row.transform));
             Ui.Set(row, "progressArea", Ui.Panel("Progress", row.transform));
             Ui.Set(row, "deleteButton", DeleteProcedureButton(row));
+            var download = Shared.CanvasButton("Download", row.transform);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(download.button.onClick, row.OnClickDownloadButton);
+            Ui.Set(row, "downloadButton", download);
             return row;
         }
     }

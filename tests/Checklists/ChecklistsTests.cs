@@ -158,6 +158,31 @@ namespace Tests.Checklists
             Assert.False(File.Exists(Local("checklistQueue.json")));
         }
 
+        /// <summary>A 2D procedure's checklist template comes with the procedure downloaded from its row in training.</summary>
+        [Fact]
+        public void A2DProcedureDownloadedFromItsRowGetsItsChecklistTemplate()
+        {
+            var guide = new DorleniaAnimation { name = "Pump guide", procedureType = ProcedureType.PROC_2D, modelGuid = "Manuals" };
+            guide.steps.Add(new DorleniaStep { uid = 0, name = DorleniaAnimation.BASESTEP_LABEL, nextStepUid = 1 });
+            guide.steps.Add(new DorleniaStep { uid = 1, name = "Inspect", checklistUid = 0, nextStepUid = -1 });
+            Remote("scenes/-2d-procedures-/Manuals_guide_1.xml", guide.Serialize());
+            var checklist = new ProcedureChecklist();
+            checklist.pages.Add(new ChecklistPage { uid = 0, elements = { new TextElement("Valve check") { uid = 0 } } });
+            const string template = "datasheet/-2d-procedures-/Manuals_guide_1/0.0.0/template/index.xml";
+            Remote("folders/" + template, checklist.Serialize());
+            SceneManager.LoadScene(Host.Scenes.HomeScene.Name);
+            Click("Training");
+            Until(() => StatusHolder.instance.IsPopulated() && !PopupManager.AnyPopupIsOpen());
+            StatusHolder.instance.selectedModel = StatusHolder.instance.modelList.Single(m => m.displayName == "Manuals");
+            ModelButtonScript.onModelSelected();
+            Assert.False(File.Exists(Local(template)));
+
+            Click("Download");
+            Until(() => GameObject.Find("Download") == null && !PopupManager.AnyPopupIsOpen()); // downloaded: the row hides it
+            Assert.Equal(checklist.Serialize(), File.ReadAllText(Local(template)));
+            Assert.True(StatusHolder.instance.selectedModel.procedureInfos.Single().availableOffline);
+        }
+
         /// <summary>Outside training a page with a required cell left empty can't be confirmed; a value out of its range
         /// is kept but sends the datasheet back to validation at its page; the results are saved with the datasheet.</summary>
         [Fact]
