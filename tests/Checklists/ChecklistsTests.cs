@@ -24,8 +24,6 @@ namespace Tests.Checklists
             Configuration.instance.Init();
         }
 
-        static void Until(Func<bool> condition) => Assert.True(EngineLoop.RunUntil(condition, 20));
-        static void Click(string name) { Until(() => GameObject.Find(name) != null); UserInput.Click(GameObject.Find(name)); }
         static T Cell<T>() where T : Component => UnityEngine.Object.FindObjectOfType<T>();
         static bool Confirmable => GameObject.Find("ChecklistPanel/Confirm").GetComponent<UnityEngine.UI.Button>().interactable;
 

@@ -43,6 +43,10 @@ namespace Tests.Content
             base.Dispose();
         }
 
+        protected static void Until(Func<bool> condition) => Assert.True(EngineLoop.RunUntil(condition, 20));
+        protected static void Click(string name) { Until(() => GameObject.Find(name) != null); Host.UserInput.Click(GameObject.Find(name)); }
+        protected static string Text(string name) => GameObject.Find(name)?.GetComponent<TMPro.TMP_Text>().text;
+
         protected static T Run<T>(T job) where T : CoroutineInterface
         {
             EngineLoop.Frame();

@@ -16,9 +16,6 @@ namespace Tests.Datasheets
     /// <summary>Datasheets of a procedure with a checklist, on the home scene's datasheet page in the Maintenance menu.</summary>
     public class DatasheetsTests : Content.ContentTest
     {
-        static void Until(Func<bool> condition) => Assert.True(EngineLoop.RunUntil(condition, 20));
-        static void Click(string name) { Until(() => GameObject.Find(name) != null); UserInput.Click(GameObject.Find(name)); }
-        static string Text(string name) => GameObject.Find(name)?.GetComponent<TMPro.TMP_Text>().text;
 
         public DatasheetsTests()
         {

@@ -16,11 +16,9 @@ namespace Tests.Editor
     /// <summary>2D procedures made in the editor scene, reached from the home scene's Editor menu.</summary>
     public class EditorTests : Content.ContentTest
     {
-        static void Until(Func<bool> condition) => Assert.True(EngineLoop.RunUntil(condition, 20));
         static GameObject Find(string name) { Until(() => GameObject.Find(name) != null); return GameObject.Find(name); }
-        static void Click(string name) => UserInput.Click(Find(name));
         static void Type(string name, string text) => UserInput.Type(Find(name), text);
-        static string Text(string name) => Find(name).GetComponent<TMPro.TMP_Text>().text;
+        static new string Text(string name) => Find(name).GetComponent<TMPro.TMP_Text>().text;
         static ProcedureManager Manager => ProcedureManager.instance;
 
         /// <summary>ann may edit 2D procedures; the model "Manuals" has the published procedure "Cover guide".</summary>

@@ -18,9 +18,6 @@ namespace Tests.Models
     /// <summary>The home scene's model list: the rows a menu mode lists, their thumbnails and the editor's new models.</summary>
     public class ModelsTests : Content.ContentTest
     {
-        static void Until(Func<bool> condition) => Assert.True(EngineLoop.RunUntil(condition, 20));
-        static void Click(string name) { Until(() => GameObject.Find(name) != null); UserInput.Click(GameObject.Find(name)); }
-        static string Text(string name) => GameObject.Find(name)?.GetComponent<TMPro.TMP_Text>().text;
         static string Page => PageManager.instanceIsValid ? PageManager.instance.currentPage?.name : null;
         static string Message => PopupManager.mainPopup.IsOpen() ? ((PopupInstanceTMPro)PopupManager.mainPopup).text.text : null;
         static PopupInstance NamePopup => PopupManager.GetPopup("ModelsInputFieldPopup");

@@ -14,7 +14,6 @@ namespace Tests.Multimedia
     /// <summary>The media library of the 2D editor scene, opened as the step inspector opens it.</summary>
     public class MultimediaTests : Content.ContentTest
     {
-        static void Until(Func<bool> condition) => Assert.True(EngineLoop.RunUntil(condition, 20));
 
         /// <summary>The editor scene with the browser open; what it selects is what the editor's step would take.</summary>
         static MultimediaBrowser OpenBrowser(Action<string> onSelected = null)

@@ -17,9 +17,6 @@ namespace Tests.Procedures
     /// <summary>Procedures browsed on the home scene's procedure page and played in the player scenes.</summary>
     public class ProceduresTests : Content.ContentTest
     {
-        static void Until(Func<bool> condition) => Assert.True(EngineLoop.RunUntil(condition, 20));
-        static void Click(string name) { Until(() => GameObject.Find(name) != null); UserInput.Click(GameObject.Find(name)); }
-        static string Text(string name) => GameObject.Find(name)?.GetComponent<TMPro.TMP_Text>().text;
 
         static DorleniaStep Step(int uid, string name, int next, params BaseCommand[] commands)
         {

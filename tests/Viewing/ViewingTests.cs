@@ -15,8 +15,6 @@ namespace Tests.Viewing
     /// model tree and the labels of a model's parts.</summary>
     public class ViewingTests : Content.ContentTest
     {
-        static void Until(Func<bool> condition) => Assert.True(EngineLoop.RunUntil(condition, 20));
-        static void Click(string name) { Until(() => GameObject.Find(name) != null); UserInput.Click(GameObject.Find(name)); }
 
         /// <summary>The scene "Pump" (its procedure made of the commands given, if any) opened in the 3D player from the
         /// procedure page; its body, part 1 of model 0.</summary>
