@@ -1,6 +1,6 @@
 // The home scene (Dalvatro_AppSettings' home scene): the page manager with the home page, which the
-// synchronization manager opens, and the procedure page; the training menu button, the logout, remote-assistance and
-// troubleshooting buttons, the top bar and the popups the code opens by name.
+// synchronization manager opens, the model, procedure and datasheet pages; the menu buttons (Training, Maintenance,
+// Editor2D, remote assistance, troubleshooting), the logout, the top bar and the popups the code opens by name.
 using System.Collections.Generic;
 using Dalvatro;
 using Dorlenia.UI;
