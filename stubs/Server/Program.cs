@@ -17,7 +17,11 @@ namespace StandInServer
         /// <summary>Starts the server on 127.0.0.1:port over the data folder; port 0 takes a free port (see the returned app's Urls).</summary>
         public static WebApplication Start(string dataFolder, int port)
         {
-            WebApplicationBuilder builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
+            WebApplicationBuilder builder = WebApplication.CreateBuilder(new WebApplicationOptions
+            {
+                // Its settings files are read once: a watcher each would outlast the servers that tests start and stop.
+                ContentRootPath = AppContext.BaseDirectory, Args = new[] { "--hostBuilder:reloadConfigOnChange=false" },
+            });
             builder.Logging.ClearProviders();
             builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
             builder.WebHost.ConfigureKestrel(k => k.Limits.MaxRequestBodySize = null);
