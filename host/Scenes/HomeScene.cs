@@ -20,13 +20,10 @@ namespace Host.Scenes
             Shared.Topbar();
             var pages = Ui.Add<PageManager>("PageManager", null);
             var home = Ui.Add<HomePage>("Home", pages.transform);
-            // Each page of the scene, in its order; other files of this partial class add theirs here.
-            var pageList = new List<Page> { home, ProcedurePage(pages.transform) };
-            pageList.Add(DatasheetPage(pages.transform));
-            pageList.Add(ModelPage(pages.transform));
-            Ui.Set(pages, "pages", pageList);
             var sync = Ui.Add<SynchronizationManager>("SynchronizationManager", null);
             sync.downloaderConfiguration = sync.gameObject.AddComponent<DefaultDownloaderConfiguration>();
+            // The other pages are built by the other files of this partial class.
+            Ui.Set(pages, "pages", new List<Page> { home, ProcedurePage(pages.transform), DatasheetPage(pages.transform), ModelPage(pages.transform, sync.downloaderConfiguration) });
             var training = Shared.CanvasButton("Training", home.transform).gameObject.AddComponent<TrainingButton>();
             training.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(training.OnClick);
             var logout = Shared.CanvasButton("Logout", home.transform).gameObject.AddComponent<LogoutButtonDalvatro>();

@@ -13,7 +13,7 @@ namespace Host.Scenes
 {
     public static partial class HomeScene
     {
-        static ModelSelectionPage ModelPage(Transform parent)
+        static ModelSelectionPage ModelPage(Transform parent, AbstractDownloaderConfiguration downloads)
         {
             var page = Ui.Add<ModelSelectionPage>("ModelSelection", parent, false);
             Ui.Set(page, "modelFilterInputField", Ui.Input("ModelSearch", page.transform, page.OnModelSearch));
@@ -28,12 +28,11 @@ namespace Host.Scenes
             Ui.Set(page, "enhancedScroller", scroll.gameObject.AddComponent<EnhancedScroller>());
             Ui.Set(page, "modelButtonPrefab", ModelRow(page.transform));
 
-            var sync = Ui.Add<DefaultDownloaderConfiguration>("ThumbnailDownloads", parent);
             var name = Shared.Popup<PopupInstanceTMPro>("ModelsInputFieldPopup");
             var assistant = name.gameObject.AddComponent<SecondInputFieldPopup>();
             assistant.secondInputField = Ui.Input("AssistantId", name.transform);
-            ImageSetter(name.gameObject, sync);
-            ImageSetter(Ui.Panel("ImageSetter", Shared.Popup<PopupInstanceTMPro>("EditImagePopup").transform), sync);
+            ImageSetter(name.gameObject, downloads);
+            ImageSetter(Ui.Panel("ImageSetter", Shared.Popup<PopupInstanceTMPro>("EditImagePopup").transform), downloads);
             Shared.Popup<PopupInstanceTMPro>("EditAIPopup");
             return page;
         }
@@ -81,7 +80,7 @@ namespace Host.Scenes
         }
 
         /// <summary>The thumbnail picker: the placeholder or the image, and its pick and delete buttons.</summary>
-        static void ImageSetter(GameObject holder, DefaultDownloaderConfiguration downloads)
+        static void ImageSetter(GameObject holder, AbstractDownloaderConfiguration downloads)
         {
             var setter = holder.AddComponent<ImageSetter>();
             Ui.Set(setter, "downloaderConfiguration", downloads);

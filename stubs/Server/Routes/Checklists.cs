@@ -1,6 +1,5 @@
 // Stand-in for the photo-check service of the checklists (check_step): the posted photo of a step (form step_id,
 // image_step) is decoded; it passes ("OK") when it is an image that is not black, as a camera's first frame can be.
-// And the backend's supervisor-list (license/api/v1): the users of the caller's company marked supervisor in users.json.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -16,15 +15,6 @@ namespace StandInServer.Routes
     {
         public static void Map(WebApplication app, Store store)
         {
-            app.MapPost("/license/api/v1/supervisor-list", (HttpRequest r) => Content.Authorized(r, store, f =>
-            {
-                var users = (store.Read("users.json") as JsonArray ?? new JsonArray()).ToArray();
-                string company = (string)users.FirstOrDefault(u => (string)u["user"] == store.Sessions[f["token"].ToString()])?["company"];
-                var supervisors = users.Where(u => (string)u["company"] == company && (bool?)u["supervisor"] == true)
-                    .Select(u => (JsonNode)new JsonObject { ["name"] = (string)u["user"], ["username"] = (string)u["user"], ["supervisor"] = true });
-                return Results.Json(new JsonObject { ["success"] = true, ["supervisor"] = new JsonArray(supervisors.ToArray()) });
-            }));
-
             app.MapPost("/check_step", async (HttpRequest r) =>
             {
                 var clock = Stopwatch.StartNew();

@@ -1,5 +1,6 @@
 // Stand-in for the backend's datasheets routes (license/api/v1): a datasheet sent to data-sheet kept in datasheets.json
-// by its uid (which get-datasheets-by-procedure lists and change-procedure-status changes).
+// by its uid (which get-datasheets-by-procedure lists and change-procedure-status changes), and supervisor-list: the
+// users of the caller's company marked "supervisor" in users.json.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -29,6 +30,15 @@ namespace StandInServer.Routes
                 sheet["last_updated_date"] = now;
                 return new JsonObject { ["success"] = true };
             })));
+
+            app.MapPost(Api + "supervisor-list", (HttpRequest r) => Content.Authorized(r, store, f =>
+            {
+                var users = (store.Read("users.json") as JsonArray ?? new JsonArray()).ToArray();
+                string company = (string)users.FirstOrDefault(u => (string)u["user"] == store.Sessions[f["token"].ToString()])?["company"];
+                var supervisors = users.Where(u => (string)u["company"] == company && (bool?)u["supervisor"] == true)
+                    .Select(u => (JsonNode)new JsonObject { ["name"] = (string)u["user"], ["username"] = (string)u["user"], ["supervisor"] = true });
+                return Results.Json(new JsonObject { ["success"] = true, ["supervisor"] = new JsonArray(supervisors.ToArray()) });
+            }));
         }
     }
 }
