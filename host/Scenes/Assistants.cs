@@ -36,9 +36,7 @@ namespace Host.Scenes
             GameObject chat = Ui.Panel("Chat", panel.transform);
             Ui.Set(Ui.Set(panel, "chatPopup", chat), "compactChatButtonsContainer", Ui.Panel("CompactChat", panel.transform, false));
             Ui.Set(panel, "chatInputField", Ui.Input("ChatInput", chat.transform));
-            UnityCanvasButton send = Shared.CanvasButton("Send", chat.transform);
-            UnityEventTools.AddPersistentListener(send.button.onClick, panel.SendQuestionFromUI);
-            Ui.Set(panel, "sendMessageButtons", new List<AbstractButton> { send });
+            Ui.Set(panel, "sendMessageButtons", new List<AbstractButton> { Shared.RowButton("Send", chat.transform, panel.SendQuestionFromUI) });
             var messages = Ui.Scroll("Messages", chat.transform).gameObject.AddComponent<MessageScroller>();
             messages.aiPopup = panel;
             messages.enhancedScroller = messages.gameObject.AddComponent<EnhancedScroller>();

@@ -21,9 +21,7 @@ namespace Host.Scenes
         /// <summary>A procedure row's delete button (shown in the Editor menu mode), whose click reaches the row's copies.</summary>
         static GameObject DeleteProcedureButton(ProcedureButton row)
         {
-            UnityCanvasButton delete = Shared.CanvasButton("Delete", row.transform);
-            UnityEditor.Events.UnityEventTools.AddPersistentListener(delete.button.onClick, row.OnClickDeleteButton);
-            return delete.gameObject;
+            return Shared.RowButton("Delete", row.transform, row.OnClickDeleteButton).gameObject;
         }
     }
 }

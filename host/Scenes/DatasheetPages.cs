@@ -34,9 +34,7 @@ namespace Host.Scenes
         static DatasheetButton DatasheetRow(Transform parent)
         {
             var row = Ui.Add<DatasheetButton>("DatasheetButton", parent, false);
-            var open = Shared.CanvasButton("Open", row.transform);
-            UnityEditor.Events.UnityEventTools.AddPersistentListener(open.button.onClick, row.OnClickPlayButton);
-            Ui.Set(row, "mainButton", open);
+            Ui.Set(row, "mainButton", Shared.RowButton("Open", row.transform, row.OnClickPlayButton));
             Ui.Set(row, "titleText", Ui.Text("Title", row.transform));
             Ui.Set(row, "dateText", Ui.Text("Date", row.transform));
             var language = Ui.Add<LanguageFlagLabel>("Language", row.transform);

@@ -51,14 +51,6 @@ namespace Host.Scenes
             return popup;
         }
 
-        /// <summary>A button whose click reaches the copy of a row made from a prefab.</summary>
-        static UnityCanvasButton RowButton(string name, Transform parent, UnityAction onClick)
-        {
-            UnityCanvasButton button = Shared.CanvasButton(name, parent);
-            AddPersistentListener(button.button.onClick, onClick);
-            return button;
-        }
-
         static DorleniaButton LabelButton(string name, Transform parent, UnityAction onClick)
         {
             var button = Ui.Button(name, parent);
@@ -85,7 +77,7 @@ namespace Host.Scenes
             Ui.Set(list, "lastStepIndexText", Ui.Text("LastStepIndex", list.transform));
             Ui.Set(list, "stepsEnhancedScroller", Ui.Scroll("StepScroll", list.transform).gameObject.AddComponent<EnhancedScroller>());
             var row = Ui.Add<StepBehaviour>("Step", prefabs);
-            RowButton("SelectStep", row.transform, row.OnClick);
+            Shared.RowButton("SelectStep", row.transform, row.OnClick);
             GameObject area = Ui.Panel("StepControls", row.transform);
             Ui.Set(row, "stepButtonArea", area);
             Ui.Set(row, "stepName", Ui.Text("StepName", row.transform));
@@ -93,10 +85,10 @@ namespace Host.Scenes
             Ui.Set(row, "indexField", Ui.Input("StepIndex", area.transform));
             Ui.Set(row, "stepBackground", row.gameObject.AddComponent<Dorlenia.UI.SkinTag>());
             Ui.Set(Ui.Set(row, "normalColor", "Default"), "selectedColor", "Default");
-            Ui.Set(row, "moveStepUp", RowButton("MoveStepUp", area.transform, row.MoveStepUp));
-            Ui.Set(row, "moveStepDown", RowButton("MoveStepDown", area.transform, row.MoveStepDown));
-            RowButton("DeleteStep", area.transform, row.OnClickDelete);
-            RowButton("AddStepHere", area.transform, row.AddStepAfterThis);
+            Ui.Set(row, "moveStepUp", Shared.RowButton("MoveStepUp", area.transform, row.MoveStepUp));
+            Ui.Set(row, "moveStepDown", Shared.RowButton("MoveStepDown", area.transform, row.MoveStepDown));
+            Shared.RowButton("DeleteStep", area.transform, row.OnClickDelete);
+            Shared.RowButton("AddStepHere", area.transform, row.AddStepAfterThis);
             Ui.Set(row, "addStepText", Ui.Text("AddStepText", area.transform));
             Ui.Set(row, "nextStepsLabel", Ui.Text("NextStepsLabel", area.transform));
             Ui.Set(row, "nextStepButton", LabelButton("NextStep", area.transform, row.OnSelectNextStep));
@@ -119,10 +111,10 @@ namespace Host.Scenes
             GameObject isDefault = Ui.Panel("Default", row.transform);
             Ui.Set(row, "defaultButtonGO", isDefault);
             Ui.Set(row, "buttonImageOnGO", Ui.Panel("DefaultOn", isDefault.transform));
-            Ui.Set(row, "buttonOffGO", RowButton("SetDefault", isDefault.transform, row.OnDefaultOn).gameObject);
+            Ui.Set(row, "buttonOffGO", Shared.RowButton("SetDefault", isDefault.transform, row.OnDefaultOn).gameObject);
             Ui.Set(row, "mainText", Ui.Text("OptionText", row.transform));
-            Ui.Set(row, "editButtonGO", RowButton("EditOption", row.transform, row.OnEdit).gameObject);
-            Ui.Set(row, "deleteButtonGO", RowButton("DeleteOption", row.transform, row.OnDelete).gameObject);
+            Ui.Set(row, "editButtonGO", Shared.RowButton("EditOption", row.transform, row.OnEdit).gameObject);
+            Ui.Set(row, "deleteButtonGO", Shared.RowButton("DeleteOption", row.transform, row.OnDelete).gameObject);
             return row;
         }
 
@@ -222,7 +214,7 @@ namespace Host.Scenes
             var scroller = Ui.Set(scroll.gameObject.AddComponent<StepBrowserScroller>(), "stepBrowser", browser);
             Ui.Set(scroller, "enhancedScroller", scroll.gameObject.AddComponent<EnhancedScroller>());
             var elem = Ui.Add<StepElem>("StepChoice", prefabs);
-            Ui.Set(elem, "mainButton", RowButton("ChooseStep", elem.transform, elem.OnClick));
+            Ui.Set(elem, "mainButton", Shared.RowButton("ChooseStep", elem.transform, elem.OnClick));
             Ui.Set(elem, "stepIndex", Ui.Text("ChoiceIndex", elem.transform));
             Ui.Set(elem, "stepName", Ui.Text("ChoiceName", elem.transform));
             Ui.Set(elem, "skinTag", elem.gameObject.AddComponent<Dorlenia.UI.SkinTag>());

@@ -66,17 +66,13 @@ namespace Host.Scenes
         static ProcedureButton ProcedureRow(Transform parent)
         {
             var row = Ui.Add<ProcedureButton>("ProcedureButton", parent, false);
-            var open = Shared.CanvasButton("Open", row.transform);
-            UnityEditor.Events.UnityEventTools.AddPersistentListener(open.button.onClick, row.OnClickProcedureButton);
-            Ui.Set(row, "mainButton", open);
+            Ui.Set(row, "mainButton", Shared.RowButton("Open", row.transform, row.OnClickProcedureButton));
             Ui.Set(row, "titleText", Ui.Text("Title", row.transform));
             Ui.Set(row, "descriptionText", Ui.Text("Description", row.transform));
             Ui.Set(row, "chipDraft", Ui.Panel("Draft", row.transform));
             Ui.Set(row, "progressArea", Ui.Panel("Progress", row.transform));
             Ui.Set(row, "deleteButton", DeleteProcedureButton(row));
-            var download = Shared.CanvasButton("Download", row.transform);
-            UnityEditor.Events.UnityEventTools.AddPersistentListener(download.button.onClick, row.OnClickDownloadButton);
-            Ui.Set(row, "downloadButton", download);
+            Ui.Set(row, "downloadButton", Shared.RowButton("Download", row.transform, row.OnClickDownloadButton));
             return row;
         }
     }

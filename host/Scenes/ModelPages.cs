@@ -57,24 +57,18 @@ namespace Host.Scenes
         static ModelButtonDesktop ModelRow(Transform parent)
         {
             var row = Ui.Add<ModelButtonDesktop>("ModelButton", parent, false);
-            var select = Shared.CanvasButton("Select", row.transform);
-            UnityEditor.Events.UnityEventTools.AddPersistentListener(select.button.onClick, row.OnClick);
-            Ui.Set(row, "mainButton", select);
+            Ui.Set(row, "mainButton", Shared.RowButton("Select", row.transform, row.OnClick));
             Ui.Set(row, "label", Ui.Text("Name", row.transform));
             Ui.Set(row, "placeholderContainer", Ui.Panel("Placeholder", row.transform));
             GameObject thumbnail = Ui.Panel("Thumbnail", row.transform);
             Ui.Set(row, "modelImageContainer", thumbnail);
             Ui.Set(row, "modelImages", new List<Image> { thumbnail.AddComponent<Image>() });
             Ui.Set(row, "unavailableOfflineMessage", Ui.Panel("UnavailableOffline", row.transform));
-            var edit = Shared.CanvasButton("EditImage", row.transform);
-            UnityEditor.Events.UnityEventTools.AddPersistentListener(edit.button.onClick, row.OnClickEditImage);
-            Ui.Set(row, "buttonModelGO", edit.gameObject);
+            Ui.Set(row, "buttonModelGO", Shared.RowButton("EditImage", row.transform, row.OnClickEditImage).gameObject);
             Ui.Set(row, "imageAvailableAI", Ui.Add<Image>("AssistantIcon", row.transform));
             foreach (var (field, name) in new[] { ("buttonAddAI", "AddAssistant"), ("buttonEditAI", "EditAssistant"), ("buttonShowAI", "ShowAssistant") })
             {
-                var button = Shared.CanvasButton(name, row.transform);
-                UnityEditor.Events.UnityEventTools.AddPersistentListener(button.button.onClick, name == "ShowAssistant" ? row.OnClickShowAI : row.OnClickButtonAI);
-                Ui.Set(row, field, button);
+                Ui.Set(row, field, Shared.RowButton(name, row.transform, name == "ShowAssistant" ? row.OnClickShowAI : row.OnClickButtonAI));
             }
             return row;
         }

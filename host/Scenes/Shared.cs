@@ -21,6 +21,14 @@ namespace Host.Scenes
             return wrapper;
         }
 
+        /// <summary>A button whose click, saved with it, reaches the copies made of the prefab it is part of (a row).</summary>
+        public static UnityCanvasButton RowButton(string name, Transform parent, UnityAction onClick)
+        {
+            UnityCanvasButton button = CanvasButton(name, parent);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(button.button.onClick, onClick);
+            return button;
+        }
+
         /// <summary>A popup that registers under its guid when the scene wakes: a message, an input field, a progress
         /// bar and the Yes, No, Ok and Close buttons.</summary>
         public static T Popup<T>(string guid, Transform parent = null) where T : PopupInstanceTMPro
