@@ -31,6 +31,14 @@ namespace Tests
             foreach (Type t in new[] { typeof(FrameS.LoggerTool), typeof(FrameS.Login) }) t.GetField("initDone", statics).SetValue(null, false);
         }
 
+        /// <summary>Stops an in-process stand-in server off the main thread; its shutdown of open notification sockets
+        /// resumes on the main thread, so frames run meanwhile.</summary>
+        protected static void Stop(Microsoft.AspNetCore.Builder.WebApplication server)
+        {
+            System.Threading.Tasks.Task stop = System.Threading.Tasks.Task.Run(() => server.StopAsync());
+            EngineLoop.RunUntil(() => stop.IsCompleted);
+        }
+
         public virtual void Dispose()
         {
             EngineLoop.Reset();

@@ -38,8 +38,7 @@ namespace Tests.Content
         {
             EngineLoop.Quit();
             Installer.availableVersionData = new Installer.AvailableVersionData();
-            // Stopped off this thread, whose engine context no frame runs any more.
-            System.Threading.Tasks.Task.Run(() => server.StopAsync()).Wait();
+            Stop(server);
             base.Dispose();
         }
 

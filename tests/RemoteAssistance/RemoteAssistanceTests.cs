@@ -42,9 +42,7 @@ namespace Tests.RemoteAssistance
         public override void Dispose()
         {
             EngineLoop.Quit();
-            // The server's shutdown of the open notification sockets resumes on the main thread: frames run meanwhile.
-            Task stop = server.StopAsync();
-            EngineLoop.RunUntil(() => stop.IsCompleted);
+            Stop(server);
             base.Dispose();
         }
 

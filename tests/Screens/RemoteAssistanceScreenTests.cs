@@ -42,9 +42,7 @@ namespace Tests.Screens
         public override void Dispose()
         {
             EngineLoop.Quit();
-            // Bob's notification socket is still open: its shutdown resumes on the main thread, so frames run meanwhile.
-            Task stop = server.StopAsync();
-            EngineLoop.RunUntil(() => stop.IsCompleted);
+            Stop(server);
             base.Dispose();
         }
 

@@ -26,7 +26,7 @@ namespace Tests.Services
         public override void Dispose()
         {
             EngineLoop.Quit();
-            server.StopAsync().Wait();
+            Stop(server);
             base.Dispose();
         }
 

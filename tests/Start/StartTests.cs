@@ -37,8 +37,7 @@ namespace Tests.Start
             base.Dispose();
         }
 
-        /// <summary>Stops the server away from the engine's main-thread context, which runs nothing while the test waits.</summary>
-        void StopServer() => System.Threading.Tasks.Task.Run(() => server.StopAsync()).Wait();
+        void StopServer() => Stop(server);
 
         static void CopyFolder(string from, string to)
         {

@@ -21,7 +21,7 @@ namespace Tests.Zallevel
 
         public override void Dispose()
         {
-            server.StopAsync().Wait();
+            Stop(server);
             base.Dispose();
         }
 
