@@ -99,6 +99,30 @@ namespace Tests.Library
             Assert.Equal("MISSING_KEY", TextManager.Translate("MISSING_KEY"));
         }
 
+        /// <summary>The keys the code formats, with the number of arguments it hands them: a text whose places don't
+        /// match would fail to format and show its raw braces.</summary>
+        [Fact]
+        public void EveryLanguagesFormattedTextsTakeTheCodesArguments()
+        {
+            var formatted = new (string key, int args)[] { ("DOWNLOAD_NEW_VERSION_QUESTION", 2), ("LICENSE_NEAR_TO_EXPIRATION", 2),
+                ("SERVER_ERROR", 1), ("CREDITS", 1), ("RA_FAIL_SENTFILE", 1), ("HOME_TITLE", 1), ("MODELS_FOUND", 1),
+                ("PROCEDURES_FOUND", 1), ("DATASHEETS_FOUND", 1), ("PROCEDURE_LIST_IS_OLD", 1), ("ERRORS_OCCURRED", 2),
+                ("AND_OTHERS", 1), ("DUPLICATE_SCENE", 1), ("PROCEDURE_UNAVAILABLE", 2), ("PROCEDURE_2D_UNAVAILABLE", 1),
+                ("CHECKLIST_UNAVAILABLE", 2), ("CHECKLIST_LANGUAGE_UNAVAILABLE", 2), ("SCENE_PROCEDURE", 1), ("DELETE_PROCEDURE", 1),
+                ("UNSUPPORTED_PROC_TYPE", 1), ("CHECKLIST_HTML_DOC_VERSION", 1), ("CHECKLIST_HTML_STEP_PAGE", 1),
+                ("CHECKLIST_HTML_SUPERVISOR_SIGNATURE", 1), ("CHECKLIST_HTML_GO_TO_PDF_FILE", 1), ("DATASHEET_START_DATE", 1),
+                ("DELETE_STEP", 2), ("MAX_CHAR", 1), ("FILE_LESS_THAN", 1) };
+            foreach (string language in TextManager.instance.languages.Select(l => l.languageCode).ToArray())
+            {
+                TextManager.instance.SetLanguage(language);
+                foreach (var (key, args) in formatted)
+                {
+                    string text = TextManager.Translate(key, Enumerable.Range(0, args).Select(i => (object)$"<{i}>").ToArray());
+                    Assert.True(Enumerable.Range(0, args).All(i => text.Contains($"<{i}>")) && !text.Contains('{'), $"{language} {key}: {text}");
+                }
+            }
+        }
+
         [Fact]
         public void FailingChildStopsSerialAndParallelUnlessIgnored()
         {

@@ -78,7 +78,7 @@ namespace Tests.Models
             Training();
             Assert.Equal(new[] { "Manuals", "pump" }, Names());
             Assert.Equal(TextManager.Translate("MODELS_FOUND", 2), Text("ModelsFound"));
-            Assert.Equal(TextManager.Translate("TRAINING"), Text("Header"));
+            Assert.Equal(("Training/Models", "Training"), (GameObject.Find("Topbar").transform.Find("Title").GetComponent<TMPro.TMP_Text>().text, Text("Header")));
             Assert.Null(GameObject.Find("CreateModel"));
             Until(() => Thumbnail("pump") == 2);
             Assert.Equal(0, Thumbnail("Manuals"));

@@ -98,7 +98,7 @@ namespace Tests.Multimedia
             OpenBrowser();
             FileBrowser.NextPick = picked;
             UserInput.Click(GameObject.Find("UploadMedia"));
-            Until(() => GameObject.Find("Message")?.GetComponent<TMPro.TMP_Text>().text == TextManager.Translate("FILE_LESS_THAN", "2", "GB"));
+            Until(() => GameObject.Find("Message")?.GetComponent<TMPro.TMP_Text>().text == "The file must be smaller than 2 GB.");
             Assert.False(File.Exists(Path.Combine(data, "shared", "big.mp4")));
         }
     }

@@ -70,6 +70,7 @@ namespace Tests.Start
         static void PassFirstStart()
         {
             Until(() => Shown("Eula"));
+            Assert.Equal("End user licence agreement", GameObject.Find("Title").GetComponent<TMPro.TMP_Text>().text);
             UserInput.Scroll(GameObject.Find("EulaText"));
             Click("Accept");
             Click("DontShowAgain");

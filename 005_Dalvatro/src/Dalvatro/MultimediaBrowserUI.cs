@@ -373,7 +373,7 @@ namespace Dalvatro
                 else
                 {
                     Debug.Log("CacheFileToUpload blocked, chosen file is too large");
-                    PopupManager.mainPopup.Open(TextManager.Translate("FILE_LESS_THAN", "2", "GB"), PopupManager.PopupType.alert);
+                    PopupManager.mainPopup.Open(TextManager.Translate("FILE_LESS_THAN", "2 GB"), PopupManager.PopupType.alert);
                 }
             }
             else

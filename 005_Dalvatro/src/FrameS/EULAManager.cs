@@ -39,7 +39,7 @@ namespace FrameS
         private void Open()
         {
             if( SingleAccessPoint<Topbar>.instanceIsValid )
-                SingleAccessPoint<Topbar>.instance.SetTitle( "EULA_AGREEMENT" );
+                SingleAccessPoint<Topbar>.instance.SetTitle( TextManager.Translate( "EULA_AGREEMENT" ) );
             gameObject.SetActive( true );
         }
 
