@@ -17,13 +17,15 @@ namespace Host.Scenes
         public static void Build(Scene scene)
         {
             Shared.EventSystem();
-            Shared.Topbar();
+            AiManager2D assistant = Assistants.Build2D();
+            Shared.Topbar(assistant);
             var pages = Ui.Add<PageManager>("PageManager", null);
             var home = Ui.Add<HomePage>("Home", pages.transform);
             var sync = Ui.Add<SynchronizationManager>("SynchronizationManager", null);
             sync.downloaderConfiguration = sync.gameObject.AddComponent<DefaultDownloaderConfiguration>();
             // The other pages are built by the other files of this partial class.
-            Ui.Set(pages, "pages", new List<Page> { home, ProcedurePage(pages.transform), DatasheetPage(pages.transform), ModelPage(pages.transform, sync.downloaderConfiguration) });
+            Ui.Set(pages, "pages", new List<Page> { home, Ui.Set(ProcedurePage(pages.transform), "aiManager", assistant),
+                Ui.Set(DatasheetPage(pages.transform), "aiManager", assistant), ModelPage(pages.transform, sync.downloaderConfiguration) });
             var training = Shared.CanvasButton("Training", home.transform).gameObject.AddComponent<TrainingButton>();
             training.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(training.OnClick);
             var logout = Shared.CanvasButton("Logout", home.transform).gameObject.AddComponent<LogoutButtonDalvatro>();

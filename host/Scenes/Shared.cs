@@ -45,7 +45,8 @@ namespace Host.Scenes
             return popup;
         }
 
-        public static Topbar Topbar()
+        /// <summary>The top bar; with the home pages' assistant, the AI button that opens it.</summary>
+        public static Topbar Topbar(AbstractAiManager assistant = null)
         {
             var bar = Ui.Add<Topbar>("Topbar", null);
             Ui.Set(bar, "logoImage", Ui.Add<Image>("Logo", bar.transform));
@@ -53,6 +54,7 @@ namespace Host.Scenes
             Ui.Set(bar, "connectionImage", Ui.Add<Image>("Connection", bar.transform));
             Ui.Set(bar, "connectionStatusText", Ui.Text("ConnectionStatus", bar.transform));
             Ui.Set(bar, "homeButton", CanvasButton("HomeButton", bar.transform, bar.OnClickHome));
+            if (assistant != null) Ui.Set(bar, "aiButton", CanvasButton("AiButton", bar.transform, assistant.InitProcedureAssistant));
             return bar;
         }
     }

@@ -129,7 +129,7 @@ namespace Tests.Content
         static IEnumerable<string> Changes(IEnumerable<string> names) => names.Where((n, i) => i == 0 || n != names.ElementAt(i - 1));
 
         [Fact]
-        public void AnAssistantAddedToTheModelAnswersInItsPanelWhileItsLipsFollowTheVisemes()
+        public void AnAssistantAddedToTheModelAnswersInItsPanelWhileItsLipsFollowTheVisemesAndItsMicrophoneDictates()
         {
             AbstractAiHelper helper = Assistant("demo", out Animation rig);
             var panel = (AIPopup)null;
@@ -152,6 +152,13 @@ namespace Tests.Content
             List<string> seen = Changes(lips.Where(l => l != null)).SkipWhile(l => l == "lip_sil").ToList();
             Assert.Equal(visemes.Take(10), seen.Take(10));
             Assert.Equal("lip_sil", seen.Last());
+
+            // Dictation, with a speech model in place, starts and stops from the microphone's buttons.
+            Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "models", "it"));
+            Host.UserInput.Click(GameObject.Find("MicIdle"));
+            Assert.True(GameObject.Find("MicIdle") == null && GameObject.Find("MicSelected") != null);
+            Host.UserInput.Click(GameObject.Find("MicSelected"));
+            Assert.True(GameObject.Find("MicIdle") != null && GameObject.Find("MicSelected") == null);
 
             ManagersHUB.instance.aiManager.RemoveAiFromModel(0);
             EngineLoop.Frame();

@@ -205,6 +205,33 @@ namespace Tests.Models
         }
     
         [Fact]
+        public void TheTopBarsAiButtonOpensTheSelectedModelsAssistantThatAnswersAloudAndIsClosed()
+        {
+            Publish();
+            Remote("assetbundles/Manuals.json", "{\"assistantId\":\"demo\"}");
+            Training();
+            UserInput.Click(Row("pump").transform.Find("Select").gameObject);
+            Assert.Null(GameObject.Find("AiButton"));
+            Training();
+            UserInput.Click(Row("Manuals").transform.Find("Select").gameObject);
+            Click("AiButton");
+            var assistant = UnityEngine.Object.FindObjectOfType<AiManager2D>();
+            var panel = (AIPopup)assistant.chatUI;
+            Until(() => panel.chatMessages.Count == 1 && !assistant.aiHelper.StillWaitingAnswerCompletion() && !PopupManager.AnyPopupIsOpen());
+            Assert.Equal("Demo", Text("BotName"));
+            Assert.False(GameObject.Find("AiButton").GetComponent<Button>().interactable);
+
+            UserInput.Type(GameObject.Find("ChatInput"), "where is the manual");
+            Click("Send");
+            Until(() => GameObject.Find("Speaker") != null);
+            Until(() => GameObject.Find("MicIdle") != null && !assistant.aiHelper.StillWaitingAnswerCompletion());
+            Assert.Equal(("where is the manual", "Open the <color=\"blue\">manual</color> in the <i>documents</i> page."), (panel.chatMessages[1].message, panel.chatMessages[2].message));
+            Click("CloseAssistant");
+            EngineLoop.Frame();
+            Assert.True(GameObject.Find("AiPanel") == null && !assistant.IsAssistantOpen() && GameObject.Find("AiButton").GetComponent<Button>().interactable);
+        }
+
+        [Fact]
         public void WhenTheConnectionDropsTheEditorsListSendsHomeAndTheTrainingListDisablesModelsNotDownloaded()
         {
             Publish();

@@ -117,6 +117,7 @@ namespace Dalvatro
                 if (this.assistantSettings != null)
                 {
                     var stringData = JsonUtility.ToJson(this.assistantSettings);
+                    Directory.CreateDirectory(Path.GetDirectoryName(this.assistantSettingsFullPath));
                     File.WriteAllText(this.assistantSettingsFullPath, stringData);
                 } else
                 {
