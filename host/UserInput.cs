@@ -1,7 +1,7 @@
 // The user's side of the start: commands read from standard input, carried out on the main thread between frames.
 //   list                 what is on screen: active buttons, toggles, input fields and texts, by name
 //   click NAME           a click on the named object (pointer down, up, click)
-//   type NAME TEXT       types TEXT into the named input field and leaves it
+//   type NAME TEXT       types TEXT into the named input field and leaves it, or sets the named slider to the number TEXT
 //   choose NAME OPTION   picks the option of that text in the named dropdown
 //   scroll NAME          scrolls the named scroll view to its end
 //   drag X Y X2 Y2 [right|middle]   a mouse drag between two screen points (the 3D player's camera and parts)
@@ -75,7 +75,8 @@ namespace Host
             EventSystem.current?.SetSelectedGameObject(target);
             if (target.GetComponent<TMP_InputField>() is TMP_InputField tmp) tmp.text = text;
             else if (target.GetComponent<InputField>() is InputField field) field.text = text;
-            else { System.Console.WriteLine($"'{target.name}' is not an input field"); return; }
+            else if (target.GetComponent<Slider>() is Slider slider && float.TryParse(text, out float value)) slider.value = value;
+            else { System.Console.WriteLine($"'{target.name}' is not an input field or a slider set to a number"); return; }
             EventSystem.current?.SetSelectedGameObject(null);
         }
 
@@ -116,6 +117,7 @@ namespace Host
                     : g.GetComponent<Toggle>() is Toggle tg ? $"toggle {(tg.isOn ? "on" : "off")}"
                     : g.GetComponent<TMP_Dropdown>() is TMP_Dropdown d ? $"choice {string.Join(" | ", d.options.Select(o => o.text))}"
                     : g.GetComponent<ScrollRect>() is ScrollRect ? "scroll view"
+                    : g.GetComponent<Slider>() is Slider sl ? $"slider {sl.value}"
                     : g.GetComponent<Button>() is Button b ? (b.interactable ? "button" : "button (disabled)")
                     : g.GetComponent<TMP_Text>() is TMP_Text tx && !string.IsNullOrWhiteSpace(tx.text) && g.GetComponentInParent<TMP_InputField>() == null ? $"text   {tx.text}"
                     : g.GetComponent<Text>() is Text lt && !string.IsNullOrWhiteSpace(lt.text) ? $"text   {lt.text}"

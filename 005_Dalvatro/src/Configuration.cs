@@ -835,6 +835,9 @@ public class Configuration : GenericSettings<Configuration>
         //WebSocket server URL for Remote Assistance
         public string ra_ws_url = "ws://203.0.113.10:3028";
 
+        //Signalling server URL of the Remote Assistance calls
+        public string ra_signaling_url = "wss://s.y-not.app/callapp";
+
         //ICE server URL for Remote Assistance
         public string ra_ice_server_url = "203.0.113.20:3478";
 

@@ -1,10 +1,12 @@
 // The call screen: the operator's (Dalvatro_AppSettings' call scene) loaded over home and kept across scenes
 // (PersistentObject), the assistant's (assistant-call scene) on its own. The call UI on its call manager, the video
-// panels (the remote one full screen on demand), the chat, file sharing with the received image's viewer, the leave
-// button and the call popup.
+// panels (the remote one full screen on demand, a sign while the other side shares its screen), the call's buttons
+// (microphone mute, loudspeaker, the other side's volume, screen share start and stop, leave), the microphone chooser,
+// the chat, file sharing with the received image's viewer and the call popup.
 using Dalvatro;
 using Dorlenia.UI;
 using EnhancedUI.EnhancedScroller;
+using FrameS;
 using RemoteAssistance;
 using UnityEditor.Events;
 using UnityEngine;
@@ -40,7 +42,18 @@ namespace Host.Scenes
             Ui.Set(call, "fullScreenRemoteVideo", fullScreen);
             Ui.Toggle("FullScreenVideo", buttons, call.SetFullScreenVideo);
             Ui.Toggle("Mute", buttons, call.SetMuted);
+            Ui.Toggle("Loudspeaker", buttons, call.SetMutedLoudspeaker);
+            var volume = Ui.Add<Slider>("Volume", buttons);
+            volume.value = 1;
+            volume.onValueChanged.AddListener(call.SetVolume);
+            var screenshare = Ui.Add<ScreenshareVirtualCamera>("ScreenshareCamera", root.transform);
+            Ui.Set(screenshare, "screenshareEncoder", screenshare.gameObject.AddComponent<GameViewEncoder>());
+            Ui.Set(call, "screenshareVirtualCamera", screenshare);
+            Ui.Button("StartScreenShare", buttons, call.StartScreenShare);
+            Ui.Button("StopScreenShare", buttons, call.StopScreenShare);
+            Ui.Set(call, "screenshareContainer", Ui.Panel("OtherUserScreenshare", normal.transform, false));
             Ui.Button("LeaveCall", buttons, call.LeaveCall);
+            Microphones(root.transform);
 
             var chat = Ui.Scroll("Chat", root.transform).gameObject.AddComponent<ChatBox>();
             Ui.Set(chat, "enhancedScroller", chat.gameObject.AddComponent<EnhancedScroller>());
@@ -59,6 +72,26 @@ namespace Host.Scenes
             Ui.Button("ShareFile", root.transform, call.ShareFile);
             Shared.Popup<PopupInstanceTMPro>(RemoteAssistanceCallUI.RA_POPUP_GUID, root.transform);
             return root;
+        }
+
+        /// <summary>The microphone chooser (AudioOptions): its button opens the list of microphones, whose buttons choose one.</summary>
+        public static AudioOptions Microphones(Transform parent)
+        {
+            var options = Ui.Add<AudioOptions>("AudioOptions", parent);
+            Ui.Set(options, "selectedMicText", Ui.Text("Microphone", Ui.Button("MicrophoneButton", options.transform, options.ToggleDropdown).transform));
+            Ui.Set(Ui.Set(options, "openArrow", Ui.Panel("OpenArrow", options.transform)), "closeArrow", Ui.Panel("CloseArrow", options.transform));
+            GameObject list = Ui.Scroll("MicrophoneList", options.transform).gameObject;
+            Ui.Set(options, "dropdownContainer", list);
+            var item = Ui.Add<MicrophoneItem>("MicrophoneItem", Ui.Panel("Prefabs", options.transform, false).transform);
+            foreach (string state in new[] { "Idle", "Selected" })
+            {
+                Button button = Ui.Button("button" + state, item.transform);
+                UnityEventTools.AddPersistentListener(button.onClick, item.OnSelectMicrophone);
+                Ui.Set(Ui.Set(item, "button" + state, button.gameObject), "text" + state, Ui.Text("text" + state, button.transform));
+            }
+            var scroller = list.AddComponent<MicrophoneScroller>();
+            Ui.Set(Ui.Set(Ui.Set(scroller, "audioOptions", options), "microphoneItemPrefab", item), "enhancedScroller", list.AddComponent<EnhancedScroller>());
+            return Ui.Set(options, "microphoneScroller", scroller);
         }
 
         /// <summary>A chat line, which opens its file when clicked.</summary>

@@ -1,8 +1,13 @@
-// Stand-in for the awrtc WebRTC call library (Byn.Awrtc): calls in one process pair by address, the first to Listen
-// waits and the next one's Listen fails so that it calls; Send(string) reaches the other side as Message and
-// Send(byte[]) as DataMessage. Media is kept as configured and not carried. Events are raised in Update.
+// Stand-in for the awrtc WebRTC call library (Byn.Awrtc): calls pair by address through the signalling server, the
+// first to Listen waits and the next one's Listen fails so that it calls; Send(string) reaches the other side as
+// Message and Send(byte[]) as DataMessage. Media is kept as configured and not carried. Events are raised in Update.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Net.WebSockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace Byn.Awrtc
 {
@@ -136,19 +141,24 @@ namespace Byn.Awrtc
         bool IsMute();
     }
 
-    /// <summary>A call of this process: the first Listen on an address waits there, a Call to it connects both.</summary>
-    internal sealed class LocalCall : ICall
+    /// <summary>A call through the signalling server that its network config names (stubs/Server's /signaling), over
+    /// one WebSocket. Until the call connects the server answers in words: "waiting" for a Listen, "listenfailed" where
+    /// another waits on the address, "callfailed" for a Call where no one waits, "accepted" to both once a Call pairs
+    /// them. Then each text or binary message is the other side's, and the socket's closing ends the call.</summary>
+    internal sealed class SignalingCall : ICall
     {
-        static readonly Dictionary<string, LocalCall> listening = new Dictionary<string, LocalCall>();
-        static short lastId;
+        static int lastId;
 
         readonly Queue<CallEventArgs> pending = new Queue<CallEventArgs>();
+        readonly ClientWebSocket socket = new ClientWebSocket();
+        readonly string url;
         MediaConfig config;
-        LocalCall peer;
         ConnectionId peerId = ConnectionId.INVALID;
         string address;
         bool muted;
         float volume = 1;
+
+        public SignalingCall(string url) { this.url = url; }
 
         public event EventHandler<CallEventArgs> CallEvent;
         public bool LocalFrameEvents { get; set; }
@@ -161,38 +171,73 @@ namespace Byn.Awrtc
             Raise(new CallEventArgs(CallEventType.ConfigurationComplete));
         }
 
-        public void Listen(string address)
+        public void Listen(string address) => Command("listen", address, CallEventType.ListeningFailed);
+
+        public void Call(string address) => Command("call", address, CallEventType.ConnectionFailed);
+
+        /// <summary>Sends a command on the address, connecting first; a server that can't be reached fails it.</summary>
+        void Command(string verb, string address, CallEventType failure)
         {
-            lock (listening)
+            this.address = address;
+            try
             {
-                if (listening.ContainsKey(address))
+                if (socket.State == WebSocketState.None)
                 {
-                    Raise(new ErrorEventArgs(CallEventType.ListeningFailed, "Address " + address + " is in use"));
-                    return;
+                    socket.ConnectAsync(new Uri(url), CancellationToken.None).GetAwaiter().GetResult();
+                    Task.Run(Receive);
                 }
-                listening[address] = this;
-                this.address = address;
+                if (!Transmit(Encoding.UTF8.GetBytes(verb + " " + address), WebSocketMessageType.Text)) throw new WebSocketException("the connection is closed");
             }
-            Raise(new WaitForIncomingCallEventArgs(address));
+            catch (Exception e)
+            {
+                Raise(new ErrorEventArgs(failure, "Signalling server " + url + ": " + e.Message));
+            }
         }
 
-        public void Call(string address)
+        /// <summary>Sends a message; false once the socket is closed.</summary>
+        bool Transmit(byte[] data, WebSocketMessageType type)
         {
-            lock (listening)
+            try
             {
-                if (!listening.TryGetValue(address, out LocalCall host) || host.peer != null || host == this)
-                {
-                    Raise(new ErrorEventArgs(CallEventType.ConnectionFailed, "No one waits on " + address));
-                    return;
-                }
-                var id = new ConnectionId(++lastId);
-                peer = host;
-                peerId = id;
-                host.peer = this;
-                host.peerId = id;
-                host.Raise(new CallAcceptedEventArgs(id));
-                Raise(new CallAcceptedEventArgs(id));
+                lock (socket) socket.SendAsync(data, type, true, CancellationToken.None).GetAwaiter().GetResult();
+                return true;
             }
+            catch (Exception e) when (e is WebSocketException || e is ObjectDisposedException || e is InvalidOperationException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>The socket's thread: it queues the events that the server's messages make, for Update.</summary>
+        async Task Receive()
+        {
+            var buffer = new byte[8192];
+            using var message = new MemoryStream();
+            try
+            {
+                while (true)
+                {
+                    WebSocketReceiveResult received = await socket.ReceiveAsync(buffer, CancellationToken.None);
+                    if (received.MessageType == WebSocketMessageType.Close) break;
+                    message.Write(buffer, 0, received.Count);
+                    if (!received.EndOfMessage) continue;
+                    byte[] data = message.ToArray();
+                    message.SetLength(0);
+                    string text = received.MessageType == WebSocketMessageType.Text ? Encoding.UTF8.GetString(data) : null;
+                    if (peerId != ConnectionId.INVALID)
+                        Raise(text != null ? new MessageEventArgs(peerId, text) : new DataMessageEventArgs(peerId, data));
+                    else if (text == "accepted")
+                        Raise(new CallAcceptedEventArgs(peerId = new ConnectionId((short)Interlocked.Increment(ref lastId))));
+                    else
+                        Raise(text == "waiting" ? new WaitForIncomingCallEventArgs(address)
+                            : text == "listenfailed" ? new ErrorEventArgs(CallEventType.ListeningFailed, "Address " + address + " is in use")
+                            : new ErrorEventArgs(CallEventType.ConnectionFailed, "No one waits on " + address));
+                }
+            }
+            catch (WebSocketException) { }
+            catch (ObjectDisposedException) { }
+            if (peerId != ConnectionId.INVALID) Raise(new CallEndedEventArgs(peerId));
+            lock (socket) socket.Dispose();
         }
 
         public void Update()
@@ -209,39 +254,28 @@ namespace Byn.Awrtc
             }
         }
 
-        public void Send(string message) => peer?.Raise(new MessageEventArgs(peerId, message));
-
-        public bool Send(byte[] data, bool reliable, ConnectionId id)
+        public void Send(string message)
         {
-            if (peer == null || id != peerId) return false;
-            peer.Raise(new DataMessageEventArgs(peerId, (byte[])data.Clone()));
-            return true;
+            if (peerId != ConnectionId.INVALID) Transmit(Encoding.UTF8.GetBytes(message), WebSocketMessageType.Text);
         }
 
-        /// <summary>Sent data reaches the other side at once, so nothing stays buffered.</summary>
+        public bool Send(byte[] data, bool reliable, ConnectionId id) => peerId != ConnectionId.INVALID && id == peerId && Transmit(data, WebSocketMessageType.Binary);
+
+        /// <summary>Data is sent before Send returns, so nothing stays buffered.</summary>
         public int GetBufferedAmount(ConnectionId id, bool reliable) => 0;
 
-        public bool HasAudioTrack(ConnectionId id) => id == peerId && peer?.config != null && peer.config.Audio;
-        public bool HasVideoTrack(ConnectionId id) => id == peerId && peer?.config != null && peer.config.Video;
+        /// <summary>No media crosses, so the other side has no tracks.</summary>
+        public bool HasAudioTrack(ConnectionId id) => false;
+        public bool HasVideoTrack(ConnectionId id) => false;
         public void SetVolume(float volume, ConnectionId id) => this.volume = volume;
         public void SetMute(bool mute) => muted = mute;
         public bool IsMute() => muted;
 
-        /// <summary>Ends the call: the other side gets CallEnded, and the address is free again.</summary>
+        /// <summary>Ends the call: the socket closes, so the server frees the address and ends the other side's call.</summary>
         public void Dispose()
         {
-            lock (listening)
-            {
-                if (address != null && listening.TryGetValue(address, out LocalCall host) && host == this) listening.Remove(address);
-                if (peer != null)
-                {
-                    peer.Raise(new CallEndedEventArgs(peerId));
-                    if (peer.address != null && listening.TryGetValue(peer.address, out LocalCall other) && other == peer)
-                        listening.Remove(peer.address);
-                    peer.peer = null;
-                    peer = null;
-                }
-            }
+            lock (socket)
+                if (socket.State == WebSocketState.Open) socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
         }
     }
 }

@@ -33,7 +33,7 @@ namespace Byn.Awrtc.Unity
             onSuccess?.Invoke();
         }
 
-        public ICall Create(NetworkConfig config) => new LocalCall();
+        public ICall Create(NetworkConfig config) => new SignalingCall(config.SignalingUrl);
 
         public string[] GetVideoDevices() => WebCamTexture.devices.Select(d => d.name).ToArray();
         public bool IsFrontFacing(string deviceName) => false;

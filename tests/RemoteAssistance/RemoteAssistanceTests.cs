@@ -34,7 +34,8 @@ namespace Tests.RemoteAssistance
             server = StandInServer.Server.Start(data, 0);
             typeof(ServicesManager).GetMethod("OnApplicationStart", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             Services.microservicesStrategyURL = StandInServer.Server.BaseUrl(server);
-            config = new RemoteAssistanceConfig { notificationServerUri = Services.microservicesStrategyURL.Replace("http", "ws") + "/notifications", signalingServerUri = "local" };
+            string ws = Services.microservicesStrategyURL.Replace("http", "ws");
+            config = new RemoteAssistanceConfig { notificationServerUri = ws + "/notifications", signalingServerUri = ws + "/signaling" };
             bob = LogIn("bob", "b");
             LogIn("ann", "a");
         }

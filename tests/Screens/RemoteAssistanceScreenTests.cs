@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Dorlenia.Services;
 using Host;
@@ -29,14 +28,11 @@ namespace Tests.Screens
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(data, Path.GetRelativePath(shipped, file))));
                 File.Copy(file, Path.Combine(data, Path.GetRelativePath(shipped, file)));
             }
-            JsonArray users = JsonNode.Parse(File.ReadAllText(Path.Combine(data, "users.json"))).AsArray();
-            users.Add(new JsonObject { ["user"] = "bob", ["password"] = "b", ["role"] = "assistant" });
-            File.WriteAllText(Path.Combine(data, "users.json"), users.ToJsonString());
             server = StandInServer.Server.Start(data, 0);
             url = StandInServer.Server.BaseUrl(server);
             Directory.CreateDirectory("C:/DorleniaData/3DFrame");
             File.WriteAllText("C:/DorleniaData/3DFrame/config.txt",
-                $"{{\"serverRoot\":\"{url}/\",\"webPageHome\":\"{url}/\",\"raUrl\":\"{url}\",\"ra_ws_url\":\"{url.Replace("http", "ws")}/notifications\"}}");
+                $"{{\"serverRoot\":\"{url}/\",\"webPageHome\":\"{url}/\",\"raUrl\":\"{url}\",\"ra_ws_url\":\"{url.Replace("http", "ws")}/notifications\",\"ra_signaling_url\":\"{url.Replace("http", "ws")}/signaling\"}}");
         }
 
         public override void Dispose()
@@ -70,7 +66,7 @@ namespace Tests.Screens
             Click("Accept");
             Click("Ok");
             Services.microservicesStrategyURL = url;
-            var bobLogin = new Login("bob", "b");
+            var bobLogin = new Login("demo_assistant", "demo");
             bobLogin.Send();
             Until(() => bobLogin.isCompleted);
             Type("Username", "demo_user");
@@ -91,14 +87,14 @@ namespace Tests.Screens
             Until(() => post != null && post.isCompleted);
 
             Click("RemoteAssistance");
-            Until(() => GameObject.Find("Assistant(Clone)")?.GetComponentInChildren<TMP_Text>().text == "bob");
+            Until(() => GameObject.Find("Assistant(Clone)")?.GetComponentInChildren<TMP_Text>().text == "demo_assistant");
             Click("Assistant(Clone)");
             Until(() => GameObject.Find("Call") != null && GameObject.Find("SelectAssistant") == null);
             var bobCall = new GameObject("bob's call").AddComponent<CallManager>();
             bobCall.OnSetupDoneWebRTC += bobCall.SetupCall;
             bobCall.OnStartConnectingWebRTC += bobCall.Join;
             Until(() => bobCall.IsCallActive && GameObject.Find(Dalvatro.RemoteAssistanceCallUI.RA_POPUP_GUID) == null);
-            Assert.Equal("bob", GameObject.Find("OtherUserName").GetComponent<TMP_Text>().text);
+            Assert.Equal("demo_assistant", GameObject.Find("OtherUserName").GetComponent<TMP_Text>().text);
 
             Click("LeaveCall");
             Until(() => !bobCall.IsCallActive && GameObject.Find("Call") == null);

@@ -83,7 +83,7 @@ namespace Dalvatro
             RemoteAssistanceConfig config = new RemoteAssistanceConfig
             {
                 notificationServerUri = GenericSettings<Configuration>.instance.config.ra_ws_url,
-                signalingServerUri = "wss://s.y-not.app/callapp",
+                signalingServerUri = GenericSettings<Configuration>.instance.config.ra_signaling_url,
                 iceServerUri = "turn:" + GenericSettings<Configuration>.instance.config.ra_ice_server_url,
                 iceServerUsername = "YOUR_TURN_USERNAME",
                 iceServerPassword = "YOUR_TURN_PASSWORD",

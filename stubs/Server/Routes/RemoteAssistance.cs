@@ -1,8 +1,10 @@
-// Stand-in for the remote-assistance servers: the notification WebSocket at "/" (it gives each client an id, opens
-// call rooms and relays each notification to the client it names) and the services' ra/* routes (the status each
-// user posts, kept in ra/users.json of the data folder, and the users available).
+// Stand-in for the remote-assistance servers: the notification WebSocket at "/notifications" (it gives each client an
+// id, opens call rooms and relays each notification to the client it names), the call library's signalling WebSocket
+// at "/signaling" (it pairs the two calls of an address and hands on what they send) and the services' ra/* routes
+// (the status each user posts, kept in ra/users.json of the data folder, and the users available).
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Net.WebSockets;
 using System.Text;
@@ -75,14 +77,69 @@ namespace StandInServer.Routes
                 clients[client] = socket;
                 try
                 {
-                    while (await Receive(socket, context.RequestAborted) is string text)
-                        Handle(client, text);
+                    while (await Receive(socket, context.RequestAborted) is (byte[] data, _))
+                        Handle(client, Encoding.UTF8.GetString(data));
                 }
                 catch (OperationCanceledException) { }
                 catch (WebSocketException) { }
                 finally
                 {
                     clients.TryRemove(client, out _);
+                }
+            });
+
+            // A call's first word is "listen ADDRESS", which waits on the address ("waiting", or "listenfailed" where
+            // another waits there), or "call ADDRESS", which pairs it with the one waiting there ("accepted" to both, or
+            // "callfailed"). Then each message goes to the other side as it came; when one side goes, the other's
+            // socket is closed.
+            var waiting = new Dictionary<string, WebSocket>();
+            var peers = new Dictionary<WebSocket, WebSocket>();
+            app.Map("/signaling", async (HttpContext context) =>
+            {
+                if (!context.WebSockets.IsWebSocketRequest)
+                {
+                    context.Response.StatusCode = 400;
+                    return;
+                }
+                using WebSocket socket = await context.WebSockets.AcceptWebSocketAsync();
+                using CancellationTokenRegistration stopping = app.Lifetime.ApplicationStopping.Register(() => Task.Run(socket.Abort));
+                string address = null;
+                try
+                {
+                    while (await Receive(socket, context.RequestAborted) is (byte[] data, bool text))
+                    {
+                        WebSocket other;
+                        // The answers go out under the lock, so that "accepted" reaches both before either's messages.
+                        lock (peers)
+                            if (!peers.TryGetValue(socket, out other) && Encoding.UTF8.GetString(data).Split(' ', 2) is [string verb, string to])
+                            {
+                                string answer = "callfailed";
+                                if (verb == "listen")
+                                    answer = waiting.TryAdd(address = to, socket) ? "waiting" : "listenfailed";
+                                else if (verb == "call" && waiting.Remove(to, out WebSocket host))
+                                {
+                                    (peers[socket], peers[host]) = (host, socket);
+                                    Send(host, Encoding.UTF8.GetBytes(answer = "accepted"));
+                                }
+                                Send(socket, Encoding.UTF8.GetBytes(answer));
+                            }
+                        if (other != null)
+                            Send(other, data, text);
+                    }
+                }
+                catch (OperationCanceledException) { }
+                catch (WebSocketException) { }
+                finally
+                {
+                    lock (peers)
+                    {
+                        if (address != null && waiting.TryGetValue(address, out WebSocket self) && self == socket)
+                            waiting.Remove(address);
+                        if (peers.Remove(socket, out WebSocket other) && peers.Remove(other))
+                            lock (other)
+                                if (other.State == WebSocketState.Open)
+                                    other.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None).GetAwaiter().GetResult();
+                    }
                 }
             });
 
@@ -122,29 +179,31 @@ namespace StandInServer.Routes
             ["data"] = data?.DeepClone(),
         };
 
-        static void Send(WebSocket socket, JsonNode message)
+        static void Send(WebSocket socket, JsonNode message) => Send(socket, Encoding.UTF8.GetBytes(message.ToJsonString()));
+
+        static void Send(WebSocket socket, byte[] data, bool text = true)
         {
-            byte[] bytes = Encoding.UTF8.GetBytes(message.ToJsonString());
             lock (socket)
                 if (socket.State == WebSocketState.Open)
-                    socket.SendAsync(bytes, WebSocketMessageType.Text, true, CancellationToken.None).GetAwaiter().GetResult();
+                    socket.SendAsync(data, text ? WebSocketMessageType.Text : WebSocketMessageType.Binary, true, CancellationToken.None).GetAwaiter().GetResult();
         }
 
-        /// <summary>The next text message, or null once the client closes.</summary>
-        static async Task<string> Receive(WebSocket socket, CancellationToken stop)
+        /// <summary>The next message and whether it is text, or null once the client closes.</summary>
+        static async Task<(byte[], bool)?> Receive(WebSocket socket, CancellationToken stop)
         {
             var buffer = new byte[4096];
-            using var text = new MemoryStream();
+            using var message = new MemoryStream();
             while (true)
             {
                 WebSocketReceiveResult received = await socket.ReceiveAsync(buffer, stop);
                 if (received.MessageType == WebSocketMessageType.Close)
                 {
-                    await socket.CloseAsync(WebSocketCloseStatus.NormalClosure, null, stop);
+                    if (socket.State == WebSocketState.CloseReceived)
+                        await socket.CloseAsync(WebSocketCloseStatus.NormalClosure, null, stop);
                     return null;
                 }
-                text.Write(buffer, 0, received.Count);
-                if (received.EndOfMessage) return Encoding.UTF8.GetString(text.ToArray());
+                message.Write(buffer, 0, received.Count);
+                if (received.EndOfMessage) return (message.ToArray(), received.MessageType == WebSocketMessageType.Text);
             }
         }
     }
