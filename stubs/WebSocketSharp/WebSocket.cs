@@ -36,7 +36,7 @@ namespace WebSocketSharp
     {
         readonly Uri uri;
         readonly ClientWebSocket socket = new ClientWebSocket();
-        readonly SemaphoreSlim sending = new SemaphoreSlim(1, 1);
+        Task sent = Task.CompletedTask;
 
         public WebSocket(string url) { uri = new Uri(url); }
 
@@ -73,29 +73,33 @@ namespace WebSocketSharp
             OnClose?.Invoke(this, new CloseEventArgs());
         });
 
-        public void SendAsync(string data, Action<bool> completed) => Task.Run(async () =>
+        /// <summary>Sends after the sends asked for before, as the library keeps their order.</summary>
+        public void SendAsync(string data, Action<bool> completed)
         {
-            bool sent = false;
-            await sending.WaitAsync();
+            lock (socket) sent = sent.ContinueWith(_ => Send(data, completed), TaskScheduler.Default).Unwrap();
+        }
+
+        async Task Send(string data, Action<bool> completed)
+        {
+            bool done = false;
             try
             {
                 await socket.SendAsync(Encoding.UTF8.GetBytes(data), WebSocketMessageType.Text, true, CancellationToken.None);
-                sent = true;
+                done = true;
             }
             catch (Exception e)
             {
                 OnError?.Invoke(this, new ErrorEventArgs(e));
             }
-            finally
-            {
-                sending.Release();
-            }
-            completed?.Invoke(sent);
-        });
+            completed?.Invoke(done);
+        }
 
-        /// <summary>Asks the server to close; OnClose follows its answer.</summary>
+        /// <summary>Asks the server to close once the sends asked for are sent; OnClose follows its answer.</summary>
         public void Close()
         {
+            Task before;
+            lock (socket) before = sent;
+            before.Wait();
             if (socket.State == WebSocketState.Open)
                 socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).Wait();
         }

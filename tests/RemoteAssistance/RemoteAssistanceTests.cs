@@ -212,6 +212,21 @@ namespace Tests.RemoteAssistance
         }
 
         [Fact]
+        public void CallWhoseSignalingServerCannotBeReachedFails()
+        {
+            Manager.Init(new RemoteAssistanceConfig { signalingServerUri = "ws://127.0.0.1:1/signaling" });
+            Manager.CallData.RoomCallID = "room";
+            var call = new GameObject("call").AddComponent<CallManager>();
+            call.OnSetupDoneWebRTC += call.SetupCall;
+            call.OnStartConnectingWebRTC += call.Join;
+            bool failed = false;
+            call.OnFailConnection += () => failed = true;
+
+            Assert.True(EngineLoop.RunUntil(() => failed));
+            Assert.False(call.IsCallActive);
+        }
+
+        [Fact]
         public void MarkerPlacedOnAnImageIsSentWithItAndReadBack()
         {
             var ann = new Peer(config.notificationServerUri, Services.Session);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
+using Byn.Awrtc;
 using Dorlenia.Services;
 using Host;
 using Microsoft.AspNetCore.Builder;
@@ -58,7 +59,7 @@ namespace Tests.Screens
         }
 
         [Fact]
-        public void TheOperatorChoosesTheConnectedAssistantCallsHimAndLogsOutFromTheScreens()
+        public void TheOperatorChoosesTheConnectedAssistantCallsHimSharesHerScreenAndLogsOutFromTheScreens()
         {
             Program.Start(Program.FirstScene);
             Until(() => GameObject.Find("Eula") != null);
@@ -95,6 +96,18 @@ namespace Tests.Screens
             bobCall.OnStartConnectingWebRTC += bobCall.Join;
             Until(() => bobCall.IsCallActive && GameObject.Find(Dalvatro.RemoteAssistanceCallUI.RA_POPUP_GUID) == null);
             Assert.Equal("demo_assistant", GameObject.Find("OtherUserName").GetComponent<TMP_Text>().text);
+
+            // Ann shares her screen: her call takes the virtual camera until she stops, and Bob is told both times.
+            string shared = null;
+            bob.OnGetScreenshare += screenshare => shared = screenshare.status;
+            MediaConfig media = GameObject.Find("Call").GetComponent<CallManager>().MediaConfigInUse;
+            string camera = media.VideoDeviceName;
+            Click("StartScreenShare");
+            Until(() => shared == "start");
+            Assert.Equal("Screenshare virtual camera", media.VideoDeviceName);
+            Click("StopScreenShare");
+            Until(() => shared == "stop");
+            Assert.Equal(camera, media.VideoDeviceName);
 
             Click("LeaveCall");
             Until(() => !bobCall.IsCallActive && GameObject.Find("Call") == null);
