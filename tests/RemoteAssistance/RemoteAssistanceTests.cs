@@ -34,7 +34,8 @@ namespace Tests.RemoteAssistance
             server = StandInServer.Server.Start(data, 0);
             typeof(ServicesManager).GetMethod("OnApplicationStart", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             Services.microservicesStrategyURL = StandInServer.Server.BaseUrl(server);
-            config = new RemoteAssistanceConfig { notificationServerUri = Services.microservicesStrategyURL.Replace("http", "ws") + "/notifications", signalingServerUri = "local" };
+            string ws = Services.microservicesStrategyURL.Replace("http", "ws");
+            config = new RemoteAssistanceConfig { notificationServerUri = ws + "/notifications", signalingServerUri = ws + "/signaling" };
             bob = LogIn("bob", "b");
             LogIn("ann", "a");
         }
@@ -208,6 +209,21 @@ namespace Tests.RemoteAssistance
             Assert.Equal("hello Bob", line);
             Assert.Equal((photo.FileName, photo.FileExtension), (received.FileName, received.FileExtension));
             Assert.Equal(photo.Data, received.Data);
+        }
+
+        [Fact]
+        public void CallWhoseSignalingServerCannotBeReachedFails()
+        {
+            Manager.Init(new RemoteAssistanceConfig { signalingServerUri = "ws://127.0.0.1:1/signaling" });
+            Manager.CallData.RoomCallID = "room";
+            var call = new GameObject("call").AddComponent<CallManager>();
+            call.OnSetupDoneWebRTC += call.SetupCall;
+            call.OnStartConnectingWebRTC += call.Join;
+            bool failed = false;
+            call.OnFailConnection += () => failed = true;
+
+            Assert.True(EngineLoop.RunUntil(() => failed));
+            Assert.False(call.IsCallActive);
         }
 
         [Fact]

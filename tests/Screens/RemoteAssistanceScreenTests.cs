@@ -1,7 +1,7 @@
 using System;
 using System.IO;
-using System.Text.Json.Nodes;
 using System.Threading.Tasks;
+using Byn.Awrtc;
 using Dorlenia.Services;
 using Host;
 using Microsoft.AspNetCore.Builder;
@@ -29,14 +29,11 @@ namespace Tests.Screens
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(data, Path.GetRelativePath(shipped, file))));
                 File.Copy(file, Path.Combine(data, Path.GetRelativePath(shipped, file)));
             }
-            JsonArray users = JsonNode.Parse(File.ReadAllText(Path.Combine(data, "users.json"))).AsArray();
-            users.Add(new JsonObject { ["user"] = "bob", ["password"] = "b", ["role"] = "assistant" });
-            File.WriteAllText(Path.Combine(data, "users.json"), users.ToJsonString());
             server = StandInServer.Server.Start(data, 0);
             url = StandInServer.Server.BaseUrl(server);
             Directory.CreateDirectory("C:/DorleniaData/3DFrame");
             File.WriteAllText("C:/DorleniaData/3DFrame/config.txt",
-                $"{{\"serverRoot\":\"{url}/\",\"webPageHome\":\"{url}/\",\"raUrl\":\"{url}\",\"ra_ws_url\":\"{url.Replace("http", "ws")}/notifications\"}}");
+                $"{{\"serverRoot\":\"{url}/\",\"webPageHome\":\"{url}/\",\"raUrl\":\"{url}\",\"ra_ws_url\":\"{url.Replace("http", "ws")}/notifications\",\"ra_signaling_url\":\"{url.Replace("http", "ws")}/signaling\"}}");
         }
 
         public override void Dispose()
@@ -62,7 +59,7 @@ namespace Tests.Screens
         }
 
         [Fact]
-        public void TheOperatorChoosesTheConnectedAssistantCallsHimAndLogsOutFromTheScreens()
+        public void TheOperatorChoosesTheConnectedAssistantCallsHimSharesHerScreenAndLogsOutFromTheScreens()
         {
             Program.Start(Program.FirstScene);
             Until(() => GameObject.Find("Eula") != null);
@@ -70,7 +67,7 @@ namespace Tests.Screens
             Click("Accept");
             Click("Ok");
             Services.microservicesStrategyURL = url;
-            var bobLogin = new Login("bob", "b");
+            var bobLogin = new Login("demo_assistant", "demo");
             bobLogin.Send();
             Until(() => bobLogin.isCompleted);
             Type("Username", "demo_user");
@@ -91,14 +88,26 @@ namespace Tests.Screens
             Until(() => post != null && post.isCompleted);
 
             Click("RemoteAssistance");
-            Until(() => GameObject.Find("Assistant(Clone)")?.GetComponentInChildren<TMP_Text>().text == "bob");
+            Until(() => GameObject.Find("Assistant(Clone)")?.GetComponentInChildren<TMP_Text>().text == "demo_assistant");
             Click("Assistant(Clone)");
             Until(() => GameObject.Find("Call") != null && GameObject.Find("SelectAssistant") == null);
             var bobCall = new GameObject("bob's call").AddComponent<CallManager>();
             bobCall.OnSetupDoneWebRTC += bobCall.SetupCall;
             bobCall.OnStartConnectingWebRTC += bobCall.Join;
             Until(() => bobCall.IsCallActive && GameObject.Find(Dalvatro.RemoteAssistanceCallUI.RA_POPUP_GUID) == null);
-            Assert.Equal("bob", GameObject.Find("OtherUserName").GetComponent<TMP_Text>().text);
+            Assert.Equal("demo_assistant", GameObject.Find("OtherUserName").GetComponent<TMP_Text>().text);
+
+            // Ann shares her screen: her call takes the virtual camera until she stops, and Bob is told both times.
+            string shared = null;
+            bob.OnGetScreenshare += screenshare => shared = screenshare.status;
+            MediaConfig media = GameObject.Find("Call").GetComponent<CallManager>().MediaConfigInUse;
+            string camera = media.VideoDeviceName;
+            Click("StartScreenShare");
+            Until(() => shared == "start");
+            Assert.Equal("Screenshare virtual camera", media.VideoDeviceName);
+            Click("StopScreenShare");
+            Until(() => shared == "stop");
+            Assert.Equal(camera, media.VideoDeviceName);
 
             Click("LeaveCall");
             Until(() => !bobCall.IsCallActive && GameObject.Find("Call") == null);
