@@ -33,7 +33,7 @@ namespace Host.Scenes
             var ai = Helper<AiHelper3D_Dalvatro>(prefabs);
             ai.animationController = ai.gameObject.AddComponent<AiAnimator>();
             manager.aiHelperPrefab = ai;
-            Microphones(prefabs);
+            CallScene.Microphones(null);
             return manager;
         }
 
@@ -107,26 +107,6 @@ namespace Host.Scenes
             ai.messaging = helper.AddComponent<ZallevelMessaging>();
             ai.messaging.ApiUrl = GenericSettings<Configuration>.instance.config.aiBotApiUrl;
             return ai;
-        }
-
-        /// <summary>The microphone chooser (AudioOptions), whose choice the assistants' microphone follows.</summary>
-        static void Microphones(Transform prefabs)
-        {
-            var options = Ui.Add<AudioOptions>("AudioOptions", null);
-            Ui.Set(options, "selectedMicText", Ui.Text("Microphone", Ui.Button("MicrophoneButton", options.transform, options.ToggleDropdown).transform));
-            Ui.Set(Ui.Set(options, "openArrow", Ui.Panel("OpenArrow", options.transform)), "closeArrow", Ui.Panel("CloseArrow", options.transform));
-            GameObject list = Ui.Scroll("Microphones", options.transform).gameObject;
-            Ui.Set(options, "dropdownContainer", list);
-            var item = Ui.Add<MicrophoneItem>("MicrophoneItem", prefabs);
-            foreach (string state in new[] { "Idle", "Selected" })
-            {
-                Button button = Ui.Button("button" + state, item.transform);
-                UnityEventTools.AddPersistentListener(button.onClick, item.OnSelectMicrophone);
-                Ui.Set(Ui.Set(item, "button" + state, button.gameObject), "text" + state, Ui.Text("text" + state, button.transform));
-            }
-            var scroller = list.AddComponent<MicrophoneScroller>();
-            Ui.Set(Ui.Set(Ui.Set(scroller, "audioOptions", options), "microphoneItemPrefab", item), "enhancedScroller", list.AddComponent<EnhancedScroller>());
-            Ui.Set(options, "microphoneScroller", scroller);
         }
 
         /// <summary>A chat line: the question's and the answer's text, each in its container.</summary>
