@@ -1,5 +1,6 @@
 // The user's side of the start: commands read from standard input, carried out on the main thread between frames.
-//   list                 what is on screen: active buttons, toggles, input fields and texts, by name
+//   list                 what is on screen: active buttons, toggles, input fields and texts, by name (NAME#2 for the
+//                        second object of a name, and so on; every command takes that form)
 //   click NAME           a click on the named object (pointer down, up, click)
 //   type NAME TEXT       types TEXT into the named input field and leaves it
 //   choose NAME OPTION   picks the option of that text in the named dropdown
@@ -8,6 +9,7 @@
 //   quit                 ends the program
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using TMPro;
@@ -39,7 +41,7 @@ namespace Host
             if (words.Length == 0) return;
             switch (words[0])
             {
-                case "list": List(); break;
+                case "list": foreach (string item in List()) System.Console.WriteLine(item); break;
                 case "click" when words.Length > 1: Click(Find(string.Join(" ", words.Skip(1)))); break;
                 case "type" when words.Length > 1: Type(Find(words[1]), words.Length > 2 ? words[2] : ""); break;
                 case "choose" when words.Length > 2: Choose(Find(words[1]), words[2]); break;
@@ -52,9 +54,11 @@ namespace Host
             }
         }
 
-        static GameObject Find(string name)
+        /// <summary>The first active object of that name, or with NAME#N the Nth of them in the order `list` shows.</summary>
+        public static GameObject Find(string name)
         {
-            GameObject found = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
+            int hash = name.LastIndexOf('#'), nth = hash > 0 && int.TryParse(name[(hash + 1)..], out int n) && n > 0 ? n : 0;
+            GameObject found = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name == (nth > 0 ? name[..hash] : name)).ElementAtOrDefault(Math.Max(nth, 1) - 1);
             if (found == null) System.Console.WriteLine($"nothing named '{name}' is on screen");
             return found;
         }
@@ -106,11 +110,14 @@ namespace Host
             EngineLoop.Frame();
         }
 
-        static void List()
+        /// <summary>What is on screen, one line each; the second and later objects of a name are NAME#2, NAME#3...</summary>
+        public static IEnumerable<string> List()
         {
+            var seen = new Dictionary<string, int>();
             foreach (Transform t in Object.FindObjectsOfType<Transform>())
             {
                 GameObject g = t.gameObject;
+                int nth = seen[g.name] = seen.GetValueOrDefault(g.name) + 1;
                 string what = g.GetComponent<TMP_InputField>() is TMP_InputField tf ? $"input  '{tf.text}'"
                     : g.GetComponent<InputField>() is InputField f ? $"input  '{f.text}'"
                     : g.GetComponent<Toggle>() is Toggle tg ? $"toggle {(tg.isOn ? "on" : "off")}"
@@ -120,7 +127,7 @@ namespace Host
                     : g.GetComponent<TMP_Text>() is TMP_Text tx && !string.IsNullOrWhiteSpace(tx.text) && g.GetComponentInParent<TMP_InputField>() == null ? $"text   {tx.text}"
                     : g.GetComponent<Text>() is Text lt && !string.IsNullOrWhiteSpace(lt.text) ? $"text   {lt.text}"
                     : null;
-                if (what != null) System.Console.WriteLine($"{g.name,-28} {what}");
+                if (what != null) yield return $"{(nth > 1 ? $"{g.name}#{nth}" : g.name),-28} {what}";
             }
         }
     }

@@ -57,14 +57,20 @@ namespace Host.Scenes
             Ui.Set(item, "label", Ui.Text("Label", item.transform));
             item.inputField = Ui.Input("Value", item.transform);
             Ui.Set(popup, "datasheetFormItemPrefab", item);
-            TMPro.TMP_Dropdown languages = Ui.Dropdown("DatasheetLanguage", popup.transform);
-            var dropdown = Ui.Set(languages.gameObject.AddComponent<DorleniaDropdown>(), "dropdown", languages);
-            Ui.Set(popup, "languageDropdown", Ui.Set(languages.gameObject.AddComponent<InitializerDropdownAllLanguages>(), "languageDropdown", dropdown));
+            Ui.Set(popup, "languageDropdown", LanguageChoice("DatasheetLanguage", popup.transform));
             var confirm = Shared.CanvasButton("Confirm", popup.transform, popup.Ok);
             popup.buttonOk = confirm.gameObject;
             Ui.Set(popup, "confirmButton", confirm);
             Shared.CanvasButton("Cancel", popup.transform, () => popup.Close());
             return popup;
+        }
+
+        /// <summary>A dropdown of the languages given to its initializer (a procedure's, a datasheet's).</summary>
+        static InitializerDropdownAllLanguages LanguageChoice(string name, Transform parent)
+        {
+            TMPro.TMP_Dropdown languages = Ui.Dropdown(name, parent);
+            var dropdown = Ui.Set(languages.gameObject.AddComponent<DorleniaDropdown>(), "dropdown", languages);
+            return Ui.Set(languages.gameObject.AddComponent<InitializerDropdownAllLanguages>(), "languageDropdown", dropdown);
         }
     }
 }

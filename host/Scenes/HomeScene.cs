@@ -1,6 +1,7 @@
 // The home scene (Dalvatro_AppSettings' home scene): the page manager with the home page, which the
-// synchronization manager opens, the model, procedure and datasheet pages; the menu buttons (Training, Maintenance,
-// Editor2D, remote assistance, troubleshooting), the logout, the top bar and the popups the code opens by name.
+// synchronization manager opens, the model, procedure, datasheet and PDF viewer pages; the menu buttons (Training,
+// Maintenance, Editor2D, remote assistance, troubleshooting), the logout, the top bar with the catalogue's sync button
+// and the popups the code opens by name.
 using System.Collections.Generic;
 using Dalvatro;
 using Dorlenia.UI;
@@ -17,13 +18,19 @@ namespace Host.Scenes
         public static void Build(Scene scene)
         {
             Shared.EventSystem();
-            Shared.Topbar();
+            UnityCanvasButton syncButton = Shared.CanvasButton("Sync", Shared.Topbar().transform);
+            var syncer = syncButton.gameObject.AddComponent<SyncButton>();
+            syncer.contentSynchroniseButton = syncButton;
+            syncButton.button.onClick.AddListener(syncer.ProceduresContentSynchronise);
             var pages = Ui.Add<PageManager>("PageManager", null);
             var home = Ui.Add<HomePage>("Home", pages.transform);
             var sync = Ui.Add<SynchronizationManager>("SynchronizationManager", null);
             sync.downloaderConfiguration = sync.gameObject.AddComponent<DefaultDownloaderConfiguration>();
+            var pdf = Ui.Add<PdfViewerSelectionPage>("PdfViewerSelection", pages.transform, false);
+            pdf.pdfViewer = Ui.Add<Paroxe.PdfRenderer.PDFViewer>("PdfViewer", pdf.transform);
+            Shared.CanvasButton("ClosePdf", pdf.transform, () => pages.SetPageByName(home.name));
             // The other pages are built by the other files of this partial class.
-            Ui.Set(pages, "pages", new List<Page> { home, ProcedurePage(pages.transform), DatasheetPage(pages.transform), ModelPage(pages.transform, sync.downloaderConfiguration) });
+            Ui.Set(pages, "pages", new List<Page> { home, ProcedurePage(pages.transform), DatasheetPage(pages.transform), ModelPage(pages.transform, sync.downloaderConfiguration), pdf });
             var training = Shared.CanvasButton("Training", home.transform).gameObject.AddComponent<TrainingButton>();
             training.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(training.OnClick);
             var logout = Shared.CanvasButton("Logout", home.transform).gameObject.AddComponent<LogoutButtonDalvatro>();
@@ -31,8 +38,10 @@ namespace Host.Scenes
             MenuButton<MaintenanceButton>("Maintenance", home.transform);
             MenuButton<RemoteAssistanceButton>("RemoteAssistance", home.transform);
             MenuButton<Editor2DButton>("Editor2D", home.transform);
-            Ui.Set(MenuButton<TroubleShootingButton>("Troubleshooting", home.transform), "troubleShootingScene", TroubleshootingScene.Name);
+            Ui.Set(Ui.Set(MenuButton<TroubleShootingButton>("Troubleshooting", home.transform), "troubleShootingScene", TroubleshootingScene.Name), "pdfViewerSelectionPage", pdf);
             Shared.Popup<PopupInstanceTMPro>("MainPopup");
+            Shared.Popup<PopupInstanceTMPro>("ErrorPopup");
+            LanguageChoice("ProcedureLanguage", Shared.Popup<PopupInstanceTMPro>(ProcedureButton.LANGUAGES_POPUP).transform);
             Shared.Popup<PopupInstanceTMPro>("EnableChecklist");
             Shared.Popup<PopupInstanceTMPro>("SendOfflineDataPopup");
         }

@@ -1,5 +1,5 @@
 // The troubleshooting scene (TroubleShootingButton's scene): the questions panel with its numbered steps, the answers
-// and the solutions, and TroubleshootingManager, which opens its tree file in debug mode.
+// and the solutions, TroubleshootingManager, which opens its tree file in debug mode, and the main popup (the way home).
 using Dorlenia.UI;
 using EnhancedUI.EnhancedScroller;
 using TMPro;
@@ -40,6 +40,7 @@ namespace Host.Scenes
             panels.solutionScroller = Scroller<SolutionSelectionScroller>("Solutions", panels.solutionPanel.transform, solution);
 
             Ui.Set(Ui.Add<TroubleshootingManager>("TroubleshootingManager", null), "questionsPanelManager", panels);
+            Shared.Popup<PopupInstanceTMPro>("MainPopup");
         }
 
         /// <summary>A list of cells: its scroll view, the EnhancedScroller and the delegate T that makes the cells from the prefab.</summary>

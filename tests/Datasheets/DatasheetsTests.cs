@@ -71,8 +71,8 @@ namespace Tests.Datasheets
         {
             Click("CreateDatasheet");
             EngineLoop.Frame(); // the fields of the last form go at the end of the frame
-            var fields = PopupManager.GetPopup("DatasheetFormPopup").GetComponentsInChildren<DatasheetFormItem>();
-            for (int i = 0; i < values.Length; i++) UserInput.Type(fields[i].inputField.gameObject, values[i]);
+            Assert.Contains(UserInput.List(), line => line.StartsWith("Value#2 ")); // the user's list names the form's second field so
+            for (int i = 0; i < values.Length; i++) UserInput.Type(UserInput.Find($"Value#{i + 1}"), values[i]);
             Click("Confirm");
         }
 

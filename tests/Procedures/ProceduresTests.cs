@@ -46,12 +46,16 @@ namespace Tests.Procedures
             guide.steps.Add(Step(2, "Stop the pump", -1, Timed(new Show2DMessageCommand { message = "Stop the pump" }, 20)));
             guide.steps.Add(Step(3, "Check the valve", -1, Timed(new Show2DMessageCommand { message = "Check the valve" }, 30)));
             Remote("scenes/-2d-procedures-/Manuals_guide_1.xml", guide.Serialize());
-            foreach (var (name, draft) in new[] { ("Cover guide", false), ("Valve guide", true) })
-            {
-                var other = new DorleniaAnimation { name = name, description = "", draft = draft, procedureType = ProcedureType.PROC_2D, modelGuid = "Manuals" };
-                other.steps.Add(Step(0, DorleniaAnimation.BASESTEP_LABEL, -1));
-                Remote($"scenes/-2d-procedures-/Manuals_{name[0]}_1.xml", other.Serialize());
-            }
+            PublishEmpty2D("Cover guide");
+            PublishEmpty2D("Valve guide", true);
+        }
+
+        /// <summary>A 2D procedure of the model "Manuals" with no steps.</summary>
+        void PublishEmpty2D(string name, bool draft = false)
+        {
+            var other = new DorleniaAnimation { name = name, description = "", draft = draft, procedureType = ProcedureType.PROC_2D, modelGuid = "Manuals" };
+            other.steps.Add(Step(0, DorleniaAnimation.BASESTEP_LABEL, -1));
+            Remote($"scenes/-2d-procedures-/Manuals_{name[0]}_1.xml", other.Serialize());
         }
 
         /// <summary>Home, the training menu and a model's row clicked in the model list.</summary>
@@ -59,6 +63,12 @@ namespace Tests.Procedures
         {
             if (SceneManager.GetActiveScene().name != Host.Scenes.HomeScene.Name) SceneManager.LoadScene(Host.Scenes.HomeScene.Name);
             Click("Training");
+            return SelectModel(model);
+        }
+
+        /// <summary>A model's row clicked in the model list, once the list is there.</summary>
+        static ProcedureSelectionPage SelectModel(string model)
+        {
             Until(() => StatusHolder.instance.IsPopulated() && !PopupManager.AnyPopupIsOpen());
             UserInput.Click(UnityEngine.Object.FindObjectsOfType<ModelButtonScript>().Single(b => b.transform.Find("Name").GetComponent<TMPro.TMP_Text>().text == model).transform.Find("Select").gameObject);
             var page = UnityEngine.Object.FindObjectOfType<ProcedureSelectionPage>();
@@ -100,6 +110,20 @@ namespace Tests.Procedures
             Run(new LoginRequest("ann", "secret"));
             UserManager.instance.offlineMode = true;
             Assert.Equal(new[] { "Cover guide", "Pump guide" }, Rows(OpenProcedurePage()));
+        }
+
+        [Fact]
+        public void TheSyncButtonBringsTheServersNewProceduresAndShowsTheErrorsItSkipped()
+        {
+            Publish2D();
+            OpenProcedurePage();
+            PublishEmpty2D("Oil guide");
+            Remote("scenes/-2d-procedures-/Manuals_broken_1.xml", "not a procedure");
+            Click("Sync");
+            Until(() => GameObject.Find("ErrorPopup") != null);
+            UserInput.Click(GameObject.Find("ErrorPopup/Ok"));
+            ProcedureSelectionPage page = SelectModel("Manuals");
+            Until(() => Rows(page).SequenceEqual(new[] { "Cover guide", "Oil guide", "Pump guide" }));
         }
 
         /// <summary>The scene "Pump" whose procedure "Check" lifts the pump's body, scales the pump, highlights and paints
@@ -171,6 +195,20 @@ namespace Tests.Procedures
             Click("Play");
             Until(() => Text("bottomText") == "Solleva il corpo" && GameObject.Find("StepImage/Image")?.GetComponent<UnityEngine.UI.Image>().sprite?.name == "foto.png");
             Assert.Equal("Solleva", Text("StepName"));
+        }
+
+        [Fact]
+        public void AProcedureWithoutTheUsersLanguageOffersItsOwnAndPlaysInTheOneChosen()
+        {
+            Publish2D();
+            PlayerPrefs.SetString("procedureLanguage", "it");
+            OpenProcedurePage();
+            Click("Open");
+            Until(() => GameObject.Find("LanguagesPopup") != null);
+            Assert.Equal(new[] { "English" }, GameObject.Find("ProcedureLanguage").GetComponent<TMPro.TMP_Dropdown>().options.Select(o => o.text));
+            Click("Yes");
+            Until(() => SceneManager.GetActiveScene().name == Host.Scenes.Player2DScene.Name && ProcedureManager.instance.engine.isReady);
+            Assert.Equal("en", StatusHolder.instance.selectedLanguageCode);
         }
 
         /// <summary>Feedback typed into the feedback popup and sent, as the player's feedback button offers.</summary>

@@ -345,7 +345,7 @@ namespace Dalvatro {
         void ChooseLanguageCallback() {
             // The selected code is read back from the same shared popup when the user confirms. If
             // no initializer is found, the previously stored language code is kept.
-            var initializer = PopupManager.GetPopup(LANGUAGES_POPUP).GetComponentInChildren<InitializerDropdownAllLanguages>();
+            var initializer = PopupManager.GetPopup(LANGUAGES_POPUP).GetComponentInChildren<InitializerDropdownAllLanguages>(true);
             if (initializer != null)
                 LazyCreateSingleton<StatusHolder>.instance.selectedLanguageCode = initializer.GetValue();
 
