@@ -19,7 +19,12 @@ namespace Tests
             Directory.SetCurrentDirectory(WorkDir);
             EngineLoop.Reset();
             ForgetSettings();
+            DeveloperLogOff();
         }
+
+        /// <summary>The developer log's hook lives as long as the process and writes to the folder of the last start, so
+        /// between tests and in tests that start no program the log is off; a start after ForgetSettings reads it on.</summary>
+        static void DeveloperLogOff() => Dorlenia.LogSettings.instance.DeveloperLoggingEnabled = false;
 
         /// <summary>Drops the settings singletons, so the next use reads their assets and files again as a new run does,
         /// and clears the start-up's once-a-run flags (the logger's init, the login scene's first start).</summary>
@@ -42,7 +47,8 @@ namespace Tests
         public virtual void Dispose()
         {
             EngineLoop.Reset();
-            ForgetSettings(); // a log setting a test switched on ends with it, before its folder goes
+            ForgetSettings();
+            DeveloperLogOff(); // before the test's folder goes
             Directory.SetCurrentDirectory(previousDirectory);
             try { Directory.Delete(WorkDir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
         }

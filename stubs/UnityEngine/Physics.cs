@@ -43,14 +43,15 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        static readonly string[] builtIn = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+        // The built-in layers, then the user layers the project's tag and layer settings name, from 8 on.
+        static readonly string[] layers = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "ProcedureModel", "DragPlane" };
 
         public int value { get; set; }
 
         public static implicit operator int(LayerMask mask) => mask.value;
         public static implicit operator LayerMask(int intVal) => new LayerMask { value = intVal };
 
-        public static int NameToLayer(string layerName) => Array.IndexOf(builtIn, layerName) is int i && i >= 0 && layerName != "" ? i : -1;
+        public static int NameToLayer(string layerName) => Array.IndexOf(layers, layerName) is int i && i >= 0 && layerName != "" ? i : -1;
 
         public static int GetMask(params string[] layerNames)
         {

@@ -62,6 +62,7 @@ namespace Tests.Content
             GameObject pump = models.naveAttiva.Single(m => m.positionIndex == 0).gameObject;
             Assert.Equal(3, pump.GetComponentInChildren<MeshFilter>().sharedMesh.vertexCount);
             Assert.Equal("Paint", pump.GetComponentInChildren<MeshRenderer>().sharedMaterial.name);
+            Assert.Equal(LayerMask.NameToLayer(ModelsManager.MODELS_LAYER), pump.GetComponentInChildren<MeshRenderer>().gameObject.layer);
             Image3D image = Assert.Single(MultimediaManager.instance.multimedia3DList.OfType<Image3D>());
             Assert.True(EngineLoop.RunUntil(() => image.GetComponentInChildren<UnityEngine.UI.Image>(true).sprite != null, 10));
 

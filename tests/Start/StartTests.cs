@@ -49,15 +49,25 @@ namespace Tests.Start
             }
         }
 
-        /// <summary>A new start of the program, as a new process: settings are read again from their files. With
-        /// developerLog, the settings turn the developer log and the crash-log offer on, as a build that ships them on.</summary>
-        static void StartProgram(bool developerLog = false)
+        /// <summary>A new start of the program, as a new process after the user quit the last run: settings are read
+        /// again from their files.</summary>
+        static void StartProgram()
         {
-            EngineLoop.Reset();
+            EngineLoop.Quit();
             ForgetSettings();
-            if (developerLog) LogSettings.instance.DeveloperLoggingEnabled = Dalvatro_AppSettings.instance.sendCrashLogAutomatically = true;
             Program.Start(Program.FirstScene);
         }
+
+        /// <summary>A start after a run that did not quit; a second later, as the log files are named to the second.</summary>
+        static void StartAfterACrash()
+        {
+            EngineLoop.RunFor(1);
+            EngineLoop.Reset();
+            StartProgram();
+            Until(() => Message == "The application closed unexpectedly last time. Send its log to the developers?");
+        }
+
+        static string[] LogFiles(string pattern) => Directory.GetFiles(Path.Combine(Application.persistentDataPath, "Log"), pattern).Select(Path.GetFileName).ToArray();
 
         static void Until(Func<bool> condition) => Assert.True(EngineLoop.RunUntil(condition, 20));
         static bool Shown(string name) => GameObject.Find(name) != null;
@@ -206,10 +216,9 @@ namespace Tests.Start
         /// gives the company name.</summary>
         void SendTheCrashLogAs(string client)
         {
-            StartProgram(true);
+            StartProgram();
             PassFirstStart();
-            StartProgram(true);
-            Until(() => Message == "The application closed unexpectedly last time. Send its log to the developers?");
+            StartAfterACrash();
             Click("Yes");
             Type("PopupInput", client);
             Click("Ok");
@@ -224,7 +233,22 @@ namespace Tests.Start
         {
             SendTheCrashLogAs("Demo");
             Until(() => Message == "The log has been sent.");
-            Assert.True(File.Exists(ServerFile("logs/Demo/CrashLog_dev_log.log")));
+            string crashLog = Assert.Single(LogFiles("CrashLog_*.log"));
+            Assert.True(File.Exists(ServerFile("logs/Demo/" + crashLog)));
+            Assert.Empty(LogsToSend);
+        }
+
+        [Fact]
+        public void EachRunThatDidNotQuitKeepsItsOwnCrashLogAndTheNextStartGoesOn()
+        {
+            StartProgram();
+            PassFirstStart();
+            StartAfterACrash();
+            Click("No");
+            StartAfterACrash();
+            Click("No");
+            Until(() => Shown("LoginForm") && !PopupManager.AnyPopupIsOpen());
+            Assert.Equal(2, LogFiles("CrashLog_*.log").Length);
             Assert.Empty(LogsToSend);
         }
 
@@ -233,21 +257,24 @@ namespace Tests.Start
         {
             SendTheCrashLogAs("Nobody");
             Until(() => Message?.StartsWith("The log could not be sent: ") == true);
-            Assert.Equal(new[] { "CrashLog_dev_log.log" }, LogsToSend);
+            Assert.Equal(LogFiles("CrashLog_*.log"), LogsToSend);
         }
 
         [Fact]
-        public void TheSettingsLogListSendsALogUnderTheCompanyGiven()
+        public void TheSettingsLogListShowsALogByItsTimeAndSendsItUnderTheCompanyGiven()
         {
-            StartProgram(true);
+            StartProgram();
             PassFirstStart();
             Click("SettingsButton");
             Click("LogListButton");
+            Until(() => Shown("LogName"));
+            DateTime shown = DateTime.ParseExact(GameObject.Find("LogName").GetComponent<TMPro.TMP_Text>().text, "dd/MM/yyyy HH:mm", null);
+            Assert.InRange(DateTime.Now - shown, TimeSpan.Zero, TimeSpan.FromMinutes(2));
             Click("SendLog");
             Type("PopupInput", "Demo");
             Click("Ok");
             Until(() => Message == "The log has been sent.");
-            Assert.True(File.Exists(ServerFile("logs/Demo/dev_log.log")));
+            Assert.True(File.Exists(ServerFile("logs/Demo/" + Assert.Single(LogFiles("*.log")))));
         }
 
         /// <summary>The server offers version 2.0.0, whose installer is a file of its store.</summary>
