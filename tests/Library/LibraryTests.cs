@@ -149,5 +149,22 @@ namespace Tests.Library
             Assert.Contains("broken", parallel.errorMsg);
             Assert.False(waiting.running);
         }
+
+        /// <summary>A waiting child that fails as it starts (here: one already run) hands its place to the next, each
+        /// started once, when the parent ignores failures.</summary>
+        [Fact]
+        public void ParallelCoroutineUnderItsLimitStartsEachWaitingChildOnce()
+        {
+            int ran = 0;
+            var spent = new DelegateCoroutine(() => ran++) { canIgnoreFailureAsChild = true };
+            RunToEnd(spent);
+            var parallel = new ParallelCoroutine(1) { ignoreChildFailure = true };
+            parallel.AddChildCoroutine(new DelegateCoroutine(() => ran++));
+            parallel.AddChildCoroutine(spent);
+            parallel.AddChildCoroutine(new DelegateCoroutine(() => ran++));
+            RunToEnd(parallel);
+            Assert.True(parallel.success, parallel.errorMsg);
+            Assert.Equal(3, ran);
+        }
     }
 }

@@ -94,10 +94,11 @@ namespace Dorlenia
 
             if (waitingChildrens.Count > 0)
             {
-                // Starting the child may end it at once and call back into this method, so the
-                // list is changed while the first entry is still in place.
-                RunChild(waitingChildrens[0]);
+                // Starting the child may end it at once and call back into this method, so it
+                // leaves the list before it starts.
+                BaseCoroutine next = waitingChildrens[0];
                 waitingChildrens.RemoveAt(0);
+                RunChild(next);
             }
         }
 
@@ -111,8 +112,9 @@ namespace Dorlenia
                     Debug.LogWarning("Child " + child.GetType().Name + " failure ignored in ParallelCoroutine");
                 if (waitingChildrens.Count > 0)
                 {
-                    RunChild(waitingChildrens[0]);
+                    BaseCoroutine next = waitingChildrens[0];
                     waitingChildrens.RemoveAt(0);
+                    RunChild(next);
                 }
             }
             else
