@@ -33,7 +33,7 @@ namespace Host.Scenes
             var ai = Helper<AiHelper3D_Dalvatro>(prefabs);
             ai.animationController = ai.gameObject.AddComponent<AiAnimator>();
             manager.aiHelperPrefab = ai;
-            CallScene.Microphones(null);
+            Shared.Microphones(null);
             return manager;
         }
 

@@ -6,7 +6,6 @@
 using Dalvatro;
 using Dorlenia.UI;
 using EnhancedUI.EnhancedScroller;
-using FrameS;
 using RemoteAssistance;
 using UnityEditor.Events;
 using UnityEngine;
@@ -53,7 +52,7 @@ namespace Host.Scenes
             Ui.Button("StopScreenShare", buttons, call.StopScreenShare);
             Ui.Set(call, "screenshareContainer", Ui.Panel("OtherUserScreenshare", normal.transform, false));
             Ui.Button("LeaveCall", buttons, call.LeaveCall);
-            Microphones(root.transform);
+            Shared.Microphones(root.transform);
 
             var chat = Ui.Scroll("Chat", root.transform).gameObject.AddComponent<ChatBox>();
             Ui.Set(chat, "enhancedScroller", chat.gameObject.AddComponent<EnhancedScroller>());
@@ -72,26 +71,6 @@ namespace Host.Scenes
             Ui.Button("ShareFile", root.transform, call.ShareFile);
             Shared.Popup<PopupInstanceTMPro>(RemoteAssistanceCallUI.RA_POPUP_GUID, root.transform);
             return root;
-        }
-
-        /// <summary>The microphone chooser (AudioOptions): its button opens the list of microphones, whose buttons choose one.</summary>
-        public static AudioOptions Microphones(Transform parent)
-        {
-            var options = Ui.Add<AudioOptions>("AudioOptions", parent);
-            Ui.Set(options, "selectedMicText", Ui.Text("Microphone", Ui.Button("MicrophoneButton", options.transform, options.ToggleDropdown).transform));
-            Ui.Set(Ui.Set(options, "openArrow", Ui.Panel("OpenArrow", options.transform)), "closeArrow", Ui.Panel("CloseArrow", options.transform));
-            GameObject list = Ui.Scroll("MicrophoneList", options.transform).gameObject;
-            Ui.Set(options, "dropdownContainer", list);
-            var item = Ui.Add<MicrophoneItem>("MicrophoneItem", Ui.Panel("Prefabs", options.transform, false).transform);
-            foreach (string state in new[] { "Idle", "Selected" })
-            {
-                Button button = Ui.Button("button" + state, item.transform);
-                UnityEventTools.AddPersistentListener(button.onClick, item.OnSelectMicrophone);
-                Ui.Set(Ui.Set(item, "button" + state, button.gameObject), "text" + state, Ui.Text("text" + state, button.transform));
-            }
-            var scroller = list.AddComponent<MicrophoneScroller>();
-            Ui.Set(Ui.Set(Ui.Set(scroller, "audioOptions", options), "microphoneItemPrefab", item), "enhancedScroller", list.AddComponent<EnhancedScroller>());
-            return Ui.Set(options, "microphoneScroller", scroller);
         }
 
         /// <summary>A chat line, which opens its file when clicked.</summary>

@@ -1,7 +1,10 @@
 // What most scenes hold, built from the project's classes: the event system, the popups PopupManager opens by
-// name, the top bar and buttons wrapped as the project's AbstractButton.
+// name, the top bar, buttons wrapped as the project's AbstractButton and the microphone chooser.
 using Dalvatro;
 using Dorlenia.UI;
+using EnhancedUI.EnhancedScroller;
+using FrameS;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -56,6 +59,26 @@ namespace Host.Scenes
             Ui.Set(bar, "homeButton", CanvasButton("HomeButton", bar.transform, bar.OnClickHome));
             if (assistant != null) Ui.Set(bar, "aiButton", CanvasButton("AiButton", bar.transform, assistant.InitProcedureAssistant));
             return bar;
+        }
+
+        /// <summary>The microphone chooser (AudioOptions): its button opens the list of microphones, whose buttons choose one.</summary>
+        public static AudioOptions Microphones(Transform parent)
+        {
+            var options = Ui.Add<AudioOptions>("AudioOptions", parent);
+            Ui.Set(options, "selectedMicText", Ui.Text("Microphone", Ui.Button("MicrophoneButton", options.transform, options.ToggleDropdown).transform));
+            Ui.Set(Ui.Set(options, "openArrow", Ui.Panel("OpenArrow", options.transform)), "closeArrow", Ui.Panel("CloseArrow", options.transform));
+            GameObject list = Ui.Scroll("MicrophoneList", options.transform).gameObject;
+            Ui.Set(options, "dropdownContainer", list);
+            var item = Ui.Add<MicrophoneItem>("MicrophoneItem", Ui.Panel("Prefabs", options.transform, false).transform);
+            foreach (string state in new[] { "Idle", "Selected" })
+            {
+                Button button = Ui.Button("button" + state, item.transform);
+                UnityEventTools.AddPersistentListener(button.onClick, item.OnSelectMicrophone);
+                Ui.Set(Ui.Set(item, "button" + state, button.gameObject), "text" + state, Ui.Text("text" + state, button.transform));
+            }
+            var scroller = list.AddComponent<MicrophoneScroller>();
+            Ui.Set(Ui.Set(Ui.Set(scroller, "audioOptions", options), "microphoneItemPrefab", item), "enhancedScroller", list.AddComponent<EnhancedScroller>());
+            return Ui.Set(options, "microphoneScroller", scroller);
         }
     }
 }
