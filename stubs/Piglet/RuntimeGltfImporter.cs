@@ -1,4 +1,5 @@
-// Stand-in for Piglet's runtime glTF importer: SharpGLTF reads the file; its nodes become GameObjects with MeshFilter/Mesh and MeshRenderer, one named material per primitive.
+// Stand-in for Piglet's runtime glTF importer: SharpGLTF reads the file; its nodes become GameObjects with MeshFilter/Mesh and MeshRenderer, one named material per primitive;
+// its animations become clips of a legacy Animation on the model's root, each under the animation's name and as long as it (the clips move nothing).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,6 +10,7 @@ using GltfMesh = SharpGLTF.Schema2.Mesh;
 using GltfMaterial = SharpGLTF.Schema2.Material;
 using Mesh = UnityEngine.Mesh;
 using Material = UnityEngine.Material;
+using GltfAnimation = SharpGLTF.Schema2.Animation;
 
 namespace Piglet
 {
@@ -68,6 +70,15 @@ namespace Piglet
             foreach (Node node in model.DefaultScene?.VisualChildren ?? model.LogicalNodes.Where(n => n.VisualParent == null))
                 AddNode(node, root.transform, meshes, ref done);
             OnProgress?.Invoke(GltfImportStep.Node, done, model.LogicalNodes.Count);
+            if (model.LogicalAnimations.Count > 0)
+            {
+                var animation = root.AddComponent<UnityEngine.Animation>();
+                foreach (GltfAnimation gltfAnimation in model.LogicalAnimations)
+                {
+                    string name = gltfAnimation.Name ?? "Animation" + gltfAnimation.LogicalIndex;
+                    animation.AddClip(new AnimationClip { name = name, length = gltfAnimation.Duration }, name);
+                }
+            }
             root.SetActive(options.ShowModelAfterImport);
             OnCompleted?.Invoke(root);
         }

@@ -73,7 +73,7 @@ namespace Tests.Content
 
         /// <summary>A scene "Pump" on the server: its configuration with model 0 (pump.zip) running proc_check.xml,
         /// whose step shows the model and the slide image M1 (photo.png); the custom material Paint on the model's body;
-        /// a 3D text; the model's bundle, thumbnail and info; the image in the shared files.</summary>
+        /// a 3D text; the model's bundle (a triangle with animations), thumbnail and info; the image in the shared files.</summary>
         protected void PublishScene()
         {
             Remote("scenes/Pump/configuration.json", "{\"version\":3,\"sceneName\":\"Pump\",\"models\":[{\"id\":0,\"modelName\":\"pump.zip\",\"position\":{\"x\":0.0,\"y\":0.0,\"z\":0.0},\"procedureNames\":[\"proc_check.xml\"]}]}");
@@ -99,11 +99,17 @@ namespace Tests.Content
             Remote("assetbundles/pump.png", image.EncodeToPNG());
             Remote("assetbundles/pump.json", "{}");
 
-            byte[] triangle = new float[] { 0, 0, 0, 1, 0, 0, 0, 1, 0 }.SelectMany(BitConverter.GetBytes).ToArray();
+            // A triangle, then the keys of a 0.5 s animation (its times, the body's positions), shared by the model's
+            // animations: "open" and an avatar's rig (body postures, a mouth clip per viseme).
+            byte[] buffer = new float[] { 0, 0, 0, 1, 0, 0, 0, 1, 0, 0, 0.5f, 0, 0, 0, 0, 1, 0 }.SelectMany(BitConverter.GetBytes).ToArray();
+            string animations = string.Join(",", "open body_waiting body_talking lip_sil lip_a lip_e lip_i lip_o lip_u lip_p lip_f lip_t lip_s lip_k lip_r".Split(' ').Select(name =>
+                $"{{\"name\":\"{name}\",\"samplers\":[{{\"input\":1,\"output\":2}}],\"channels\":[{{\"sampler\":0,\"target\":{{\"node\":0,\"path\":\"translation\"}}}}]}}"));
             string gltf = "{\"asset\":{\"version\":\"2.0\"},\"scene\":0,\"scenes\":[{\"nodes\":[0]}],\"nodes\":[{\"name\":\"body\",\"mesh\":0}]," +
                 "\"meshes\":[{\"primitives\":[{\"attributes\":{\"POSITION\":0},\"material\":0}]}],\"materials\":[{\"name\":\"steel\"}]," +
-                "\"accessors\":[{\"bufferView\":0,\"componentType\":5126,\"count\":3,\"type\":\"VEC3\",\"min\":[0,0,0],\"max\":[1,1,0]}]," +
-                $"\"bufferViews\":[{{\"buffer\":0,\"byteLength\":36}}],\"buffers\":[{{\"byteLength\":36,\"uri\":\"data:application/octet-stream;base64,{Convert.ToBase64String(triangle)}\"}}]}}";
+                "\"accessors\":[{\"bufferView\":0,\"componentType\":5126,\"count\":3,\"type\":\"VEC3\",\"min\":[0,0,0],\"max\":[1,1,0]}," +
+                "{\"bufferView\":1,\"componentType\":5126,\"count\":2,\"type\":\"SCALAR\",\"min\":[0],\"max\":[0.5]},{\"bufferView\":2,\"componentType\":5126,\"count\":2,\"type\":\"VEC3\"}]," +
+                $"\"animations\":[{animations}],\"bufferViews\":[{{\"buffer\":0,\"byteLength\":36}},{{\"buffer\":0,\"byteOffset\":36,\"byteLength\":8}},{{\"buffer\":0,\"byteOffset\":44,\"byteLength\":24}}]," +
+                $"\"buffers\":[{{\"byteLength\":68,\"uri\":\"data:application/octet-stream;base64,{Convert.ToBase64String(buffer)}\"}}]}}";
             using var zip = new MemoryStream();
             using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
             using (var writer = new StreamWriter(archive.CreateEntry("pump.gltf").Open()))

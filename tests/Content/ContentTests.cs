@@ -109,16 +109,14 @@ namespace Tests.Content
             Assert.Equal(new[] { "proc_a.json", "proc_b.xml", "proc_c.json" }, v2.models[0].procedureNames.Concat(v2.orphanProcedures));
         }
 
-        /// <summary>Loads the procedure, gives the pump an avatar's rig (body postures, a mouth clip per viseme) and adds the
+        /// <summary>Loads the procedure, whose pump's glTF holds an avatar's rig (body postures, a mouth clip per viseme), and adds the
         /// bot to it as the slide's assistant, saved to the slide's file and spawned from it as the procedure load does.</summary>
         AbstractAiHelper Assistant(string botId, out Animation rig)
         {
             PublishScene();
             ProcedureManager player = OpenPlayer(out _);
             Assert.True(EngineLoop.RunUntil(() => player.engine.isReady, 30));
-            rig = ManagersHUB.instance.modelsMan.FindNaveById(0).gameObject.AddComponent<Animation>();
-            foreach (string clip in "body_waiting body_talking lip_sil lip_a lip_e lip_i lip_o lip_u lip_p lip_f lip_t lip_s lip_k lip_r".Split(' '))
-                rig.AddClip(new AnimationClip { length = 0.5f }, clip);
+            rig = ManagersHUB.instance.modelsMan.FindNaveById(0).gameObject.GetComponent<Animation>();
             AiManager assistants = ManagersHUB.instance.aiManager;
             assistants.AddAiToModel(0, botId);
             assistants.SaveSlideData(0);

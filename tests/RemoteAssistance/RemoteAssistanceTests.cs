@@ -16,27 +16,29 @@ namespace Tests.RemoteAssistance
     /// <summary>
     /// Ann, an operator, runs the program (RemoteAssistanceManager and the call screen) against stubs/Server. Bob, an
     /// assistant on another machine, is played with the same project classes: his own notification server
-    /// connection and call, and his own session for the status posts.
+    /// connection and call, and his own session for the status posts. Carl is another operator.
     /// </summary>
     public class RemoteAssistanceTests : EngineTest
     {
         readonly string data;
         readonly WebApplication server;
         readonly RemoteAssistanceConfig config;
-        readonly UserSession bob;
+        readonly UserSession bob, carl;
 
         public RemoteAssistanceTests()
         {
             data = Path.Combine(WorkDir, "server");
             Directory.CreateDirectory(data);
             File.WriteAllText(Path.Combine(data, "users.json"),
-                "[{\"user\":\"ann\",\"password\":\"a\",\"role\":\"operator\"},{\"user\":\"bob\",\"password\":\"b\",\"role\":\"assistant\"}]");
+                "[{\"user\":\"ann\",\"password\":\"a\",\"role\":\"operator\"},{\"user\":\"bob\",\"password\":\"b\",\"role\":\"assistant\"}," +
+                "{\"user\":\"carl\",\"password\":\"c\",\"role\":\"operator\"}]");
             server = StandInServer.Server.Start(data, 0);
             typeof(ServicesManager).GetMethod("OnApplicationStart", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             Services.microservicesStrategyURL = StandInServer.Server.BaseUrl(server);
             string ws = Services.microservicesStrategyURL.Replace("http", "ws");
             config = new RemoteAssistanceConfig { notificationServerUri = ws + "/notifications", signalingServerUri = ws + "/signaling" };
             bob = LogIn("bob", "b");
+            carl = LogIn("carl", "c");
             LogIn("ann", "a");
         }
 
@@ -78,6 +80,10 @@ namespace Tests.RemoteAssistance
             Assert.True(EngineLoop.RunUntil(() => done) && get.isSuccess, get.Error);
             return get.users.Users;
         }
+
+        /// <summary>The status the user last posted, as the server keeps it.</summary>
+        string Status(string user) =>
+            (string)System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(data, "ra/users.json"))).AsObject().Single(u => (string)u.Value["user"] == user).Value["status"];
 
         /// <summary>A client on another machine: its connection to the notification server, its status posted available.</summary>
         sealed class Peer
@@ -161,13 +167,15 @@ namespace Tests.RemoteAssistance
         }
 
         [Fact]
-        public void BothClientsConnectAndSeeEachOtherAsAvailable()
+        public void BothClientsConnectAndEachOperatorListsTheAssistantAlone()
         {
             Peer peer = ConnectBoth();
-            UserStatusPost seenByAnn = Assert.Single(Available()).value, seenByBob = Assert.Single(Available(bob)).value;
+            new Peer(config.notificationServerUri, carl);
+            UserStatusPost seenByAnn = Assert.Single(Available()).value;
 
             Assert.Equal(("bob", peer.id), (seenByAnn.user, seenByAnn.clientID));
-            Assert.Equal(("ann", "available"), (seenByBob.user, seenByBob.status));
+            Assert.Equal("bob", Assert.Single(Available(carl)).value.user);
+            Assert.Equal("available", Status("ann"));
         }
 
         [Fact]
@@ -184,12 +192,12 @@ namespace Tests.RemoteAssistance
             Assert.False(Manager.IsInCall);
 
             (CallScreen screen, CallManager bobCall) = Call(peer);
-            Assert.Empty(Available(bob));
+            Assert.Equal("busy", Status("ann"));
             screen.LeaveCall();
 
             Assert.True(EngineLoop.RunUntil(() => screen.closed && !bobCall.IsCallActive));
             Assert.False(Manager.IsInCall);
-            Assert.True(EngineLoop.RunUntil(() => Available(bob).Length == 1));
+            Assert.True(EngineLoop.RunUntil(() => Status("ann") == "available"));
         }
 
         [Fact]

@@ -64,7 +64,7 @@ namespace Tests.Start
             EngineLoop.RunFor(1);
             EngineLoop.Reset();
             StartProgram();
-            Until(() => Message == "The application closed unexpectedly last time. Send its log to the developers?");
+            Until(() => Message == "The last run of the application ended unexpectedly or had errors. Send its log to the developers?");
         }
 
         static string[] LogFiles(string pattern) => Directory.GetFiles(Path.Combine(Application.persistentDataPath, "Log"), pattern).Select(Path.GetFileName).ToArray();

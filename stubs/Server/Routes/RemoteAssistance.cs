@@ -1,7 +1,7 @@
 // Stand-in for the remote-assistance servers: the notification WebSocket at "/notifications" (it gives each client an
 // id, opens call rooms and relays each notification to the client it names), the call library's signalling WebSocket
 // at "/signaling" (it pairs the two calls of an address and hands on what they send) and the services' ra/* routes
-// (the status each user posts, kept in ra/users.json of the data folder, and the users available).
+// (the status each user posts, kept in ra/users.json of the data folder, and the assistants and administrators available).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -156,7 +156,8 @@ namespace StandInServer.Routes
                 return Services.Reply(null);
             });
 
-            // The users of the asker's company and product, other than the asker, whose last status is available.
+            // The users of the asker's company and product who take calls (assistants and administrators), other than the
+            // asker, whose last status is available.
             app.MapGet("/ra/getAvailableRAUsers", (HttpRequest request) =>
             {
                 if (store.UserOf(request) == null) return Results.Unauthorized();
@@ -165,7 +166,8 @@ namespace StandInServer.Routes
                 lock (gate)
                     foreach (var (_, post) in store.Read("ra/users.json") as JsonObject ?? new JsonObject())
                         if ((string)post["company"] == q["company"] && (string)post["productID"] == q["productID"]
-                            && (string)post["user"] != q["user"] && (string)post["status"] == "available")
+                            && (string)post["user"] != q["user"] && (string)post["status"] == "available"
+                            && (string)post["role"] is "assistant" or "administrator")
                             users.Add(new JsonObject { ["value"] = post.DeepClone() });
                 return Services.Reply(null, new JsonObject { ["Users"] = users });
             });
