@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Dorlenia.Services;
 using Microsoft.AspNetCore.Builder;
@@ -83,7 +84,7 @@ namespace Tests.RemoteAssistance
 
         /// <summary>The status the user last posted, as the server keeps it.</summary>
         string Status(string user) =>
-            (string)System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(data, "ra/users.json"))).AsObject().Single(u => (string)u.Value["user"] == user).Value["status"];
+            (string)JsonNode.Parse(File.ReadAllText(Path.Combine(data, "ra/users.json"))).AsObject().Single(u => (string)u.Value["user"] == user).Value["status"];
 
         /// <summary>A client on another machine: its connection to the notification server, its status posted available.</summary>
         sealed class Peer
