@@ -43,6 +43,7 @@ namespace Zallevel.Unity.Audio.Stt
 
         private VoskRecognizer _recognizer;
         private bool _running;
+        private Task _workTask;
         private readonly ConcurrentQueue<short[]> _threadedBufferQueue = new ConcurrentQueue<short[]>();
         private readonly ConcurrentQueue<(string, bool)> _threadedResultQueue = new ConcurrentQueue<(string, bool)>();
 
@@ -77,7 +78,7 @@ namespace Zallevel.Unity.Audio.Stt
 
                 _threadedBufferQueue.Clear();
                 _running = true;
-                Task.Run(ThreadedWork);
+                _workTask = (_workTask ?? Task.CompletedTask).ContinueWith(_ => ThreadedWork(), TaskScheduler.Default).Unwrap();
                 OnRecognitionStart?.Invoke();
             }
         }

@@ -79,6 +79,7 @@ namespace Zallevel.Unity.Audio.Vosk
         private bool _isInitializing;
         private bool _didInit;
         private bool _running;
+        private Task _workTask;
 
         private void Start()
         {
@@ -198,7 +199,7 @@ namespace Zallevel.Unity.Audio.Vosk
                     ZallevelLogger.Log(LogLevel.Information, "Start Recording");
                     _running = true;
 #pragma warning disable CS4014
-                    Task.Run(ThreadedWork).ConfigureAwait(false);
+                    _workTask = (_workTask ?? Task.CompletedTask).ContinueWith(_ => ThreadedWork(), TaskScheduler.Default).Unwrap();
 #pragma warning restore CS4014
                     OnRecognitionStart?.Invoke();
                 }
@@ -346,6 +347,7 @@ namespace Zallevel.Unity.Audio.Vosk
                     {
                         ZallevelLogger.Log(LogLevel.Error, "Error loading model file: " + url);
                         ZallevelLogger.Log(LogLevel.Error, www.error);
+                        yield break;
                     }
                 }
                     
@@ -372,7 +374,7 @@ namespace Zallevel.Unity.Audio.Vosk
             {
                 OnStatusUpdated?.Invoke("Decompressing model...");
                     
-                string dataPath = Path.Combine(Application.streamingAssetsPath, modelPath);
+                string dataPath = modelPath;
                 Stream dataStream;
                 if (dataPath.Contains("://"))
                 {
