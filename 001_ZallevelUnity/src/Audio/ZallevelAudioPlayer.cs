@@ -26,6 +26,8 @@ namespace Zallevel.Unity.Audio
         public bool IsPlaying => _isPlaying;
         
         private List<Message> _messages;
+
+        private Coroutine _playCoroutine;
         
         /// <summary>
         /// Triggered when the playback stops.
@@ -48,7 +50,7 @@ namespace Zallevel.Unity.Audio
             {
                 _isPlaying = true;
                 _messages = messages;
-                StartCoroutine(PlayMessages(messaging));
+                _playCoroutine = StartCoroutine(PlayMessages(messaging));
             }
         }
         
@@ -56,9 +58,13 @@ namespace Zallevel.Unity.Audio
         {
             if (_isPlaying)
             {
-                StopCoroutine(PlayMessages(null));
+                if (_playCoroutine != null)
+                    StopCoroutine(_playCoroutine);
+                _playCoroutine = null;
+                audioSource.Stop();
                 _isPlaying = false;
                 _messages = null;
+                OnPlayStop?.Invoke();
             }
         }
         
