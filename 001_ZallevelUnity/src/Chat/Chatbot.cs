@@ -80,6 +80,8 @@ namespace Zallevel.Unity.Chat
             List<Message> messages = new List<Message>();
             if (this.messages.Count == 0)
             {
+                if (this.botInfo == null)
+                    return messages;
                 messages = Api.GetWelcomeMessage(this.apiUrl, this.botId, this.userId, this.botInfo.WelcomeMessage);
                 if (messages.Count > 0)
                 {
@@ -97,7 +99,7 @@ namespace Zallevel.Unity.Chat
                 }
                 else
                 {
-                    if (!string.IsNullOrEmpty(this.botInfo.WelcomeBackMessage)) {
+                    if (!string.IsNullOrEmpty(this.botInfo?.WelcomeBackMessage)) {
                         messages = Api.GetWelcomeBackMessage(this.apiUrl, this.botId, this.userId, this.botInfo.WelcomeBackMessage);
                         if (messages.Count > 0)
                         {
