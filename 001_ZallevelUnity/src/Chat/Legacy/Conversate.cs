@@ -110,7 +110,7 @@ namespace Zallevel.Unity.Chat.Legacy
 
 						// Field options are filled only for an answer that has both options and a
 						// field; that answer's Field is dereferenced here.
-						if (field != null)
+						if (field != null && answerItem.Field != null)
 						{
 							// A missing maximum defaults to "1". A non-numeric value makes
 							// int.Parse throw.
