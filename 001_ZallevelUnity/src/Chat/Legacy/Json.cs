@@ -73,15 +73,25 @@ namespace Zallevel.Unity.Chat.Legacy
                     int objStart = 0;
                     int objEnd = 0;
                     bool fixed_ok = false;
+                    bool inStr = false;
                     fixAt += rawData.Length;
+                    int peek = fixAt;
+                    while (peek < json.Length && char.IsWhiteSpace(json[peek])) peek++;
+                    if (peek >= json.Length || json[peek] != '{') continue;
                     //Json object is not bounded so we need to find the end of it
                     while (!fixed_ok)
                     {
-                        // Braces are counted without regard to strings, so a brace inside a quoted
-                        // value shifts the end. Input that never balances runs past the end and
-                        // throws.
-                        if (json[fixAt + jsonLen] == '{') objStart++;
-                        if (json[fixAt + jsonLen] == '}') objEnd++;
+                        // Braces inside quoted values are not counted. Input that never balances
+                        // runs past the end and throws.
+                        char ch = json[fixAt + jsonLen];
+                        if (inStr)
+                        {
+                            if (ch == '\\') jsonLen++;
+                            else if (ch == '"') inStr = false;
+                        }
+                        else if (ch == '"') inStr = true;
+                        else if (ch == '{') objStart++;
+                        else if (ch == '}') objEnd++;
                         jsonLen++;
                         // objEnd > 0 lets leading whitespace before '{' be scanned without ending
                         // early.
@@ -90,9 +100,8 @@ namespace Zallevel.Unity.Chat.Legacy
                             string jsonObj = json.Substring(fixAt, jsonLen);
                             json = json.Substring(0, fixAt - rawData.Length) + rawData + "\"" + EscapeString(jsonObj) + "\"" + json.Substring(fixAt + jsonLen);
                             // The search resumes from inside the rewritten text. The escaped text
-                            // is longer than jsonLen, so part of it is scanned again. An
-                            // already-quoted string value contains no '{' at its start and is
-                            // consumed up to the next balanced brace.
+                            // is longer than jsonLen, so part of it is scanned again. A value
+                            // that does not start with '{' is left as it is.
                             fixAt += jsonLen;
                             fixed_ok = true;
                         }
