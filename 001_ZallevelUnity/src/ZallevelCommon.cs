@@ -18,7 +18,7 @@ namespace Zallevel.Unity
                 using (var ms = new MemoryStream())
                 {
                     serializer.WriteObject(ms, obj);
-                    return Encoding.Default.GetString(ms.ToArray());
+                    return Encoding.UTF8.GetString(ms.ToArray());
                 }
             }
             catch (System.Exception ex)
