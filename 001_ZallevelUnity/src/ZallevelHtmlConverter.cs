@@ -2,6 +2,7 @@ using ColorHelper;
 using HtmlAgilityPack;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace Zallevel.Unity
@@ -116,8 +117,8 @@ namespace Zallevel.Unity
             if (m.Success)
             {
                 int h = Convert.ToInt32(m.Groups[1].Value);
-                byte sl = Convert.ToByte(m.Groups[2].Value.Replace("%", ""));
-                byte l = Convert.ToByte(m.Groups[3].Value.Replace("%", ""));
+                byte sl = Convert.ToByte(double.Parse(m.Groups[2].Value.Replace("%", ""), CultureInfo.InvariantCulture));
+                byte l = Convert.ToByte(double.Parse(m.Groups[3].Value.Replace("%", ""), CultureInfo.InvariantCulture));
                 HEX hex = ColorConverter.HslToHex(new HSL(h, sl, l));
                 output = string.Format("#{0}", hex.Value);
             }
@@ -131,9 +132,9 @@ namespace Zallevel.Unity
             Match m = Regex.Match(input, rgbCSSPattern);
             if (m.Success)
             {
-                byte r = Convert.ToByte(m.Groups[1].Value);
-                byte g = Convert.ToByte(m.Groups[2].Value);
-                byte b = Convert.ToByte(m.Groups[3].Value);
+                byte r = Convert.ToByte(Math.Min(255d, double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)));
+                byte g = Convert.ToByte(Math.Min(255d, double.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture)));
+                byte b = Convert.ToByte(Math.Min(255d, double.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture)));
                 HEX hex = ColorConverter.RgbToHex(new RGB(r, g, b));
                 output = string.Format("#{0}", hex.Value);
             }

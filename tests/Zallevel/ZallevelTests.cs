@@ -64,6 +64,8 @@ namespace Tests.Zallevel
 
             Message answer = Assert.Single(Next(bot, () => bot.Conversate("how can I switch the pump on", false)));
             Assert.Equal("Press the <color=#008000>green button</color>.<br>Then wait for the <b>beep</b>.", ZallevelHtmlConverter.ConvertoToTextMesh(answer.Html));
+            Assert.Equal("<color=#0080FF>go</color> <color=#008000>on</color>",
+                ZallevelHtmlConverter.ConvertoToTextMesh("<span style=\"color: rgb(0, 128.5, 300)\">go</span> <span style=\"color: hsl(120, 100.0%, 25.0%)\">on</span>"));
             Assert.Equal(new[] { "p", "r", "e", "s", "sil", "t" }, answer.LipSync.TimeStamps.Take(6).Select(t => t.Viseme));
             Assert.Equal(0.4, answer.LipSync.TimeStamps[3].Stop, 3);
 
