@@ -108,8 +108,13 @@ namespace Dorlenia.Services {
                 // Queued close requests must all finish before the session is cleared, because
                 // they may still read Session while they are sent.
                 if (_onSessionClose.RequestsCount > 0) {
+                    var closingGroup = _onSessionClose;
+                    var closingPoller = _postUserActivity;
                     _onSessionClose.whenAll += delegate {
-                        EndCloseSession();
+                        if (_onSessionClose == closingGroup)
+                            EndCloseSession();
+                        else
+                            closingPoller?.Cancel();
                         callback?.Invoke();
                     };
                     _onSessionClose.SendAll();
