@@ -32,12 +32,14 @@ namespace Dorlenia.Services
 
         private async Task Read(FilesystemReadRequest request)
         {
-            // Assumed successful up front; only the missing file or cancellation branches clear
-            // it.
+            // Assumed successful up front; the missing file, I/O failure or cancellation branches
+            // clear it.
             request.isSuccess = true;
 
             if (File.Exists(request.path))
             {
+                try
+                {
                 using (FileStream sourceStream =
                     new FileStream(request.path, FileMode.Open, FileAccess.Read, FileShare.Read,
                         4096, true))
@@ -70,6 +72,12 @@ namespace Dorlenia.Services
                     });
                     Debug.Log("END request");
                 }
+                }
+                catch (Exception e)
+                {
+                    request.isSuccess = false;
+                    request.error = e.ToString();
+                }
 
             }
             else
@@ -86,8 +94,7 @@ namespace Dorlenia.Services
         {
             request.isSuccess = true;
 
-            // Only the branch that creates the directory catches exceptions; a failure writing
-            // into an existing directory propagates out of the handler.
+            // Both branches catch exceptions and record them on the request.
             if (Directory.Exists(Path.GetDirectoryName(request.path)) == false)
             {
                 try
@@ -103,7 +110,15 @@ namespace Dorlenia.Services
             }
             else
             {
-                await WriteData(request);
+                try
+                {
+                    await WriteData(request);
+                }
+                catch (Exception e)
+                {
+                    request.isSuccess = false;
+                    request.error = e.ToString();
+                }
             }
 
             request.EndCallback?.Invoke();

@@ -95,6 +95,8 @@ namespace Tests.Services
 
             Assert.Equal("file not found", Run(new GetJSON<Resource>("docs", "note")).error);
             Assert.True(Run(new GetImage("img", "logo", "png")).isSuccess);
+            Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "docs", "note.json"));
+            Assert.False(Run(new SaveJSON("docs", "note", new Resource())).isSuccess);
         }
 
         [Fact]
