@@ -48,7 +48,7 @@ namespace Dorlenia.Services {
                     RuntimePlatform.WindowsPlayer => "Windows",
                     RuntimePlatform.WindowsEditor => "Windows",
                     RuntimePlatform.Android => "Android",
-                    RuntimePlatform.OSXPlayer => "IOS",
+                    RuntimePlatform.IPhonePlayer => "IOS",
                     _ => "Other",
                 };
         }
