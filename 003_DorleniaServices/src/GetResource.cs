@@ -207,7 +207,7 @@ namespace Dorlenia.Services {
 			};
 			req.EndCallback += async delegate {
 				isSuccess = req.isSuccess;
-				// When status is not "ok", error is set but isSuccess stays true.
+				// When status is not "ok", error is set and isSuccess becomes false.
 				if (isSuccess) {
 					var response = req.GetResponse<byte[]>();
 					if (response.status == "ok") {
@@ -215,6 +215,7 @@ namespace Dorlenia.Services {
 						TrySaveInCache(response.result);
 					}
 					else {
+						isSuccess = false;
 						error = response.message;
 					}
 				} else {
@@ -234,9 +235,9 @@ namespace Dorlenia.Services {
 			if (_isTrackedResource && _doSaveInCache) {
 				var req = new SaveObject(_dir, _file, _extension, data, ResourcesStrategyType.FILESYSTEM);
 				req.OnComplete += delegate {
-					// This checks this request's isSuccess, not the save request's, so the index
-					// entry is added even if the file write failed.
-					if (isSuccess) {
+					// This checks the save request's isSuccess, so the index entry is added only
+					// if the file write succeeded.
+					if (req.isSuccess) {
 						ServicesManager.Instance.dorleniaSettings.localResourceIndex.resources.Add(_res, _indexCategory);
 						var indexToSave = new ResourceIndex();
 						indexToSave.resources = new ResourceIndexResources(ServicesManager.Instance.dorleniaSettings.localResourceIndex.resources);

@@ -109,6 +109,9 @@ namespace Tests.Services
             Assert.True(Run(new Login("ann", "secret")).isSuccess);
             GetJSON<Resource> missing = Run(new GetJSON<Resource>("docs", "absent", ResourcesStrategyType.CLOUD));
             Assert.Equal((false, "File not found"), (missing.isSuccess, missing.error));
+            Services.microServicesStrategy = MicroservicesStrategyType.NODEJS;
+            missing = Run(new GetJSON<Resource>("docs", "absent", ResourcesStrategyType.CLOUD));
+            Assert.Equal((false, "File not found"), (missing.isSuccess, missing.error));
         }
     }
 }
