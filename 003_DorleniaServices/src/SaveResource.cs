@@ -146,8 +146,9 @@ namespace Dorlenia.Services {
                 isSuccess = req.isSuccess;
                 if (isSuccess) {
                     var response = req.GetResponse();
-                    // A non-"ok" status sets error, but isSuccess stays true.
+                    // A non-"ok" status sets error and clears isSuccess.
                     if (response.status != "ok") {
+                        isSuccess = false;
                         error = response.message;
                     }
                 }
