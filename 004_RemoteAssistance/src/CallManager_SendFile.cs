@@ -219,10 +219,14 @@ namespace RemoteAssistance
                     {
                         int bufferedAmount = call.GetBufferedAmount(remoteUserId, true);
 
-                        while (call.GetBufferedAmount(remoteUserId, true) >= bufferedAmount)
+                        while (!isCanceled && sendAttempt < MAX_SEND_ATTEMPTS - 1 && call.GetBufferedAmount(remoteUserId, true) >= bufferedAmount)
                         {
                             await System.Threading.Tasks.Task.Delay(Convert.ToInt32(1000 * TIMER_RETRY_SEND));
+                            sendAttempt++;
                         }
+
+                        if (isCanceled)
+                            break;
 
                         if (sendAttempt == MAX_SEND_ATTEMPTS - 1)
                         {
@@ -242,6 +246,11 @@ namespace RemoteAssistance
 
                 if (isCanceled)
                     break;
+            }
+            if (isCanceled)
+            {
+                onFail?.Invoke(fileID, file);
+                return;
             }
             UnityEngine.Debug.LogWarning($"Completed sending file of size: {totalSize}");
             onSuccess?.Invoke(fileID, file);
