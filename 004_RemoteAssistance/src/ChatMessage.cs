@@ -38,10 +38,12 @@ namespace RemoteAssistance
         public void Init(string text, System.Action onClick)
         {
             this.onClick = onClick;
-            // The style flags are only added, never cleared, so a recycled cell that showed a file
-            // entry keeps italic and underline for plain text.
+            // Italic and underline mark a file entry; they are cleared for plain text so a recycled
+            // cell does not keep them.
             if (onClick != null)
                 messageText.fontStyle |= FontStyles.Italic | FontStyles.Underline;
+            else
+                messageText.fontStyle &= ~(FontStyles.Italic | FontStyles.Underline);
 
             SetTextes(text);
         }
