@@ -67,6 +67,9 @@ namespace RemoteAssistance {
 
             // Unity reports a destroyed object as equal to null, so no coroutine starts on one.
             if (this != null) {
+                if (cWaitForImage != null) {
+                    StopCoroutine(cWaitForImage);
+                }
                 cWaitForImage = StartCoroutine(WaitForImage());
             }
         }
