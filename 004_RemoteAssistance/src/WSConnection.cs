@@ -101,7 +101,8 @@ namespace RemoteAssistance
                 else if (response.status == "ok" || string.IsNullOrEmpty(response.status))
                 {
                     // Enqueued on the socket thread, dequeued on the main thread.
-                    incomingMessages.Enqueue(e.Data);
+                    lock (incomingMessages)
+                        incomingMessages.Enqueue(e.Data);
                 }
             }
             catch (Exception ex)
@@ -132,7 +133,9 @@ namespace RemoteAssistance
 
                 while (incomingMessages.Count > 0)
                 {
-                    string dequeuedMsg = incomingMessages.Dequeue();
+                    string dequeuedMsg;
+                    lock (incomingMessages)
+                        dequeuedMsg = incomingMessages.Dequeue();
                     HandleReceivedData(dequeuedMsg);
                 }
             }
