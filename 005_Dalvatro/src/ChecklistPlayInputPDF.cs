@@ -107,14 +107,16 @@ public class ChecklistPlayInputPDF : ChecklistPlayCell
             Directory.CreateDirectory(savePath);
         }
 
-        // The copy keeps only the file name, and any existing file with that name is replaced.
+        // The copy keeps only the file name, and any existing file with that name is replaced,
+        // unless it is the chosen file itself.
         string finalPath = Path.Combine(savePath, Path.GetFileName(pdfName));
-        if (File.Exists(finalPath))
+        bool sameFile = Path.GetFullPath(selectedPath) == Path.GetFullPath(finalPath);
+        if (!sameFile && File.Exists(finalPath))
         {
             File.Delete(finalPath);
         }
 
-        File.Copy(selectedPath, finalPath);
+        if (!sameFile) File.Copy(selectedPath, finalPath);
 
         checklistPlayer.AddToChecklistResults(new()
         {

@@ -119,11 +119,15 @@ namespace Tests.Checklists
             Assert.NotNull(Cell<ChecklistPlayCellImage>().GetComponentInChildren<UnityEngine.UI.Image>().sprite);
             FillPage();
             Assert.Equal("ann", UnityEngine.Object.FindObjectsOfType<ChecklistPlayCellInputField>()[2].InputField.Text);
+            string guid = ProcedureManager.instance.engine.sessionGuid;
+            SimpleFileBrowser.FileBrowser.NextPick = Local($"{Folder}/data/{guid}/assets/report.pdf"); // the saved copy picked again
+            Click("ChangeDocument");
+            Until(() => !SimpleFileBrowser.FileBrowser.IsOpen);
+            Assert.True(File.Exists(Local($"{Folder}/data/{guid}/assets/report.pdf")), "the saved document kept");
 
             Click("Confirm");
             Until(() => !GameObject.Find("ChecklistPanel") && !PopupManager.mainPopup.IsOpen());
             Assert.True(PopupManager.GetPopup("ProcedureEndPopup").IsOpen()); // every page confirmed
-            string guid = ProcedureManager.instance.engine.sessionGuid;
             var saved = ProcedureChecklist.DeserializeResult(File.ReadAllText(Local($"{Folder}/data/{guid}/data.json")));
             Assert.Equal(new[] { "Seal worn", "4.5", "SN-7", "ann", "sam", "Photo_photo.png", "report.pdf" },
                 new[] { "notes", "pressure", "serial", "operator", "supervisor", "photo", "report" }.Select(k => saved.stepChecklistResults.Single(r => r.key == k).value));
