@@ -180,9 +180,10 @@ namespace Dalvatro
 				}
 				if (addedTimelines > 0)
 				{
-					// Reordered by mesh index only when new timelines were appended. This replaces
-					// the field with a new list, so the caller's list keeps the old order.
-					commandTimelines = commandTimelines.OrderBy(x => x.objectID.meshIdInt).ToList();
+					// Reordered by mesh index only when new timelines were appended.
+					List<CommandTimeline> sorted = commandTimelines.OrderBy(x => x.objectID.meshIdInt).ToList();
+					commandTimelines.Clear();
+					commandTimelines.AddRange(sorted);
 				}
 			}
 			catch (Exception e)

@@ -147,14 +147,16 @@ namespace Dalvatro
 			{
 				if (interactiveCommands.Any())
 				{
-					return JsonUtility.ToJson(interactiveCommands.OfType<InteractiveCommand>().Select(c => c.GetStatus()).Where(s => s != null).ToList());
+					string json = JsonUtility.ToJson(new OptionalStatusList { list = interactiveCommands.OfType<InteractiveCommand>().Select(c => c.GetStatus()).Where(s => s != null).ToList() });
+					int start = json.IndexOf('[');
+					return json.Substring(start, json.LastIndexOf(']') - start + 1);
 				}
 			}
 			return null;
 		}
 		public void SetCurrentInteractionsStatus(string json)
 		{
-			List<InteractiveCommand.OptionalStatus> list = JsonUtility.FromJson<List<InteractiveCommand.OptionalStatus>>(json);
+			List<InteractiveCommand.OptionalStatus> list = string.IsNullOrEmpty(json) ? null : JsonUtility.FromJson<OptionalStatusList>("{\"list\":" + json + "}").list;
 			if (list != null)
 			{
 				foreach (var s in list)
@@ -163,6 +165,11 @@ namespace Dalvatro
 					command?.SetStatus(s);
 				}
 			}
+		}
+		[Serializable]
+		private class OptionalStatusList
+		{
+			public List<InteractiveCommand.OptionalStatus> list;
 		}
 		/// <summary>
 		/// Collects the statuses of optional interactions on enabled steps only, so steps on
@@ -457,6 +464,8 @@ namespace Dalvatro
 					branch = curStep.commands.FirstOrDefault(c => c is BranchCommand b && b.isConditionFulfilled) as BranchCommand;
 				else
 					branch = curStep.commands.FirstOrDefault(c => c is BranchCommand b && b.IsMainBranch()) as BranchCommand;
+				if (branch == null)
+					return;
 				nextStepUid = branch.destinationStep;
 			}
 			else
@@ -2338,10 +2347,12 @@ namespace Dalvatro
 				anim.AdjustUsedLists();
 				// Sorted by mesh, submesh and priority, which sets the order in which GoToTime
 				// applies timelines.
-				commandTimelines = commandTimelines.OrderBy(x => x.objectID.meshIdInt)
+				List<CommandTimeline> sorted = commandTimelines.OrderBy(x => x.objectID.meshIdInt)
 					.ThenBy(x => x.objectID.submeshId)
 					.ThenBy(x => x.commandPriority)
 					.ToList();
+				commandTimelines.Clear();
+				commandTimelines.AddRange(sorted);
 			}
 		}
 		#endregion
