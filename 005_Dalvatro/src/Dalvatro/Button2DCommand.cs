@@ -48,6 +48,7 @@ namespace Dalvatro
         /// </summary>
         private bool requireInteraction;
         private bool clicked;
+        private bool insideInterval;
 
         [System.ComponentModel.DefaultValue(null)]
         public string image { get; set; }
@@ -100,12 +101,14 @@ namespace Dalvatro
         {
             if (time > absoluteEndTime)
             {
+                insideInterval = false;
                 requireInteraction = false;
                 objectSystem.DestroySceneObject(this);
                 return requireInteraction;
             }
             else if (IsTimeBeforeStart(time))
             {
+                insideInterval = false;
                 requireInteraction = false;
                 objectSystem.DestroySceneObject(this);
                 return requireInteraction;
@@ -114,8 +117,12 @@ namespace Dalvatro
             {
                 // Entering the interval clears any earlier click, so a button revisited by seeking
                 // must be pressed again.
-                clicked = false;
-                requireInteraction = true;
+                if (!insideInterval)
+                {
+                    insideInterval = true;
+                    clicked = false;
+                    requireInteraction = true;
+                }
                 objectSystem.CreateSceneObject(this);
                 return requireInteraction;
             }
