@@ -11,7 +11,7 @@ namespace Dalvatro
 {
     /// <summary>
     /// Downloads the data of every available datasheet for a procedure, deletes local datasheets
-    /// with no progress or that are no longer listed, then fetches progress files for the ones that
+    /// that are no longer listed, then fetches progress files for the ones that
     /// have progress.
     /// </summary>
     public class DownloadAllDatasheetsAssets : SerialCoroutine
@@ -43,7 +43,7 @@ namespace Dalvatro
 
             //since there are some datasheets with 0 progress that still have to be downloaded as they have data which gets
             //displayed on start
-            List<string> availableDatasheetGuids = availableDatasheets.Where(d => d.metadata.progress > 0).Select(d => d.uid).ToList();
+            List<string> availableDatasheetGuids = availableDatasheets.Select(d => d.uid).ToList();
 
             // delete unavailable datasheets
             // do this after the download of all data above, unavailable datasheets will not be downloaded, but will be deleted
