@@ -254,6 +254,10 @@ namespace Dalvatro
                 }
             }
             // Operator is always required
+            if (hasOperator.enabled)
+            {
+                result.Add(hasOperator.key);
+            }
             if (hasSupervisor.enabled && !hasSupervisor.optional)
             {
                 result.Add(hasSupervisor.key);
