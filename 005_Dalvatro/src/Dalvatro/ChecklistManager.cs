@@ -513,8 +513,8 @@ namespace Dalvatro
         {
             lock (lockHandle)
             {
-                // The queue file is not rewritten here. It is rewritten on overall failure or
-                // deleted on overall success.
+                // The queue file is not rewritten here. It is rewritten on overall failure, and on
+                // overall success it is deleted unless skipped entries remain.
                 checklistQueueByGuid.Remove(checklistInfo.guid);
             }
             if (checklistInfo.isSigned || checklistInfo.datasheet?.status == ExecutionStatus.completed)
@@ -525,10 +525,13 @@ namespace Dalvatro
 
         private static void UploadSuccessEvent()
         {
-            // After all uploads succeed, the whole queue is cleared, including entries skipped
-            // because their procedure was not found.
-            checklistQueueByGuid.Clear();
-            if (File.Exists(checklistQueueFilePath))
+            // After all uploads succeed, only entries skipped because their procedure was not
+            // found remain, and they are kept in the queue file.
+            if (checklistQueueByGuid.Any())
+            {
+                Serialize();
+            }
+            else if (File.Exists(checklistQueueFilePath))
             {
                 File.Delete(checklistQueueFilePath);
             }
