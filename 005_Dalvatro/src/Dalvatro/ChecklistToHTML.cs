@@ -156,7 +156,7 @@ namespace Dalvatro
                             {
                                 sb.AppendLine(CreateImageFromPath(path));
                             }
-                            else if (File.Exists(path))
+                            else if (File.Exists(Path.Combine(Path.GetDirectoryName(ChecklistManager.GetLocalHtmlFilePath(procedureInfo, checklistPlayer.checklistVersion, sessionGuid)), path)))
                             {
                                 sb.AppendLine(CreateImageFromPath(path));
                             }
