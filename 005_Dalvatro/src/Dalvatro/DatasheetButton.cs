@@ -165,7 +165,7 @@ namespace Dalvatro
             }
             if (progressArea)
             {
-                progressArea.SetActive(true);
+                progressArea.SetActive(IsProgressVisible(datasheetData));
             }
         }
 
