@@ -61,6 +61,10 @@ namespace Dalvatro
             // until the result is handled.
             getRemoteDatasheets = new GetRemoteDatasheets(StatusHolder.instance.selectedProcedure.databaseId, false, true);
             getRemoteDatasheets.successEvent += CheckUnique;
+            getRemoteDatasheets.failureEvent += (a, b) =>
+            {
+                PopupManager.mainPopup.Open("ERROR_CREATE_DATASHEET", PopupManager.PopupType.alert);
+            };
             getRemoteDatasheets.Run();
             PopupManager.mainPopup.Open("DATASHEET_DATACHECK", PopupManager.PopupType.waiting);
         }
