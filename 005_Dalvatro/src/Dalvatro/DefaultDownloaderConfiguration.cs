@@ -112,9 +112,8 @@ namespace Dalvatro
             if (procedureInfo.hasChecklist)
             {
                 serialCoroutine.AddChildCoroutine(new ChecklistTemplateDownloader(procedureInfo, procedureInfo.checklistVersion));
-                // Datasheets are synced for the currently selected procedure in the status holder,
-                // not necessarily for the procedure passed in.
-                serialCoroutine.AddChildCoroutine(new SyncRemoteDatasheets(LazyCreateSingleton<StatusHolder>.instance.selectedProcedure, withAssets: true, fullHistory: false));
+                // Datasheets are synced for the procedure passed in.
+                serialCoroutine.AddChildCoroutine(new SyncRemoteDatasheets(procedureInfo, withAssets: true, fullHistory: false));
             }
             serialCoroutine.AddChildCoroutine(new DelegateThread(() =>
             {
