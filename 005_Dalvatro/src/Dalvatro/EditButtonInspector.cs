@@ -108,7 +108,8 @@ namespace Dalvatro
                 .FirstOrDefault(b => b.actionDoneUids.Any(x => x.uid == buttonCommand.uid));
             // -1 means no branch, shown as the end-step label.
             int destinationStep = branch == null ? -1 : branch.destinationStep;
-            goToButtonText.Label = (destinationStep == -1) ? StepBrowser.ENDSTEP_LABEL : destinationStep.ToString();
+            DorleniaStep destination = destinationStep == -1 ? null : SingleAccessPoint<ProcedureManager>.instance.anim.steps.FirstOrDefault(s => s.uid == destinationStep);
+            goToButtonText.Label = (destinationStep == -1) ? StepBrowser.ENDSTEP_LABEL : (destination != null ? destination.name : destinationStep.ToString());
 
             buttonColor.SetType(ColorType.BACKGROUND);
             buttonColor.SetColor(buttonCommand.backgroundUnityColor);
