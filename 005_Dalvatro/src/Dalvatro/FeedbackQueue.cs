@@ -115,7 +115,12 @@ namespace Dalvatro
             catch (System.Exception e)
             {
                 Debug.LogException(e);
-                OnUploadFailureEvent(-1, e.Message);
+                // A delayed chain that throws is not retried, so a build that always throws does
+                // not recurse.
+                if (delay > 0f)
+                    uploader = null;
+                else
+                    OnUploadFailureEvent(-1, e.Message);
             }
         }
 
@@ -145,8 +150,11 @@ namespace Dalvatro
 
         private void OnUploadAllSuccess()
         {
-            queue.Clear();
-            if (File.Exists(saveFilePath))
+            if (queue.Any())
+            {
+                SaveOnPersistent();
+            }
+            else if (File.Exists(saveFilePath))
             {
                 File.Delete(saveFilePath);
             }
@@ -167,9 +175,12 @@ namespace Dalvatro
             }
             else
             {
-                // delete old file
-                File.Delete(saveFilePath);
-                if (queue.Any())
+                // delete old file once nothing is pending
+                if (!queue.Any())
+                {
+                    File.Delete(saveFilePath);
+                }
+                if (queue.Any() && uploader == null)
                 {
                     UploadFirstFromQueue();
                 }
