@@ -71,9 +71,8 @@ namespace Dalvatro
             this.completedAction = completedAction;
             this.modelData = modelData;
 
-            // modelData is dereferenced here before the null check below, so a null model with a
-            // name label assigned fails at this point.
-            if (modelName != null)
+            // The name label is filled only when there is model data to read it from.
+            if (modelName != null && modelData != null)
             {
                 this.modelName.text = modelData.displayName;
             }
@@ -323,8 +322,8 @@ namespace Dalvatro
 
             coroutine.successEvent += delegate ()
             {
-                // The popup is closed and the dialog hidden only once the local file has loaded. A
-                // read failure leaves the upload popup open.
+                // The popup is closed and the dialog hidden once the local file read has finished,
+                // whether it loaded or failed.
                 FetchLocalImage(validatedName, () =>
                 {
                     PopupManager.mainPopup.Close(false);
@@ -492,8 +491,8 @@ namespace Dalvatro
 
         /// <summary>
         /// Loads the image by name from persistentBundlePath. A full path also works, because
-        /// Path.Combine returns the second argument when it is rooted. The callback runs on success
-        /// or when the file is missing, but not when the read fails.
+        /// Path.Combine returns the second argument when it is rooted. The callback runs on success,
+        /// when the file is missing, and when the read fails.
         /// </summary>
         private void FetchLocalImage(string validatedName, BaseCoroutine.VoidFunc callback = null)
         {
@@ -533,6 +532,10 @@ namespace Dalvatro
                 {
                     ShowDefaultPreview();
                     Debug.LogError(message);
+                    if (callback != null)
+                    {
+                        callback();
+                    }
                 };
                 this.iconLoader.endEvent += delegate ()
                 {
