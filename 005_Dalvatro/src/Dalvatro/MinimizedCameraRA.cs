@@ -65,7 +65,7 @@ namespace Dalvatro
         {
             fullScreenScreenContainer.SetActive(false);
             minimizedScreenContainer.SetActive(true);
-            textureToMove.SetParent(minimizedScreenTextureParent);
+            textureToMove.SetParent(minimizedScreenTextureParent, false);
             // First sibling puts the video behind the other children of the minimized parent, so
             // controls drawn there stay on top.
             textureToMove.SetAsFirstSibling();
@@ -79,7 +79,7 @@ namespace Dalvatro
             HideClickUI();
             fullScreenScreenContainer.SetActive(true);
             minimizedScreenContainer.SetActive(false);
-            textureToMove.SetParent(fullScreenTextureParent);
+            textureToMove.SetParent(fullScreenTextureParent, false);
         }
 
         // Drag
