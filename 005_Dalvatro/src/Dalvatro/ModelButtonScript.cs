@@ -154,7 +154,7 @@ namespace Dalvatro
             // If the file is missing, the placeholder stays and nothing is loaded.
             if (System.IO.File.Exists(texturePath))
             {
-                curPreviewImage = texturePath;
+                curPreviewImage = modelData.thumbFileName;
                 iconLoader = new ReadTextureCoroutine(texturePath);
                 iconLoader.successEvent += SetTextureIconInternal;
                 iconLoader.failureEvent += ImageFailureEvent;
@@ -181,8 +181,8 @@ namespace Dalvatro
         {
             StopPreview();
             modelTexture = texture;
-            // Uses the bare file name, so the next LoadTexture does not match it and loads the
-            // file again from disk.
+            // Uses the bare file name, which is what LoadTexture compares against, so the next
+            // LoadTexture keeps this texture.
             curPreviewImage = modelData.thumbFileName;
             SetTextureIcon();
         }
