@@ -23,8 +23,8 @@ namespace Dalvatro {
         public int submeshId = 0;
 
         /// <summary>
-        /// Set only by Init or ForcedInit when a label is found; GetDescriptiveName dereferences it
-        /// for models.
+        /// Set by Init or ForcedInit when a label is found, and copied with an initialized id;
+        /// GetDescriptiveName dereferences it for models.
         /// </summary>
         private TransformLabel transformLabel;
         [XmlIgnore]
@@ -77,6 +77,7 @@ namespace Dalvatro {
                 this.meshIdInt = other.meshIdInt;
                 this.maxChildIndex = other.maxChildIndex;
                 this.numSubmeshes = other.numSubmeshes;
+                this.transformLabel = other.transformLabel;
                 this.initDone = other.initDone;
 
             }
