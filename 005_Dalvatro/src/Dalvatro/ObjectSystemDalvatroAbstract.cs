@@ -198,7 +198,7 @@ namespace Dalvatro
 
             // The same document is already loaded, so it is only shown again instead of being
             // reloaded.
-            if (pdfViewer != null && !string.IsNullOrEmpty(pdfViewer.FilePath) && pdfViewer.FilePath == pdfPath)
+            if (pdfViewer != null && !string.IsNullOrEmpty(pdfViewer.FilePath) && pdfViewer.FilePath == pdfPath && pdfName == name)
             {
                 pdfViewer.gameObject.SetActive(true);
                 return;
