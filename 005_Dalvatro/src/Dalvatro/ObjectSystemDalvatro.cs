@@ -259,7 +259,7 @@ namespace Dalvatro
             }
             else
             {
-                animPlayer.GotoTime(animationName, time);
+                animPlayer.GotoNormalizedTime(animationName, time);
             }
         }
 

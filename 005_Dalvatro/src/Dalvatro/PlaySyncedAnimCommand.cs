@@ -29,9 +29,9 @@ namespace Dalvatro
                 objectSystem.PlayModelAnimation(objectID, null, 0f);
             else
             {
-                // Timeline units are divided by 1000, e.g. time 2500, frac 0.5, start 2000 gives
-                // 0.5; past the end it is fixed at 1 whatever the interval length.
-                var AnimationTime = (time + frac - absoluteStartTime) / 1000f;
+                // Timeline units are divided by the interval length, e.g. time 2500, frac 0.5, start 2000,
+                // end 3000 gives 0.5; past the end it is fixed at 1 whatever the interval length.
+                var AnimationTime = (time + frac - absoluteStartTime) / (float)(absoluteEndTime - absoluteStartTime);
                 objectSystem.PlayModelAnimation(objectID, animationName, AnimationTime);
             }
 
