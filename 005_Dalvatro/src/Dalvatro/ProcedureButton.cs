@@ -401,7 +401,12 @@ namespace Dalvatro {
                 // The datasheet sync then runs after them in the same serial chain.
                 if (!procedureInfo.availableOffline) {
                     // first download procedure assets
-                    waitChain.AddChildCoroutine(GetProcedureDownlader().SetWeight(9));
+                    var procedureDownloader = GetProcedureDownlader();
+                    if (procedureDownloader == null) {
+                        PopupManager.mainPopup.Open("UNSUPPORTED_PROCEDURE_TYPE", PopupType.alert);
+                        return;
+                    }
+                    waitChain.AddChildCoroutine(procedureDownloader.SetWeight(9));
                 }
 
                 // then download latest datasheets
