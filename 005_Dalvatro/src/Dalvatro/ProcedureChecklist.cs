@@ -105,7 +105,7 @@ namespace Dalvatro{
 
         /// <summary>
         /// Anything newer than CURRENT_VERSION is flagged invalid, yet the version is still
-        /// rewritten to the current one.
+        /// rewritten to the current one. Older formats keep the version they were upgraded to.
         /// </summary>
         void AdjustVersion(){
             Version v = new Version(version);
@@ -117,8 +117,11 @@ namespace Dalvatro{
             // Only formats older than 0.0.2 get their element uids renumbered.
             if (v < currentVersion && v < new Version("0.0.2")) {
                 UpgradeTo002();
+                version = "0.0.2";
             }
-            version = CURRENT_VERSION;
+            if (v > currentVersion) {
+                version = CURRENT_VERSION;
+            }
         }
 
         /// <summary>
