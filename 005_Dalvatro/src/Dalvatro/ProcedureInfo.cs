@@ -117,14 +117,14 @@ namespace Dalvatro
             }
             this.procedureFileName = procedureFileName;
 
-            // For 3D procedures the text after the first underscore is read as the slide number;
-            // "Valve_3.json" gives "3.json", which fails to parse and leaves slideNumber at 0.
+            // For 3D procedures the text after the first underscore, minus extension, is read as
+            // the slide number; "Valve_3.json" gives 3.
             if (procedureType == ProcedureType.PROC_3D)
             {
                 var parts = procedureFileName.Split('_');
                 if (parts.Length > 1)
                 {
-                    var parIndex = parts[1];
+                    var parIndex = Path.GetFileNameWithoutExtension(parts[1]);
                     int.TryParse(parIndex, out slideNumber);
                 }
             }
