@@ -469,7 +469,7 @@ namespace Dalvatro
 					// pages are unconfirmed.
 					if(allPagesConfirmed || LazyCreateSingleton<UserManager>.instance.loggedUser.supervisorRole)
 					{
-						if(datasheetData.status == ExecutionStatus.in_progress || datasheetData.status == ExecutionStatus.to_validate)
+						if(datasheetData != null && (datasheetData.status == ExecutionStatus.in_progress || datasheetData.status == ExecutionStatus.to_validate))
 						{
 							datasheetData.status = ExecutionStatus.to_sign;
 							datasheetData.metadata.floatProgress = 1f;
@@ -526,7 +526,7 @@ namespace Dalvatro
 					DeleteProcedureStatusFile(localProgressFilePath);
 					return mainCoroutine;
 				}
-				else if(MenuMode.Maintenance == LazyCreateSingleton<StatusHolder>.instance.menuMode)
+				else if(MenuMode.Maintenance == LazyCreateSingleton<StatusHolder>.instance.menuMode && datasheetData != null)
 				{
 					switch(datasheetData.status)
 					{
