@@ -233,6 +233,7 @@ namespace Dalvatro
                 // If we are entering a step of type checklist we will force to play its checklist
                 if (checklistPlayer != null &&
                     engine.autoOpenChecklist && 
+                    engine.curStep != null &&
                     checklistPlayer.StepNeedsChecklist(engine.curStep)
                     )
                 {
@@ -286,7 +287,7 @@ namespace Dalvatro
                 {
                     // The first pending checklist on the path from the current step stops the
                     // jump, so the end cannot be reached while required checklists are unchecked.
-                    foreach(var step in engine.anim.CurrentPathVisit(engine.curStep.uid))
+                    foreach(var step in engine.anim.CurrentPathVisit(engine.curStep != null ? engine.curStep.uid : 0))
                     {
                         if (checklistPlayer.StepNeedsChecklist(step))
                         {
@@ -337,9 +338,9 @@ namespace Dalvatro
                 int nextStep = Mathf.Clamp(stepFlowNum, minStep, engine.maxStepNumber);
                 
                 // The checklist check applies only when moving forward.
-                if (engine.autoOpenChecklist && canSkipChecklist == false && checklistPlayer != null && nextStep > engine.curStep.flowStepNumber)
+                if (engine.autoOpenChecklist && canSkipChecklist == false && checklistPlayer != null && (engine.curStep == null || nextStep > engine.curStep.flowStepNumber))
                 {
-                    foreach (var step in engine.anim.CurrentPathVisit(engine.curStep.uid))
+                    foreach (var step in engine.anim.CurrentPathVisit(engine.curStep != null ? engine.curStep.uid : 0))
                     {
                         // Compares with the requested number, not the clamped one, so a clamped
                         // target scans the whole path.
@@ -365,7 +366,7 @@ namespace Dalvatro
                 }
                 else
                 {
-                    engine.SeekStepStartByFlowNumber(stepFlowNum, true);
+                    engine.SeekStepStartByFlowNumber(nextStep, true);
                 }
                 return nextStep == stepFlowNum;
             }
