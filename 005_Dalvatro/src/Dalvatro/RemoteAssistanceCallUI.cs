@@ -129,11 +129,18 @@ namespace Dalvatro
             else
             {
                 PopupInstance ins = PopupManager.GetPopup(RA_POPUP_GUID);
-                // The handler is added each time this branch runs; the popup is shared, so it sees
-                // every okAction registered on it.
-                ins.okAction += () => CloseCall(closedBySelf);
+                // The popup is shared, so the handler is registered once and removes itself when
+                // it runs.
+                ins.okAction -= OnCloseCallConfirmed;
+                ins.okAction += OnCloseCallConfirmed;
                 ins.Open("RA_CLOSE_CALL", PopupManager.PopupType.alert, false, false);
             }
+        }
+
+        private void OnCloseCallConfirmed()
+        {
+            PopupManager.GetPopup(RA_POPUP_GUID).okAction -= OnCloseCallConfirmed;
+            CloseCall(false);
         }
 
         protected override void CloseCall(bool closedBySelf)
