@@ -11,6 +11,7 @@ namespace Dalvatro
 
 		public virtual void OnClick()
 		{
+			PopupManager.GetPopup(GUID_PROCEDURES_POPUP).okAction -= CheckName;
 			PopupManager.GetPopup(GUID_PROCEDURES_POPUP).okAction += CheckName;
 			PopupManager.GetPopup(GUID_PROCEDURES_POPUP).Open("POPUP_PROCEDURE_NAME", PopupManager.PopupType.input, false, true);
 		}

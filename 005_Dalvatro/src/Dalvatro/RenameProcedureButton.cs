@@ -16,8 +16,9 @@ namespace Dalvatro {
         public void OnRenameClick()
         {
             PopupInstance popup = PopupManager.GetPopup("ProceduresInputFieldPopup");
-            // okAction is added on each open and CheckName is never removed here, so repeated
-            // opens can stack handlers.
+            // CheckName is removed before it is added on each open, so repeated opens do not
+            // stack handlers.
+            popup.okAction -= CheckName;
             popup.okAction += CheckName;
             popup.Open("POPUP_PROCEDURE_NAME", PopupManager.PopupType.input, false);
 
