@@ -168,7 +168,7 @@ namespace Dalvatro
             if (highlight == false)
                 return null;
 
-            if (objectID.gameObject == null)
+            if (objectID == null || objectID.gameObject == null)
             {
                 return null;
             }
