@@ -34,12 +34,16 @@ namespace Dalvatro {
 
         private void Update()
         {
-            // Update assumes CapturedTexture is set once videoInput exists; texture.format is read
-            // without a null check.
+            // CapturedTexture may still be empty after videoInput exists; frames are skipped until
+            // the encoder has captured one.
             if (videoInput != null)
             {
                 // Texture format
                 Texture2D texture = screenshareEncoder.CapturedTexture;
+                if (texture == null)
+                {
+                    return;
+                }
 
                 // Frames are converted only when the formats differ, so no extra copy is made when
                 // they already match.
