@@ -66,7 +66,7 @@ namespace Dalvatro
 			// time 12, frac 0.5 gives 2.5 / 4 = 0.625.
 			float progressFrac = Mathf.Clamp01(((float)(time + frac - absoluteStartTime)) / duration);
 			// With a start offset the fraction maps linearly onto playStart..playEnd; e.g. 20..100
-			// at 0.625 gives 70. Without an offset the raw fraction is passed.
+			// at 0.625 gives 70. Without an offset it maps onto 0..playEnd the same way.
 			if (playStart > 0)
 			{
 				float curFrac = Mathf.Lerp(playStart, playEnd, progressFrac);
@@ -74,7 +74,7 @@ namespace Dalvatro
 			}
 			else
 			{
-				objectSystem.Play2DVideo(this, progressFrac);
+				objectSystem.Play2DVideo(this, Mathf.Lerp(0f, playEnd, progressFrac));
 			}
 			// While inside the interval the step waits for the video to end.
 			requireInteraction = true;
