@@ -54,11 +54,14 @@ namespace Dalvatro
                     text.color = Button2DCommand.DEFAULT_TEXT_COLOR;
                 }
             }
-            else
+            else if (text != null)
             {
                 text.gameObject.SetActive(false);
             }
-            text.fontSize = positionData.textSize;
+            if (text != null)
+            {
+                text.fontSize = positionData.textSize;
+            }
 
             // The background is always shown when assigned; only its colour depends on the data.
             if (background != null)
