@@ -36,6 +36,7 @@ namespace Dalvatro
                 }
                 else
                 {
+                    manager.FreeImage(imageName);
                     imageName = command.image;
                     // The image arrives through the callback, which may fire after this call
                     // returns.
