@@ -43,6 +43,7 @@ namespace Dalvatro
 
         public virtual void Image2DFailure()
         {
+            FreeImage();
             ShowHidePanel(true);
             stepImage.sprite = errorImage;
         }
@@ -117,6 +118,7 @@ namespace Dalvatro
         {
             base.Image2DReady(stepTex, imageName);
             Init(stepSprite);
+            ShowHidePanel(true);
         }
 
         public override void Image2DFailure()
