@@ -467,7 +467,7 @@ namespace Dalvatro
                 // If is the main branch (default) set a new one if there is at least one button, otherwise set the destination to end of procedure
                 if (branch.IsMainBranch())
                 {
-                    Button2DCommand button = selectedStep.commands.OfType<Button2DCommand>().FirstOrDefault();
+                    Button2DCommand button = selectedStep.commands.OfType<Button2DCommand>().FirstOrDefault(c => (BaseCommand)c != buttonCommand);
 
                     if (button == null)
                     {
