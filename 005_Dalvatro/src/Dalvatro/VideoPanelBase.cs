@@ -107,6 +107,7 @@ namespace Dalvatro
 
             videoName = videoToOpen;
             isVideoEnded = false;
+            countRetry = 0;
             gameObject.SetActive(true);
             LoadVideoFile();
         }
