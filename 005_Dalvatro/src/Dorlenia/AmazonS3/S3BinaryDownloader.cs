@@ -70,6 +70,8 @@ namespace Dorlenia.AmazonS3
                 // Reset on each try so that only the last attempt decides whether the failure is
                 // reported as a handler creation error.
                 creationFailed = false;
+                if (webRequest != null)
+                    webRequest.Dispose();
                 webRequest = new UnityWebRequest(url, UnityWebRequest.kHttpVerbGET);
                 SetHTTPHeaders();
 
@@ -127,12 +129,14 @@ namespace Dorlenia.AmazonS3
 
                 Debug.LogError(webRequest.responseCode.ToString() + " " + (string.IsNullOrEmpty(webRequest.error) ? "unrecognized error" : webRequest.error) + " " + url);
                 CallCompletedWithFailure((int)webRequest.responseCode, (string.IsNullOrEmpty(webRequest.error) ? "unrecognized error" : webRequest.error) + " " + url);
+                webRequest.Dispose();
                 webRequest = null;
             }
             else
             {
                 if (verbose)
                     Debug.Log("File successfully downloaded and saved to " + savePath);
+                webRequest.Dispose();
                 webRequest = null;
                 CallCompletedWithSuccess();
             }

@@ -77,6 +77,8 @@ namespace Dorlenia.AmazonS3
             float curDelay = HttpUtility.retryMinDelay;
             while (tryCount++ < HttpUtility.maxRetry)
             {
+                if (webRequest != null)
+                    webRequest.Dispose();
                 webRequest = UnityWebRequest.Get(url);
                 SetHTTPHeaders();
                 yield return webRequest.SendWebRequest();

@@ -86,6 +86,7 @@ namespace Dorlenia.HTTP
             float curDelay = HttpUtility.retryMinDelay;
             while (tryCount++ < HttpUtility.maxRetry)
             {
+                webRequest?.Dispose();
                 switch (type)
                 {
                     case Type.Get:
@@ -118,6 +119,7 @@ namespace Dorlenia.HTTP
                 else
                     CallCompletedWithFailure(status_code, (string.IsNullOrEmpty(webRequest.error) ? "unrecognized error" : webRequest.error) + " " + request.GetAddress());
             }
+            webRequest?.Dispose();
             webRequest = null;
         }
 
