@@ -55,7 +55,7 @@ namespace Dorlenia
 			
             // set max frame rate to target
             if (instance.forceFrameRate)
-                Application.targetFrameRate = instance.standaloneFrameRate;
+                Application.targetFrameRate = Application.isMobilePlatform ? instance.mobileFrameRate : instance.standaloneFrameRate;
 
             // The minimum window size is only set when enabled, through FullScreenDetector.
             if (instance.limitWindowSize)
