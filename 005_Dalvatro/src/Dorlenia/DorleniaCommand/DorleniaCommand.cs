@@ -1038,7 +1038,7 @@ namespace Dorlenia.DorleniaCommand
                 // With only a reference object, the coordinate is a neutral offset: ones for scale
                 // so multiplying leaves the size unchanged, zeros for position and rotation so
                 // adding changes nothing.
-                if (TransformType == DorleniaTransformType.Scale)
+                if (_TransformType == DorleniaTransformType.Scale)
                 {
                     Coordinate = Vector4.one;
                 }
@@ -1382,10 +1382,9 @@ namespace Dorlenia.DorleniaCommand
             if (Guid == null)
                 return 0;
 
-            // The anonymous type combines the four values into one hash. ObjType is part of the
-            // hash but not of Equals, which stays valid because equal objects with the same guid,
-            // mesh and submesh then differ in hash only if their types differ.
-            return new { Guid, MeshID, SubmeshIdx, ObjType }.GetHashCode();
+            // The anonymous type combines the three values compared by Equals into one hash.
+            // ObjType is left out because Equals does not compare it.
+            return new { Guid, MeshID, SubmeshIdx }.GetHashCode();
         }
 
         /// <summary>
