@@ -190,13 +190,14 @@ namespace Dorlenia.DorleniaCommand
             CameraData = new CameraDataStruct(cameraData);
             AnimationData = new AnimationDataStruct(animationData);
             Tags = tags;
-            // Every entry must be a DorleniaCommandObject, because the typed foreach casts and
-            // throws InvalidCastException otherwise. With an empty array, MaxPriority stays at
+            // Only DorleniaCommandObject entries count toward the priority; other entries are
+            // skipped. With no such entries, MaxPriority stays at
             // -100.
             int maxPriority = -100;
-            foreach (DorleniaCommandObject obj in commands)
+            foreach (DorleniaCommand cmd in commands)
             {
-                if (obj.Priority > maxPriority)
+                DorleniaCommandObject obj = cmd as DorleniaCommandObject;
+                if (obj != null && obj.Priority > maxPriority)
                 {
                     maxPriority = obj.Priority;
                 }
