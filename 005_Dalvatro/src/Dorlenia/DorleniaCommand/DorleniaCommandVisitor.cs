@@ -18,7 +18,7 @@ namespace Dorlenia.DorleniaCommand
 
         /// <summary>
         /// Read after AcceptStart, so a visitor can clear it in a start callback to skip that
-        /// node's children. It stays cleared until reset.
+        /// node's children. It is set again before each node's start callback.
         /// </summary>
         internal bool Descend { get; set; } = true;
 
@@ -95,6 +95,7 @@ namespace Dorlenia.DorleniaCommand
 
         static void VisitRec(DorleniaCommandVisitor visitor, DorleniaCommand command)
         {
+            visitor.Descend = true;
             command.AcceptStart(visitor);
 
             // Only true subclasses of DorleniaCommandParent are entered; an object of exactly that
