@@ -11,7 +11,7 @@ namespace Dorlenia
         {
             foreach (T item in list)
             {
-                if (item.Equals(toSearch))
+                if (item == null ? toSearch == null : item.Equals(toSearch))
                     return true;
             }
             return false;
