@@ -346,8 +346,8 @@ namespace Dorlenia
             path = SanifyPath(path);
             folder = SanifyPath(folder);
 
-            var str = "";
-            foreach (var part in EnumerateSplitFolders(path))
+            var str = Path.GetPathRoot(path);
+            foreach (var part in EnumerateSplitFolders(path.Substring(str.Length)))
             {
                 str = PathCombine(str, part);
 
