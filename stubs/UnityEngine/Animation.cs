@@ -167,6 +167,7 @@ namespace UnityEngine.Animations
         public double GetTime() { node.Fold(); return node.time; }
         public void SetTime(double value) { node.Fold(); node.time = value; }
         public void SetSpeed(double value) { node.Fold(); node.speed = value; }
+        public double GetSpeed() => node.speed;
         public void Play() { node.Fold(); node.playState = PlayState.Playing; }
         public void Pause() { node.Fold(); node.playState = PlayState.Paused; }
     }

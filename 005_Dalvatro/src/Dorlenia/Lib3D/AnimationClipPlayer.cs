@@ -13,6 +13,9 @@ namespace Dorlenia.Lib3D
     public class AnimationClipPlayer : BaseAnimationPlayer
     {
         private Animator animator;
+        // Set by StopAllClip, cleared by PlayClip and GotoTime, so a delayed disable only applies
+        // when no clip was started again in the meantime.
+        private bool disableAnimatorPending = false;
         
         private PlayableGraph playableGraph;
         private AnimationMixerPlayable mixerPlayable;
@@ -120,6 +123,7 @@ namespace Dorlenia.Lib3D
             
             //il faut laisser le temps à l'animation
             //pendant lequel l'animation est encore en pause, de revenir à zero
+            disableAnimatorPending = true;
             new DelegateCoroutine(DisableAnimator, 0.2f).Run(false);
         }
         
@@ -129,8 +133,9 @@ namespace Dorlenia.Lib3D
         /// </summary>
         void DisableAnimator()
         {
-            if(animator != null)
+            if(animator != null && disableAnimatorPending)
             {
+                disableAnimatorPending = false;
                 animator.enabled = false;
             }
         }
@@ -141,6 +146,7 @@ namespace Dorlenia.Lib3D
         /// </summary>
         protected override void GotoTime(string clipName, float time, bool useNormalizedTime)
         {
+            disableAnimatorPending = false;
             if (animator != null)
             {
                 animator.enabled = true;
@@ -199,6 +205,7 @@ namespace Dorlenia.Lib3D
         /// </summary>
         public override void PlayClip(string clipName, float time = 0)
         {
+            disableAnimatorPending = false;
             if (animator != null)
             {
                 animator.enabled = true;
@@ -404,13 +411,15 @@ namespace Dorlenia.Lib3D
 
         /// <summary>
         /// Handles the end of a clip. The current clip counts as finished when it is neither
-        /// playing nor paused, which also covers a paused clip whose time has reached its length.
+        /// playing nor paused, which also covers a paused clip whose time has reached its length;
+        /// a clip held at speed 0 by GotoTime is not finished, even at its end.
         /// </summary>
         private void LateUpdate()
         {
             if(indexCurAnim != -1 
                && IsClipPlaying(indexCurAnim) == false
-               && IsClipPaused(indexCurAnim) == false)
+               && IsClipPaused(indexCurAnim) == false
+               && privateClipList[indexCurAnim].playable.GetSpeed() != 0)
             {
                 if(allClipList[indexCurAnim].loop)
                 {
@@ -422,6 +431,7 @@ namespace Dorlenia.Lib3D
                     // autoResetOnEnd chooses between rewinding to the start and staying on the
                     // last frame.
                     StopAllClip(autoResetOnEnd);
+                    indexCurAnim = (-1);
                 }
             }
         }
