@@ -257,10 +257,11 @@ namespace Dorlenia.Lib3D
                 
                 if(dissolveDoneEvent != null)
                 {
-                    dissolveDoneEvent();
                     // Clearing the event makes all subscribers one-shot. Listeners have to
-                    // subscribe again for every dissolve.
+                    // subscribe again for every dissolve, which they may do while it fires.
+                    var doneEvent = dissolveDoneEvent;
                     dissolveDoneEvent = null; // Cleanup callback list ... one shot callback
+                    doneEvent();
                 }
             }
         }
@@ -277,6 +278,10 @@ namespace Dorlenia.Lib3D
         {
             if(rend != null)
             {
+                if(dissolveMat == null)
+                {
+                    InitDissolveMaterials();
+                }
                 rend.sharedMaterial = dissolveMat;
             }
         }
