@@ -201,7 +201,7 @@ namespace Dorlenia.Lib3D
         void DoStartDissolvence(float from, float to)
         {
             // Re-applies the dissolve copies in case SwitchToOrigMaterial or FreeMaterial ran
-            // earlier; after FreeMaterial the array is empty and nothing is animated.
+            // earlier; after FreeMaterial the copies are rebuilt from the restored originals.
             SwitchToDissolveMaterial();
 
             fromY = from;
@@ -266,10 +266,11 @@ namespace Dorlenia.Lib3D
 
                     if (dissolveDoneEvent != null)
                     {
-                        // The event is cleared after firing, so subscribers must re-subscribe for
+                        // The event is cleared as it fires, so subscribers must re-subscribe for
                         // each run.
-                        dissolveDoneEvent();
+                        var doneEvent = dissolveDoneEvent;
                         dissolveDoneEvent = null;
+                        doneEvent();
                     }
                 }
             }
@@ -295,6 +296,10 @@ namespace Dorlenia.Lib3D
         {
             if (rend != null)
             {
+                if (dissolveMats.Length == 0)
+                {
+                    InitDissolveMaterials();
+                }
                 rend.sharedMaterials = dissolveMats;
             }
         }
