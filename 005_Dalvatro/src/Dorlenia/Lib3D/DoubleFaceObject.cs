@@ -10,7 +10,7 @@ namespace Dorlenia.Lib3D
     {
         public bool beginDoubleFace = false;
 
-        [HideInInspector]
+        [field: HideInInspector]
         public bool isDoubleFace { get; private set; }
 
         /// <summary>
