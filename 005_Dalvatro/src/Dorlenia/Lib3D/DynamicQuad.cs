@@ -48,6 +48,24 @@ namespace Dorlenia.Lib3D
             size.valueChanged += () => { SetVertices(); CommitMesh(false); };
         }
 
+        void OnEnable()
+        {
+            var renderer = GetComponent<MeshRenderer>();
+            if (renderer != null)
+            {
+                renderer.enabled = true;
+            }
+        }
+
+        void OnDisable()
+        {
+            var renderer = GetComponent<MeshRenderer>();
+            if (renderer != null)
+            {
+                renderer.enabled = false;
+            }
+        }
+
         /// <summary>
         /// The mesh was created at runtime, so it is destroyed here; the filter and collider
         /// references are cleared first.
