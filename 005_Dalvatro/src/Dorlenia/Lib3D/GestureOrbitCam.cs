@@ -448,10 +448,11 @@ namespace Dorlenia.Lib3D
             else if (zoomKeyPressed)
             {
                 // Only the sign of the dominant axis of the swipe is used, so a zoom swipe moves
-                // at a fixed rate of ±zoomSpeed/30 whatever its length. That value is given to
-                // OnZoomMove as if it were a pinch scale.
+                // at a fixed rate of ±zoomSpeed/30 per second whatever its length. Each move is
+                // given to OnZoomMove as a pinch scale step around 1, relative to the current distance.
                 float sign = Mathf.Abs(swipe.deltaPos.x) > Mathf.Abs(swipe.deltaPos.y) ? Mathf.Sign(swipe.deltaPos.x) : Mathf.Sign(swipe.deltaPos.y);
-                OnZoomMove(sign * zoomSpeed / 30);
+                origDist = distance;
+                OnZoomMove(1 + sign * zoomSpeed / 30 * Time.deltaTime);
             }
         }
         
