@@ -810,10 +810,13 @@ namespace Dorlenia.Lib3D
         /// <param name="immediate">If true sets the new camera directly without tweening animation.</param> 
         public void SetMode(Mode newMode, Vector3 newPivot, bool immediate = false)
         {
-            // The pivot is set outside the interpolation, so the tween starts from the new pivot
-            // rather than moving to it.
+            // A mode change tweens from the old pivot to the new one.
+            bool tween = newMode != mode && !immediate;
+            Vector3 oldPivot = targetPos;
             targetPos = newPivot;
             SetMode(newMode, immediate);
+            if (tween)
+                startPos = oldPivot;
         }
 
         //==========================================

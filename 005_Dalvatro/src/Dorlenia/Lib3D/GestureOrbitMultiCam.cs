@@ -291,6 +291,14 @@ namespace Dorlenia.Lib3D
 
         public void SetMode(Mode newMode, Vector3 newPivot, ZoomLevel zoom = ZoomLevel.Default, float delay = DEFAULT_SWITCH_DURATION)
         {
+            if (newMode != this.mode)
+            {
+                BeginInterpolation();
+                this.targetPos = newPivot;
+                this.mode = newMode;
+                EndInterpolation(delay);
+                return;
+            }
             this.targetPos = newPivot;
             // Changing only the pivot while keeping the same mode does not animate; the new pivot
             // takes effect on the next frame.
