@@ -250,7 +250,7 @@ namespace Dorlenia.Lib3D
         {
             // Maps mouse ids -1, -2, -3 to 0, 1, 2. Used only to pick debug marker colours. Real
             // finger ids pass through unchanged.
-            if (id <= 0) // if id<0 convert negative id's to 0,1,2..
+            if (id < 0) // if id<0 convert negative id's to 0,1,2..
                 return (-id) - 1;
             return id;
         }
@@ -322,12 +322,21 @@ namespace Dorlenia.Lib3D
                 return EventSystem.current && CustomIsPointerOverUIObject(touchId);
             }
         }
+        int TouchIndexOf(int id)
+        {
+            if (oldInputSystem || id < 0)
+                return id;
+            for (int i = 0; i < Input.touchCount; i++)
+                if (Input.GetTouch(i).fingerId == id)
+                    return i;
+            return Input.touchCount;
+        }
         void onTouchBegin(int id, Vector2 pos, PointerEventData.InputButton mouseId = PointerEventData.InputButton.Left)
         {
             bool overUI = false;
-            // Update passes fingerIds here, while IsPointerOverUI expects a touch index. The two
-            // agree only while fingerIds match touch order.
-            overUI = IsPointerOverUI(id);
+            // Update passes fingerIds here; on the new input path they are mapped to the touch
+            // index that IsPointerOverUI expects.
+            overUI = IsPointerOverUI(TouchIndexOf(id));
 
             // if user configured so, skip touch events events that starts over an interactive UI object
             if (ignoreTouchOnUI && overUI)
@@ -358,7 +367,7 @@ namespace Dorlenia.Lib3D
         void onTouchMove(int id, Vector2 pos, PointerEventData.InputButton mouseId = PointerEventData.InputButton.Left)
         {
 
-            bool overUI = IsPointerOverUI(id);
+            bool overUI = IsPointerOverUI(TouchIndexOf(id));
             if (ignoreTouchOnUI && overUI)
                 return;
 
@@ -659,8 +668,8 @@ namespace Dorlenia.Lib3D
         void Update()
         {
             int i;
-            // Touch phases other than Began and Ended, including Canceled and Stationary, go to
-            // onTouchMove. A cancelled touch is never removed.
+            // Canceled is handled like Ended. Other phases, including Stationary, go to
+            // onTouchMove.
             for (i = 0; i < Input.touchCount; i++)
             {
                 Touch t = Input.GetTouch(i);
@@ -669,6 +678,7 @@ namespace Dorlenia.Lib3D
                 {
                     case TouchPhase.Began: onTouchBegin(t.fingerId, p); break;
                     case TouchPhase.Ended: onTouchEnd(t.fingerId, p); break;
+                    case TouchPhase.Canceled: onTouchEnd(t.fingerId, p); break;
                     default: onTouchMove(t.fingerId, p); break;
                 }
             }
