@@ -202,7 +202,7 @@ namespace Dorlenia.Lib3D
                 AnimationState state = animator[clipName];
                 // A disabled state with time 0 is not seen as paused, so a pause right at the
                 // start reads as stopped.
-                return state.enabled == false && state.time > 0;
+                return state != null && state.enabled == false && state.time > 0;
             }
             
             Debug.LogError("Clip with name " + clipName + " not found on object " + this.name);
@@ -227,7 +227,7 @@ namespace Dorlenia.Lib3D
         {
             {
                 int index = allClipList.FindIndex(x => x.name == clipName);
-                if (index != -1)
+                if (index != -1 && animator[clipName] != null)
                 {
                     AnimationState state = animator[clipName];
                     return state.length;
@@ -256,7 +256,7 @@ namespace Dorlenia.Lib3D
         {
             {
                 int index = allClipList.FindIndex(x => x.name == clipName);
-                if (index != -1)
+                if (index != -1 && animator[clipName] != null)
                 {
                     AnimationState state = animator[clipName];
                     return state.time;
