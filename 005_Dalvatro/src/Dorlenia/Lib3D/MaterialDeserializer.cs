@@ -17,7 +17,13 @@ namespace Dorlenia.Lib3D
             SerializableMaterialData loaded = XmlSerialize<SerializableMaterialData>.Deserialize(xml);
             // Shader.Find returns null when the shader name is unknown or the shader was stripped
             // from the build.
-            Material mat = new Material(Shader.Find(loaded.shaderName));
+            Shader shader = Shader.Find(loaded.shaderName);
+            if (shader == null)
+            {
+                Debug.LogError("Shader '" + loaded.shaderName + "' not found, required by DeserializeMaterial");
+                return null;
+            }
+            Material mat = new Material(shader);
             foreach (SerializableMaterialData.PropertyData prop in loaded.properties)
             {
                 prop.SetValueInMaterial(mat);
