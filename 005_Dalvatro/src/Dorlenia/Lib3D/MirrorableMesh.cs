@@ -24,7 +24,7 @@ namespace Dorlenia.Lib3D
 				return;
 
 			// The mirrored mesh is built once, on first use, and reused for every later toggle.
-			if (mirror && mirrorMesh == null)
+			if ((mirror != invertMirror) && mirrorMesh == null)
 				CreateMirrorMesh();
 
 			// invertMirror swaps the states, so the mirrored geometry shows when mirror is false.
@@ -195,9 +195,10 @@ namespace Dorlenia.Lib3D
 
 			for (int i = 0; i < newTangents.Count; i++)
 			{
-				// Only x is negated, so w keeps its original value.
+				// x is negated, and w is negated to keep the bitangent handedness after reflection.
 				Vector4 t = newTangents[i];
 				t.x *= -1;
+				t.w *= -1;
 				newTangents[i] = t;
 			}
 
