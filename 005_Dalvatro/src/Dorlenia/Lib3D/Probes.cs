@@ -92,7 +92,7 @@ namespace Dorlenia.Lib3D
         {
             get
             {
-                return waiting > 0;
+                return waiting > 0 || wantRendering;
             }
         }
 
