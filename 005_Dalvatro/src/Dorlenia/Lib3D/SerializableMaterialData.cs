@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.IO;
 using System.Linq;
+using System.Globalization;
 using Dorlenia.ExtendColors;
 
 namespace Dorlenia.Lib3D
@@ -66,7 +67,7 @@ namespace Dorlenia.Lib3D
                         float flo;
                         // A value that fails to parse leaves the material's current float
                         // unchanged, with no error.
-                        if (float.TryParse(value, out flo))
+                        if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out flo) || float.TryParse(value, out flo))
                             mat.SetFloat(name, flo);
                         break;
                     case PropertyType.Color:
@@ -151,9 +152,8 @@ namespace Dorlenia.Lib3D
                         }
                         break;
                     case PropertyType.Float:
-                        // Uses the current culture; a comma decimal separator here can make
-                        // TryParse fail on reload under another culture.
-                        value = mat.GetFloat(name).ToString();
+                        // Uses the invariant culture so the value reloads the same under any culture.
+                        value = mat.GetFloat(name).ToString(CultureInfo.InvariantCulture);
                         break;
                     case PropertyType.Color:
                         value = mat.GetColor(name).ToHexString(true, true);
