@@ -36,6 +36,11 @@ namespace Dorlenia
             int num = denominator;
 
             int value = Mathf.RoundToInt(fracPart * num);
+            if (value >= num)
+            {
+                value = 0;
+                text = (intPart + 1).ToString();
+            }
 
 
             // try power of 2 cancellation
@@ -90,6 +95,12 @@ namespace Dorlenia
                 }
             }
 
+
+            if (bestNominator >= bestDenominator)
+            {
+                bestNominator = 0;
+                text = (intPart + 1).ToString();
+            }
 
             if (bestNominator > 0)
             {
