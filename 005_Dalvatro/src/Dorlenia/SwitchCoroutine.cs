@@ -94,8 +94,11 @@ namespace Dorlenia
                 conditionProvider.Stop();
                 foreach (CoroutineInterface c in caseCoroutines.Values)
                 {
-                    c.Stop();
+                    if (c != null)
+                        c.Stop();
                 }
+                if (defaultCoroutine != null)
+                    defaultCoroutine.Stop();
             }
             base.Stop();
         }
@@ -122,7 +125,7 @@ namespace Dorlenia
             if (verbose)
                 Debug.Log(GetType().Name + " condition " + conditionProvider.GetType().Name + " ended, result= " + c);
             // An exact match wins, then the default; with neither, the run fails with code -1.
-            if (caseCoroutines.ContainsKey(c))
+            if (c != null && caseCoroutines.ContainsKey(c))
             {
                 curChild = caseCoroutines[c];
             }
