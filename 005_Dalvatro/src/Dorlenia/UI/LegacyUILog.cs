@@ -71,7 +71,7 @@ namespace Dorlenia.UI
         {
             if (initDone)
             {
-                float textAreaHeight = LegacyUISettings.textAreaStyle.CalcHeight( new GUIContent( innerText ), viewRect.width );
+                float textAreaHeight = LegacyUISettings.textAreaStyle.CalcHeight( new GUIContent( innerText ), contentRect.width );
                 float deltaPos = textAreaHeight - viewRect.height;
                 // Scrolls to the bottom only once the text is taller than the view.
                 if (deltaPos >= 0)
