@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -154,7 +155,7 @@ namespace Dorlenia.UI
 			}
 			float newValue;
 			// A failed parse, e.g. a trailing "." alone, leaves newValue at 0.
-			float.TryParse(this.GetTextValue(), out newValue);
+			float.TryParse(this.GetTextValue(), NumberStyles.Float, CultureInfo.InvariantCulture, out newValue);
 			if (this.param.minValue <= newValue && this.param.maxValue >= newValue) {
 				this.param.Value = newValue;
 			}
