@@ -285,15 +285,15 @@ namespace Dorlenia.UI {
                 progressBar.showText = false;
                 progressBar.periodic = true;
             }
+            // Button handlers are cleared here. Yes/No/Ok/Delete have already moved the chosen one
+            // into afterCloseAction, which JustClosed runs once.
+            ResetEvents();
             if(fader != null && !immediate) {
                 fader.fadeEnded += JustClosed;
                 fader.FadeOut();
             } else {
                 JustClosed();
             }
-            // Button handlers are cleared here. Yes/No/Ok/Delete have already moved the chosen one
-            // into afterCloseAction, which JustClosed runs once.
-            ResetEvents();
         }
 
         public bool IsOpen() {
@@ -576,7 +576,7 @@ namespace Dorlenia.UI {
             if(isChild) {
                 parentPopup.Yes();
             } else {
-                afterCloseAction = yesAction;
+                afterCloseAction += yesAction;
                 Close();
             }
         }
@@ -588,7 +588,7 @@ namespace Dorlenia.UI {
             if(isChild) {
                 parentPopup.No();
             } else {
-                afterCloseAction = noAction;
+                afterCloseAction += noAction;
                 Close();
             }
         }
@@ -600,7 +600,7 @@ namespace Dorlenia.UI {
             if(isChild) {
                 parentPopup.Ok();
             } else {
-                afterCloseAction = okAction;
+                afterCloseAction += okAction;
                 Close();
             }
         }
@@ -612,7 +612,7 @@ namespace Dorlenia.UI {
             if(isChild) {
                 parentPopup.Delete();
             } else {
-                afterCloseAction = deleteAction;
+                afterCloseAction += deleteAction;
                 Close();
             }
         }
