@@ -21,8 +21,8 @@ namespace Dorlenia.UI
 		public float snapTolerance = 3f;
 
 		/// <summary>
-		/// Pivot of the rotation, taken once in Awake from the parent's anchored position; later
-		/// parent moves are not picked up.
+		/// Pivot of the rotation, taken once in Awake as the centre of the parent's rect in its local
+		/// space; later parent resizes are not picked up.
 		/// </summary>
 		private Vector2 center;
 
@@ -41,7 +41,7 @@ namespace Dorlenia.UI
 			xform = GetComponent<RectTransform>();
 			parentXform = xform.parent.GetComponent<RectTransform>();
 			angle = 0f;
-			center = parentXform.anchoredPosition;
+			center = parentXform.rect.center;
 			SetHandlePos();
 		}
 
