@@ -112,6 +112,11 @@ namespace Dorlenia
             {
                 try
                 {
+                    if(fileStream != null)
+                    {
+                        fileStream.Close();
+                        fileStream = null;
+                    }
                     // Removes the partially written output so that no truncated file is left
                     // behind.
                     if(File.Exists(destFilePath))
