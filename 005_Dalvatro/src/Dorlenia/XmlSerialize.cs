@@ -7,14 +7,16 @@ namespace Dorlenia
     public class XmlSerialize<T>
     {
         private static XmlSerializer serializer;
+        private static XmlAttributeOverrides serializerOverrides;
         private static XmlSerializerNamespaces emptyNamepsaces;
         private static XmlWriterSettings settings;
 
         private static void InitSerializer(XmlAttributeOverrides overrides)
         {
-            if (serializer == null)
+            if (serializer == null || serializerOverrides != overrides)
             {
                 serializer = new XmlSerializer(typeof(T), overrides);
+                serializerOverrides = overrides;
             }
         }
 
