@@ -58,6 +58,7 @@ namespace FrameS
         private float lipFadeFactor = 1f;
 
         private CoroutineInterface lipSyncCoroutine;
+        private AbstractAiHelper helper;
         /// <summary>
         /// Lower bound on a viseme duration so the speed division never divides by zero or a tiny
         /// value.
@@ -83,6 +84,7 @@ namespace FrameS
                 // paused until Close re-enables it.
                 genericAnimPlayer.enabled = false;
             }
+            this.helper = helper;
             helper.audioPlayer.OnPlayStart += OnPlayStart;
             helper.audioPlayer.OnPlayStop += OnPlayStop;
             var coroutine = new DelegateCoroutine(InitAnimations);
@@ -92,6 +94,7 @@ namespace FrameS
         public void Close()
         {
             StopLipAnimation();
+            UnsubscribeAudio();
             if (genericAnimPlayer != null)
             {
                 genericAnimPlayer.enabled = true;
@@ -101,6 +104,17 @@ namespace FrameS
         void OnDestroy()
         {
             StopLipAnimation();
+            UnsubscribeAudio();
+        }
+
+        private void UnsubscribeAudio()
+        {
+            if (helper != null && helper.audioPlayer != null)
+            {
+                helper.audioPlayer.OnPlayStart -= OnPlayStart;
+                helper.audioPlayer.OnPlayStop -= OnPlayStop;
+            }
+            helper = null;
         }
 
         void InitMixer()
