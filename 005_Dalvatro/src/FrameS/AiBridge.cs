@@ -233,9 +233,8 @@ namespace FrameS
 
         void StopVoiceProcessor()
         {
-            // Recording stops on any Unsubscribe while the count stays non-negative, not only when
-            // the last user leaves.
-            if (--voiceProcessorUsers >= 0 && voiceProcessor.IsRecording)
+            // Recording stops only when the last user leaves.
+            if (--voiceProcessorUsers == 0 && voiceProcessor.IsRecording)
             {
                 voiceProcessor.StopRecording();
             }
