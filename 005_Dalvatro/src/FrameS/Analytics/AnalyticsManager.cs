@@ -428,9 +428,12 @@ namespace FrameS.Analytics
 			catch (Exception e)
 			{
 				Debug.LogException(e);
-				// An exception thrown while building the chain goes down the failure path too, so
-				// a retry is still scheduled.
-				OnUploadFailureEvent(-1, e.Message);
+				// An exception thrown while building an undelayed chain goes down the failure path
+				// too, so a retry is still scheduled. A delayed chain that throws is not retried.
+				if (delay > 0f)
+					uploader = null;
+				else
+					OnUploadFailureEvent(-1, e.Message);
 			}
 		}
 
@@ -471,9 +474,9 @@ namespace FrameS.Analytics
 
 		private void OnUploadAllSuccess()
 		{
-			analyticsQueue.Clear();
-
-			if (File.Exists(analyticsSaveFilePath))
+			if (analyticsQueue.Any())
+				SaveOnPersistent();
+			else if (File.Exists(analyticsSaveFilePath))
 				File.Delete(analyticsSaveFilePath);
 		}
 
@@ -490,14 +493,15 @@ namespace FrameS.Analytics
 
 		private void OnConnectionChange()
 		{
-			// Going offline saves the queue to disk. Coming online deletes the file and resumes
-			// uploading from memory.
+			// Going offline saves the queue to disk. Coming online resumes uploading from memory;
+			// the file is deleted once nothing is pending.
 			if (UserManager.instance.offlineMode)
 				SaveOnPersistent();
 			else
 			{
-				File.Delete(analyticsSaveFilePath);
-				if (analyticsQueue.Any())
+				if (!analyticsQueue.Any())
+					File.Delete(analyticsSaveFilePath);
+				if (analyticsQueue.Any() && uploader == null)
 					UploadFirstFromQueue();
 			}
 		}
