@@ -65,7 +65,7 @@ namespace FrameS
             {
                 return null;
             }
-            return models.FirstOrDefault(x => x.id == id);
+            return models.Where(x => x.id == id).Cast<ModelConfig?>().FirstOrDefault();
         }
 
         public string Serialize(){
