@@ -101,11 +101,11 @@ namespace FrameS
                     s = ExecutionStatus.ready;
                 }
                 ExecutionStatus s2;
-                // remoteStatus is parsed from the status field as well, so both values are always
-                // equal.
-                if (!Enum.TryParse(status, out s2))
+                // remoteStatus is parsed from its own field; when that is missing or unrecognized,
+                // it takes the local status.
+                if (!Enum.TryParse(remoteStatus, out s2))
                 {
-                    s2 = ExecutionStatus.ready;
+                    s2 = s;
                 }
                 // The data field is not copied, so the checklist result is dropped even when it
                 // was requested with withData.
