@@ -158,6 +158,19 @@ namespace Tests.Start
         }
 
         [Fact]
+        public void OfflineAWrongPasswordForTheSavedUserIsRefused()
+        {
+            FirstLogin();
+            StopServer();
+            StartProgram();
+            Click("Close");
+            Until(() => Shown("LoginForm") && !PopupManager.AnyPopupIsOpen());
+            LogIn("wrong");
+            Until(() => Message == "Server error (404) Wrong username or password.");
+            Assert.False(UserManager.instance.loggedUser.IsPopulated());
+        }
+
+        [Fact]
         public void LogoutReturnsToLoginAndForgetsTheSession()
         {
             FirstLogin();

@@ -48,7 +48,8 @@ namespace FrameS
 				User savedUser = UserManager.instance.DecryptUser();
 				if (savedUser.IsPopulated())
 				{
-					if (string.IsNullOrEmpty(userkey) || userkey == savedUser.userkey)
+					if ((string.IsNullOrEmpty(userkey) || userkey == savedUser.userkey)
+						&& (string.IsNullOrEmpty(username) || (username == savedUser.username && password == savedUser.password)))
 					{
 						UserManager.instance.loggedUser = savedUser;
 						CallCompletedWithSuccess();
@@ -71,7 +72,8 @@ namespace FrameS
 			User loggedUser = UserManager.instance.loggedUser;
 			if (UserManager.instance.loggedUser.IsPopulated())
 			{
-				if (string.IsNullOrWhiteSpace(userkey) || UserManager.instance.loggedUser.userkey == userkey) // still the same user as before?
+				if ((string.IsNullOrWhiteSpace(userkey) || UserManager.instance.loggedUser.userkey == userkey)
+					&& (string.IsNullOrEmpty(username) || (UserManager.instance.loggedUser.username == username && UserManager.instance.loggedUser.password == password))) // still the same user as before?
 				{
 					if (UserManager.instance.loggedUser.sessionExpireTime != 0)
 					{
