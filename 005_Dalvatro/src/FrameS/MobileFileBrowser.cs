@@ -89,6 +89,12 @@ namespace FrameS
                     onCancel?.Invoke();
                     ResetExt();
                 }
+                else if (!CheckCustomExtension(path))
+                {
+                    Debug.LogWarning("Picked file has an unsupported extension: " + path);
+                    onCancel?.Invoke();
+                    ResetExt();
+                }
                 else
                 {
                     Debug.Log("Picked file: " + path);
@@ -127,7 +133,8 @@ namespace FrameS
                 }
                 // Compares the lowercased extension without its dot, so "Model.ZIP" matches a
                 // stored "zip".
-                return customExt.Contains(System.IO.Path.GetExtension(filePath).ToLowerInvariant().TrimStart('.'));
+                string fileExt = System.IO.Path.GetExtension(filePath).ToLowerInvariant().TrimStart('.');
+                return customExt.Exists(ext => ext != null && ext.ToLowerInvariant().TrimStart('.') == fileExt);
             }
             
             return true;
