@@ -37,11 +37,15 @@ namespace FrameS
                     }
                 }
 
-                // Throws if the scene config file is not cached locally; there is no try/catch
-                // here.
-                var sceneConfigString = File.ReadAllText(Path.Combine(
+                // Returns false if the scene config file is not cached locally.
+                var sceneConfigPath = Path.Combine(
                     GenericSettings<Configuration>.instance.persistentScenePath, sceneName,
-                    GenericSettings<Configuration>.instance.sceneConfigFile));
+                    GenericSettings<Configuration>.instance.sceneConfigFile);
+                if (!File.Exists(sceneConfigPath))
+                {
+                    return false;
+                }
+                var sceneConfigString = File.ReadAllText(sceneConfigPath);
                 var myConfigFile = ConfigFile.Deserialize(sceneConfigString);
                 // Keeps only the models whose id appears among the procedure's used GUIDs, so
                 // unused models in the scene do not block offline use.
