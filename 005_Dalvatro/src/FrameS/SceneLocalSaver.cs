@@ -12,7 +12,7 @@ namespace FrameS
     public class SceneLocalSaver : ParallelCoroutine
     {
 
-        public SceneLocalSaver():base(GenericSettings<Configuration>.instance.maxParallelHTTP){
+        public SceneLocalSaver():this(true){
             
         }
 
