@@ -56,7 +56,8 @@ public class Video3D : Multimedia3D
 			mediaFileToOpen = Path.Combine(GenericSettings<Configuration>.instance.sharedPath, fileName);
 		}
 		
-		// OnDisable removes this listener, so each open re-adds it.
+		// Any earlier registration is removed first, so the listener is registered only once.
+		mediaPlayer.Events.RemoveListener(OnMediaPlayerEvent);
 		mediaPlayer.Events.AddListener(OnMediaPlayerEvent);
 		//we open media only if active, if not we open inside ONENABLE event
 		if (mediaPlayer.gameObject.activeInHierarchy)
