@@ -230,7 +230,7 @@ public class InputPhotoManager : MonoBehaviour
     /// <summary>
     /// Copies the texture into a readable RGBA32 Texture2D by blitting through a temporary
     /// RenderTexture. A 180 degree camera angle is flipped during the copy; other angles are copied
-    /// without the blit.
+    /// without a flip.
     /// </summary>
     private Texture2D TextureToTexture2D(Texture texture, int rotationAngle)
     {
@@ -241,7 +241,7 @@ public class InputPhotoManager : MonoBehaviour
         var currentActiveRT = RenderTexture.active;
         var temporaryRT = RenderTexture.GetTemporary(texture.width, texture.height, 32);
 
-        if (rotationAngle == 0)
+        if (rotationAngle != 180)
         {
             Graphics.Blit(texture, temporaryRT);
         }
