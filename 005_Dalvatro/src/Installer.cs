@@ -30,7 +30,7 @@ public static class Installer {
 		{
 			get
 			{
-				return win_link;
+				return (Application.platform == RuntimePlatform.OSXPlayer || Application.platform == RuntimePlatform.OSXEditor) ? osx_link : win_link;
 			}
 		}
 	}
