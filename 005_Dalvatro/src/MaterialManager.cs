@@ -954,7 +954,9 @@ public class MaterialManager : MonoBehaviour
 
         if (target.rend != null)
         {
-            paintMatData = AddMat(target.rend.GetSharedMaterial(pickTargetIdx == -1 ? 0 : pickTargetIdx));
+            var pickedMatData = AddMat(target.rend.GetSharedMaterial(pickTargetIdx == -1 ? 0 : pickTargetIdx));
+            ReleaseMat(paintMatData);
+            paintMatData = pickedMatData;
         }
     }
 
@@ -1387,6 +1389,8 @@ public class MaterialManager : MonoBehaviour
             var matInfo = BaseMaterialList.Find((x) => x.description == materialId);
             // Find may return null if the entry was removed meanwhile, and only a positive count
             // is decremented to avoid unloading an already-freed material.
+            if (matInfo == null)
+                continue;
             if (matInfo.refCount > 0)
                 FreeReferencesBaseMaterial(matInfo);
             else
