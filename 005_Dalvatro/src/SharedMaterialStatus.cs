@@ -300,7 +300,7 @@ public class SharedMaterialStatus : MonoBehaviour
                             ManagersHUB.instance.matMan.AssignMatFromRemote(nmData, root);
                             // Adding while looping naveAttiva is fine because allMatStatus, not
                             // naveAttiva, is modified.
-                            AddOrUpdate(nmData);
+                            allMatStatus.Add(nmData);
                         }
                     }
                 }
