@@ -8,4 +8,4 @@ using System.Collections;using UnityEngine;using UnityEngine.Networking;namespac
 // frame before Apply lets the copy be issued first. The status check above treats anything but 200
 // as failure, even a successful 204, so a texture is only built from a full response. After
 // maxRetry failed tries the last request is the one reported.
-if(SystemInfo.copyTextureSupport != UnityEngine.Rendering.CopyTextureSupport.None){Graphics.CopyTexture(aux_texture, 0, 0, texture, 0, 0);}else{texture.LoadImage(webRequest.downloadHandler.data);}yield return null;texture.Apply(true);CallCompletedWithSuccess();    }} }
+if(SystemInfo.copyTextureSupport != UnityEngine.Rendering.CopyTextureSupport.None){Graphics.CopyTexture(aux_texture, 0, 0, texture, 0, 0);}else{texture.LoadImage(webRequest.downloadHandler.data);}yield return null;texture.Apply(true);UnityEngine.Object.Destroy(aux_texture);CallCompletedWithSuccess();    }} }
