@@ -97,9 +97,9 @@ public class TransformLabel : MonoBehaviour
     /// <returns></returns>
     public bool IsParentOf(TransformLabel otherLabel)
     {
-        // Reverses the arguments of IsChildOf, which checks whether the argument lies in the
-        // caller's range.
-        return otherLabel.IsChildOf(this);
+        // IsChildOf checks whether the argument lies in the caller's range, which is the
+        // parent test wanted here.
+        return this.IsChildOf(otherLabel);
     }
 
     /// <summary>
