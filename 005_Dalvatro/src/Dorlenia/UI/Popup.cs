@@ -66,7 +66,7 @@ namespace Dorlenia.UI
         public event PopupAction afterCloseAction;
 
         /// <summary>
-        /// afterCloseAction is left out on purpose: Close calls this right after FadeOut starts,
+        /// afterCloseAction is left out on purpose: Close calls this before FadeOut starts,
         /// and JustClosed still has to run the chosen action.
         /// </summary>
         public void ResetEvents()
@@ -188,6 +188,9 @@ namespace Dorlenia.UI
             this.progressBar.setPercentage(0f);
             this.progressBar.showText = false;
             this.progressBar.periodic = true;
+            // Button handlers are cleared before JustClosed, which runs the chosen one from
+            // afterCloseAction, so handlers added by it are kept.
+            this.ResetEvents();
             if (this.fader != null && !immediate)
             {
                 this.fader.fadeEnded += this.JustClosed;
@@ -197,9 +200,6 @@ namespace Dorlenia.UI
             {
                 this.JustClosed();
             }
-            // Runs while a fade-out may still be going on, so events attached in between are
-            // removed before the popup closes.
-            this.ResetEvents();
         }
 
         public bool IsOpen()
@@ -333,24 +333,24 @@ namespace Dorlenia.UI
         {
             // The chosen handler runs from JustClosed, after the fade-out, not at the moment of
             // the click.
-            this.afterCloseAction = this.yesAction;
+            this.afterCloseAction += this.yesAction;
             this.Close();
         }
 
         public void No()
         {
-            this.afterCloseAction = this.noAction;
+            this.afterCloseAction += this.noAction;
             this.Close();
         }
 
         public void Ok()
         {
-            this.afterCloseAction = this.okAction;
+            this.afterCloseAction += this.okAction;
             this.Close();
         }
         public void Delete()
         {
-            this.afterCloseAction = this.deleteAction;
+            this.afterCloseAction += this.deleteAction;
             this.Close();
         }
     }
