@@ -95,6 +95,8 @@ namespace Tests.Services
 
             Assert.Equal("file not found", Run(new GetJSON<Resource>("docs", "note")).error);
             Assert.True(Run(new GetImage("img", "logo", "png")).isSuccess);
+            Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "docs", "note.json"));
+            Assert.False(Run(new SaveJSON("docs", "note", new Resource())).isSuccess);
         }
 
         [Fact]
@@ -106,6 +108,9 @@ namespace Tests.Services
 
             Assert.True(Run(new Login("ann", "secret")).isSuccess);
             GetJSON<Resource> missing = Run(new GetJSON<Resource>("docs", "absent", ResourcesStrategyType.CLOUD));
+            Assert.Equal((false, "File not found"), (missing.isSuccess, missing.error));
+            Services.microServicesStrategy = MicroservicesStrategyType.NODEJS;
+            missing = Run(new GetJSON<Resource>("docs", "absent", ResourcesStrategyType.CLOUD));
             Assert.Equal((false, "File not found"), (missing.isSuccess, missing.error));
         }
     }
