@@ -1,6 +1,6 @@
 // The start, standing in for the engine's player: it runs the [RuntimeInitializeOnLoadMethod] methods, builds the
 // scenes from the project's real classes (host/Scenes), runs the frame loop, prints the log and takes the user's
-// input from standard input (see Console.cs).
+// input from standard input (see UserInput.cs).
 using System;
 using System.Linq;
 using System.Reflection;

@@ -27,7 +27,7 @@ namespace RemoteAssistance
         public bool IsCallActive { get; private set; }
         public event System.Action<string> OnChatMessageReceived;
         /// <summary>
-        /// RAFile - id: ConnectionID als byte;  Data = File Name + Header + Filedata
+        /// The file the other side sent, rebuilt from its fragments.
         /// </summary>
         public event System.Action<RAFile> OnFileReceived;
         public event System.Action<RAFile, float> OnProgressSendFile;
@@ -77,8 +77,8 @@ namespace RemoteAssistance
         protected bool mLocalFrameEvents = true;
 
         /// <summary>
-        /// Media configuration that will be used when calling/Answering the
-        /// next call.
+        /// The media configuration of the current call (the copy Configure takes); ApplyChanges
+        /// reapplies it.
         /// </summary>
         public MediaConfig MediaConfigInUse { get { return mMediaConfigInUse; } }
 
@@ -423,7 +423,7 @@ namespace RemoteAssistance
         }
 
         /// <summary>
-        /// Stops the active call restart the join process.
+        /// Turns auto rejoin off and stops a rejoin that is waiting.
         /// </summary>
         protected void StopAutoRejoin()
         {
