@@ -49,6 +49,6 @@ namespace Host
         }
 
         /// <summary>The first scene of the build: the login scene the app settings name.</summary>
-        public static string FirstScene => "Login";
+        public static string FirstScene => Scenes.LoginScene.Name;
     }
 }
