@@ -105,8 +105,8 @@ namespace Zallevel.Unity
 
         private static string ReplaceRegex(string input, string pattern, string substitution)
         {
-            Regex ignoreCase = new Regex(pattern, RegexOptions.IgnoreCase);
-            return ignoreCase.Replace(input, substitution);
+            Regex regex = new Regex(pattern, RegexOptions.IgnoreCase);
+            return regex.Replace(input, substitution);
         }
 
         private static string ParseHslColor(string input)

@@ -18,9 +18,9 @@ public class NodeGraph : ScriptableObject
     /// Assigns dotted path ids depth-first, e.g. the second answer of the root gets "1.2" and its
     /// first answer "1.2.1". A node with no answers becomes a SOLUTION, otherwise a QUESTION.
     /// </summary>
-    private void GenerateNodeID(Dorlenia.Troubleshooter.Node node, string parentID)
+    private void GenerateNodeID(Dorlenia.Troubleshooter.Node node, string nodeID)
     {
-        node.id = parentID;
+        node.id = nodeID;
         if(node.answers.Length == 0)
         {
             node.nodeType = Dorlenia.Troubleshooter.NodeType.SOLUTION;
@@ -32,8 +32,8 @@ public class NodeGraph : ScriptableObject
 
         for (int i = 0; i < node.answers.Length; i++)
         {
-            string newParentID = $"{parentID}.{i + 1}";
-            GenerateNodeID(node.answers[i].nextNode, newParentID);
+            string childID = $"{nodeID}.{i + 1}";
+            GenerateNodeID(node.answers[i].nextNode, childID);
         }
     }
 

@@ -130,7 +130,7 @@ namespace Dorlenia.Services
         /// </summary>
         private async Task WriteData(FilesystemWriteRequest request)
         {
-            using (FileStream sourceStream =
+            using (FileStream targetStream =
                 new FileStream(request.path, FileMode.Create, FileAccess.Write, FileShare.None,
                     4096, true))
             {
@@ -145,7 +145,7 @@ namespace Dorlenia.Services
                         chunk = Mathf.Min(4096, request.buffer.Length - progress);
                         // Progress advances by the requested chunk, since Write writes all of it
                         // or throws.
-                        sourceStream.Write(request.buffer, progress, chunk);
+                        targetStream.Write(request.buffer, progress, chunk);
                         progress += chunk;
                         if (request.token.IsCancellationRequested)
                         {

@@ -46,20 +46,20 @@ namespace RemoteAssistance
 
         public void FetchAssistants()
         {
-            var userstate = new GetAvailableRAUsers();
-            userstate.OnCompleteRequest += () =>
+            var request = new GetAvailableRAUsers();
+            request.OnCompleteRequest += () =>
             {
-                if (userstate.isSuccess)
+                if (request.isSuccess)
                 {
-                    FillAvailableUsersList(userstate.users);
-                    OnRefreshAvailableUsers?.Invoke(userstate.users);
+                    FillAvailableUsersList(request.users);
+                    OnRefreshAvailableUsers?.Invoke(request.users);
                 }
                 else
                 {
-                    Debug.LogError("Error in request: " + userstate.Error);
+                    Debug.LogError("Error in request: " + request.Error);
                 }
             };
-            userstate.Send();
+            request.Send();
         }
 
         public void FillAvailableUsersList(UsersList list)

@@ -53,8 +53,8 @@ namespace RemoteAssistance
         {
             // In the plain mode every message keeps its own object forever; nothing is pooled or
             // removed.
-            var message2 = Instantiate<ChatMessage>(messagePrefab, unityScroller.content);
-            message2.Init(message.text, message.onClick);
+            var chatMessage = Instantiate<ChatMessage>(messagePrefab, unityScroller.content);
+            chatMessage.Init(message.text, message.onClick);
             StartCoroutine(UpdateScrollRect());
         }
 

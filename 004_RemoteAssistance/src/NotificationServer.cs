@@ -133,8 +133,8 @@ namespace RemoteAssistance
         /// </summary>
         public void CreateCallRoom(Action<bool> OnComplete = null)
         {
-            WebRTCRoomInfo CreateCall = new("", 0, -1, "call");
-            SendAsync(CreateCall, OnComplete);
+            WebRTCRoomInfo createRoom = new("", 0, -1, "call");
+            SendAsync(createRoom, OnComplete);
         }
 
         /// <summary>

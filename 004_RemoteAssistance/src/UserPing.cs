@@ -42,11 +42,11 @@ namespace RemoteAssistance
 
         public override void Send()
         {
-            var header = new Dorlenia.Services.DorleniaHTTPRequest(MethodType.PUT, "login", "postUserActivity");
-            header.authentication = ServicesManager.Instance.dorleniaSettings.Session.token;
-            header.body = new HTTPUploadHandler<Dorlenia.Services.User>(BodyContentType.JSON, ServicesManager.Instance.dorleniaSettings.Session.user);
+            var request = new Dorlenia.Services.DorleniaHTTPRequest(MethodType.PUT, "login", "postUserActivity");
+            request.authentication = ServicesManager.Instance.dorleniaSettings.Session.token;
+            request.body = new HTTPUploadHandler<Dorlenia.Services.User>(BodyContentType.JSON, ServicesManager.Instance.dorleniaSettings.Session.user);
 
-            ServicesManager.Instance.EnqueueRequest(header, RequestPriorityType.HIGH);
+            ServicesManager.Instance.EnqueueRequest(request, RequestPriorityType.HIGH);
         }
     }
 }

@@ -21,12 +21,12 @@ namespace RemoteAssistance
             var companyName = ServicesManager.Instance.dorleniaSettings.companyName;
             var user = ServicesManager.Instance.dorleniaSettings.Session.user.user;
 
-            var id = new System.Collections.Generic.Dictionary<string, string>();
-            id.Add("productID", productID);
-            id.Add("company", companyName);
-            id.Add("user", user);
+            var parameters = new System.Collections.Generic.Dictionary<string, string>();
+            parameters.Add("productID", productID);
+            parameters.Add("company", companyName);
+            parameters.Add("user", user);
 
-            _request = new Dorlenia.Services.DorleniaHTTPRequest(MethodType.GET, "ra", "getAvailableRAUsers", id);
+            _request = new Dorlenia.Services.DorleniaHTTPRequest(MethodType.GET, "ra", "getAvailableRAUsers", parameters);
 
 
             _request.downloadHandler = new HTTPDownloadHandlerBuffer();

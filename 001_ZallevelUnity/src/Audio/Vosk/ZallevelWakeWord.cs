@@ -277,9 +277,9 @@ namespace Zallevel.Unity.Audio.Vosk
 
             while (_running)
             {
-                if (_threadedBufferQueue.TryDequeue(out short[] voiceResult))
+                if (_threadedBufferQueue.TryDequeue(out short[] samples))
                 {
-                    if (_recognizer.AcceptWaveform(voiceResult, voiceResult.Length) == true)
+                    if (_recognizer.AcceptWaveform(samples, samples.Length) == true)
                     {
                         string result = _recognizer.FinalResult();
 
@@ -319,7 +319,7 @@ namespace Zallevel.Unity.Audio.Vosk
                     await Task.Delay(100);
                 }
 
-                voiceResult = null;
+                samples = null;
             }
         }
 

@@ -66,10 +66,10 @@ namespace Zallevel.Unity.Chat.Legacy
 				{
 					if (item.OptionType == "NextQuestion")
 					{
-						Message.SuggestionData item2 = new Message.SuggestionData(item.OptionText, item.OptionId,
+						Message.SuggestionData suggestion = new Message.SuggestionData(item.OptionText, item.OptionId,
 							item.OptionType, item.NextQuestionType, item.Command);
-						item2.Number = index;
-						list.Add(item2);
+						suggestion.Number = index;
+						list.Add(suggestion);
 						index++;
 					}
 				}

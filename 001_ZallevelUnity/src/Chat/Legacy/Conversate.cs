@@ -99,11 +99,11 @@ namespace Zallevel.Unity.Chat.Legacy
 							// and 2.
 							if (item.OptionType == "NextQuestion" || item.OptionType == "Downvote")
 							{
-								Message.SuggestionData item2 = new Message.SuggestionData(item.OptionText, item.OptionId,
+								Message.SuggestionData suggestion = new Message.SuggestionData(item.OptionText, item.OptionId,
 									item.OptionType, item.NextQuestionType, item.Command);
-								item2.Number = index;
-								item2.ConversationItemId = answerItem.ConversationItemId;
-								suggestions.Add(item2);
+								suggestion.Number = index;
+								suggestion.ConversationItemId = answerItem.ConversationItemId;
+								suggestions.Add(suggestion);
 								index++;
 							}
 						}
