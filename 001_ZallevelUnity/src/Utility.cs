@@ -164,8 +164,7 @@ namespace Zallevel.Unity
                 byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(input));
                 // BitConverter gives "0A-FF-…", so the dashes are removed and the result is
                 // lowercased to 32 characters.
-                string x = BitConverter.ToString(hash).Replace("-", "");
-                return x.ToLower();
+                return BitConverter.ToString(hash).Replace("-", "").ToLower();
             }
         }
 
@@ -226,15 +225,13 @@ namespace Zallevel.Unity
             DateTime result = DateTime.ParseExact(value, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
             // ParseExact yields an Unspecified kind, which ConvertTime reads as a time in the
             // server zone.
-            DateTime timeRequest = TimeZoneInfo.ConvertTime(result, ServerTimeZone, TimeZoneInfo.Local);
-            return timeRequest;
+            return TimeZoneInfo.ConvertTime(result, ServerTimeZone, TimeZoneInfo.Local);
         }
 
         internal static DateTime GetLocalTime()
         {
             // Converting from Local to Local returns the same wall-clock time.
-            DateTime timeRequest = TimeZoneInfo.ConvertTime(DateTime.Now, TimeZoneInfo.Local, TimeZoneInfo.Local);
-            return timeRequest;
+            return TimeZoneInfo.ConvertTime(DateTime.Now, TimeZoneInfo.Local, TimeZoneInfo.Local);
         }
 
         private static TimeZoneInfo CreateServerTimeZone()

@@ -169,13 +169,8 @@ namespace RemoteAssistance {
 
             float width = rectTransform.rect.width;
             float height = rectTransform.rect.height;
-            float aspect = width / height;
 
-            Vector2 actualSize;
-
-            actualSize = new Vector2(width, height);
-
-            return actualSize;
+            return new Vector2(width, height);
         }
     }
 }

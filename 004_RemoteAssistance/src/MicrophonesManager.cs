@@ -42,7 +42,7 @@ namespace RemoteAssistance
             {
                 if(!microphones.ContainsKey(device))
                 {
-                    var audioIn = SpawnMicrophone(device);
+                    SpawnMicrophone(device);
                 }
             }
         }
@@ -89,7 +89,6 @@ namespace RemoteAssistance
             if (string.IsNullOrEmpty(microphoneName))
                 return null;
 
-            MicrophoneAudioInput value = null;
             foreach (var name in microphones.Keys)
             {
                 // The first case-insensitive match wins; devices whose names differ only in case
@@ -98,7 +97,7 @@ namespace RemoteAssistance
                     return microphones[name];
             }
 
-            return value;
+            return null;
         }
         #endregion
     }

@@ -280,8 +280,7 @@ namespace Zallevel.Unity.Chat
 
         public static Zallevel.Unity.Chat.Legacy.BotInfo GetBotInfo(string apiUrl, string botId)
         {
-            Zallevel.Unity.Chat.Legacy.BotInfo botInfo = Zallevel.Unity.Chat.Legacy.Api.GetBotInfo(apiUrl, botId, "");
-            return botInfo;
+            return Zallevel.Unity.Chat.Legacy.Api.GetBotInfo(apiUrl, botId, "");
         }
     }
 }

@@ -318,8 +318,6 @@ namespace Zallevel.Unity.Audio.Vosk
                 {
                     await Task.Delay(100);
                 }
-
-                samples = null;
             }
         }
 
@@ -374,11 +372,10 @@ namespace Zallevel.Unity.Audio.Vosk
             {
                 OnStatusUpdated?.Invoke("Decompressing model...");
                     
-                string dataPath = modelPath;
                 Stream dataStream;
-                if (dataPath.Contains("://"))
+                if (modelPath.Contains("://"))
                 {
-                    using (var www = UnityWebRequest.Get(dataPath))
+                    using (var www = UnityWebRequest.Get(modelPath))
                     {
                         www.SendWebRequest();
                         while (!www.isDone)
@@ -390,7 +387,7 @@ namespace Zallevel.Unity.Audio.Vosk
                 }
                 else
                 {
-                    dataStream = File.OpenRead(dataPath);
+                    dataStream = File.OpenRead(modelPath);
                 }
 
                 OnStatusUpdated?.Invoke("Reading Zip file");
