@@ -192,7 +192,7 @@ namespace RemoteAssistance
             int counterFragments = 0;
             while (index < totalSize)
             {
-                onProgress?.Invoke(fileID, file, ((float)index) / ((float)totalSize));
+                onProgress?.Invoke(fileID, file, (float)index / totalSize);
 
                 var bufferSize = Math.Min(totalSize - index, MAX_FRAGMENT_SIZE);
 

@@ -115,8 +115,7 @@ namespace RemoteAssistance
                     BinaryFormatter binForm = new BinaryFormatter();
                     binForm.AssemblyFormat = FormatterAssemblyStyle.Simple;
                     binForm.Binder = new NamespaceAssemblyObjectBinder();
-                    object obj = (T)binForm.Deserialize(memStream);
-                    return (T)obj;
+                    return (T)binForm.Deserialize(memStream);
                 }
             }
             catch
