@@ -150,9 +150,9 @@ namespace Dalvatro
 				if (verbose) Debug.Log("total processed timelines " + processed.ToString());
 				// All list changes are made after the enumeration ends, because changing the list
 				// inside it would throw.
-				foreach (CommandTimeline ctr in timelinesToRemove)
+				foreach (CommandTimeline timelineToRemove in timelinesToRemove)
 				{
-					commandTimelines.Remove(ctr);
+					commandTimelines.Remove(timelineToRemove);
 				}
 				curProgress++;
 				foreach (CommandToAddToTimeline toAdd in commandsToAdd)
@@ -170,12 +170,12 @@ namespace Dalvatro
 					}
 				}
 
-				foreach (CommandTimeline ctimp in timelinesToAdd)
+				foreach (CommandTimeline timelineToAdd in timelinesToAdd)
 				{
 					// Created timelines with no commands are dropped.
-					if (ctimp.commands.Count > 0)
+					if (timelineToAdd.commands.Count > 0)
 					{
-						commandTimelines.Add(ctimp);
+						commandTimelines.Add(timelineToAdd);
 					}
 				}
 				if (addedTimelines > 0)

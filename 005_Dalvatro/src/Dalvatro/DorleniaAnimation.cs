@@ -1003,33 +1003,33 @@ namespace Dalvatro
 
 							case "SetHighlight":
 								{
-									var cmdh = dorleniaCommand as DorleniaCommandSetHighlight;
+									var sourceCommand = dorleniaCommand as DorleniaCommandSetHighlight;
 									HighlightCommand highlightCommand = new HighlightCommand();
 
-									SetBaseCommandDataForSubStep(highlightCommand, cmdh, substepMaxDuration, subStepEndTime, isBaseStep);
+									SetBaseCommandDataForSubStep(highlightCommand, sourceCommand, substepMaxDuration, subStepEndTime, isBaseStep);
 									highlightCommand.applyToChildrens = true;
-									highlightCommand.keepEnabled = cmdh.Active;
+									highlightCommand.keepEnabled = sourceCommand.Active;
 									newStep.commands.Add(highlightCommand);
 									break;
 								}
 
 							case "SetActive":
 								{
-									var cmdh = dorleniaCommand as DorleniaCommandSetActive;
+									var sourceCommand = dorleniaCommand as DorleniaCommandSetActive;
 									SetActiveCommand setActiveCommand = new SetActiveCommand();
-									SetBaseCommandDataForSubStep(setActiveCommand, cmdh, substepMaxDuration, subStepEndTime, isBaseStep);
-									setActiveCommand.startVisible = cmdh.ActiveSelf;
-									setActiveCommand.endVisible = cmdh.Active;
+									SetBaseCommandDataForSubStep(setActiveCommand, sourceCommand, substepMaxDuration, subStepEndTime, isBaseStep);
+									setActiveCommand.startVisible = sourceCommand.ActiveSelf;
+									setActiveCommand.endVisible = sourceCommand.Active;
 									newStep.commands.Add(setActiveCommand);
 									break;
 								}
 
 							case "ShowMessage":
 								{
-									var cmdh = dorleniaCommand as DorleniaCommandShowMessage;
+									var sourceCommand = dorleniaCommand as DorleniaCommandShowMessage;
 									Show2DMessageCommand show2DCommand = new Show2DMessageCommand();
-									SetBaseCommandDataForFullStep(show2DCommand, cmdh, imageDuration, isBaseStep);
-									show2DCommand.message = cmdh.Message;
+									SetBaseCommandDataForFullStep(show2DCommand, sourceCommand, imageDuration, isBaseStep);
+									show2DCommand.message = sourceCommand.Message;
 									show2DCommand.SetObjectID(null);
 									newStep.commands.Add(show2DCommand);
 									break;
@@ -1037,10 +1037,10 @@ namespace Dalvatro
 
 							case "ShowImage":
 								{
-									var cmdh = dorleniaCommand as DorleniaCommandShowImage;
+									var sourceCommand = dorleniaCommand as DorleniaCommandShowImage;
 									Show2DImageCommand show2DCommand = new Show2DImageCommand();
-									SetBaseCommandDataForFullStep(show2DCommand, cmdh, imageDuration, isBaseStep);
-									show2DCommand.image = cmdh.Image;
+									SetBaseCommandDataForFullStep(show2DCommand, sourceCommand, imageDuration, isBaseStep);
+									show2DCommand.image = sourceCommand.Image;
 									show2DCommand.SetObjectID(null);
 									newStep.commands.Add(show2DCommand);
 									break;
@@ -1048,16 +1048,16 @@ namespace Dalvatro
 
 							case "ShowVideo":
 								{
-									var cmdh = dorleniaCommand as DorleniaCommandShowVideo;
+									var sourceCommand = dorleniaCommand as DorleniaCommandShowVideo;
 									Show2DVideoCommand show2DCommand = new Show2DVideoCommand();
-									SetBaseCommandDataForFullStep(show2DCommand, cmdh, imageDuration, isBaseStep);
+									SetBaseCommandDataForFullStep(show2DCommand, sourceCommand, imageDuration, isBaseStep);
 									// Videos last at least 10 s, even past the computed step
 									// length. In the base step this gives -1 s to 9 s.
 									if (show2DCommand.endTime - show2DCommand.startTime < 10f)
                                     {
 										show2DCommand.endTime = show2DCommand.startTime + 10f;
                                     }
-									show2DCommand.video = cmdh.Video;
+									show2DCommand.video = sourceCommand.Video;
 									show2DCommand.SetObjectID(null);
 									newStep.commands.Add(show2DCommand);
 									break;
@@ -1065,10 +1065,10 @@ namespace Dalvatro
 
 							case "SetDoubleMesh":
 								{
-									var cmdh = dorleniaCommand as DorleniaCommandSetDoubleMesh;
+									var sourceCommand = dorleniaCommand as DorleniaCommandSetDoubleMesh;
 									SetDoubleFaceCommand doubleFaceCommand = new SetDoubleFaceCommand();
-									SetBaseCommandDataForSubStep(doubleFaceCommand, cmdh, substepMaxDuration, subStepEndTime, isBaseStep);
-									doubleFaceCommand.endDoubleFace = cmdh.Active;
+									SetBaseCommandDataForSubStep(doubleFaceCommand, sourceCommand, substepMaxDuration, subStepEndTime, isBaseStep);
+									doubleFaceCommand.endDoubleFace = sourceCommand.Active;
 									newStep.commands.Add(doubleFaceCommand);
 									break;
 								}

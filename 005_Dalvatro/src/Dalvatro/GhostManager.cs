@@ -179,8 +179,8 @@ namespace Dalvatro
         {
             // Keys are copied to a list first because DestroyGhost removes entries from the
             // dictionary being walked.
-            var passes_visiti = ghosts.Select(x => x.Key).ToList();
-            foreach (var ghost_instance in passes_visiti)
+            var ghostKeys = ghosts.Select(x => x.Key).ToList();
+            foreach (var ghost_instance in ghostKeys)
             {
                 if (ghost_instance != null)
                 {

@@ -75,8 +75,8 @@ namespace Dalvatro
                 }
                 else
                 {
-                    int xlmNumb = Convert.ToInt32(ch);
-                    Debug.LogWarning(String.Format("Char is not a valid XML value: 0x{0:X}", xlmNumb));
+                    int charCode = Convert.ToInt32(ch);
+                    Debug.LogWarning(String.Format("Char is not a valid XML value: 0x{0:X}", charCode));
                 }
             }
             return sb.ToString();

@@ -48,13 +48,13 @@ namespace FrameS
             transform.localScale = initScale;
             objRoot = objData.labelsRoot;
             
-            AssistantData asd = ManagersHUB.instance.aiManager.allAssistantData.assistants.FirstOrDefault(x => x.modelId == objData.labelsRoot.objId);
+            AssistantData assistantData = ManagersHUB.instance.aiManager.allAssistantData.assistants.FirstOrDefault(x => x.modelId == objData.labelsRoot.objId);
             // A saved panelScale of 0 means there is no saved layout, so the computed pose is
             // kept.
-            if (asd != null && asd.panelScale != 0) {
-                transform.localPosition = asd.panelPos;
-                transform.localEulerAngles = asd.panelRot;
-                transform.localScale = originalScale * asd.panelScale;
+            if (assistantData != null && assistantData.panelScale != 0) {
+                transform.localPosition = assistantData.panelPos;
+                transform.localEulerAngles = assistantData.panelRot;
+                transform.localScale = originalScale * assistantData.panelScale;
             }
         }
 

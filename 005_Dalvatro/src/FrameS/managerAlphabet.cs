@@ -133,11 +133,11 @@ namespace FrameS
                 }
             }
 
-            foreach (Transform ttt in container.transform)
+            foreach (Transform child in container.transform)
             {
                 // Shifts every child by half the leftmost extent and up by ret * (lines + 0.5),
                 // roughly centring the block; e.g. two line breaks with ret 0.2 raise it by 0.5.
-                ttt.position = new Vector3(ttt.position.x - first / 2, ttt.position.y + ret * (numLine + .5f), ttt.position.z);
+                child.position = new Vector3(child.position.x - first / 2, child.position.y + ret * (numLine + .5f), child.position.z);
             }
         }
 
@@ -165,7 +165,7 @@ namespace FrameS
         /// </summary>
         public void Create3dTextFromRemote(long id, Vector3 pos, Vector3 rot, string phrase, int version, long modelIdToBeCloned, string translatedPhrase = null, bool refreshProbes = true)
         {
-            GameObject ggg = Instantiate(spawnAlph);
+            GameObject textObject = Instantiate(spawnAlph);
             string newPhrase = "";
             if (string.IsNullOrEmpty(translatedPhrase))
             {
@@ -182,23 +182,23 @@ namespace FrameS
             {
                 cleanPhrase = cleanPhrase.Substring(0, 20);
             }
-            ggg.name = cleanPhrase;
+            textObject.name = cleanPhrase;
             if (version > 1)
             {
                 // Diacritic splitting must run before layout so that combining marks arrive as
                 // separate characters.
                 newPhrase = IOUtility.SplitDiacritics(newPhrase, '_');
             }
-            PhraseTo3dText(newPhrase, ggg, version); // VERSION < 2 OR VERSION >=2
+            PhraseTo3dText(newPhrase, textObject, version); // VERSION < 2 OR VERSION >=2
             // Runs synchronously, so the DatiNave is registered in naveAttiva before the
             // Info3dText data is filled below.
-            var coroutine = new PrepareModelCoroutine(new BasicContentProvider<GameObject>(ggg), id, true, true, true, false, refreshProbes);
+            var coroutine = new PrepareModelCoroutine(new BasicContentProvider<GameObject>(textObject), id, true, true, true, false, refreshProbes);
             coroutine.RunBlocking();
 
-            ggg.transform.localPosition = pos;
-            ggg.transform.eulerAngles = rot;
+            textObject.transform.localPosition = pos;
+            textObject.transform.eulerAngles = rot;
 
-            Info3dText inf = ggg.GetComponent<Info3dText>();
+            Info3dText inf = textObject.GetComponent<Info3dText>();
             inf.data.id = id;
             inf.data.modelName = phrase;
             inf.data.position = pos;

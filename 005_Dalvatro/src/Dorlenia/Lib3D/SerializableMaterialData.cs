@@ -79,12 +79,12 @@ namespace Dorlenia.Lib3D
                         mat.SetVector(name, vec);
                         break;
                     case PropertyType.Tiling:
-                        Vector2 oldtil = XmlSerialize<Vector2>.Deserialize(value);
-                        mat.SetTextureScale(name, oldtil);
+                        Vector2 tiling = XmlSerialize<Vector2>.Deserialize(value);
+                        mat.SetTextureScale(name, tiling);
                         break;
                     case PropertyType.Offset:
-                        Vector2 oldoff = XmlSerialize<Vector2>.Deserialize(value);
-                        mat.SetTextureOffset(name, oldoff);
+                        Vector2 offset = XmlSerialize<Vector2>.Deserialize(value);
+                        mat.SetTextureOffset(name, offset);
                         break;
                     default:
                         Debug.LogError("invalid material property type '" + type + "' for property '" + name + "'");
@@ -163,12 +163,12 @@ namespace Dorlenia.Lib3D
                         value = XmlSerialize<Vector4>.Serialize(vecty);
                         break;
                     case PropertyType.Tiling:
-                        Vector2 oldtil = mat.GetTextureScale(name);
-                        value = XmlSerialize<Vector2>.Serialize(oldtil);
+                        Vector2 tiling = mat.GetTextureScale(name);
+                        value = XmlSerialize<Vector2>.Serialize(tiling);
                         break;
                     case PropertyType.Offset:
-                        Vector2 oldoff = mat.GetTextureOffset(name);
-                        value = XmlSerialize<Vector2>.Serialize(oldoff);
+                        Vector2 offset = mat.GetTextureOffset(name);
+                        value = XmlSerialize<Vector2>.Serialize(offset);
                         break;
                     default:
                         Debug.LogError("invalid material property type '" + type + "' for property '" + name + "'");
