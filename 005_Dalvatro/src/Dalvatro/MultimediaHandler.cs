@@ -28,7 +28,7 @@ namespace Dalvatro
 
             if (LazyCreateSingleton<UserManager>.instance.offlineMode)
             {
-                var files = ((ContentProvider<SerializableFileList>)new GetOfflineFilesInfo(GenericSettings<Configuration>.instance.sharedPath, 0)).GetContent();
+                var files = new GetOfflineFilesInfo(GenericSettings<Configuration>.instance.sharedPath, 0).GetContent();
                 // Sorted by clean name, the same order RemoteFileListRequest uses online, so both
                 // modes list alike.
                 files.list = files.list.OrderBy(e => e.cleanName).ToList();

@@ -74,7 +74,7 @@ namespace Dorlenia
             // DontDestroyOnLoad.
             if (transform.parent != null)
             {
-                Debug.LogError("Impossible to make " + (_instance as MonoBehaviour).GetType().Name + " a LazySingleton because it has parents, hierarchy= " + 
+                Debug.LogError("Impossible to make " + _instance.GetType().Name + " a LazySingleton because it has parents, hierarchy= " + 
                     transform.GetParentHierarchy(true));
             }
             DontDestroyOnLoad(_instance);

@@ -89,7 +89,7 @@ namespace FrameS
 				}
 
 				// Capacity grows once per page, e.g. 1000 held plus 1000 new gives 2000.
-				list.list.Capacity = list.list.Count + (int) result.Contents.Count;
+				list.list.Capacity = list.list.Count + result.Contents.Count;
 
 				for(int i = 0; i < result.Contents.Count; i++) {
 

@@ -193,7 +193,7 @@ namespace Dorlenia.Lib3D
 
         public void Deserialize(byte[] binaryData)
         {
-            ((CoroutineInterface)new DeserializeCoroutine(binaryData, this)).RunBlocking();
+            new DeserializeCoroutine(binaryData, this).RunBlocking();
         }
 
         /// <summary>

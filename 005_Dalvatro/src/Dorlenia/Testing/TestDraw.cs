@@ -44,8 +44,8 @@ namespace Dorlenia.Testing
 		[TextureSize]
 		public int resolution = 1024;
 
-		public float minK = (float)1000;
-		public float maxK = (float)15000;
+		public float minK = 1000f;
+		public float maxK = 15000f;
 
 		Texture2D tex;
 		void Start()

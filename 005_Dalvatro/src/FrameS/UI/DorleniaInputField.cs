@@ -54,7 +54,7 @@ namespace FrameS.UI
 
         public void SetTextAlign(TextAlignmentOptions align)
         {
-            ((TMP_Text)(TextMeshProUGUI)(object)inputField.placeholder).alignment = align;
+            ((TextMeshProUGUI)inputField.placeholder).alignment = align;
             inputField.textComponent.alignment = align;
         }
 
