@@ -119,7 +119,7 @@ namespace Dalvatro
 		/// A nextStepUid of -1 marks the end of a path. A zero-length procedure is never considered
 		/// at its last step.
 		/// </summary>
-		public bool atLastStep => (anim.duration > 0) && (curStep != null) && (curStep.nextStepUid == -1);
+		public bool atLastStep => (anim.duration > 0) && (curStep != null) && (curStep.nextStepUid == DorleniaStep.NO_NEXT_STEP);
 		/// <summary>
 		/// Anything at or before the base-step time counts as step zero.
 		/// </summary>
@@ -471,7 +471,7 @@ namespace Dalvatro
 			else
 				nextStepUid = curStep.nextStepUid;
 
-			if (nextStepUid == -1)
+			if (nextStepUid == DorleniaStep.NO_NEXT_STEP)
 				return;
 			
 			DorleniaStep destStep = anim.GetStepByUid(nextStepUid);
@@ -706,7 +706,7 @@ namespace Dalvatro
 					BranchCommand branch = curStep.commands.FirstOrDefault(c => c is BranchCommand b && b.IsMainBranch()) as BranchCommand;
 					// A main branch whose destination is -1 ends the procedure, so there is no
 					// step to seek to.
-					if (branch.destinationStep != -1)
+					if (branch.destinationStep != DorleniaStep.NO_NEXT_STEP)
 						destStep = anim.GetStepByUid(branch.destinationStep);
 					else
 					{
@@ -1341,10 +1341,10 @@ namespace Dalvatro
 		/// </summary>
 		private DorleniaStep GetStepFromTime(int time)
 		{
-			DorleniaStep prevStep = anim.GetStepByUid(0);//base step
+			DorleniaStep prevStep = anim.GetStepByUid(DorleniaAnimation.BASESTEP_UID);//base step
 
 			// we suppose we are going forward, so the sequence of commands is sorted by startTime
-			foreach (DorleniaStep step in anim.CurrentPathVisit(0))
+			foreach (DorleniaStep step in anim.CurrentPathVisit(DorleniaAnimation.BASESTEP_UID))
 			{
 				if (!step.enabled)
 					continue;
@@ -1415,7 +1415,7 @@ namespace Dalvatro
 			{
 				if (atStepBegin && onProcedureCompleted != null)
 				{
-					if (curStep.nextStepUid == -1)
+					if (curStep.nextStepUid == DorleniaStep.NO_NEXT_STEP)
 						onProcedureCompleted();
 				}
 			}
@@ -1423,7 +1423,7 @@ namespace Dalvatro
 			{
 				if (atStepEnd && onProcedureCompleted != null)
 				{
-					if (curStep.nextStepUid == -1)
+					if (curStep.nextStepUid == DorleniaStep.NO_NEXT_STEP)
 						onProcedureCompleted();
 				}
 			}
@@ -1816,7 +1816,7 @@ namespace Dalvatro
 				{
 					// nonStop jumps from the end of a step to the start of the next step, rather
 					// than stopping or looping.
-					if (nonStop && curStep.nextStepUid != -1)
+					if (nonStop && curStep.nextStepUid != DorleniaStep.NO_NEXT_STEP)
 					{
 						anim.objectSystem.InterruptAllInteractions();
 						DorleniaStep nextStep = anim.GetStepByUid(curStep.nextStepUid);
@@ -1883,7 +1883,7 @@ namespace Dalvatro
 								onCompleted();
 						}
 						branchCommands.Clear();
-						if (branchCommand.destinationStep != -1)
+						if (branchCommand.destinationStep != DorleniaStep.NO_NEXT_STEP)
 						{
 							BaseCoroutine branchCoroutine = PrepareNewBranch(branchCommand.destinationStep);
 							if (branchCoroutine != null)
@@ -1927,7 +1927,7 @@ namespace Dalvatro
 			}
 			else
 			{
-				foreach (DorleniaStep step in anim.CurrentPathVisit(0))
+				foreach (DorleniaStep step in anim.CurrentPathVisit(DorleniaAnimation.BASESTEP_UID))
 				{
 					if (step.enabled)
 					{
@@ -1970,7 +1970,7 @@ namespace Dalvatro
 		private BaseCoroutine PrepareNewBranch(int destinationStepUid)
 		{
 			Debug.Log($"START PrepareNewBranch(uid) {destinationStepUid}");
-			if (destinationStepUid == -1)
+			if (destinationStepUid == DorleniaStep.NO_NEXT_STEP)
 				return null;
 			
 			DorleniaStep destStep = anim.GetStepByUid(destinationStepUid);
@@ -2003,7 +2003,7 @@ namespace Dalvatro
 
 			List<DorleniaStep> resultList = new List<DorleniaStep>();
 
-			foreach (DorleniaStep step in anim.CurrentPathVisit(0))
+			foreach (DorleniaStep step in anim.CurrentPathVisit(DorleniaAnimation.BASESTEP_UID))
 			{
 				// adding the current step, but not the successive steps
 				step.enabled = true;
@@ -2325,7 +2325,7 @@ namespace Dalvatro
 				}
 				else
 				{
-					foreach (DorleniaStep s in anim.CurrentPathVisit(0))
+					foreach (DorleniaStep s in anim.CurrentPathVisit(DorleniaAnimation.BASESTEP_UID))
 						progressStepNumber += s.commands.Count;
 				}
 				if (verbose)
@@ -2338,7 +2338,7 @@ namespace Dalvatro
 				}
 				else
 				{
-					foreach (DorleniaStep s in anim.CurrentPathVisit(0))
+					foreach (DorleniaStep s in anim.CurrentPathVisit(DorleniaAnimation.BASESTEP_UID))
 					{
 						if (s.enabled)
 							ProcessSingleStep(s);

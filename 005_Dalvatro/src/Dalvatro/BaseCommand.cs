@@ -17,7 +17,7 @@ namespace Dalvatro
     {
         // uid -1 means has not been initialized yet
         // uid is serialized in report info only
-        public int uid = -1;
+        public int uid = DorleniaAnimation.UNDEFINED_COMMAND_UID;
 
         // execution semantics
         public float startTime;
@@ -100,7 +100,7 @@ namespace Dalvatro
 
             // Keeps a uid read from input; only commands still at -1 get a fresh one from the
             // animation.
-            if (uid == -1)
+            if (uid == DorleniaAnimation.UNDEFINED_COMMAND_UID)
             {
                 uid = animation.GetNextCommandGuid();
             }

@@ -9,7 +9,7 @@ namespace Dalvatro
         /// -1 means no destination; it and any uid that matches no step are described as the end of
         /// the procedure.
         /// </summary>
-        public int destinationStep = -1;
+        public int destinationStep = DorleniaStep.NO_NEXT_STEP;
 
         [System.Xml.Serialization.XmlIgnore]
         public bool isConditionFulfilled { get; protected set; }
@@ -18,7 +18,7 @@ namespace Dalvatro
         {
             base.Init(step);
 
-            if (destinationStep != -1)
+            if (destinationStep != DorleniaStep.NO_NEXT_STEP)
             {
                 // An unknown destination is only logged, not reset, so the value stays as read.
                 if (animation.GetStepByUid(destinationStep) == null)
@@ -57,7 +57,7 @@ namespace Dalvatro
 
         protected string GetDestinationStepDescription()
         {
-            if (destinationStep == -1)
+            if (destinationStep == DorleniaStep.NO_NEXT_STEP)
                 return "END PROCEDURE";
 
             DorleniaStep destStep = animation.GetStepByUid(destinationStep);

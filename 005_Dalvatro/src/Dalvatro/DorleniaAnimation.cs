@@ -349,7 +349,7 @@ namespace Dalvatro
         /// conditional steps. Each step is yielded once, and links to unknown uids are ignored, so
         /// cycles still terminate.
         /// </summary>
-        public IEnumerable<DorleniaStep> DepthFirstVisit(int startStepUid = 0)
+        public IEnumerable<DorleniaStep> DepthFirstVisit(int startStepUid = BASESTEP_UID)
         {
             if (startStepUid == DorleniaStep.NO_NEXT_STEP)
                 yield break;
@@ -494,10 +494,10 @@ namespace Dalvatro
             }
             // prevUid starts at 0 and the base step is skipped, so the first edge set is (0, first
             // main step). For example, a main path 0→3→5 sets (0,3) and (3,5) to 1.
-            int prevUid = 0;
+            int prevUid = BASESTEP_UID;
             foreach (var step in MainPathVisit())
             {
-                if (step.uid != 0)
+                if (step.uid != BASESTEP_UID)
                 {
                     weights[(prevUid, step.uid)] = DorleniaAnimation.WEIGHT_DEFAULT_PATH;
                     prevUid = step.uid;

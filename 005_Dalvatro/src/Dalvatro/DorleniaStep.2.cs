@@ -20,7 +20,7 @@ namespace Dalvatro
 
         public string name;
         public const int NO_NEXT_STEP = -1;
-        public int nextStepUid = -1;
+        public int nextStepUid = NO_NEXT_STEP;
 
         [XmlIgnore]
         public int flowStepNumber;
@@ -124,7 +124,7 @@ namespace Dalvatro
 
         [XmlIgnore]
         public bool isBaseStep
-        { get { return (uid == 0); } }
+        { get { return (uid == DorleniaAnimation.BASESTEP_UID); } }
 
 
         // ----------------------------- CONDITIONS & FLOW ------------------

@@ -107,9 +107,9 @@ namespace Dalvatro
                 .OfType<CheckActionSetBranchCommand>()
                 .FirstOrDefault(b => b.actionDoneUids.Any(x => x.uid == buttonCommand.uid));
             // -1 means no branch, shown as the end-step label.
-            int destinationStep = branch == null ? -1 : branch.destinationStep;
-            DorleniaStep destination = destinationStep == -1 ? null : SingleAccessPoint<ProcedureManager>.instance.anim.steps.FirstOrDefault(s => s.uid == destinationStep);
-            goToButtonText.Label = (destinationStep == -1) ? StepBrowser.ENDSTEP_LABEL : (destination != null ? destination.name : destinationStep.ToString());
+            int destinationStep = branch == null ? DorleniaStep.NO_NEXT_STEP : branch.destinationStep;
+            DorleniaStep destination = destinationStep == DorleniaStep.NO_NEXT_STEP ? null : SingleAccessPoint<ProcedureManager>.instance.anim.steps.FirstOrDefault(s => s.uid == destinationStep);
+            goToButtonText.Label = (destinationStep == DorleniaStep.NO_NEXT_STEP) ? StepBrowser.ENDSTEP_LABEL : (destination != null ? destination.name : destinationStep.ToString());
 
             buttonColor.SetType(ColorType.BACKGROUND);
             buttonColor.SetColor(buttonCommand.backgroundUnityColor);

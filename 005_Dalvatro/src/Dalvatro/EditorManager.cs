@@ -200,7 +200,7 @@ namespace Dalvatro
 						if (cmd.destinationStep == stepToDelete.uid)
 						{
 							if (stepToDelete.commands.OfType<BranchCommand>().Any())
-								cmd.destinationStep = -1;
+								cmd.destinationStep = DorleniaStep.NO_NEXT_STEP;
 							else
 								cmd.destinationStep = stepToDelete.nextStepUid;
 						}
@@ -212,7 +212,7 @@ namespace Dalvatro
 				if (step.nextStepUid == stepToDelete.uid)
 				{
 					if (stepToDelete.commands.OfType<BranchCommand>().Any())
-						step.nextStepUid = -1;
+						step.nextStepUid = DorleniaStep.NO_NEXT_STEP;
 					else
 						step.nextStepUid = stepToDelete.nextStepUid;
 				}
@@ -413,7 +413,7 @@ namespace Dalvatro
 		{
 			LazyCreateSingleton<StatusHolder>.instance.procedureDirty = true;
 
-			step.nextStepUid = -1;
+			step.nextStepUid = DorleniaStep.NO_NEXT_STEP;
 
 			/// Action
 			buttonCommand = new Button2DCommand()
@@ -516,7 +516,7 @@ namespace Dalvatro
 			{
 				if (branchStep == null)
 				{
-					step.nextStepUid = -1;
+					step.nextStepUid = DorleniaStep.NO_NEXT_STEP;
 				}
 				else
 				{
@@ -555,7 +555,7 @@ namespace Dalvatro
 				rightStep = ProcedureManager.instance.anim.steps[newIndex + 1];
 			}
 			stepToMove.prevStep = null;
-			stepToMove.nextStepUid = -1;
+			stepToMove.nextStepUid = DorleniaStep.NO_NEXT_STEP;
 
 
 			// Updating data

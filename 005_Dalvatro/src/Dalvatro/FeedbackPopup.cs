@@ -24,7 +24,7 @@ namespace Dalvatro
                 if (proc.procedureType == ProcedureType.PROC_2D)
                 {
                     feedbackPermitted = false;
-                } else if (proc.databaseId == -1)
+                } else if (proc.databaseId == ProcedureInfo.ID_NOT_INITIALIZED)
                 {
                     feedbackPermitted = false;
                 }

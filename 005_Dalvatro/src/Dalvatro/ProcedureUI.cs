@@ -201,7 +201,7 @@ namespace Dalvatro
                     {
                         feedbackButton.SetActive(false);
                     }
-                    else if (procInfo == null || procInfo.databaseId == -1)
+                    else if (procInfo == null || procInfo.databaseId == ProcedureInfo.ID_NOT_INITIALIZED)
                     {
                         feedbackButton.SetActive(false);
                     }

@@ -158,7 +158,7 @@ namespace Dalvatro
                 int pageUid = -1;
                 // Walks the current path from its start up to the current step and keeps the last
                 // checklist found, so -1 remains when no earlier step has one.
-                foreach (var step in engine.anim.CurrentPathVisit(0))
+                foreach (var step in engine.anim.CurrentPathVisit(DorleniaAnimation.BASESTEP_UID))
                 {
                     if (step.uid == engine.currentStepUid)
                         break;

@@ -148,7 +148,7 @@ namespace Dalvatro
 
                             // A databaseId of -1 means no database match was set, so no datasheets
                             // are attached.
-                            if ( datasheetsData != null && procedureInfo.databaseId != -1 )
+                            if ( datasheetsData != null && procedureInfo.databaseId != ProcedureInfo.ID_NOT_INITIALIZED )
                             {
                                 //populate datasheets for this procedure
                                 procedureInfo.datasheets = datasheetsData

@@ -165,7 +165,7 @@ namespace Dalvatro
                 for (int i = 0; i < nextSteps.Count(); i++)
                 {
                     // Destination -1 means the end of the procedure, shown as the END label.
-                    if (nextSteps[i].destinationStep == -1)
+                    if (nextSteps[i].destinationStep == DorleniaStep.NO_NEXT_STEP)
                     {
                         sb.Append(StepBrowser.ENDSTEP_LABEL);
                     }
@@ -188,7 +188,7 @@ namespace Dalvatro
 
                 // Without branches, the step's own nextStepUid decides the label, with -1 again
                 // meaning END.
-                nextStepButton.Label = step.nextStepUid != -1 ? step.animation.GetStepByUid(step.nextStepUid).index.ToString() : StepBrowser.ENDSTEP_LABEL;
+                nextStepButton.Label = step.nextStepUid != DorleniaStep.NO_NEXT_STEP ? step.animation.GetStepByUid(step.nextStepUid).index.ToString() : StepBrowser.ENDSTEP_LABEL;
             }
 
             // Runs on every refresh; LoadImagePreview skips reloading when the image name has not

@@ -34,7 +34,7 @@ namespace Dalvatro
         /// Sentinel row for the end of the procedure; uid -1 matches the END convention of the step
         /// rows.
         /// </summary>
-        private readonly StepElemDAO endProcDAO = new StepElemDAO() { stepUID = -1, stepName = "END OF PROCEDURE", isEnd = true };
+        private readonly StepElemDAO endProcDAO = new StepElemDAO() { stepUID = DorleniaStep.NO_NEXT_STEP, stepName = "END OF PROCEDURE", isEnd = true };
         public static readonly string ENDSTEP_LABEL = "END";
 
         void Awake()
@@ -56,7 +56,7 @@ namespace Dalvatro
             if (stepToGo == null)
             {
                 //let this list accept the END step elem
-                selectedStepIndex.text = endProcDAO.stepUID == -1 ? ENDSTEP_LABEL : ProcedureManager.instance.anim.GetStepByUid(endProcDAO.stepUID).index.ToString();
+                selectedStepIndex.text = endProcDAO.stepUID == DorleniaStep.NO_NEXT_STEP ? ENDSTEP_LABEL : ProcedureManager.instance.anim.GetStepByUid(endProcDAO.stepUID).index.ToString();
                 selectedStepText.text = endProcDAO.stepName;
                 this.stepToGo = endProcDAO;
                 oldStep = null;
@@ -64,7 +64,7 @@ namespace Dalvatro
             else
             {
                 this.stepToGo = StepToDAO(stepToGo);
-                selectedStepIndex.text = this.stepToGo.stepUID == -1 ? ENDSTEP_LABEL : ProcedureManager.instance.anim.GetStepByUid(this.stepToGo.stepUID).index.ToString();
+                selectedStepIndex.text = this.stepToGo.stepUID == DorleniaStep.NO_NEXT_STEP ? ENDSTEP_LABEL : ProcedureManager.instance.anim.GetStepByUid(this.stepToGo.stepUID).index.ToString();
                 selectedStepText.text = stepToGo.name;
                 oldStep = this.stepToGo;
             }
@@ -88,7 +88,7 @@ namespace Dalvatro
         public void SelectStep(StepElemDAO step)
         {
             stepToGo = step;
-            selectedStepIndex.text = step.stepUID == -1 ? ENDSTEP_LABEL : ProcedureManager.instance.anim.GetStepByUid(step.stepUID).index.ToString();
+            selectedStepIndex.text = step.stepUID == DorleniaStep.NO_NEXT_STEP ? ENDSTEP_LABEL : ProcedureManager.instance.anim.GetStepByUid(step.stepUID).index.ToString();
             selectedStepText.text = step.stepName;
             stepScroller.RefreshActiveCellViews();
         }

@@ -43,7 +43,7 @@ namespace Dalvatro
 
             // Each refresh looks up the uid in the current procedure so the shown index follows
             // reordering.
-            stepIndex.text = step.stepUID == -1 ? StepBrowser.ENDSTEP_LABEL : ProcedureManager.instance.anim.GetStepByUid(step.stepUID).index.ToString();
+            stepIndex.text = step.stepUID == DorleniaStep.NO_NEXT_STEP ? StepBrowser.ENDSTEP_LABEL : ProcedureManager.instance.anim.GetStepByUid(step.stepUID).index.ToString();
             stepName.text = step.stepName;
 
             //non possiamo cliccare su noi stessi

@@ -471,7 +471,7 @@ namespace Dalvatro
 
                     if (button == null)
                     {
-                        selectedStep.nextStepUid = -1;
+                        selectedStep.nextStepUid = DorleniaStep.NO_NEXT_STEP;
                         selectedStep.RemoveConditions();
                     }
                     else
@@ -629,7 +629,7 @@ namespace Dalvatro
             branchesContainer.SetActive(branchesList.Count != 0);
             goToStepContainer.SetActive(branchesList.Count == 0);
 
-            if (selectedStep.nextStepUid == -1)
+            if (selectedStep.nextStepUid == DorleniaStep.NO_NEXT_STEP)
             {
                 goToStepButton.Label = "END OF PROCEDURE";
             }

@@ -94,7 +94,7 @@ namespace Dalvatro
         {
             // Reopening a video that already ended with playStart 100 does nothing. playStart is
             // not otherwise used.
-            if (this.videoName == videoToOpen && isVideoEnded && playStart == 100)
+            if (this.videoName == videoToOpen && isVideoEnded && playStart == Show2DVideoCommand.FULL_LENGTH_VIDEO)
                 return;
 
             waitForEngine = false;

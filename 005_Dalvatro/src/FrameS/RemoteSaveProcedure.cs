@@ -33,7 +33,7 @@ namespace FrameS
             // The procedure is sent as JSON in the data field, together with its id when it
             // already exists.
             var dataForDb = procInfo.GetProcedureDataForDB();
-            if (dataForDb.databaseId != -1)
+            if (dataForDb.databaseId != ProcedureInfo.ID_NOT_INITIALIZED)
             {
                 request.addField("procedureId", dataForDb.databaseId);
                 if (verbose)
@@ -51,7 +51,7 @@ namespace FrameS
                 if (verbose)
                     Debug.Log($"RemoteSaveProcedure new procedureId=\n{response.procedureId}");
                 // if success and new procedure update ProcedureInfo db key
-                if (procInfo.databaseId == -1)
+                if (procInfo.databaseId == ProcedureInfo.ID_NOT_INITIALIZED)
                 {
                     procInfo.databaseId = response.procedureId;
                 }
