@@ -39,7 +39,7 @@ namespace Dalvatro
         }
 
         /// <summary>
-        /// Every interaction in the step not marked REQUIRED becomes OPTIONAL before the subclass
+        /// Every interaction in the step not marked MANDATORY becomes OPTIONAL before the subclass
         /// marks its own interactions as the default option; the order matters because the second
         /// pass overrides the first.
         /// </summary>

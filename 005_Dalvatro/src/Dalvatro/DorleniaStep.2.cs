@@ -136,11 +136,11 @@ namespace Dalvatro
             // end of this method.
             commands.RemoveAll( command => command is BranchCommand);
 
-            // non auto commands are turned into optional ones.
+            // non-mandatory commands are turned into optional ones.
             var allConditions = commands.OfType<InteractiveCommand>().Where( c => c.executionMode != InteractiveCommand.ExecutionMode.MANDATORY);
             foreach (var condition in allConditions)
             {
-                // Every non-auto interactive command becomes optional, so the step no longer waits
+                // Every non-mandatory interactive command becomes optional, so the step no longer waits
                 // on it but it can still be interacted with.
                 condition.executionMode = InteractiveCommand.ExecutionMode.OPTIONAL;
             }
@@ -155,7 +155,7 @@ namespace Dalvatro
             // interactive window drift apart.
             var interactables = commands.Where(x => x is InteractiveCommand) // interactive commands are notably non lerping highlights
                                         .Where(x => !(x is MoveCommand) || ((MoveCommand)x).interactable) // non interactable moves should not prevent step switching
-                                        .Where(x => ((InteractiveCommand)x).executionMode != InteractiveCommand.ExecutionMode.MANDATORY); // auto command do not prevent interaction
+                                        .Where(x => ((InteractiveCommand)x).executionMode != InteractiveCommand.ExecutionMode.MANDATORY); // mandatory commands do not prevent interaction
 
             hasOptionals = interactables.Any(); // interct to switch step
             hasConditions = commands.Any(x => x is BranchCommand); // must wait for all branches to finish to switch
@@ -171,8 +171,8 @@ namespace Dalvatro
             {
                 var optionals = commands.Where(x => x is InteractiveCommand)
                                         .Where(x => !(x is MoveCommand) || ((MoveCommand)x).interactable);
-                // Only non-auto commands open the interactive window, while the window's end also
-                // counts auto interactive commands.
+                // Only non-mandatory commands open the interactive window, while the window's end also
+                // counts mandatory interactive commands.
                 var currentCommands = optionals.Where(x => ((InteractiveCommand)x).executionMode != InteractiveCommand.ExecutionMode.MANDATORY);
 
 

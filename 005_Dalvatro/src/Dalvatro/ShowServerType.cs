@@ -10,7 +10,7 @@ namespace Dalvatro
         public TMP_Text serverTypeText;
 
         /// <summary>
-        /// The label is shown only for server types other than JAVA_ANIM, for example "… MODE";
+        /// The label is shown only for server types other than PRODUCTION, for example "… MODE";
         /// otherwise it is hidden.
         /// </summary>
         private void Start()
