@@ -74,6 +74,7 @@ public class PostZallevelRecognizeActionRequest : Dorlenia.BaseCoroutine
         // since repeating the same request will not change those.
         while (tryCount++ < Dorlenia.HTTP.HttpUtility.maxRetry)
         {
+            webRequest?.Dispose();
             webRequest = UnityWebRequest.Post(request.GetAddress(), request.wwwForm);
             yield return webRequest.SendWebRequest();
             status_code = (int)webRequest.responseCode;
@@ -101,6 +102,7 @@ public class PostZallevelRecognizeActionRequest : Dorlenia.BaseCoroutine
         }
 
         // Cleared after completion, so GetProgress and StopExecution no longer use this request.
+        webRequest?.Dispose();
         webRequest = null;
     }
 

@@ -150,6 +150,7 @@ namespace Dorlenia.GoogleTranslate
                 // the loop.
                 while (tryCount++ < HttpUtility.maxRetry)
                 {
+                    webRequest?.Dispose();
                     webRequest = new UnityWebRequest(request.GetAddress(), "POST");
                     webRequest.uploadHandler = new UploadHandlerRaw(bytes);
                     webRequest.downloadHandler = new DownloadHandlerBuffer();
@@ -183,6 +184,7 @@ namespace Dorlenia.GoogleTranslate
                     // handlers always see the parsed list.
                     CallCompletedWithSuccess();
                 }
+                webRequest?.Dispose();
                 webRequest = null;
             }
 

@@ -90,6 +90,7 @@ namespace Dorlenia.GoogleTranslate
             // The upload bytes are reused across attempts.
             while (tryCount++ < HttpUtility.maxRetry)
             {
+                webRequest?.Dispose();
                 webRequest = new UnityWebRequest(request.GetAddress(), "POST");
                 webRequest.uploadHandler = new UploadHandlerRaw(bytes);
                 webRequest.downloadHandler = new DownloadHandlerBuffer();
@@ -124,6 +125,7 @@ namespace Dorlenia.GoogleTranslate
                 // Success is raised only after translatedText has been set by ParseResult.
                 CallCompletedWithSuccess();
             }
+            webRequest?.Dispose();
             webRequest = null;
         }
 

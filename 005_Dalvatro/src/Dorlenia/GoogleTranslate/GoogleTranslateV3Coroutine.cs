@@ -92,6 +92,7 @@ namespace Dorlenia.GoogleTranslate
             // The retry rules match the V2 coroutine, but the logs show the assembled V3 address.
             while (tryCount++ < HttpUtility.maxRetry)
             {
+                webRequest?.Dispose();
                 webRequest = new UnityWebRequest(request.GetAddress(), "POST");
                 webRequest.uploadHandler = new UploadHandlerRaw(bytes);
                 webRequest.downloadHandler = new DownloadHandlerBuffer();
@@ -123,6 +124,7 @@ namespace Dorlenia.GoogleTranslate
                 }
                 CallCompletedWithSuccess();
             }
+            webRequest?.Dispose();
             webRequest = null;
         }
 
