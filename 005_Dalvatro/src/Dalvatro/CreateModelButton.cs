@@ -159,7 +159,8 @@ namespace Dalvatro
 
             var secondField = PopupManager.GetPopup(GUID_MODELS_POPUP).GetComponent<SecondInputFieldPopup>();
 
-            // CheckName is added to okAction on every call.
+            // CheckName is removed before it is added, so repeated calls do not stack handlers.
+            PopupManager.GetPopup(GUID_MODELS_POPUP).okAction -= CheckName;
             PopupManager.GetPopup(GUID_MODELS_POPUP).okAction += CheckName;
 
             if (secondField != null)

@@ -40,7 +40,8 @@ namespace Dalvatro
                 }
 
                 popup.Init();
-                // Handler is added on every open; Init does not remove earlier handlers.
+                // Init does not remove earlier handlers, so the handler is removed before it is added.
+                popup.okAction -= CheckUniqueDatasheet;
                 popup.okAction += CheckUniqueDatasheet;
                 popup.Open(PopupManager.PopupType.input);
             }
