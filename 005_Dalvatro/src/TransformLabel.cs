@@ -66,7 +66,7 @@ public class TransformLabel : MonoBehaviour
     }
 
     /// <summary>
-    /// Use to check if the current part is inside the hierarchy of another part.
+    /// Use to check if another part is inside the hierarchy of the current part.
     /// Checks only for the direct children/subchildren.
     /// </summary>
     /// <param name="otherMeshIndex"></param>
@@ -78,7 +78,7 @@ public class TransformLabel : MonoBehaviour
     }
 
     /// <summary>
-    /// Use to check if the current part is inside the hierarchy of another part.
+    /// Use to check if another part is inside the hierarchy of the current part.
     /// Checks only for the direct children/subchildren.
     /// </summary>
     /// <param name="otherLabel"></param>
