@@ -287,7 +287,7 @@ namespace Dalvatro
                 {
                     // The first pending checklist on the path from the current step stops the
                     // jump, so the end cannot be reached while required checklists are unchecked.
-                    foreach(var step in engine.anim.CurrentPathVisit(engine.curStep != null ? engine.curStep.uid : 0))
+                    foreach(var step in engine.anim.CurrentPathVisit(engine.curStep != null ? engine.curStep.uid : DorleniaAnimation.BASESTEP_UID))
                     {
                         if (checklistPlayer.StepNeedsChecklist(step))
                         {
@@ -340,7 +340,7 @@ namespace Dalvatro
                 // The checklist check applies only when moving forward.
                 if (engine.autoOpenChecklist && canSkipChecklist == false && checklistPlayer != null && (engine.curStep == null || nextStep > engine.curStep.flowStepNumber))
                 {
-                    foreach (var step in engine.anim.CurrentPathVisit(engine.curStep != null ? engine.curStep.uid : 0))
+                    foreach (var step in engine.anim.CurrentPathVisit(engine.curStep != null ? engine.curStep.uid : DorleniaAnimation.BASESTEP_UID))
                     {
                         // Compares with the requested number, not the clamped one, so a clamped
                         // target scans the whole path.
