@@ -39,8 +39,7 @@ namespace Dorlenia
 			{
 				Directory.CreateDirectory(Path.GetDirectoryName(path));
 
-				// Both branches write UTF-16 via Encoding.Unicode, but GetBytes adds no byte order
-				// mark, while WriteAllText with this encoding writes one.
+				// Unicode writes UTF-16 with no byte order mark; otherwise the text is written as UTF-8.
 				if (forceUnicode)
 				{
 					byte[] bytes = null;
@@ -60,11 +59,11 @@ namespace Dorlenia
 				{
 					if (textProvider != null)
 					{
-						File.WriteAllText(path, textProvider.GetContent(), Encoding.Unicode);
+						File.WriteAllText(path, textProvider.GetContent());
 					}
 					else
 					{
-						File.WriteAllText(path, text, Encoding.Unicode);
+						File.WriteAllText(path, text);
 					}
 				}
 
