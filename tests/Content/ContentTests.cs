@@ -33,6 +33,7 @@ namespace Tests.Content
             ProcedureInfo procedure = Assert.Single(model.procedureInfos);
             Assert.Equal(("Pump", "Check", "photo.png"), (procedure.sceneName, procedure.displayName, Assert.Single(procedure.used2DMedias)));
             Assert.True(File.Exists(procedure.localFilePath) && File.Exists(Local("assetbundle/pump.png")));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(data, "scenes/Pump/configuration.json")), File.ReadAllBytes(Local("scenes/Pump/configuration.json")));
             Assert.False(File.Exists(staleSceneFile) || File.Exists(staleBundle));
             Assert.Empty(errors);
         }
@@ -53,6 +54,7 @@ namespace Tests.Content
         public void ProcedureLoadBuildsTheModelTextAndSlideImageThenTearsThemDown()
         {
             PublishScene();
+            string image2D = Local("shared/photo.png", new string('x', 5000)); // an older, longer copy
             ProcedureManager player = OpenPlayer(out _);
 
             Assert.True(EngineLoop.RunUntil(() => player.engine.isReady, 30));
@@ -65,6 +67,7 @@ namespace Tests.Content
             Assert.Equal(LayerMask.NameToLayer(ModelsManager.MODELS_LAYER), pump.GetComponentInChildren<MeshRenderer>().gameObject.layer);
             Image3D image = Assert.Single(MultimediaManager.instance.multimedia3DList.OfType<Image3D>());
             Assert.True(EngineLoop.RunUntil(() => image.GetComponentInChildren<UnityEngine.UI.Image>(true).sprite != null, 10));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(data, "shared/photo.png")), Dorlenia.HTTP.FileHeaderEncrypter.DecryptDataHeader(File.ReadAllBytes(image2D)));
 
             player.playerBridge.FreeProcedureAssets();
             EngineLoop.Frame();
