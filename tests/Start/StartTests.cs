@@ -190,10 +190,16 @@ namespace Tests.Start
             PassFirstStart();
             Click("SettingsButton");
             Click("ServerConfigButton");
+            EngineLoop.Frame(); // the panel starts
+            Type("RaIceServerUrl", "stun.local:3478"); // then cancelled
+            Click("CloseConfig");
+            Click("SettingsButton");
+            Click("ServerConfigButton");
             Type("RaUrl", "http://127.0.0.1:9/ra");
             Click("Apply");
             Until(() => Message == "The configuration has changed: log in again.");
             Assert.Contains("\"raUrl\": \"http://127.0.0.1:9/ra\"", File.ReadAllText(Path.Combine(AppFolder, "config.txt")));
+            Assert.DoesNotContain("stun.local", File.ReadAllText(Path.Combine(AppFolder, "config.txt")));
         }
 
         [Fact]

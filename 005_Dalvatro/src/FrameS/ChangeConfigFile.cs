@@ -331,12 +331,10 @@ namespace FrameS
         }
 
         /// <summary>
-        /// Unlike the other fields, this writes straight into the live config on every keystroke,
-        /// before Save. Cancelling the panel does not undo the change.
+        /// The ICE server field is not format-checked, and it always counts as valid.
         /// </summary>
         public void ValidateRAICEURL(string server)
         {
-            Dorlenia.GenericSettings<Configuration>.instance.config.ra_ice_server_url = server;
             this.isRaIceServerUrlOk = true;
             this.UpdateSaveButtonInteractivity();
         }
