@@ -199,7 +199,7 @@ public class ArrowCommand : BaseCommand {
 
     public GameObject CreateArrow(MoveCommand moveCommand, bool forceUpdate = false, ObjectSystemFacade objSystem = null) {
 
-        if (moveCommand == null) {
+        if (moveCommand == null && forceUpdate) {
             Debug.LogError("CreateArrow called with moveCommand null");
             return null;
         }

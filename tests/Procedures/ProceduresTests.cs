@@ -129,7 +129,7 @@ namespace Tests.Procedures
         /// <summary>The scene "Pump" whose procedure "Check" lifts the pump's body, scales the pump, highlights and paints
         /// the body, points an arrow at it and shows a message and an image; then hides the body, plays the pump's animation
         /// "open" (posed, then played: the later command wins), waits
-        /// at hit areas, asks the assistant and shows a video and a PDF.</summary>
+        /// at hit areas, asks the assistant, points an arrow with no move at the pump and shows a video and a PDF.</summary>
         void Publish3D()
         {
             PublishScene();
@@ -146,7 +146,7 @@ namespace Tests.Procedures
                 Timed(new Show2DImageCommand { image = "photo.png" }, 17)));
             check.steps.Add(Step(2, "Hide", -1, On(Timed(new SetActiveCommand { startVisible = true, endVisible = false }, 20, 0f, 0.1f), "1"),
                 On(Timed(new PlaySyncedAnimCommand { animationName = "open" }, 22), "0"), On(Timed(new PlayAnimCommand { animationName = "open" }, 21), "0"),
-                On(Timed(new HitBoxCommand(), 23), "1"), On(Timed(new HitSphereCommand(), 24), "1"), On(Timed(new AIMessageCommand { message = "Done?" }, 25), "0"),
+                On(Timed(new HitBoxCommand(), 23), "1"), On(Timed(new HitSphereCommand(), 24), "1"), On(Timed(new AIMessageCommand { message = "Done?" }, 25), "0"), On(Timed(new ArrowCommand(), 28), "0"),
                 Timed(new Show2DVideoCommand { video = "clip.mp4" }, 26), Timed(new Show2DPdfCommand { pdf = "manual.pdf" }, 27)));
             Remote("scenes/Pump/proc_check.xml", check.Serialize());
             Remote("shared/clip.mp4", Convert.FromHexString("000000246D6F6F760000001C6D766864000000000000000000000000000003E8000001F4"));
@@ -175,7 +175,7 @@ namespace Tests.Procedures
 
             Click("Next");
             Click("Play");
-            Until(() => pump.GetComponent<Dorlenia.Lib3D.LegacyAnimationPlayer>().IsClipPlaying("open"));
+            Until(() => pump.GetComponent<Dorlenia.Lib3D.LegacyAnimationPlayer>().IsClipPlaying("open") && GameObject.Find("Arrow_28") != null);
             Until(() => ProcedureManager.instance.engine.atProcedureEnd && PopupManager.GetPopup("ProcedureEndPopup").IsOpen());
             Assert.False(body.activeSelf);
             Assert.Equal("clip.mp4", UnityEngine.Object.FindObjectOfType<VideoPanel>().videoName);
