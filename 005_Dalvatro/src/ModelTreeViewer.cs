@@ -24,9 +24,10 @@ public class ModelTreeElement
     public Vector3 pos, rot, scl;
 
     /// <summary>
-    /// Internal, so it is never written to JSON; every element loaded from JSON reads false here.
+    /// Written to JSON with the element, so a saved position, rotation and scale are applied when
+    /// it is read back.
     /// </summary>
-    internal bool modified;
+    public bool modified;
 }
 
 /// <summary>
@@ -185,8 +186,6 @@ public class ModelTreeViewer : MonoBehaviour
                 {
                     if (entry.Value[i].modified)
                     {
-                        // The modified flag is never read from JSON, so this position, rotation
-                        // and scale step is skipped for data loaded from a file.
                         ChangePosRotScale(saveId, i, entry.Value[i].pos, entry.Value[i].rot, entry.Value[i].scl, false);
                     }
                     ChangeDoubleFaceAndWalkableOnMesh(saveId, i, entry.Value[i].doubleFace, entry.Value[i].teleportArea, false);

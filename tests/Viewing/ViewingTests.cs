@@ -111,15 +111,17 @@ namespace Tests.Viewing
             ModelTreeViewer tree = ManagersHUB.instance.mngModelTreeView;
             tree.ApplyUpdateOnTree(0, 1, false);
             tree.ChangeDoubleFaceAndWalkableOnMesh(0, 1, true, false, true);
+            body.transform.localPosition = Vector3.up;
             tree.ApplyUpdateOnTreeAll();
             string file = Configuration.instance.modelTreeFilePart + ManagersHUB.instance.mngSlides.actualSlide + ".txt";
             ConfigurationManager.instance.configuration.SaveLocalStatus(file, tree.GetCurrModelTreeSerialized());
 
             tree.ResetAllModelTree();
             ModelTreeViewer.SetDoubleFaceOnMesh(body, false);
+            body.transform.localPosition = Vector3.zero;
             Assert.True(body.activeSelf);
             tree.DeserializeTreeComplete();
-            Assert.Equal((false, true), (body.activeSelf, body.GetComponent<DoubleFaceMesh>().isDoubleFace));
+            Assert.Equal((false, true, Vector3.up), (body.activeSelf, body.GetComponent<DoubleFaceMesh>().isDoubleFace, body.transform.localPosition));
         }
 
         [Fact]
