@@ -48,14 +48,15 @@ namespace Piglet
                 {
                     // it seems like the path was not a filepath but a directory
                     // search for gltf files
-                    string[] gltfFiles = System.IO.Directory.GetFiles(Path.GetDirectoryName(gltfFilePath), "*.gltf", System.IO.SearchOption.AllDirectories);
+                    string gltfFolder = Directory.Exists(gltfFilePath) ? gltfFilePath : Path.GetDirectoryName(gltfFilePath);
+                    string[] gltfFiles = System.IO.Directory.GetFiles(gltfFolder, "*.gltf", System.IO.SearchOption.AllDirectories);
                     if (gltfFiles.Length < 1)
                     {
-                        throw new Exception("No .gltf file found in " + Path.GetDirectoryName(gltfFilePath));
+                        throw new Exception("No .gltf file found in " + gltfFolder);
                     }
                     if (gltfFiles.Length > 1)
                     {
-                        Debug.LogWarning("More than one .gltf file found in " + Path.GetDirectoryName(gltfFilePath));
+                        Debug.LogWarning("More than one .gltf file found in " + gltfFolder);
                     }
 
                     // The first match is used. The name set in the constructor still comes from
