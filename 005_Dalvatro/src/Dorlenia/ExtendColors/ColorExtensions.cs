@@ -104,7 +104,7 @@ namespace Dorlenia.ExtendColors
             }
         }
 
-        public static void SetFromTemperatureK(this Color color, float k)
+        public static void SetFromTemperatureK(this ref Color color, float k)
         {
             Color t_col = ColorFromTemperatureK(k);
             color.r = t_col.r;
@@ -203,7 +203,7 @@ namespace Dorlenia.ExtendColors
         /**
          * performs the hdr transformation
          */
-        public static void SetHDRIntensity(this Color c, float intensity)
+        public static void SetHDRIntensity(this ref Color c, float intensity)
         {
 
             float alpha = c.a;
