@@ -26,7 +26,7 @@ public class Topbar : SingleAccessPoint<Topbar>
     [SerializeField] AbstractButton backButton;
     [SerializeField] AbstractButton homeButton;
 
-    private UnityEvent onBackEvent;
+    public UnityEvent onBackEvent;
 
     void Start()
     {
@@ -113,8 +113,6 @@ public class Topbar : SingleAccessPoint<Topbar>
 
     public void OnClickBack()
     {
-        // onBackEvent is never assigned in this class, so Back does nothing unless it is set
-        // elsewhere.
         if (onBackEvent!=null)
         {
             onBackEvent.Invoke();
