@@ -6,6 +6,7 @@ using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Dorlenia.Services;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using RemoteAssistance;
 using TMPro;
 using UnityEngine;
@@ -84,7 +85,7 @@ namespace Tests.RemoteAssistance
 
         /// <summary>The status the user last posted, as the server keeps it.</summary>
         string Status(string user) =>
-            (string)JsonNode.Parse(File.ReadAllText(Path.Combine(data, "ra/users.json"))).AsObject().Single(u => (string)u.Value["user"] == user).Value["status"];
+            (string)server.Services.GetRequiredService<StandInServer.Store>().Read("ra/users.json").AsObject().Single(u => (string)u.Value["user"] == user).Value["status"];
 
         /// <summary>A client on another machine: its connection to the notification server, its status posted available.</summary>
         sealed class Peer
