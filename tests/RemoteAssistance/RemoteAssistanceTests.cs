@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Dorlenia.Services;
 using Microsoft.AspNetCore.Builder;

@@ -105,7 +105,7 @@ namespace Tests.Viewing
         }
 
         [Fact]
-        public void APartHiddenInTheModelTreeIsHiddenAgainWhenTheSavedTreeIsReadBack()
+        public void APartHiddenAndMovedInTheModelTreeIsSoAgainWhenTheSavedTreeIsReadBack()
         {
             GameObject body = OpenPump();
             ModelTreeViewer tree = ManagersHUB.instance.mngModelTreeView;
